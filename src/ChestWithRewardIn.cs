@@ -1,0 +1,25 @@
+public class ChestWithRewardIn {
+	public ChestWithRewardIn() {
+		
+	}
+	public ChestWithRewardIn(string SpriteAtlas, string spriteName, string rewardName, string rewardCount) {
+		int qty = 1;
+		// If rewardCount does not parse, TryParse sets qty to 0, not the initial 1.
+		int.TryParse(rewardCount, out qty);
+		_rewardInData = new LevelReward(qty, rewardName);
+		chestSpriteAtlas = SpriteAtlas;
+		chestSpriteName = spriteName;
+	}
+	public string chestSpriteName {
+		get;
+		private set;
+	}
+	public string chestSpriteAtlas {
+		get;
+		private set;
+	}
+	public LevelReward _rewardInData {
+		get;
+		private set;
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+using FullInspector;
+using MiniJSON;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+/// <summary>
+/// This window has no members of its own and relies only on MonoBehaviourExt.
+/// </summary>
+public class ForceLoginWindow : MonoBehaviourExt
+{
+}

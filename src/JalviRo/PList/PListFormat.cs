@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace JalviRo.PList
+{
+	/// <summary>
+	/// Binary is 0, so default(PListFormat) is Binary.
+	/// </summary>
+	public enum PListFormat { Binary, Xml }
+}

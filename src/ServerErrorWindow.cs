@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Server error window. It adds nothing beyond WindowScriptCore.
+/// </summary>
+public class ServerErrorWindow : WindowScriptCore<ServerErrorWindow>
+{
+}
