@@ -1,0 +1,104 @@
+// Stand-in for Unity's engine: Debug (to the console), Time (fixed frame step), Application, Screen,
+// Input (nothing pressed), Physics (no hits), attributes and small helpers.
+using System;
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) { Console.WriteLine(message); }
+        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
+        public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+    }
+
+    // Every frame is 1/30 s long, so runs are repeatable.
+    public static class Time
+    {
+        const float Step = 1f / 30f;
+        static float scaled, unscaled;
+        public static float time { get { return scaled; } }
+        public static float deltaTime { get { return Step * timeScale; } }
+        public static float unscaledDeltaTime { get { return Step; } }
+        public static float realtimeSinceStartup { get { return unscaled; } }
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+
+        internal static void Advance() { scaled += deltaTime; unscaled += Step; frameCount++; }
+        internal static void Reset() { scaled = unscaled = 0f; timeScale = 1f; frameCount = 0; }
+    }
+
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+
+    public static class Application
+    {
+        public static RuntimePlatform platform
+        {
+            get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
+        }
+        public static string dataPath { get; internal set; }
+        public static string persistentDataPath { get; internal set; }
+        // No browser headless: the address is logged.
+        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+        public static void Quit()
+        {
+            EngineHost.SendAll("OnApplicationQuit");
+            Environment.Exit(0);
+        }
+    }
+
+    public static class Screen
+    {
+        public static int width { get { return 1280; } }
+        public static int height { get { return 720; } }
+    }
+
+    public enum KeyCode { Escape = 27 }
+
+    // Headless: no keys, buttons or touches; the pointer rests at the screen's origin.
+    public static class Input
+    {
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static int touchCount { get { return 0; } }
+        public static bool GetKeyUp(KeyCode key) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
+    }
+
+    // Nothing is rendered, so no ray hits anything.
+    public static class Physics
+    {
+        public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
+    }
+
+    public static class StackTraceUtility
+    {
+        public static string ExtractStackTrace() { return new StackTrace(1, true).ToString(); }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
+    public class GUIContent
+    {
+        public string text;
+        public GUIContent(string text) { this.text = text; }
+    }
+
+    // Copy puts the selected text on the engine's clipboard.
+    public class TextEditor
+    {
+        internal static string clipboard = "";
+        public GUIContent content = new GUIContent("");
+        bool selected;
+        public void SelectAll() { selected = true; }
+        public void Copy() { if (selected) clipboard = content.text; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+}
