@@ -76,10 +76,18 @@ namespace UnityEngine
         static void RunCoroutines(bool endOfFrame)
         {
             phase++;
-            foreach (Coroutine c in coroutines.ToArray())
+            // Passes repeat while a routine that waits on another finished one can go on, so a
+            // parent resumes in the frame its nested routine ends.
+            for (bool again = true; again;)
             {
-                if (c.owner.destroyed) c.done = true;
-                if (c.Ready(endOfFrame)) c.Advance();
+                again = false;
+                foreach (Coroutine c in coroutines.ToArray())
+                {
+                    if (c.owner.destroyed) c.done = true;
+                    if (!c.Ready(endOfFrame) || c.ranPhase == phase && !(c.wait is Coroutine)) continue;
+                    c.Advance();
+                    again |= c.done;
+                }
             }
             coroutines.RemoveAll(c => c.done);
         }

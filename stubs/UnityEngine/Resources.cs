@@ -20,13 +20,14 @@ namespace UnityEngine
         // sound folder when no type is asked.
         public static Object Load(string path, Type type)
         {
+            string file = FindFile(path);
+            if (file == null && type == typeof(Object))
+                type = path.IndexOf("sound", StringComparison.OrdinalIgnoreCase) >= 0 || path.IndexOf("audio", StringComparison.OrdinalIgnoreCase) >= 0 ? typeof(AudioClip) : typeof(GameObject);
             string key = type.FullName + ":" + path;
             if (loaded.TryGetValue(key, out Object o)) return o;
-            string file = FindFile(path);
             if (file != null) o = type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file)) : null;
             else
             {
-                if (type == typeof(Object)) type = path.IndexOf("sound", StringComparison.OrdinalIgnoreCase) >= 0 || path.IndexOf("audio", StringComparison.OrdinalIgnoreCase) >= 0 ? typeof(AudioClip) : typeof(GameObject);
                 string name = Path.GetFileName(path);
                 if (type == typeof(GameObject)) o = GameObject.Placeholder(name, true);
                 else if (typeof(Component).IsAssignableFrom(type)) o = GameObject.Placeholder(name, true).GetComponent(type);
