@@ -32,17 +32,13 @@ namespace UnityEngine
         // Deferred to the end of the frame, as in Unity.
         public static void Destroy(Object obj) { if (Alive(obj)) EngineHost.pendingDestroy.Add(obj); }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            T copy = (T)Clone(original);
-            Transform t = copy is GameObject g ? g.transform : ((Component)(Object)copy).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return copy;
+            return (T)Clone(original, position, rotation);
         }
 
-        static Object Clone(Object original)
+        static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -52,6 +48,7 @@ namespace UnityEngine
             copy._name = src._name + "(Clone)";
             foreach (var pair in map)
                 if (pair.Key is Component c) CopyFields(c, (Component)pair.Value, map);
+            if (position.HasValue) { copy.transform.position = position.Value; copy.transform.rotation = rotation.Value; }
             EngineHost.Activate(copy, true);
             return (Object)map[original];
         }
@@ -104,14 +101,22 @@ namespace UnityEngine
             if (v is Array a)
             {
                 Array n = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) if (TryCopy(a.GetValue(i), map, depth + 1, out object e)) n.SetValue(e, i);
+                for (int i = 0; i < a.Length; i++)
+                {
+                    if (!TryCopy(a.GetValue(i), map, depth + 1, out object e)) return false;
+                    n.SetValue(e, i);
+                }
                 copy = n;
                 return true;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 IList n = (IList)Activator.CreateInstance(t);
-                foreach (object e in (IList)v) n.Add(TryCopy(e, map, depth + 1, out object ec) ? ec : null);
+                foreach (object e in (IList)v)
+                {
+                    if (!TryCopy(e, map, depth + 1, out object ec)) return false;
+                    n.Add(ec);
+                }
                 copy = n;
                 return true;
             }
