@@ -1,5 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using JalviRo;
+using static JalviRo;
 using UnityEngine;
 
 public class InviteMonster : MonoBehaviour

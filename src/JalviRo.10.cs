@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JalviRo;
+using static JalviRo;
 using MadLevelManager;
 using UnityEngine;
 using ExtraMath;

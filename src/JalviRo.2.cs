@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using JalviRo;
+using static JalviRo;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 using LoginUtils = LoginHelper.LoginUtils;
@@ -186,7 +186,7 @@ public partial class JalviRo
                 Account.Instance.AccountUpdated += OnAccountUpdated;  
 
                 //update Configs from server
-                Config.Instance.ConfigsUpdated += OnConfigsUpdated;
+                Config.Instance.ConfigsUpdated += OnConfigsUpdatedReceived;
 
                 TicketBilling.Instance.TicketSendResponse += OnTicketSendResponse;
                 TicketBilling.Instance.TicketUpgradeSendResponse += OnTicketUpgradeResponse;
@@ -215,7 +215,6 @@ public partial class JalviRo
         
     }
 
-    private static int VersionCheckAttempts = 0;
 
     /// <summary>
     /// Unsubscribes first so each CheckVersion call is handled once. On
@@ -316,7 +315,7 @@ public partial class JalviRo
     /// Only stores the configs and sets a flag. The saving happens later, when
     /// CheckForUpdateConfigs is polled.
     /// </summary>
-    static void OnConfigsUpdated(IEnumerable<ConfigData> _updatedConfigs)
+    static void OnConfigsUpdatedReceived(IEnumerable<ConfigData> _updatedConfigs)
     {        
         updatedConfigs = new List<ConfigData>(_updatedConfigs);
         Debug.LogWarning("Updated configs " + updatedConfigs.Count);

@@ -1,4 +1,4 @@
-using JalviRo;
+using static JalviRo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

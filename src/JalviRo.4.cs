@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using Ionic.Zlib;
-using JalviRo;
+using static JalviRo;
 using com.quanodor.admin;
 using Debug = UnityEngine.Debug;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using JalviRo;
+using static JalviRo;
 using Sim;
 using UnityEngine;
 using Common;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using JalviRo;
+using static JalviRo;
 
 using System.Security.Cryptography;
 using System.Collections.Generic;

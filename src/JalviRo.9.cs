@@ -1,5 +1,5 @@
 using System;
-using JalviRo;
+using static JalviRo;
 using Common;
 using ExtraStrings;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using JalviRo;
+using static JalviRo;
 using Sim;
 using UnityEngine;
 using Common;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalviRo;
+using static JalviRo;
 using Common;
 using Common.Models.Shared;
 using GoogleAnalyticsV4;

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using JalviRo;
+using static JalviRo;
 
 /// <summary>
 /// Public fields keep the names used by the server data so that serialization maps them directly.

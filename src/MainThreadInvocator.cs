@@ -5,7 +5,7 @@ using UnityEngineExt;
 
 using Common;
 
-using JalviRo;
+using static JalviRo;
 
 public class MainThreadInvocator : MonoBehaviourExt
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalviRo;
+using static JalviRo;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
@@ -523,7 +523,7 @@ public class MatchLogWindow : WindowScriptCore<MatchLogWindow>
             WaitingForMatchLogToRecieve = true;
             WaitingForOpponentToRecieve = true;
 
-            JalviRo.JalviRo.GetPvPMatchLog();
+            JalviRo.GetPvPMatchLog();
 
             // Opponents are resolved in this order: cached list in memory, then stored account ids
             // fetched again from the server, then a fresh generation. Resetting first forces the
@@ -543,7 +543,7 @@ public class MatchLogWindow : WindowScriptCore<MatchLogWindow>
             {
                 if (UserDataStorage.LastGeneratedOpponentIds == null || UserDataStorage.LastGeneratedOpponentIds.Count == 0)
                 {
-                    JalviRo.JalviRo.LoadPvPEnemiesForMatchLogWindow();
+                    JalviRo.LoadPvPEnemiesForMatchLogWindow();
                 }
                 else
                 {
@@ -552,7 +552,7 @@ public class MatchLogWindow : WindowScriptCore<MatchLogWindow>
                     var accs = UserDataStorage.LastGeneratedOpponentIds.ConvertAll<string>((ObscuredString obsc_str) => {
                         return obsc_str;
                     });
-                    JalviRo.JalviRo.GetPvPPlayerByAccountId(accs);
+                    JalviRo.GetPvPPlayerByAccountId(accs);
                 }
             }
 

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using JalviRo;
+using static JalviRo;
 using Holoville.HOTween;
 
 public class PvPDefeatWindow: WindowScriptCore<PvPDefeatWindow>

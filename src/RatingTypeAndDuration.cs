@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using JalviRo;
+using static JalviRo;
 
 using UnityEngine;
 

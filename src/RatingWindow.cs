@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using JalviRo;
+using static JalviRo;
 
 /// <summary>
 /// Leaderboard window. The duration tabs (monthly or weekly) pick the list, and a refresh countdown

@@ -1,7 +1,7 @@
 #region
 
 using System.Collections.Generic;
-using JalviRo;
+using static JalviRo;
 using Holoville.HOTween;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using Common;
-using JalviRo;
+using static JalviRo;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using JalviRo;
+using static JalviRo;
 
 /// <summary>
 /// Announces the current tournament with its dates, info texts and a per-tournament decoration

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using JalviRo;
+using static JalviRo;
 
 public static class UserDataBankModule
 {

@@ -1,17 +1,10 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
-using JalviRo.PList.PListContainer;
+using static PList.PListContainer;
 using UnityEngine;
 
-namespace JalviRo {
-	public enum LoginType {
-		Game = 0,
-		Guest,
-		Facebook,
-		Google,
-		Invite,
-	}
+public partial class JalviRo {
 
 	public class Account {
 		

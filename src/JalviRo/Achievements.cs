@@ -1,7 +1,7 @@
 using System;
-using JalviRo.PList.PListContainer;
+using static PList.PListContainer;
 
-namespace JalviRo {
+public partial class JalviRo {
 	public class Achievements {
 	    private static Achievements instance;
 	    private static string getAchievementUrl;

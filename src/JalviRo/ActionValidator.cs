@@ -1,10 +1,10 @@
-using JalviRo.PList;
+using PList;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace JalviRo
+public partial class JalviRo
 {
     /// <summary>
     /// Singleton that posts player actions to the server and routes each reply to the callback

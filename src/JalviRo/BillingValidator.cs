@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Text;
-using JalviRo.PList.PListContainer;
+using static PList.PListContainer;
 
-namespace JalviRo
+public partial class JalviRo
 {
     public class BillingValidator
     {

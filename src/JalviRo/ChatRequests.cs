@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
-using JalviRo.PList;
-using JalviRo.PList.PListContainer;
+using PList;
+using static PList.PListContainer;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary>
 	/// A singleton for the chat endpoints. Init must run before Instance is read, and each request

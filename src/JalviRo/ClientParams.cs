@@ -1,6 +1,6 @@
 using System;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary>
 	/// Process-wide startup settings. Init must run exactly once before GetParams; Reset allows a

@@ -2,13 +2,13 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using JalviRo.PList;
-using JalviRo.PList.PListContainer;
-using JalviRo.PList.PListPrimitives;
+using PList;
+using static PList.PListContainer;
+using PList.PListPrimitives;
 using Ionic.Zlib;
 using UnityEngine;
 
-namespace JalviRo
+public partial class JalviRo
 {
     /// <summary>
     /// One changed settings file. MD5 is always taken over the unpacked bytes, even when Data still

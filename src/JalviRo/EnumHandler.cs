@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary>
 	/// Maps text codes to rating types, rating periods and tournament kinds and back. Each parser

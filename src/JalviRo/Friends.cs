@@ -1,8 +1,8 @@
 using System;
 using System.Globalization;
-using JalviRo.PList.PListContainer;
+using static PList.PListContainer;
 
-namespace JalviRo {
+public partial class JalviRo {
 	/// <summary>
 	/// This class provides the messaging mechanism for the friends
 	/// functionality in Game Server

@@ -1,10 +1,10 @@
-namespace JalviRo
+using Errors;
+using PList;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+public partial class JalviRo
 {
-    using JalviRo.Errors;
-    using JalviRo.PList;
-    using System;
-    using System.Collections.Generic;
-    using System.Globalization;
 
     /// <summary>
     /// Singleton client for the guild endpoints. Every public request method follows one shape:

@@ -1,4 +1,4 @@
-namespace JalviRo
+public partial class JalviRo
 {
     //
     // Summary:

@@ -1,7 +1,7 @@
 using GameServiceOld;
 using System;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	public class GSErrorDescription
 	{		

@@ -6,13 +6,13 @@ using System.Linq;
 using System.Text;
 using System.Collections.Specialized;
 using System.Threading;
-using JalviRo.PList;
-using JalviRo.PList.PListContainer;
+using PList;
+using static PList.PListContainer;
 using GameServiceOld;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	//net
 	public class HttpWebRequest

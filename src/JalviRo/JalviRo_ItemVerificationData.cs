@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 
-using JalviRo.PList;
+using PList;
 
-namespace JalviRo
+public partial class JalviRo
 {
 public abstract class ItemVerificationData {
     protected ItemVerificationData() {}
@@ -116,4 +116,4 @@ public class ItemVerificationDataApple : ItemVerificationData {
 
 } // class ItemVerificationDataApple
 
-} // namespace JalviRo
+} // class JalviRo

@@ -3,7 +3,7 @@ using System.Text;
 using Ionic.Zlib;
 using System.Globalization;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	public class PVP
 	{

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using JalviRo.PList;
+using PList;
 using UnityEngine;
 
-namespace JalviRo
+public partial class JalviRo
 {
     /// <summary>
     /// Singleton client for pending paid rewards. Init must run once with the server base URL

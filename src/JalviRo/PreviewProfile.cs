@@ -1,4 +1,4 @@
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary> This holds all the data for a server response to a preview on load of the server game data. </summary>
 	public class PreviewProfile

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JalviRo.PList.ObjectBinding;
-using JalviRo.PList.PListPrimitives;
-using JalviRo.PList.PListContainer;
+using PList.ObjectBinding;
+using PList.PListPrimitives;
+using static PList.PListContainer;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Settings;
@@ -19,7 +19,7 @@ public class ParentKey
 	public string parent;
 }
 
-namespace JalviRo
+public partial class JalviRo
 {
 	public static class ProfileIdManager
 	{

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JalviRo.PList;
+using PList;
 
-namespace JalviRo
+public partial class JalviRo
 {
     /// <summary>
     /// Singleton client for rating tables and PvE battle results. Init must run once with the

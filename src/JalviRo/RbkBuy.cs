@@ -1,8 +1,8 @@
 using UnityEngine;
 using System;
-using JalviRo.PList;
+using PList;
 
-namespace JalviRo
+public partial class JalviRo
 {
     /// <summary>
     /// Singleton client for payment endpoints: starting a purchase, loading purchasable items and

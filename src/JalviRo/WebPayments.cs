@@ -1,22 +1,8 @@
 using System;
 using UnityEngine;
 
-namespace JalviRo
+public partial class JalviRo
 {
-    public delegate void GetSteamCheckOutCallback(GSErrorDescription errorDescription);
-
-    public delegate void GetSteamBoughtItemsCallback(GSErrorDescription errorDescription, string items);
-
-    public delegate void GetSteamFinalizeCallback(GSErrorDescription errorDescription);
-
-    public delegate void GetFbPaymentsAndroidForCallback(GSErrorDescription errorDescription, string items);
-
-    public delegate void GetXsollaTokenCallback(GSErrorDescription errorDescription, string token);
-
-    public delegate void GetXsollaPaymentsCallback(GSErrorDescription errorDescription, string items);
-
-    public delegate void GetFbPaymentsCallback(GSErrorDescription errorDescription, string items);
-
     /// <summary>
     /// Singleton client for the payment endpoints. Init must run once before Instance is used. Each
     /// Send method posts one request, and the matching On method parses the property-list reply and

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using extrastrings;
 using MiniJSON;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary>
 	/// Callback with no parameters, for operations that report nothing back, not even a

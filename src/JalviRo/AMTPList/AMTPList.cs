@@ -1,6 +1,6 @@
 using System;
 
-namespace JalviRo.AMTPList
+namespace AMTPList
 {
 	/// <summary>
 	/// Values 0 to 6 are implicit. Array jumps to 10 and Dict to 13, leaving 7 to 9, 11 and 12

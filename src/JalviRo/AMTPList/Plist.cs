@@ -2,11 +2,11 @@ using System;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using JalviRo.PList;
-using JalviRo.PList.PListPrimitives;
-using JalviRo.PList.PListContainer;
+using PList;
+using PList.PListPrimitives;
+using static PList.PListContainer;
 
-namespace JalviRo.AMTPList
+namespace AMTPList
 {
 	/// <summary>
 	/// Reads and writes a tree of elements as an 8-character header, a uint32 size total, then the

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace JalviRo.PList
+namespace PList
 {
 	/// <summary>
 	/// Binary is 0, so default(PListFormat) is Binary.
