@@ -113,6 +113,8 @@ public partial class JalviRo
 
         // USE_HTTPS always returns true, so only the https constants are returned here.
         gs_url = Get_GS_URL(server_build_type, URL_TYPE, USE_HTTPS);
+        // GS_URL in the environment points the client at another server (e.g. a local one).
+        gs_url = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GS_URL")) ? gs_url : Environment.GetEnvironmentVariable("GS_URL");
 
         gs_server_url = gs_url;
 

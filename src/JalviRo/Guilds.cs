@@ -1,4 +1,3 @@
-using Errors;
 using PList;
 using System;
 using System.Collections.Generic;

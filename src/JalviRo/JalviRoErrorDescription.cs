@@ -1,4 +1,3 @@
-using GameServiceOld;
 using System;
 
 public partial class JalviRo

@@ -8,9 +8,7 @@ using System.Collections.Specialized;
 using System.Threading;
 using PList;
 using static PList.PListContainer;
-using GameServiceOld;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 public partial class JalviRo
 {

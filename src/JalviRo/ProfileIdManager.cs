@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PList.ObjectBinding;
 using PList.PListPrimitives;
 using static PList.PListContainer;
 using UnityEngine;

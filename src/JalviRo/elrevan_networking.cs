@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using extrastrings;
 using MiniJSON;
 
 public partial class JalviRo
@@ -149,6 +148,7 @@ public partial class JalviRo
 		SteamDeadlineException = 115,
 		IncorrectEmailError = 116,
 		EmailAlreadyInUseError = 117,
+		UNFINISHED_ERROR_CODE = 118,
 	}
 
 	/// <summary>
