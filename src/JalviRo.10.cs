@@ -457,7 +457,7 @@ public partial class JalviRo
     }
 
     // returns if needed to return from caller
-    public static bool CheckForErrorRecieved(JalviRo.GSErrorDescription operationResult, string add_string, bool can_continue_without_reset = false, List<ErrorCodes> ignore_errors = null)
+    public static bool CheckForErrorRecieved(JalviRo.GSErrorDescription operationResult, string add_string, bool can_continue_without_reset = false, List<ErrorCodes> ignore_errors = null, bool dont_add_to_queue = false)
     {
         List<ErrorCodes> ignoreErrorsList = new List<ErrorCodes>
                                                 {

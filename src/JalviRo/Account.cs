@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Collections.Generic;
 using static PList.PListContainer;
 using UnityEngine;
+using Object = System.Object;
 
 public partial class JalviRo {
 

@@ -52,6 +52,7 @@ public partial class JalviRo
 				int code = GetPListInt(error, "code", -1);
 				if (code != -1)
 					return GSErrorDescription.CreateDescription(code, GetPListString(error, "title"), GetPListString(error, "msg") ?? string.Empty, GetPListString(error, "trace", string.Empty));
+				errorDescription.timestamp = GetPListInt(envelope, "time", errorDescription.timestamp);
 				return errorDescription;
 			}
 			catch (Exception e)
