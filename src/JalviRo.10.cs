@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using static JalviRo;
 using MadLevelManager;
 using UnityEngine;
-using ExtraMath;
 using Ionic.Zlib;
 using System.Threading;
 using Common;

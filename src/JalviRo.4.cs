@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 using Ionic.Zlib;
 using static JalviRo;
-using com.quanodor.admin;
 using Debug = UnityEngine.Debug;
 
 public partial class JalviRo

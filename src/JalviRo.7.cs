@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using static JalviRo;
-using Sim;
 using UnityEngine;
 using Common;
 using System.Linq;
 using GoogleAnalyticsV4;
-using Common.Models.Shared;
 
 public partial class JalviRo
 {

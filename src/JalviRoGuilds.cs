@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using static JalviRo;
-using Sim;
 using UnityEngine;
 using Common;
 using Common.Models.Shared;

@@ -1,9 +1,7 @@
 using static JalviRo;
-using Sim;
 using UnityEngine;
 using Common;
 using GoogleAnalyticsV4;
-using Common.Models.Shared;
 
 public partial class JalviRo
 {

@@ -5,7 +5,6 @@ using static JalviRo;
 using Common;
 using Common.Models.Shared;
 using GoogleAnalyticsV4;
-using Sim;
 using UnityEngine;
 
 public partial class JalviRo

@@ -1,5 +1,4 @@
 using static JalviRo;
-using Sim;
 using UnityEngine;
 using Common;
 
