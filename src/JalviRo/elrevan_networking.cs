@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using extrastrings;
 using MiniJSON;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	/// <summary>
 	/// Callback with no parameters, for operations that report nothing back, not even a
@@ -149,6 +148,7 @@ namespace JalviRo
 		SteamDeadlineException = 115,
 		IncorrectEmailError = 116,
 		EmailAlreadyInUseError = 117,
+		UNFINISHED_ERROR_CODE = 118,
 	}
 
 	/// <summary>
