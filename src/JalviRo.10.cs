@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JalviRo;
+using static JalviRo;
 using MadLevelManager;
 using UnityEngine;
-using ExtraMath;
 using Ionic.Zlib;
 using System.Threading;
 using Common;
@@ -457,7 +456,7 @@ public partial class JalviRo
     }
 
     // returns if needed to return from caller
-    public static bool CheckForErrorRecieved(JalviRo.GSErrorDescription operationResult, string add_string, bool can_continue_without_reset = false, List<ErrorCodes> ignore_errors = null)
+    public static bool CheckForErrorRecieved(JalviRo.GSErrorDescription operationResult, string add_string, bool can_continue_without_reset = false, List<ErrorCodes> ignore_errors = null, bool dont_add_to_queue = false)
     {
         List<ErrorCodes> ignoreErrorsList = new List<ErrorCodes>
                                                 {
