@@ -34,11 +34,11 @@ public class Monster : MonoBehaviour
 		{
 			_data = value;
 			if (value == null) return;
-			FieldMonster field = this as FieldMonster;
-			if (field != null)
+			FieldMonster fieldMonster = this as FieldMonster;
+			if (fieldMonster != null)
 			{
-				if (FieldController.inField) value.fieldView = field;
-				else value.backpackArmyView = field;
+				if (FieldController.inField) value.fieldView = fieldMonster;
+				else value.backpackArmyView = fieldMonster;
 			}
 			else if (this is BackpackMonster)
 			{
@@ -170,7 +170,8 @@ public class Monster : MonoBehaviour
 
 	public virtual bool TileCollided(Vector3 globalPos)
 	{
-		return GetMonsterRect().Contains(new Vector2(globalPos.x, globalPos.y));
+		Rect rect = GetMonsterRect();
+		return globalPos.x >= rect.x && globalPos.x <= rect.x + rect.width && globalPos.y >= rect.y && globalPos.y <= rect.y + rect.height;
 	}
 
 	public virtual bool Collided(Vector3 globalPos)

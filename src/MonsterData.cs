@@ -65,7 +65,6 @@ public class MonsterData
 	public int effect_id;
 	public float effect_size = 1f;
 	public int next_evolve_step = -1;
-	public int prevEvolveStep = -1;
 	public int secondFormId = -1;
 	public float star_up_modifier = 1f;
 	public float maxInbornModifier;
@@ -326,7 +325,10 @@ public class MonsterData
 				if (added != null) result.Add(added);
 			}
 		foreach (AuraData aura in UniqAurasData())
+		{
 			if (aura.AuraSkill != null) result.Add(aura.AuraSkill);
+			if (aura.AuraSkillAdd != null) result.Add(aura.AuraSkillAdd);
+		}
 		return result;
 	}
 
@@ -666,7 +668,19 @@ public class MonsterData
 		return false;
 	}
 
-	public bool isFirstEvolution { get { return prevEvolveStep == -1 || MonsterDataHelper.GetMonsterDataById(prevEvolveStep, true) == null; } }
+	/// <summary>
+	/// The monster that evolves into this one (its next_evolve_step is this id), or null.
+	/// </summary>
+	public MonsterData prevEvolveStep
+	{
+		get
+		{
+			MonsterData prev = MonsterDataHelper.MonstersList.Find(x => x.next_evolve_step == monster_id);
+			return prev == null ? null : MonsterDataHelper.GetMonsterDataById(prev.monster_id);
+		}
+	}
+
+	public bool isFirstEvolution { get { return prevEvolveStep == null; } }
 
 	int[] RecipeIds(int i)
 	{
@@ -759,7 +773,7 @@ public class MonsterData
 			MonsterData m = MonsterDataHelper.GetMonsterDataById(id, true);
 			if (m != null && m.next_evolve_step == monster_id) return m;
 		}
-		return prevEvolveStep > 0 ? MonsterDataHelper.GetMonsterDataById(prevEvolveStep, true) : null;
+		return prevEvolveStep;
 	}
 
 	public MonsterData GetLastEvolveMonster()
