@@ -26,7 +26,7 @@ public class ContractHandler
 
 	/// <summary>
 	/// A contract of the chosen level: finish without (only with, with a number of) monsters that
-	/// fit val, a monster id, class, race or rarity.
+	/// fit val: a class, race or rarity (by name or number of stars).
 	/// </summary>
 	public class ContractVO
 	{
@@ -62,7 +62,7 @@ public class ContractHandler
 			if (mon == null) return false;
 			int number;
 			if (int.TryParse(val, out number))
-				return mon.monster_id == number;
+				return (int)mon.rarity == number;
 			string v = val.Trim().ToUpper();
 			return mon.monster_class.ToString().ToUpper() == v || mon.race.ToString().ToUpper() == v || mon.rarity.ToString().ToUpper() == v;
 		}
