@@ -1,0 +1,141 @@
+using Holoville.HOTween;
+using UnityEngine;
+
+/// <summary>
+/// A location (tower) on the map: its LocationData, whether it is open and finished, its name and
+/// marks. A tap opens the choose level window for it; a closed one shows the "can't take" bubble.
+/// </summary>
+public class MapLocation : MonoBehaviour
+{
+	public static readonly Color fadedCastleIconColor = new Color(0.5f, 0.5f, 0.5f, 1f);
+
+	public int location_id;
+	public bool specialLocation;
+	public bool pveLocation;
+
+	public LocationData Data { get; private set; }
+	public bool FinishedLocation { get; private set; }
+	public bool AvailableLocation { get; private set; }
+
+	public Vector3 iconPosition { get { return transform.position; } }
+
+	public bool LocationInited()
+	{
+		return Data != null;
+	}
+
+	public void InitLocation(LocationData data, bool onlyDataLoading)
+	{
+		Data = data;
+		if (onlyDataLoading) return;
+		InitLevels();
+		updateLocationName();
+		setCollectState();
+		SetEnbled(true);
+	}
+
+	/// <summary>
+	/// Counts the location's levels: finished when all are completed, available when its first level
+	/// is open.
+	/// </summary>
+	public void InitLevels()
+	{
+		FinishedLocation = Data.mapLevels.Count > 0 && Data.allLocationsAreCompleted();
+		AvailableLocation = Data.mapLevels.Count > 0 && MapLevelDataObscured.IsLevelUnlocked(Data.mapLevels[0]);
+	}
+
+	public bool isUnlocked()
+	{
+		return Data != null && AvailableLocation && !Data.isEvoAndLockedByRank();
+	}
+
+	/// <summary>
+	/// Takes the completed copies of the location's levels, so their difficulty and contract state
+	/// are the saved ones.
+	/// </summary>
+	public void ReinitMapLevelDataContracts()
+	{
+		if (Data == null) return;
+		for (int i = 0; i < Data.mapLevels.Count; i++)
+		{
+			MapLevelDataObscured completed = UserDataStorage.GetCompletedLevel(Data.mapLevels[i], true);
+			if (completed != null) Data.mapLevels[i] = completed;
+		}
+		InitLevels();
+	}
+
+	public void updateLocationName()
+	{
+		Transform label = transform.Find("Name");
+		if (label == null || Data == null || Data.mapLevels.Count == 0) return;
+		label.GetComponent<UILabel>().text = Data.mapLevels[0].GetLevelName().Split('/')[0];
+	}
+
+	/// <summary>
+	/// Shows the chest mark while a chest of the location is not taken.
+	/// </summary>
+	public void setCollectState()
+	{
+		Transform chest = transform.Find("Chest");
+		if (chest == null || Data == null) return;
+		bool hasChest = Data.levelChest != null && Data.levelChest.Exists(id => !UserDataStorage.CheckMapRewardForTaken(id));
+		chest.gameObject.SetActive(hasChest && AvailableLocation);
+	}
+
+	public void SetEnbled(bool enabled)
+	{
+		BoxCollider box = GetComponent<BoxCollider>();
+		if (box != null) box.enabled = enabled;
+		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>())
+			widget.color = enabled ? Color.white : fadedCastleIconColor;
+	}
+
+	public void inFightPosition(bool inFight)
+	{
+		Transform fight = transform.Find("Fight");
+		if (fight != null) fight.gameObject.SetActive(inFight);
+	}
+
+	public void RescaleMarks(float scale)
+	{
+		Transform marks = transform.Find("Marks");
+		if (marks != null) marks.localScale = new Vector3(scale, scale, 1f);
+	}
+
+	public void HideTweened(float time)
+	{
+		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>())
+			HOTween.To(widget, time, new TweenParms().Prop("alpha", 0f));
+	}
+
+	public void onUnavailableChestClick()
+	{
+		Transform bubble = transform.Find("CantTakeBubble");
+		if (bubble == null) return;
+		bubble.gameObject.SetActive(true);
+		Initializer.WaitForProcedure(2f, () => { if (bubble != null) bubble.gameObject.SetActive(false); });
+	}
+
+	/// <summary>
+	/// The tap on the location: an open one opens the choose level window.
+	/// </summary>
+	public void FakeClick()
+	{
+		if (Data == null) return;
+		if (isUnlocked() || Data.sector_type == "EventSector")
+			ChooseLevelWindow.ShowChooseLevel(Data);
+		else
+			onUnavailableChestClick();
+	}
+
+	public bool Collided(Vector3 pressPosition)
+	{
+		BoxCollider box = GetComponent<BoxCollider>();
+		if (box == null || !box.enabled || !gameObject.activeInHierarchy) return false;
+		Vector3 half = Vector3.Scale(box.size, transform.lossyScale) / 2f;
+		Vector3 center = transform.position + Vector3.Scale(box.center, transform.lossyScale);
+		if (Mathf.Abs(pressPosition.x - center.x) > half.x || Mathf.Abs(pressPosition.y - center.y) > half.y) return false;
+		FakeClick();
+		return true;
+	}
+}
