@@ -53,7 +53,9 @@ namespace UnityEngine
         // Destroys every object and clears the clock, the loaded assets and the in-memory PlayerPrefs.
         public static void Reset()
         {
-            foreach (GameObject g in objects.ToArray()) if (g.transform.parent_ == null) DestroyNow(g);
+            // A few rounds, for objects that OnDestroy handlers make.
+            for (int round = 0; round < 3 && objects.Exists(g => !g.destroyed); round++)
+                foreach (GameObject g in objects.ToArray()) if (g.transform.parent_ == null) DestroyNow(g);
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
