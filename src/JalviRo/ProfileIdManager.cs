@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using JalviRo.PList.ObjectBinding;
-using JalviRo.PList.PListPrimitives;
-using JalviRo.PList.PListContainer;
+using PList.PListPrimitives;
+using static PList.PListContainer;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Settings;
@@ -19,7 +18,7 @@ public class ParentKey
 	public string parent;
 }
 
-namespace JalviRo
+public partial class JalviRo
 {
 	public static class ProfileIdManager
 	{
