@@ -56,6 +56,7 @@ namespace UnityEngine
     {
         public Color startColor = Color.white;
         public float startLifetime = 5f;
+        public float startSize = 1f;
     }
 
     public class AudioClip : Object { }
