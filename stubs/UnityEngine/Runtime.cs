@@ -44,6 +44,7 @@ namespace UnityEngine
         public static void Quit()
         {
             EngineHost.SendAll("OnApplicationQuit");
+            PlayerPrefs.Save();
             Environment.Exit(0);
         }
     }
