@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Holoville.HOTween;
-using Holoville.HOTween.Core.TweenDelegate;
+using static Holoville.HOTween.Core.TweenDelegate;
 
 /// <summary>
 /// Stack of received rewards placed top-down at fixed spacing under a top gap.
