@@ -1,0 +1,96 @@
+// Stand-in for NGUI's controls (UIImageButton, UIInput, UISlider, UICheckbox, UILocalize): they keep their sprites, enabled state, text, value and key.
+using System;
+using UnityEngine;
+
+public class UIImageButton : MonoBehaviour
+{
+	public UISprite target;
+	public string normalSprite, hoverSprite, pressedSprite, disabledSprite;
+	bool mEnabled = true;
+
+	public bool isEnabled
+	{
+		get { return mEnabled; }
+		set { mEnabled = value; UpdateImage(); }
+	}
+
+	void Awake()
+	{
+		if (target == null)
+			target = GetComponentInChildren<UISprite>();
+	}
+
+	/// <summary>Shows the normal sprite, or the disabled one when the button is off.</summary>
+	public void UpdateImage()
+	{
+		if (target == null)
+			return;
+		target.spriteName = mEnabled ? normalSprite : disabledSprite;
+		target.MakePixelPerfect();
+	}
+
+	public void OnPress(bool pressed)
+	{
+		if (!mEnabled || target == null)
+			return;
+		if (pressed)
+		{
+			target.spriteName = pressedSprite;
+			target.MakePixelPerfect();
+		}
+		else
+			UpdateImage();
+	}
+}
+
+public class UIInput : MonoBehaviour
+{
+	public UILabel label;
+	public GameObject selectOnTab, eventReceiver;
+	public string functionName = "OnSubmit", onInputChangedFunction, defaultText = "", caratChar = "|";
+	public bool useLabelTextAtStart;
+	public Func<string, char, char> validator;
+	public Action<bool> onSelectedFuncton;
+	string mText = "";
+
+	/// <summary>The typed text; the label shows it, or defaultText while it is empty.</summary>
+	public string text
+	{
+		get { return mText; }
+		set
+		{
+			mText = value ?? "";
+			if (label != null)
+				label.text = mText == "" ? defaultText : mText;
+		}
+	}
+
+	public bool selected
+	{
+		set { onSelectedFuncton?.Invoke(value); }
+	}
+}
+
+public class UISlider : MonoBehaviour
+{
+	public Transform foreground;
+	public Vector2 fullSize;
+	float mValue = 1f;
+
+	/// <summary>The value, from 0 to 1.</summary>
+	public float sliderValue
+	{
+		get { return mValue; }
+		set { mValue = Mathf.Clamp01(value); }
+	}
+}
+
+public class UICheckbox : MonoBehaviour
+{
+	public bool isChecked;
+}
+
+public class UILocalize : MonoBehaviour
+{
+	public string key;
+}
