@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System;
-using optimizationGame;
 using System.Collections.Generic;
 
 /// <summary>

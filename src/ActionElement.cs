@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ColorExtension;
 using Holoville.HOTween;
 
 public class ActionElement : MonoBehaviourExt {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Extensions;
 using UnityEngine;
 
 public class BankWindow : MonoBehaviourExt

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleLocalization;
 
 /// <summary>
 /// Vertical slider listing guild raid ratings, stacked top to bottom from the local origin.

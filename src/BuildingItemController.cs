@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleLocalization;
 using Holoville.HOTween;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 
 /// <summary>
 /// Completion popup for a finished building or research item; fireworks repeat while the popup

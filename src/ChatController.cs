@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ExtensionMethods;
 
 /// <summary>
 /// Friend chat panel: the input box sits at the screen bottom, or under the selected friend while

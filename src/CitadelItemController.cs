@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 
 public class CitadelItemController : MonoBehaviourExt {
 	private UILabel _TowerDescr;

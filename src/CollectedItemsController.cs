@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ExtensionMethods;
 
 /// <summary>
 /// Horizontal strip of rewards in this order: recipes, chests, sets, premium chests; each slot is

@@ -1,4 +1,3 @@
-using ObscuredTools;
 using UnityEngine;
 
 /// <summary>

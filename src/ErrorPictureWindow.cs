@@ -1,6 +1,4 @@
 using UnityEngine;
-using Elrevan;
-using Elrevan.Impl;
 
 
 /// <summary>

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
-using AssemblyCSharp;
-using SimpleFramework.CustomMyNet;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class FieldController : MonoBehaviourExt

@@ -1,6 +1,4 @@
 using System;
-using FullInspector;
-using MiniJSON;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Guild;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SimpleJSON;
 
 /// <summary>
 /// Loads the guild shop table and picks the offers shown in the guild castle shop. Lookups go

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Primitives;
-using TelreraClient;
 
 /// <summary>
 /// Blocking screen shown while a guild request is pending. Each Show* sets its own static flag, and

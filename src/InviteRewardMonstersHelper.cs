@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
-using ExtraMethods;
 using UnityEngine;
 
 /// <summary>

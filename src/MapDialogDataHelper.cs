@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Excel;
 using UnityEngine;
 
 public class MapDialogDataHelper : XMLHandler

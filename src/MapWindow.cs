@@ -5,7 +5,6 @@ using System.Linq;
 using Holoville.HOTween;
 using UnityEngine;
 
-using ELREVANService;
 
 public class MapWindow : WindowScriptCore<MapWindow>
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using AdvancedProfiling;
-using Ntz;
 
 /// <summary>
 /// Hands out quests in four collections (daily, story/timed, epic, tournament), routes game events

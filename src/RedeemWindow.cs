@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core.Easing;
-using ExtraUtilsSpace;
 using Holoville.HOTween.Core;
 
 public class RedeemWindow : WindowScriptCore<RedeemWindow>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using VelvetPhysics;
 
 
 	/// <summary>

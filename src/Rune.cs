@@ -1,7 +1,6 @@
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using UnityEngine;
-using VelvetPhysics;
 
 /// <summary>
 /// Rune on the field; it can be dragged onto units and is turned into gold when the level ends.

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using XmlUtil;
 using CodeStage.AntiCheat.ObscuredTypes;
-using ServerSharedCode;
-using Boosting;
 
 /// <summary>
 /// Player save state held in anti-cheat obscured types. Every property here must have a property of

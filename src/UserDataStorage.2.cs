@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using StringExtensions;
 using System.Linq;
-using MyUtils;
 using UnityEngine;
-using ExtensionMethods;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 using Object = UnityEngine.Object;

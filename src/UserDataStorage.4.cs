@@ -2,7 +2,6 @@ using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Ionic.Zlib;
 using System.Collections.Generic;
-using SimpleJSON;
 #pragma warning disable 618
 
 public partial class UserDataStorage

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using SimpleJSON;
 #pragma warning disable 618
 
 public partial class UserDataStorage {
