@@ -8,8 +8,8 @@ using UnityEngine;
 /// </summary>
 public class Constants
 {
-	// languages offered in the settings, in the order the language switch walks them
-	public static readonly Language[] LANGUAGES_TO_INCLUDE = { Language.English, Language.Russian };
+	// languages offered in the settings (Language names), in the order the language switch walks them
+	public static readonly string[] LANGUAGES_TO_INCLUDE = { "English", "Russian" };
 
 	// start of a new profile
 	public const int START_GOLD = 500;
@@ -168,18 +168,25 @@ public class Constants
 	public const float inborn_side_ingredient_reducion = 0.5f;
 	public const float inborn_side_ingredient_reducion_gold = 0.25f;
 
-	public static readonly Dictionary<MonsterData.Grade, Color> MONSTER_RARITY_COLORS = new Dictionary<MonsterData.Grade, Color>
+	// colours by monster grade, in MonsterData.Grade order (NO, COMMON, UNCOMMON, RARE, VERY_RARE, EPIC, HEROIC, RESERVE, B)
+	public static readonly GradeColors MONSTER_RARITY_COLORS = new GradeColors(
+		Color.white, Color.white, new Color(0.3f, 0.9f, 0.3f), new Color(0.3f, 0.6f, 1f), new Color(0.7f, 0.4f, 1f),
+		new Color(1f, 0.6f, 0.1f), new Color(1f, 0.25f, 0.25f), Color.gray, new Color(1f, 0.85f, 0.2f));
+
+	public class GradeColors
 	{
-		{ MonsterData.Grade.NO, Color.white },
-		{ MonsterData.Grade.COMMON, Color.white },
-		{ MonsterData.Grade.UNCOMMON, new Color(0.3f, 0.9f, 0.3f) },
-		{ MonsterData.Grade.RARE, new Color(0.3f, 0.6f, 1f) },
-		{ MonsterData.Grade.VERY_RARE, new Color(0.7f, 0.4f, 1f) },
-		{ MonsterData.Grade.EPIC, new Color(1f, 0.6f, 0.1f) },
-		{ MonsterData.Grade.HEROIC, new Color(1f, 0.25f, 0.25f) },
-		{ MonsterData.Grade.RESERVE, Color.gray },
-		{ MonsterData.Grade.B, new Color(1f, 0.85f, 0.2f) },
-	};
+		private readonly Color[] _colors;
+
+		public GradeColors(params Color[] colors)
+		{
+			_colors = colors;
+		}
+
+		public Color this[Enum grade]
+		{
+			get { return _colors[Convert.ToInt32(grade)]; }
+		}
+	}
 
 	// battle
 	public const int DIALOG_DISTANCE = 3;

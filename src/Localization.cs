@@ -87,7 +87,7 @@ public class Localization
 	/// </summary>
 	public void InitLanguagesToIncludeFromConstants()
 	{
-		_languagesToInclude = new List<Language>(Constants.LANGUAGES_TO_INCLUDE);
+		_languagesToInclude = new List<string>(Constants.LANGUAGES_TO_INCLUDE).ConvertAll(x => (Language)Enum.Parse(typeof(Language), x));
 		if (!_languagesToInclude.Contains(_currentLanguage))
 		{
 			_currentLanguage = _languagesToInclude[0];
