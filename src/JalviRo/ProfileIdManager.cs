@@ -4,7 +4,6 @@ using PList.PListPrimitives;
 using static PList.PListContainer;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Settings;
 
 /// <summary>
 /// This is one source-to-parent pair as returned by get_parent, and the ParentKey[] read in
