@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using static JalviRo;
-using MadLevelManager;
 using UnityEngine;
 using Ionic.Zlib;
 using System.Threading;

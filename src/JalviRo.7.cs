@@ -3,7 +3,6 @@ using static JalviRo;
 using UnityEngine;
 using Common;
 using System.Linq;
-using GoogleAnalyticsV4;
 
 public partial class JalviRo
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using static JalviRo;
 using Common;
 using Common.Models.Shared;
-using GoogleAnalyticsV4;
 using UnityEngine;
 
 public partial class JalviRo
