@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using JalviRo;
-using Sim;
+using static JalviRo;
 using UnityEngine;
 using Common;
 using Common.Models.Shared;

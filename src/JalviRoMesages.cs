@@ -1,9 +1,7 @@
-using JalviRo;
-using Sim;
+using static JalviRo;
 using UnityEngine;
 using Common;
 using GoogleAnalyticsV4;
-using Common.Models.Shared;
 
 public partial class JalviRo
 {

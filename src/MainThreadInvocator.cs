@@ -1,11 +1,10 @@
 using UnityEngine;
 
 using System.Collections.Generic;
-using UnityEngineExt;
 
 using Common;
 
-using JalviRo;
+using static JalviRo;
 
 public class MainThreadInvocator : MonoBehaviourExt
 {

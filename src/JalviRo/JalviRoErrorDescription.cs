@@ -1,7 +1,6 @@
-using GameServiceOld;
 using System;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	public class GSErrorDescription
 	{		

@@ -6,13 +6,11 @@ using System.Linq;
 using System.Text;
 using System.Collections.Specialized;
 using System.Threading;
-using JalviRo.PList;
-using JalviRo.PList.PListContainer;
-using GameServiceOld;
+using PList;
+using static PList.PListContainer;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
-namespace JalviRo
+public partial class JalviRo
 {
 	//net
 	public class HttpWebRequest
