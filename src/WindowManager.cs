@@ -300,10 +300,21 @@ public class WindowManager : MonoBehaviour
     {
         Debug.Log("Start: intro for a new player");
         HideAllWindows(string.Empty, true);
-        if (WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
-            IntroWindow.ShowIntro(1);
-        else
+        if (!WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
+        {
             RecieveIntroFinished();
+            return;
+        }
+        try
+        {
+            IntroWindow.ShowIntro(1);
+        }
+        catch (Exception e)
+        {
+            // An intro without its art (scenes and steps) cannot play; the first level follows.
+            Debug.LogException(e);
+            RecieveIntroFinished();
+        }
     }
 
     public static void RecieveIntroFinished()
