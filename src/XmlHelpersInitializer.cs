@@ -117,6 +117,8 @@ public class XmlHelpersInitializer
     public static void InitHandlersInstances()
     {
         new LocalizationHelper(true);
+        new EffectsDataHelper(true);
+        new MonsterDataHelper(true);
         new PlayerDataHelper(true);
         new ItemsDataHelper(true);
         new BoostersDataHelper(true);
@@ -146,6 +148,24 @@ public class XmlHelpersInitializer
         new RedeemDataHelper(true);
         new GuildsDataHelper(true);
         new GuildShopDataHelper(true);
+        new GuildSectorDataHelper(true);
+        new GuildCastleDataHelper(true);
+        new GuildBossRaidsDataHelper(true);
+        new GuildEchelonsRewardsDataHelper(true);
+        new EchelonsDataHelper(true);
+        new CastleBuildingsHelper(true);
+        new DecorDataHelper(true);
+        new ActionDataHelper(true);
+        new BundleDataHelper(true);
+        new VipDataHelper(true);
+        new DayRewardDataHelper(true);
+        new DialogDataHelper(true);
+        new ChestOnMapHelper(true);
+        new CampDataHelper(true);
+        new ChatSmileyDataHelper(true);
+        new ChatFilterDataHelper(true);
+        new WarlordBuyDataHelper(true);
+        new DlcDataHelper(true);
     }
 
     /// <summary>
