@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using Ionic.Zlib;
-using JalviRo;
-using com.quanodor.admin;
+using static JalviRo;
 using Debug = UnityEngine.Debug;
 
 public partial class JalviRo

@@ -1,5 +1,4 @@
-using JalviRo;
-using Sim;
+using static JalviRo;
 using UnityEngine;
 using Common;
 
