@@ -207,6 +207,15 @@ public class XMLHandler
 	}
 
 	/// <summary>
+	/// Rows of this config with the given columns, skipping rows whose first column is empty.
+	/// </summary>
+	protected List<MyDataRow> _readRows(params string[] columns)
+	{
+		MyDataTable table = _readXml(new List<string>(columns).ConvertAll(c => new ColumnItem(c, typeof(string))));
+		return table.Rows.FindAll(r => !string.IsNullOrEmpty(r.ItemArray[0].ToString()));
+	}
+
+	/// <summary>
 	/// The patch configs of this config on hand (Resources or device copy), as XML paths in name order.
 	/// </summary>
 	protected List<string> GetPathcesToUse()
