@@ -4,7 +4,7 @@ using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Common;
+using static Common;
 
 
 public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {

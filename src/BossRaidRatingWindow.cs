@@ -1,6 +1,6 @@
 using System;
 using AdventureMatch.JalviRo.GuildNetworkHandlers;
-using Common;
+using static Common;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

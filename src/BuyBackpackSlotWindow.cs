@@ -1,5 +1,5 @@
 using UnityEngine;
-using Common;
+using static Common;
 
 /// <summary>
 /// Sells extra backpack slots for gems in two sizes, one column or several columns, with an

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using Holoville.HOTween.Core;
 using Holoville.HOTween;
-using Common;
+using static Common;
 using System.Xml.Serialization;
 using SimpleAES;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Common;
+using static Common;
 
 /// <summary>
 /// Window for browsing visible guild boss raids one at a time and starting the selected one; the

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using Common;
+using static Common;
 
 /// <summary>
 /// Window for one castle building's research, or the guild shop with its daily refresh countdown.

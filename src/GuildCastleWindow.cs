@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Common;
+using static Common;
 
 /// <summary>
 /// Window listing guild castle buildings and finishing the current building upgrade.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Common;
+using static Common;
 
 
 /// <summary>

@@ -1,5 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using Common;
+using static Common;
 using UnityEngine;
 
 public class GuildDonateTab : MonoBehaviourExt

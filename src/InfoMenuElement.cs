@@ -1,5 +1,5 @@
 using System;
-using Common;
+using static Common;
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;

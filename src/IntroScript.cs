@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Common;
+using static Common;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using ExtraMath;
 using Ionic.Zlib;
 using System.Threading;
-using Common;
+using static Common;
 using MATWP8Api;
 using System.ComponentModel;
 using System.Net;

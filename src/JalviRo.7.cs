@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JalviRo;
 using Sim;
 using UnityEngine;
-using Common;
+using static Common;
 using System.Linq;
 using GoogleAnalyticsV4;
 using Common.Models.Shared;

@@ -1,6 +1,6 @@
 using System;
 using JalviRo;
-using Common;
+using static Common;
 using ExtraStrings;
 using UnityEngine;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JalviRo;
 using Sim;
 using UnityEngine;
-using Common;
+using static Common;
 using Common.Models.Shared;
 
 public partial class JalviRo

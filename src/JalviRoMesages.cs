@@ -1,7 +1,7 @@
 using JalviRo;
 using Sim;
 using UnityEngine;
-using Common;
+using static Common;
 using GoogleAnalyticsV4;
 using Common.Models.Shared;
 

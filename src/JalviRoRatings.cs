@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JalviRo;
-using Common;
+using static Common;
 using Common.Models.Shared;
 using GoogleAnalyticsV4;
 using Sim;

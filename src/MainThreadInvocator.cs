@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngineExt;
 
-using Common;
+using static Common;
 
 using JalviRo;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Facebook.Unity;
-using Common;
+using static Common;
 public class MoreWindow : WindowScriptCore<MoreWindow>
 {
     GameObject _messagesButton;
