@@ -197,6 +197,14 @@ public static partial class MyUtil
 		return p1.y + (x - p1.x) * (p2.y - p1.y) / (p2.x - p1.x);
 	}
 
+	/// <summary>
+	/// The value modulo m, never negative: -1.IntMod(5) is 4.
+	/// </summary>
+	public static int IntMod(this int value, int m)
+	{
+		return (value % m + m) % m;
+	}
+
 	public static int GlobalRandomInt(int min, int max)
 	{
 		return UnityEngine.Random.Range(min, max);
@@ -274,6 +282,14 @@ public static partial class MyUtil
 		return GetString(Convert.FromBase64String(str));
 	}
 
+	/// <summary>
+	/// The path without its ".xlsx" extension.
+	/// </summary>
+	public static string StripFromXlsxExt(this string path)
+	{
+		return path.EndsWith(".xlsx") ? path.Substring(0, path.Length - 5) : path;
+	}
+
 	public static byte[] GetBytes(string str)
 	{
 		return Encoding.UTF8.GetBytes(str);
@@ -333,7 +349,7 @@ public static partial class MyUtil
 		return result;
 	}
 
-	public static List<T> ToList<T>(ArrayList list)
+	public static List<T> ToList<T>(this ArrayList list)
 	{
 		List<T> result = new List<T>();
 		foreach (object item in list)
@@ -341,6 +357,22 @@ public static partial class MyUtil
 			result.Add((T)item);
 		}
 		return result;
+	}
+
+	/// <summary>
+	/// Picks an element at random, each with the chance of its weight among all weights.
+	/// </summary>
+	public static T GetRandomElementByWeight<T>(this List<KeyValuePair<T, float>> list, System.Random random)
+	{
+		float total = 0f;
+		foreach (KeyValuePair<T, float> kvp in list) total += kvp.Value;
+		float roll = RandomFloat(random, 0f, total);
+		foreach (KeyValuePair<T, float> kvp in list)
+		{
+			roll -= kvp.Value;
+			if (roll < 0f) return kvp.Key;
+		}
+		return list[list.Count - 1].Key;
 	}
 
 	public static Dictionary<int, int> GetDictionaryFromPairsArray(Pair[] pairs)
@@ -441,6 +473,11 @@ public static partial class MyUtil
 	/// <summary>
 	/// "1d 02:03:04", or "02:03:04" under a day.
 	/// </summary>
+	public static string GetShortTimeFormat(int seconds)
+	{
+		return GetShortTimeFormat(TimeSpan.FromSeconds(seconds));
+	}
+
 	public static string GetShortTimeFormat(TimeSpan time)
 	{
 		string hms = string.Format("{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, time.Seconds);
