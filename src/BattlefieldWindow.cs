@@ -1405,10 +1405,10 @@ public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {
         SetItemsButtonEnabled(EnableItemsButton);
             
 
-        if (WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.PVE) {
+        if (WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.SINGLEPLAYER) {
             FieldController.InitBattlefield(map_level);
         } else if (WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.MULTIPLAYER) {
-            if (PvPWindow.instance.curState == PvPWindow.PvpState.WAIT) {
+            if (PvPWindow.instance.curState == PvPWindow.PvpState.PVP) {
                 FieldController.InitMultiplayerBattlefield(enemy);
             } else if (PvPWindow.instance.curState == PvPWindow.PvpState.PVE) {
                 FieldController.InitBattlefield(map_level);

@@ -47,6 +47,7 @@ public class BoostersData {
 		BackPackSize,
 		DropChance,
 		CaptureChance,
+		MaxBoostType,
 	}
 	//id of boost
 	public int boosterId;

@@ -119,7 +119,7 @@ public class ChatElement : MonoBehaviourExt
 			text = string.Format("{0:D2}:{1:D2}", dateTime.Hour, dateTime.Minute);
 		}
 		// Writes the resolved type back into Data, so later checks in Init see MY or OPPONENT.
-		if (this.Data.type == CommonMessage.MESSAGETYPE.UNKNOWN)
+		if (this.Data.type == CommonMessage.MESSAGETYPE.NO)
 		{
 			if (this.Data.from_profile_id == JalviRo.GetAccountId())
 			{

@@ -492,7 +492,7 @@ public class NewLevelDataHelper : XMLHandler
                         {
                             rType = LevelReward.RewardType.ITEM;
                         }
-                        if (rType != LevelReward.RewardType.NONE)
+                        if (rType != LevelReward.RewardType.NO)
                         {
                             LevelReward reward = new LevelReward(intValue, name);
                             // A third column starting with "#" links the reward to that

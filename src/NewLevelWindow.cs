@@ -144,14 +144,14 @@ public class NewLevelWindow : WindowScriptCore<NewLevelWindow>
 			return _itemsController;
 		}
 	}
-	private NewLevelItemsController.Slider _slider;
-	private NewLevelItemsController.Slider slider
+	private Slider _slider;
+	private Slider slider
 	{
 		get
 		{
 			if (_slider == null)
 			{
-				_slider = transform.Find ("Fade").GetComponent<NewLevelItemsController.Slider>();
+				_slider = transform.Find ("Fade").GetComponent<Slider>();
 			}
 			return _slider;
 		}
@@ -311,7 +311,7 @@ public class NewLevelWindow : WindowScriptCore<NewLevelWindow>
 			// Only the first new level is animated, and the title text comes from the items
 			// controller.
 			instance.InitShowNewLevel(instance.prev_level + 1);
-			if (MapManager.instance != null && MapManager.instance.MapNowAtSectorType != MapManager.MapSectorType.NONE)
+			if (MapManager.instance != null)
 				MapManager.SetMapEnabled(true);
 		}
 		else

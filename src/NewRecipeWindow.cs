@@ -126,7 +126,7 @@ public class NewRecipeWindow : WindowScriptCore<NewRecipeWindow>
 						recipeState = EvolvePlace.MonsterState.KNOWN;
 				}
 				else
-					recipeState = EvolvePlace.MonsterState.NOT_KNOWN;
+					recipeState = EvolvePlace.MonsterState.UNKNOWN;
 			}
 			else recipeState=EvolvePlace.MonsterState.NO_MONSTER;
 

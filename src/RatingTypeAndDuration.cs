@@ -58,11 +58,11 @@ public class RatingTypeAndDuration {
         }
         RatingType r_type = EnumHandler.GetRatingTypeByString(types_durs[0]);
         RatingDurationType r_dur = EnumHandler.GetRatingDurationTypeByString(types_durs[1]);
-        if (r_type == RatingType.UNKNOWN) {
+        if (r_type == RatingType.No) {
             Debug.LogError("Wrong string to parse to RatingType: " + types_durs[0]);
             return null;
         }
-        if (r_dur == RatingDurationType.UNKNOWN) {
+        if (r_dur == RatingDurationType.No) {
             Debug.LogError("Wrong string to parse to RatingDurationType: " + types_durs[1]);
             return null;
         }

@@ -874,7 +874,7 @@ public partial class UserDataStorage
                 id = (i + 1).ToString(),
                 date_appeared = System.DateTime.Now,
                 title = "#reward_server_" + (i + 1),
-                description = "#reward_server_" + (i + 1) + "_descr",
+                message = "#reward_server_" + (i + 1) + "_descr",
                 type = RemoteRewardType.custom,
                 reward = rew
             };

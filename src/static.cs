@@ -335,7 +335,7 @@ public class BattleItemsController : MonoBehaviourExt
 		SelectItemsContainer.localPosition = new Vector3(0f, -100f, 0f);
 		// changingItem defaults to 0, so the first slot is reset when no select list has been
 		// opened yet.
-		if (BattleItems[changingItem].Data != null && BattleItems[changingItem].Data.Type != ItemData.ItemType.UNDEFINED)
+		if (BattleItems[changingItem].Data != null && BattleItems[changingItem].Data.Type != ItemData.ItemType.NO_TYPE)
 		{
 			BattleItems[changingItem].State = BattleItem.BattleItemState.CAN_USE;
 			BattleItems[changingItem].FireVisualInition();
@@ -482,7 +482,7 @@ public class BattleItemsController : MonoBehaviourExt
 		{
 			// A rebuild is needed when any slot is empty, has an undefined type or holds a locked
 			// item; otherwise the current layout is kept.
-			flag = flag || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.UNDEFINED || !BattleItems[i].Data.isUnlocked;
+			flag = flag || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.NO_TYPE || !BattleItems[i].Data.isUnlocked;
 		}
 		flag = flag || forceReset;
 		if (!flag)
