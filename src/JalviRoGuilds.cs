@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using JalviRo;
-using Sim;
+using static JalviRo;
 using UnityEngine;
 using static Common;
-using Common.Models.Shared;
 
 public partial class JalviRo
 {

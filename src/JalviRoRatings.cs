@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalviRo;
+using static JalviRo;
 using static Common;
-using Common.Models.Shared;
 using GoogleAnalyticsV4;
-using Sim;
 using UnityEngine;
 
 public partial class JalviRo
