@@ -33,7 +33,7 @@ public class ButtonEventListener
 /// Turns a click on its object into the registered call. All buttons can be made not interactive at once,
 /// except the exception buttons.
 /// </summary>
-public class ButtonListener : MonoBehaviour
+public partial class ButtonListener : MonoBehaviour
 {
 	public Common.VoidDelegate function;
 	public bool playSound;
@@ -97,8 +97,10 @@ public class ButtonListener : MonoBehaviour
 		}
 		if (playSound)
 		{
-			SoundManager.Play("int_button");
+			PlayClickSound();
 		}
 		function();
 	}
+
+	partial void PlayClickSound();
 }

@@ -4,15 +4,12 @@ using UnityEngine;
 /// <summary>
 /// Delegate types shared by the whole game, and the chance rolls.
 /// </summary>
-public class Common
+public partial class Common
 {
 	public delegate void VoidDelegate();
 	public delegate void DelegatedDelegate(VoidDelegate onDone);
 	public delegate string StringDelegate();
 	public delegate void GameObjectDelegate(GameObject obj);
-	public delegate bool TileDelegate(Tile tile, bool modificator);
-	public delegate void MonsterDelegate(FieldMonster monster);
-	public delegate int MonsterComparator(MonsterData m_1, MonsterData m_2);
 	public delegate void OnInputReady(string input);
 
 	private static System.Random systemRandom = new System.Random();

@@ -81,7 +81,6 @@ public static partial class MyUtil
 			case "green": color = Color.green; break;
 			case "blue": color = Color.blue; break;
 			case "yellow": color = Color.yellow; break;
-			case "cyan": color = Color.cyan; break;
 			case "magenta": color = Color.magenta; break;
 			case "grey":
 			case "gray": color = Color.gray; break;

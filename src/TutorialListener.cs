@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Runs the tutorials: a trigger starts, steps, hides, shows again or steps back the tutorial elements (TutorialElement,
-/// with their TutorialData) that list it. Triggers are the named TutorialTrigger values, or custom names that the
+/// Runs the tutorials: a trigger starts, steps, hides, shows again or steps back the tutorial steps (TutorialData
+/// shown by their objects) that list it. Triggers are the named TutorialTrigger values, or custom names that the
 /// tutorial data lists (each gets a value of its own when the data is read).
 /// </summary>
-public class TutorialListener
+public partial class TutorialListener
 {
 	public enum TutorialTrigger
 	{
@@ -55,9 +55,16 @@ public class TutorialListener
 
 	private static Dictionary<string, TutorialTrigger> customTriggers = new Dictionary<string, TutorialTrigger>();
 
-	// Tutorial id -> the step now shown.
-	private Dictionary<int, int> currentSteps = new Dictionary<int, int>();
-	private List<TutorialElement> shownElements = new List<TutorialElement>();
+	/// <summary>
+	/// A step being shown, by its object.
+	/// </summary>
+	private class ShownStep
+	{
+		public TutorialData Data;
+		public GameObject Obj;
+	}
+
+	private List<ShownStep> shownSteps = new List<ShownStep>();
 
 	/// <summary>
 	/// Reads a list of trigger names (separated by ',', ';' or spaces). A name that is not a TutorialTrigger value
@@ -101,147 +108,46 @@ public class TutorialListener
 		instance.OnTrigger(trigger);
 	}
 
+	partial void OnTrigger(TutorialTrigger trigger);
+
 	/// <summary>
 	/// True when the tutorial's step (any step if step is below 1) is being shown.
 	/// </summary>
 	public static bool TutorialShown(int id, int step = 0)
 	{
-		return instance.shownElements.Exists(e => e.Data.id == id && (step < 1 || e.Data.stepNum == step));
+		return instance.shownSteps.Exists(s => s.Data.id == id && (step < 1 || s.Data.stepNum == step));
 	}
 
 	public static bool HasShownTutorials
 	{
-		get { return instance.shownElements.Count > 0; }
+		get { return instance.shownSteps.Count > 0; }
 	}
 
 	public static bool HasVisibleTutorials
 	{
-		get { return instance.shownElements.Exists(e => e.gameObject.activeInHierarchy); }
+		get { return instance.shownSteps.Exists(s => s.Obj.activeInHierarchy); }
 	}
 
 	public static bool isForwardBlocked
 	{
-		get { return instance.shownElements.Exists(e => e.Data.forwardBlocked && e.gameObject.activeInHierarchy); }
+		get { return instance.shownSteps.Exists(s => s.Data.forwardBlocked && s.Obj.activeInHierarchy); }
 	}
 
 	public static bool hasSaveBlock
 	{
-		get { return instance.shownElements.Exists(e => e.Data.saveBlocked); }
+		get { return instance.shownSteps.Exists(s => s.Data.saveBlocked); }
 	}
 
 	/// <summary>
-	/// Hides every shown tutorial; unfinished tutorials start again from their first step.
+	/// Hides every shown step; unfinished tutorials start again from their first step.
 	/// </summary>
 	public void ResetTutorials()
 	{
-		foreach (TutorialElement element in shownElements)
+		foreach (ShownStep step in shownSteps)
 		{
-			Hide(element);
+			step.Obj.SetActive(false);
 		}
-		shownElements.Clear();
-		currentSteps.Clear();
-	}
-
-	private List<TutorialElement> AllElements()
-	{
-		List<TutorialElement> result = new List<TutorialElement>();
-		foreach (TutorialElement element in Resources.FindObjectsOfTypeAll<TutorialElement>())
-		{
-			if (element.Data == null)
-			{
-				element.initTutor();
-			}
-			if (element.Data != null)
-			{
-				result.Add(element);
-			}
-		}
-		return result;
-	}
-
-	private void OnTrigger(TutorialTrigger trigger)
-	{
-		List<TutorialElement> all = AllElements();
-		foreach (TutorialElement element in new List<TutorialElement>(shownElements))
-		{
-			TutorialData data = element.Data;
-			if (data.stepTriggers.Contains(trigger))
-			{
-				ChangeStep(all, element, 1);
-			}
-			else if (data.stepBackTriggers.Contains(trigger))
-			{
-				ChangeStep(all, element, -1);
-			}
-			else if (data.hideTriggers.Contains(trigger))
-			{
-				element.gameObject.SetActive(false);
-			}
-			else if (data.showTriggers.Contains(trigger))
-			{
-				element.gameObject.SetActive(true);
-				element.PrepareShow();
-			}
-		}
-		foreach (TutorialElement element in all)
-		{
-			TutorialData data = element.Data;
-			int step;
-			if (!currentSteps.TryGetValue(data.id, out step) && data.stepNum == 1 && data.startTriggers.Contains(trigger)
-				&& !UserDataStorage.FinishedTutorialsContains(data.id) && (!element.IsWindowTutorial || element.isParentwindowShown))
-			{
-				Show(element, data.StartSound, data.StartTutorGameProgress);
-			}
-		}
-	}
-
-	private void ChangeStep(List<TutorialElement> all, TutorialElement element, int shift)
-	{
-		TutorialData data = element.Data;
-		Hide(element);
-		TutorialElement next = all.Find(e => e.Data.id == data.id && e.Data.stepNum == data.stepNum + shift);
-		if (next != null)
-		{
-			Show(next, next.Data.StepSound, next.Data.StepTutorGameProgress);
-		}
-		else if (shift > 0)
-		{
-			currentSteps.Remove(data.id);
-			UserDataStorage.AddFinishedTutorial(data.id);
-		}
-		else
-		{
-			currentSteps.Remove(data.id);
-		}
-	}
-
-	private void Show(TutorialElement element, string sound, string gameProgress)
-	{
-		currentSteps[element.Data.id] = element.Data.stepNum;
-		shownElements.Add(element);
-		element.Status = "Shown";
-		element.gameObject.SetActive(true);
-		element.PrepareShow();
-		Transform okButton = element.transform.Find("Anchor/Objects/OkButton");
-		if (okButton != null)
-		{
-			ButtonEventListener.AddFunctionToButton(okButton.gameObject, delegate { GetTrigger(TutorialTrigger.OK_TUTORIAL_BUTTON_CLICKED); });
-		}
-		if (!string.IsNullOrEmpty(sound))
-		{
-			SoundManager.Play(sound);
-		}
-		if (!string.IsNullOrEmpty(gameProgress))
-		{
-			StatisticsHelper.SendGameProgress(gameProgress);
-		}
-	}
-
-	private void Hide(TutorialElement element)
-	{
-		shownElements.Remove(element);
-		element.Status = "Shown and hidden";
-		element.gameObject.SetActive(false);
+		shownSteps.Clear();
 	}
 }
 
