@@ -4,7 +4,7 @@ using static JalviRo;
 using UnityEngine;
 using Ionic.Zlib;
 using System.Threading;
-using Common;
+using static Common;
 using MATWP8Api;
 using System.ComponentModel;
 using System.Net;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using static JalviRo;
 using UnityEngine;
-using Common;
+using static Common;
 using System.Linq;
 
 public partial class JalviRo

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using static JalviRo;
 using UnityEngine;
-using Common;
-using Common.Models.Shared;
+using static Common;
 
 public partial class JalviRo
 {

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static JalviRo;
-using Common;
-using Common.Models.Shared;
+using static Common;
 using UnityEngine;
 
 public partial class JalviRo
