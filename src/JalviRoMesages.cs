@@ -1,6 +1,6 @@
 using static JalviRo;
 using UnityEngine;
-using Common;
+using static Common;
 using GoogleAnalyticsV4;
 
 public partial class JalviRo

@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-using Common;
+using static Common;
 
 using static JalviRo;
 
