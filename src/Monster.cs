@@ -14,6 +14,7 @@ public class Monster : MonoBehaviour
 	private Vector2 _coords;
 	private UISprite _image;
 	private UISprite _frame;
+	private UISprite _shadow;
 	private bool breathing;
 	protected bool breathingBlocked;
 	protected Vector3 ImageScale = Vector3.one;
@@ -71,6 +72,24 @@ public class Monster : MonoBehaviour
 				_frame = transform.Find("Frame").GetComponent<UISprite>();
 			return _frame;
 		}
+	}
+
+	public UISprite Shadow
+	{
+		get
+		{
+			if (_shadow == null)
+				_shadow = transform.Find("Shadow").GetComponent<UISprite>();
+			return _shadow;
+		}
+	}
+
+	/// <summary>
+	/// Turns the picture, e.g. to face the enemies' side.
+	/// </summary>
+	public void ApplyEulerAngles(Vector3 angles)
+	{
+		Image.transform.localEulerAngles = angles;
 	}
 
 	public virtual void Start()

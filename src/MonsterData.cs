@@ -4,17 +4,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
 /// <summary>
-/// Kind of an inborn (evolve) bonus; GREEN, GOLD and RAINBOW are its tiers.
-/// </summary>
-public enum ModifierType
-{
-	NONE,
-	GREEN,
-	GOLD,
-	RAINBOW
-}
-
-/// <summary>
 /// One monster: its static row (stats at level 1 and at max level, skills, evolve recipes) read by
 /// MonsterDataHelper, and the state of one owned or fighting copy (real_id, level, exp, place,
 /// inborn bonus, battle buffs). Stats grow linearly from level 1 to max_level.
@@ -56,6 +45,7 @@ public class MonsterData
 	public bool moving = true;
 	public bool speaking;
 	public bool isWall, isWarlord, isShadow, isSummoned;
+	public bool can_summon = true;
 	public float catch_chance;
 	public int kill_exp;
 	public int sell_price;
@@ -449,11 +439,15 @@ public class MonsterData
 		return FirstVector(trigger, mods, immune, s => s.GetBlindProcentAndTurns(isBoss));
 	}
 
-	public List<ItemData.ParameterType> GetSwapStats(SkillData.TriggerType trigger, List<SkillData.ModifierType> mods, List<SkillData.SkillType> immune, bool betterStats, bool isBoss = false)
+	/// <summary>
+	/// The stats the SWAP skills exchange with the target, among those the target has better.
+	/// </summary>
+	public List<ItemData.ParameterType> GetSwapStats(SkillData.TriggerType trigger, List<SkillData.ModifierType> mods, List<SkillData.SkillType> immune, ItemData.ParameterType[] betterStats, bool isBoss = false)
 	{
 		List<ItemData.ParameterType> result = new List<ItemData.ParameterType>();
 		foreach (SkillData skill in GetActiveSkills(trigger, mods, immune))
-			if (skill.skill_type == SkillData.SkillType.SWAP && (isBoss ? skill.GetBossBonus(SkillData.SkillType.SWAP) : skill.GetBonus(SkillData.SkillType.SWAP)) != 0)
+			if (skill.skill_type == SkillData.SkillType.SWAP && Array.IndexOf(betterStats, skill.SwapStat()) >= 0
+				&& (isBoss ? skill.GetBossBonus(SkillData.SkillType.SWAP) : skill.GetBonus(SkillData.SkillType.SWAP)) != 0)
 				result.Add(skill.SwapStat());
 		return result;
 	}
@@ -579,8 +573,13 @@ public class MonsterData
 		inbornModificator.monster = this;
 		inbornModificator.AddIbornValues(mod, isModulated);
 		inbornModificator.modifier = Mathf.Min(inbornModificator.modifier, maxInbornModifier > 0 ? maxInbornModifier : float.MaxValue);
-		if (!keepBetterType || mod.modifierType > inbornModificator.modifierType)
+		if (!keepBetterType || Tier(mod.modifierType) > Tier(inbornModificator.modifierType))
 			inbornModificator.modifierType = mod.modifierType;
+	}
+
+	static int Tier(ModifierType type)
+	{
+		return type == ModifierType.RAINBOW ? 3 : type == ModifierType.GOLD ? 2 : type == ModifierType.GREEN ? 1 : 0;
 	}
 
 	public void tryGetInbornModificator(MonsterData other)
@@ -694,6 +693,29 @@ public class MonsterData
 	{
 		int[][] levels = { evolve_level_1, evolve_level_2, evolve_level_3, evolve_level_4, evolve_level_5 };
 		return i < levels[k].Length ? levels[k][i] : 1;
+	}
+
+	public int GetIngredientsCount(int recipe) { return RecipeIds(recipe).Length; }
+
+	/// <summary>
+	/// How many ingredients of a recipe the player owns (each owned copy counts once).
+	/// </summary>
+	public int GetIngredientsInBackpack(int recipe)
+	{
+		List<MonsterData> pool = UserDataStorage.AllAvailableMonsters();
+		int count = 0;
+		foreach (int id in RecipeIds(recipe))
+		{
+			MonsterData found = pool.Find(m => m.monster_id == id);
+			if (found != null) { pool.Remove(found); count++; }
+		}
+		return count;
+	}
+
+	public int GetKnownIngredients(int recipe)
+	{
+		List<int> known = UserDataStorage.KnownMonstersIDs;
+		return Array.FindAll(RecipeIds(recipe), id => known.Contains(id)).Length;
 	}
 
 	public int getEvolveCurrentPrice(int recipe)

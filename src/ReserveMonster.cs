@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// A monster's picture in a backpack place, with a label for the number of copies it stands for.
+/// A backpack monster in a backpack place, with a label for the number of copies it stands for.
 /// </summary>
-public class ReserveMonster : Monster
+public class ReserveMonster : BackpackMonster
 {
 	private UILabel _label;
 
@@ -18,13 +18,11 @@ public class ReserveMonster : Monster
 	}
 
 	/// <summary>
-	/// Shows the monster's picture and, for more than one copy, their number.
+	/// The backpack icons and, for more than one copy, their number.
 	/// </summary>
-	public void InitIcons(int count = 1)
+	public void InitIcons(int count)
 	{
-		if (Data == null) return;
-		Image.atlas = AtlasHandler.GetSmallMonsterAtlas(Data.small_atlas_num);
-		Image.spriteName = Data.image;
+		InitIcons();
 		Label.text = count > 1 ? "x" + count : string.Empty;
 	}
 }
