@@ -1350,4 +1350,9 @@ public class BoosterBonusData
             obj.setCastleBonusSaveData(value);
             return obj;
         }
+
+        public static implicit operator BoosterBonusData(BoosterBonusSaveData value)
+        {
+            return value == null ? null : value.getCastleBonusData().ToBoosterBonusData();
+        }
 }

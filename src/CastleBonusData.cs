@@ -81,4 +81,46 @@ public class CastleBonusData
 			summonRefreshPrice = value.summonRefreshPrice,
 		};
 	}
+
+	/// <summary>
+	/// Booster bonuses with this castle part and the defaults for the rest.
+	/// </summary>
+	public BoosterBonusData ToBoosterBonusData()
+	{
+		return new BoosterBonusData
+		{
+			attackPvpAttackAllBonus = attackPvpAttackAllBonus,
+			attackPvpAttackClassBonus = attackPvpAttackClassBonus,
+			attackPvpAttackRaceBonus = attackPvpAttackRaceBonus,
+			attackPvpDeffAllBonus = attackPvpDeffAllBonus,
+			attackPvpDeffClassBonus = attackPvpDeffClassBonus,
+			attackPvpDeffRaceBonus = attackPvpDeffRaceBonus,
+			attackPvpHPAllBonus = attackPvpHPAllBonus,
+			attackPvpHPClassBonus = attackPvpHPClassBonus,
+			attackPvpHPRaceBonus = attackPvpHPRaceBonus,
+			evolveDiscountByClass = evolveDiscountByClass,
+			evolveDiscountByRace = evolveDiscountByRace,
+			evolveDiscountForAll = evolveDiscountForAll,
+			evolveMegaEvolveBonusByClass = evolveMegaEvolveBonusByClass,
+			evolveMegaEvolveBonusByRace = evolveMegaEvolveBonusByRace,
+			evolveMegaEvolveBonusForAll = evolveMegaEvolveBonusForAll,
+			evolveUnlockedGrads = evolveUnlockedGrads,
+			fuseDiscountBonusByClass = fuseDiscountBonusByClass,
+			fuseDiscountBonusByRace = fuseDiscountBonusByRace,
+			fuseDiscountBonusForAll = fuseDiscountBonusForAll,
+			fuseMegaFuseBonusByClass = fuseMegaFuseBonusByClass,
+			fuseMegaFuseBonusByRace = fuseMegaFuseBonusByRace,
+			fuseMegaFuseBonusForAll = fuseMegaFuseBonusForAll,
+			fuseMoreXpByClass = fuseMoreXpByClass,
+			fuseMoreXpByRace = fuseMoreXpByRace,
+			fuseMoreXpForAll = fuseMoreXpForAll,
+			itemsPower = itemsPower,
+			itemsPriceDiscout = itemsPriceDiscout,
+			runePower = runePower,
+			summonElitechanceModific = summonElitechanceModific,
+			summonEssenseMultiply = summonEssenseMultiply,
+			summonLockRankUp = summonLockRankUp,
+			summonRefreshPrice = summonRefreshPrice,
+		};
+	}
 }
