@@ -35,6 +35,7 @@ public class Monster : MonoBehaviour
 		{
 			_data = value;
 			if (value == null) return;
+			ShowPicture();
 			FieldMonster fieldMonster = this as FieldMonster;
 			if (fieldMonster != null)
 			{
@@ -92,11 +93,19 @@ public class Monster : MonoBehaviour
 		Image.transform.localEulerAngles = angles;
 	}
 
+	/// <summary>
+	/// The monster's big picture (its own atlas).
+	/// </summary>
+	void ShowPicture()
+	{
+		Image.atlas = NewAtlasHandler.CheckForPictureAndLoadAtlas(Data.image);
+		Image.spriteName = Data.image;
+	}
+
 	public virtual void Start()
 	{
 		if (Data == null) return;
-		Image.atlas = AtlasHandler.GetSmallMonsterAtlas(Data.small_atlas_num);
-		Image.spriteName = Data.image;
+		ShowPicture();
 		ResizePicture();
 		CheckStartBreathing();
 	}

@@ -528,8 +528,8 @@ public class MonsterData
 	/// </summary>
 	public void CheckForNewLevel()
 	{
-		Exp = Mathf.Min(Exp, maxExp);
-		while (level < max_level && Exp >= expForNextLevel)
+		if (maxExp > 0) Exp = Mathf.Min(Exp, maxExp);
+		while (level < max_level && expForNextLevel > expForPrevLevel && Exp >= expForNextLevel)
 			level++;
 	}
 
