@@ -94,12 +94,13 @@ public class Monster : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The monster's big picture (its own atlas).
+	/// The monster's big picture (its own atlas) in the monster's tint.
 	/// </summary>
 	void ShowPicture()
 	{
 		Image.atlas = NewAtlasHandler.CheckForPictureAndLoadAtlas(Data.image);
 		Image.spriteName = Data.image;
+		Image.color = Data.color;
 	}
 
 	public virtual void Start()

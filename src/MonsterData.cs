@@ -137,9 +137,13 @@ public class MonsterData
 			+ (inbornModificator != null ? inbornModificator.attack_modifier + inbornModificator.defence_modifier + inbornModificator.hp_modifier / 10f : 0f);
 	}
 
+	/// <summary>
+	/// The row's sell price, growing with the level, times the sell boosters.
+	/// </summary>
 	public int GetSellPrice()
 	{
-		return Mathf.RoundToInt(sell_price * (1f + (level - 1) / (float)Mathf.Max(1, max_level)) * (boosters == null ? 1f : boosters.SellPriceBonus));
+		float mult = boosters == null ? 1f : boosters.SellPriceBonus * boosters.getSellPriceRaceBonus(race) * boosters.getSellPriceClassBonus(monster_class);
+		return Mathf.RoundToInt(sell_price * (1f + (level - 1) / (float)Mathf.Max(1, max_level)) * mult);
 	}
 
 	public int GetFuseExp(Race targetRace)
@@ -591,8 +595,7 @@ public class MonsterData
 
 	public InbornModifierObscured CreateMegaInbornMod()
 	{
-		float bonus = boosters == null ? 0f : boosters.evolveMegaEvolveBonusForAll;
-		return new InbornModifierObscured { modifier = Constants.MEGA_EVOLVE_INBORN + bonus, modifierType = ModifierType.GREEN, monster = this };
+		return new InbornModifierObscured { modifier = Constants.MEGA_EVOLVE_INBORN, modifierType = ModifierType.GREEN, monster = this };
 	}
 
 	/// <summary>
@@ -718,11 +721,14 @@ public class MonsterData
 		return Array.FindAll(RecipeIds(recipe), id => known.Contains(id)).Length;
 	}
 
+	/// <summary>
+	/// The recipe's price less the castle's evolve discounts (for all, the race and the class).
+	/// </summary>
 	public int getEvolveCurrentPrice(int recipe)
 	{
 		int price = recipe < evolve_price.Length ? evolve_price[recipe] : 0;
-		float discount = boosters == null ? 1f : Mathf.Min(boosters.getEvolveCurrentRaceDiscount(race), boosters.getEvolveCurrentClassDiscount(monster_class));
-		return Mathf.RoundToInt(price * discount);
+		float discount = boosters == null ? 0f : boosters.evolveDiscountForAll + boosters.getEvolveCurrentRaceDiscount(race) + boosters.getEvolveCurrentClassDiscount(monster_class);
+		return Mathf.RoundToInt(price * Mathf.Clamp01(1f - discount));
 	}
 
 	/// <summary>
