@@ -11,7 +11,6 @@ public class QuestContainer : MonoBehaviour
 	static readonly float ROW_HEIGHT = 110f;
 
 	private readonly List<KeyValuePair<QuestData, GameObject>> quests = new List<KeyValuePair<QuestData, GameObject>>();
-	private int index;
 
 	public QuestData.QuestMetatype metatype { get; private set; }
 	public int questNumber { get { return quests.Count; } }
@@ -20,7 +19,6 @@ public class QuestContainer : MonoBehaviour
 	public void InitContainer(QuestData.QuestMetatype _metatype, int _index)
 	{
 		metatype = _metatype;
-		index = _index;
 		foreach (KeyValuePair<QuestData, GameObject> pair in quests)
 			Destroy(pair.Value);
 		quests.Clear();
@@ -34,6 +32,9 @@ public class QuestContainer : MonoBehaviour
 		row.transform.parent = transform;
 		row.SetActive(true);
 		quests.Add(new KeyValuePair<QuestData, GameObject>(quest, row));
+		Transform get = row.transform.Find("GetButton");
+		if (get != null)
+			ButtonEventListener.AddFunctionToButton(get.gameObject, quest.TakeReward);
 		UpdateQuests();
 		if (tweening)
 			TweenAlpha(row, 0f, 1f, 0.3f);
@@ -49,7 +50,8 @@ public class QuestContainer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Lays the rows out top to bottom and refreshes their texts.
+	/// Lays the rows out top to bottom and refreshes their texts; a completed quest shows its
+	/// reward button.
 	/// </summary>
 	public void UpdateQuests()
 	{
@@ -61,6 +63,8 @@ public class QuestContainer : MonoBehaviour
 			SetText(row, "Description", quest.GetDescription());
 			SetText(row, "Progress", quest.isCompleted ? Localization.instance.Get("#quest_completed") : Mathf.RoundToInt(quest.procentProgress * 100) + "%");
 			SetText(row, "Reward", quest.reward != null ? quest.reward.quantity.ToString() : string.Empty);
+			Transform get = row.Find("GetButton");
+			if (get != null) get.gameObject.SetActive(quest.CanGet());
 		}
 	}
 

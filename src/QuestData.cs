@@ -159,6 +159,30 @@ public class QuestData
 	}
 
 	/// <summary>
+	/// After its reward was taken the quest leaves the list for another of its collection and the
+	/// next quest of its chain starts.
+	/// </summary>
+	public void ProcessFired()
+	{
+		QuestHandler.FireQuestChanging(this);
+		if (nextQuest > 0)
+			QuestHandler.AddQuestWithId(nextQuest);
+	}
+
+	/// <summary>
+	/// Gives the reward of a completed quest once.
+	/// </summary>
+	public void TakeReward()
+	{
+		if (!CanGet()) return;
+		isFired = true;
+		if (reward != null)
+			UserDataStorage.ApplyReward(reward, true);
+		QuestHandler.GetSignal(QuestHandler.QuestSignal.QuestCompleted, this);
+		QuestHandler.UpdateQuests();
+	}
+
+	/// <summary>
 	/// Counts a signal of this quest's type whose object fits the modulation string.
 	/// </summary>
 	public void GetSignal(QuestHandler.QuestSignal signal, object obj, int amount)
