@@ -81,6 +81,7 @@ public class MonsterData
 	public bool summoned_on_level, captured_on_level;
 	public bool isEasyCapturable, isCaptureCollectingAllowed = true, isCaptureDraggingAllowed = true;
 	float strengthMult = 1f;
+	List<SkillData> setSkills = new List<SkillData>();
 	Dictionary<string, KeyValuePair<ItemData.ParameterType, float>> permanentSources = new Dictionary<string, KeyValuePair<ItemData.ParameterType, float>>();
 	[NonSerialized] internal FieldMonster fieldView, backpackArmyView;
 	[NonSerialized] internal BackpackMonster backpackPlaceView;
@@ -214,12 +215,15 @@ public class MonsterData
 	{
 		List<string> setSources = new List<string>(permanentSources.Keys).FindAll(x => x.StartsWith("set_"));
 		foreach (string key in setSources) permanentSources.Remove(key);
-		Skills.RemoveAll(x => x.isFromSet);
+		foreach (SkillData skill in setSkills) Skills.Remove(skill);
+		setSkills = new List<SkillData>();
 		if (Owner != OwnerType.ENEMY)
 		{
+			int own = Skills.Count;
 			foreach (SetData set in SetsDataHelper.AllSetsList)
 				if (UserDataStorage.IsSetActual(set.id))
 					set.ApplyBonus(this);
+			setSkills = Skills.GetRange(own, Skills.Count - own);
 		}
 		if (resetHealth) health = max_health + permanentHealthBonus + permanentHealthBooster;
 	}
@@ -916,6 +920,7 @@ public class MonsterData
 	{
 		MonsterData copy = (MonsterData)MemberwiseClone();
 		copy.Skills = new List<SkillData>(Skills);
+		copy.setSkills = new List<SkillData>(setSkills);
 		copy.permanentSources = new Dictionary<string, KeyValuePair<ItemData.ParameterType, float>>(permanentSources);
 		copy.fieldView = copy.backpackArmyView = null;
 		copy.backpackPlaceView = null;
