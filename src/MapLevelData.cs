@@ -292,8 +292,8 @@ public class MapLevelDataObscured
 	}
 
 	/// <summary>
-	/// The level after this one: the next in its location, else the first of the next location.
-	/// Null after the last level.
+	/// The level after this one: the next in its location, else the first of the next location (or
+	/// of the next sector). Null after the last level.
 	/// </summary>
 	public static MapLevelDataObscured GetNextLevel(MapLevelDataObscured level)
 	{
@@ -302,6 +302,8 @@ public class MapLevelDataObscured
 		if (index >= 0 && index < levels.Count - 1)
 			return levels[index + 1];
 		List<MapLevelDataObscured> next = LevelsOfLocation(level, level.location_id + 1);
+		if (next.Count == 0)
+			next = LevelInfoDataHelper.GetLevelsForLocation(level.sector_id + 1, 1, level.type, level.sector_type);
 		return next.Count > 0 ? next[0] : null;
 	}
 
