@@ -38,6 +38,35 @@ namespace UnityEngine
             return loaded[key] = o;
         }
 
+        // The assets of that type in the folder and its subfolders.
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(root ?? "", path);
+            var all = new List<T>();
+            if (root != null && Directory.Exists(dir))
+                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                {
+                    string rel = Path.GetRelativePath(root, f).Replace('\\', '/');
+                    if (Load(rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), typeof(T)) is T t) all.Add(t);
+                }
+            return all.ToArray();
+        }
+
+        // Every object of the type: scene objects (inactive ones too) and loaded assets.
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            var all = new List<T>();
+            var roots = new List<Object>(EngineHost.objects);
+            roots.AddRange(loaded.Values);
+            foreach (Object o in roots)
+            {
+                if (o == null) continue;
+                if (o is T t) all.Add(t);
+                if (o is GameObject g) all.AddRange(g.asset ? g.GetComponentsInChildren<T>(true) : g.GetComponents<T>());
+            }
+            return all.ToArray();
+        }
+
         static string FindFile(string path)
         {
             if (root == null) return null;

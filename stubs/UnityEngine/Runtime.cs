@@ -2,15 +2,26 @@
 // Input (nothing pressed), Physics (no hits), attributes and small helpers.
 using System;
 using System.Diagnostics;
+using System.Reflection;
 
 namespace UnityEngine
 {
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
+
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+        public static void Log(object message) { Console.WriteLine(message); Application.Logged(message + "", "", LogType.Log); }
+        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); Application.Logged(message + "", "", LogType.Warning); }
+        public static void LogError(object message)
+        {
+            Console.Error.WriteLine("Error: " + message);
+            Application.Logged(message + "", new StackTrace(1, true).ToString(), LogType.Error);
+        }
+        public static void LogException(Exception exception)
+        {
+            Console.Error.WriteLine("Exception: " + exception);
+            Application.Logged(exception.GetType().Name + ": " + exception.Message, exception.StackTrace + "", LogType.Exception);
+        }
     }
 
     // Every frame is 1/30 s long, so runs are repeatable.
@@ -37,6 +48,15 @@ namespace UnityEngine
         {
             get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
         }
+        public static bool isPlaying { get { return true; } }
+        // The player settings of the program that runs the game (its entry assembly).
+        public static string version { get { return (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0)).ToString(2); } }
+        public static string identifier { get { return "com.DefaultCompany." + Assembly.GetEntryAssembly()?.GetName().Name; } }
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void Logged(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
+
         public static string dataPath { get; internal set; }
         public static string persistentDataPath { get; internal set; }
         // No browser headless: the address is logged.
