@@ -85,11 +85,13 @@ namespace UnityEngine
             for (Type t = from.GetType(); t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (NonSerialized(f) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object v = f.GetValue(from);
                     if (TryCopy(v, map, 0, out object c)) f.SetValue(to, c);
                 }
         }
+
+        static bool NonSerialized(FieldInfo f) { return f.IsDefined(typeof(NonSerializedAttribute), false); }
 
         static bool TryCopy(object v, Dictionary<object, object> map, int depth, out object copy)
         {
@@ -120,11 +122,11 @@ namespace UnityEngine
                 copy = n;
                 return true;
             }
-            if (!t.IsSerializable || v is IEnumerable) return false;
+            if (!t.IsDefined(typeof(SerializableAttribute), false) || v is IEnumerable) return false;
             copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             for (Type b = t; b != null && b != typeof(object); b = b.BaseType)
                 foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && TryCopy(f.GetValue(v), map, depth + 1, out object fc)) f.SetValue(copy, fc);
+                    if (!NonSerialized(f) && TryCopy(f.GetValue(v), map, depth + 1, out object fc)) f.SetValue(copy, fc);
             return true;
         }
     }
