@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using static JalviRo;
-using MadLevelManager;
 using UnityEngine;
 using Ionic.Zlib;
 using System.Threading;
-using Common;
+using static Common;
 using MATWP8Api;
 using System.ComponentModel;
 using System.Net;

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using static JalviRo;
 using UnityEngine;
-using Common;
+using static Common;
 using System.Linq;
-using GoogleAnalyticsV4;
 
 public partial class JalviRo
 {
