@@ -16,7 +16,11 @@ namespace Holoville.HOTween
 		public static Tweener To(object target, float duration, TweenParms parms)
 		{
 			if (runner == null)
+			{
+				// A new scene: the tweens of the old one went with it.
+				tweens.Clear();
 				runner = new GameObject("HOTween").AddComponent<HOTweenRunner>();
+			}
 			Tweener t = new Tweener(target, duration, parms);
 			tweens.Add(t);
 			return t;

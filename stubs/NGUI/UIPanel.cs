@@ -72,7 +72,7 @@ public class UIGrid : MonoBehaviour
 			if (!t.gameObject.activeSelf)
 				continue;
 			int x = maxPerLine > 0 ? i % maxPerLine : i, y = maxPerLine > 0 ? i / maxPerLine : 0;
-			t.localPosition = new Vector3(cellWidth * x, -cellHeight * y, t.localPosition.z);
+			t.localPosition = new Vector3(cellWidth * x, cellHeight * -y, t.localPosition.z);
 			i++;
 		}
 	}
