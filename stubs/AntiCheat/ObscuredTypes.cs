@@ -40,6 +40,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static implicit operator ObscuredFloat(float v) { return new ObscuredFloat { value = v }; }
 		public static implicit operator float(ObscuredFloat v) { return v.value; }
 		public override string ToString() { return value.ToString(); }
+		public string ToString(string format) { return value.ToString(format); }
 		public override bool Equals(object o) { return o is ObscuredFloat x && x.value.Equals(value); }
 		public override int GetHashCode() { return value.GetHashCode(); }
 		XmlSchema IXmlSerializable.GetSchema() { return null; }
@@ -53,6 +54,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static implicit operator ObscuredDouble(double v) { return new ObscuredDouble { value = v }; }
 		public static implicit operator double(ObscuredDouble v) { return v.value; }
 		public override string ToString() { return value.ToString(); }
+		public string ToString(string format) { return value.ToString(format); }
 		public override bool Equals(object o) { return o is ObscuredDouble x && x.value.Equals(value); }
 		public override int GetHashCode() { return value.GetHashCode(); }
 		XmlSchema IXmlSerializable.GetSchema() { return null; }

@@ -45,11 +45,13 @@ public class UIImageButton : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
+	public delegate char Validator(string currentText, char nextChar);
+
 	public UILabel label;
 	public GameObject selectOnTab, eventReceiver;
 	public string functionName = "OnSubmit", onInputChangedFunction, defaultText = "", caratChar = "|";
 	public bool useLabelTextAtStart;
-	public Func<string, char, char> validator;
+	public Validator validator;
 	public Action<bool> onSelectedFuncton;
 	string mText = "";
 
