@@ -143,7 +143,7 @@ public class Constants
 	// summon, capture, inborn modifiers
 	public const int IncreaseIntervalRandomizer = 1;
 	public const int EliteIncreaseIntervalRandomizer = 2;
-	public const int elite_reduction_timeout = 3600;
+	public const int elite_reduction_timeout = 60; // minutes
 	public const int elite_reduction_min = 5;
 	public const float elite_capture_chance_modif = 0.5f;
 	public const float can_capture_reduce_chance = 0.5f;
@@ -306,8 +306,8 @@ public class Constants
 	public const int SECONDS_BEFORE_DAILY_SEC_UPDATE_FOR_NOTIF = 3600;
 	public static readonly DateTime new_sector_time_open_time = new DateTime(2017, 1, 1);
 	public const int castle_gem_equal_seconds = 60;
-	public const int castle_resource_collect_time = 3600;
-	public const int castle_gems_resource_collect_time = 86400;
+	public const int castle_resource_collect_time = 60; // minutes
+	public const int castle_gems_resource_collect_time = 1440; // minutes
 	public const string contract_complite_color = "144,255,0";
 	public const string contract_not_complite_color = "255,0,0";
 
