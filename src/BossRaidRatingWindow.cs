@@ -1,10 +1,8 @@
 using System;
-using AdventureMatch.JalviRo.GuildNetworkHandlers;
 using static Common;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ClientLibs.DataStorage;
 
 /// <summary>
 /// Window that lists a guild boss raid's ratings; in the active state it also counts down to the

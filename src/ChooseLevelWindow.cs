@@ -5,7 +5,6 @@ using Holoville.HOTween.Core;
 using Holoville.HOTween;
 using static Common;
 using System.Xml.Serialization;
-using SimpleAES;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 

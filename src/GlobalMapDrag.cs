@@ -1,6 +1,5 @@
 using UnityEngine;
 using static Common;
-using Holders;
 
 /// <summary>
 /// Pans the map container by drag and, after release, keeps it sliding with decaying speed, never

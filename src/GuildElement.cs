@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using static Common;
-using Holders;
 
 /// <summary>
 /// One row of the guild list; Init can run again on the same row, so it must redraw every part it
