@@ -5,7 +5,6 @@ using UnityEngine;
 using Ionic.Zlib;
 using System.Threading;
 using static Common;
-using MATWP8Api;
 using System.ComponentModel;
 using System.Net;
 using Debug = UnityEngine.Debug;

@@ -1,7 +1,6 @@
 using System;
 using static JalviRo;
 using static Common;
-using ExtraStrings;
 using UnityEngine;
 
 public partial class JalviRo

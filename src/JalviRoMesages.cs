@@ -1,7 +1,6 @@
 using static JalviRo;
 using UnityEngine;
 using static Common;
-using GoogleAnalyticsV4;
 
 public partial class JalviRo
 {
