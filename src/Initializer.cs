@@ -210,6 +210,7 @@ public class Initializer : MonoBehaviour
     {
         Debug.Log("Start: profile loaded");
         LoadingScreen.StopShowLoading();
+        SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
         if (GameSettings.USE_SERVER)
             JalviRo.CheckForUnfinishedMatch();
@@ -219,7 +220,6 @@ public class Initializer : MonoBehaviour
         }
         else
         {
-            SetMap_UI_Active(true);
             WindowManager.ShowWindow(MapWindow.NAME);
         }
     }
