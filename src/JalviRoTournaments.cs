@@ -1,6 +1,6 @@
 using static JalviRo;
 using UnityEngine;
-using Common;
+using static Common;
 
 public partial class JalviRo
 {
