@@ -92,6 +92,8 @@ public static partial class MyUtil
 	/// <summary>
 	/// Lets only digits into the input, and no digit after a lone "0".
 	/// </summary>
-	public static UIInput.Validator PositiveNumberOrZeroInputValidator = (string text, char nextChar) =>
-		char.IsDigit(nextChar) && text != "0" ? nextChar : '\0';
+	public static char PositiveNumberOrZeroInputValidator(string text, char nextChar)
+	{
+		return char.IsDigit(nextChar) && text != "0" ? nextChar : '\0';
+	}
 }
