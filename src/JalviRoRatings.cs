@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static JalviRo;
 using static Common;
-using GoogleAnalyticsV4;
 using UnityEngine;
 
 public partial class JalviRo
