@@ -2,14 +2,15 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// TutorialListener's work on the tutorial elements (TutorialElement objects, found wherever they are loaded).
+/// TutorialListener's work on the tutorial elements (the TutorialElement objects inside the windows).
 /// </summary>
 public partial class TutorialListener
 {
 	private List<TutorialElement> AllElements()
 	{
 		List<TutorialElement> result = new List<TutorialElement>();
-		foreach (TutorialElement element in Resources.FindObjectsOfTypeAll<TutorialElement>())
+		foreach (WindowScript window in WindowManager.instance.windows.Values)
+		foreach (TutorialElement element in window.GetComponentsInChildren<TutorialElement>(true))
 		{
 			if (element.Data == null)
 			{

@@ -14,8 +14,8 @@ public static class VersionHelper
 	{
 		if (Application.platform == RuntimePlatform.IPhonePlayer)
 		{
-			return "itms-apps://itunes.apple.com/app/" + Application.identifier;
+			return "itms-apps://itunes.apple.com/app/" + GameSettings.GetBundleIdentifier();
 		}
-		return "https://play.google.com/store/apps/details?id=" + Application.identifier;
+		return "https://play.google.com/store/apps/details?id=" + GameSettings.GetBundleIdentifier();
 	}
 }
