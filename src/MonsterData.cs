@@ -4,17 +4,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
 /// <summary>
-/// Kind of an inborn (evolve) bonus; GREEN, GOLD and RAINBOW are its tiers.
-/// </summary>
-public enum ModifierType
-{
-	NONE,
-	GREEN,
-	GOLD,
-	RAINBOW
-}
-
-/// <summary>
 /// One monster: its static row (stats at level 1 and at max level, skills, evolve recipes) read by
 /// MonsterDataHelper, and the state of one owned or fighting copy (real_id, level, exp, place,
 /// inborn bonus, battle buffs). Stats grow linearly from level 1 to max_level.
@@ -56,6 +45,7 @@ public class MonsterData
 	public bool moving = true;
 	public bool speaking;
 	public bool isWall, isWarlord, isShadow, isSummoned;
+	public bool can_summon = true;
 	public float catch_chance;
 	public int kill_exp;
 	public int sell_price;
@@ -147,9 +137,13 @@ public class MonsterData
 			+ (inbornModificator != null ? inbornModificator.attack_modifier + inbornModificator.defence_modifier + inbornModificator.hp_modifier / 10f : 0f);
 	}
 
+	/// <summary>
+	/// The row's sell price, growing with the level, times the sell boosters.
+	/// </summary>
 	public int GetSellPrice()
 	{
-		return Mathf.RoundToInt(sell_price * (1f + (level - 1) / (float)Mathf.Max(1, max_level)) * (boosters == null ? 1f : boosters.SellPriceBonus));
+		float mult = boosters == null ? 1f : boosters.SellPriceBonus * boosters.getSellPriceRaceBonus(race) * boosters.getSellPriceClassBonus(monster_class);
+		return Mathf.RoundToInt(sell_price * (1f + (level - 1) / (float)Mathf.Max(1, max_level)) * mult);
 	}
 
 	public int GetFuseExp(Race targetRace)
@@ -449,11 +443,15 @@ public class MonsterData
 		return FirstVector(trigger, mods, immune, s => s.GetBlindProcentAndTurns(isBoss));
 	}
 
-	public List<ItemData.ParameterType> GetSwapStats(SkillData.TriggerType trigger, List<SkillData.ModifierType> mods, List<SkillData.SkillType> immune, bool betterStats, bool isBoss = false)
+	/// <summary>
+	/// The stats the SWAP skills exchange with the target, among those the target has better.
+	/// </summary>
+	public List<ItemData.ParameterType> GetSwapStats(SkillData.TriggerType trigger, List<SkillData.ModifierType> mods, List<SkillData.SkillType> immune, ItemData.ParameterType[] betterStats, bool isBoss = false)
 	{
 		List<ItemData.ParameterType> result = new List<ItemData.ParameterType>();
 		foreach (SkillData skill in GetActiveSkills(trigger, mods, immune))
-			if (skill.skill_type == SkillData.SkillType.SWAP && (isBoss ? skill.GetBossBonus(SkillData.SkillType.SWAP) : skill.GetBonus(SkillData.SkillType.SWAP)) != 0)
+			if (skill.skill_type == SkillData.SkillType.SWAP && Array.IndexOf(betterStats, skill.SwapStat()) >= 0
+				&& (isBoss ? skill.GetBossBonus(SkillData.SkillType.SWAP) : skill.GetBonus(SkillData.SkillType.SWAP)) != 0)
 				result.Add(skill.SwapStat());
 		return result;
 	}
@@ -534,8 +532,8 @@ public class MonsterData
 	/// </summary>
 	public void CheckForNewLevel()
 	{
-		Exp = Mathf.Min(Exp, maxExp);
-		while (level < max_level && Exp >= expForNextLevel)
+		if (maxExp > 0) Exp = Mathf.Min(Exp, maxExp);
+		while (level < max_level && expForNextLevel > expForPrevLevel && Exp >= expForNextLevel)
 			level++;
 	}
 
@@ -579,8 +577,13 @@ public class MonsterData
 		inbornModificator.monster = this;
 		inbornModificator.AddIbornValues(mod, isModulated);
 		inbornModificator.modifier = Mathf.Min(inbornModificator.modifier, maxInbornModifier > 0 ? maxInbornModifier : float.MaxValue);
-		if (!keepBetterType || mod.modifierType > inbornModificator.modifierType)
+		if (!keepBetterType || Tier(mod.modifierType) > Tier(inbornModificator.modifierType))
 			inbornModificator.modifierType = mod.modifierType;
+	}
+
+	static int Tier(ModifierType type)
+	{
+		return type == ModifierType.RAINBOW ? 3 : type == ModifierType.GOLD ? 2 : type == ModifierType.GREEN ? 1 : 0;
 	}
 
 	public void tryGetInbornModificator(MonsterData other)
@@ -592,8 +595,7 @@ public class MonsterData
 
 	public InbornModifierObscured CreateMegaInbornMod()
 	{
-		float bonus = boosters == null ? 0f : boosters.evolveMegaEvolveBonusForAll;
-		return new InbornModifierObscured { modifier = Constants.MEGA_EVOLVE_INBORN + bonus, modifierType = ModifierType.GREEN, monster = this };
+		return new InbornModifierObscured { modifier = Constants.MEGA_EVOLVE_INBORN, modifierType = ModifierType.GREEN, monster = this };
 	}
 
 	/// <summary>
@@ -696,11 +698,37 @@ public class MonsterData
 		return i < levels[k].Length ? levels[k][i] : 1;
 	}
 
+	public int GetIngredientsCount(int recipe) { return RecipeIds(recipe).Length; }
+
+	/// <summary>
+	/// How many ingredients of a recipe the player owns (each owned copy counts once).
+	/// </summary>
+	public int GetIngredientsInBackpack(int recipe)
+	{
+		List<MonsterData> pool = UserDataStorage.AllAvailableMonsters();
+		int count = 0;
+		foreach (int id in RecipeIds(recipe))
+		{
+			MonsterData found = pool.Find(m => m.monster_id == id);
+			if (found != null) { pool.Remove(found); count++; }
+		}
+		return count;
+	}
+
+	public int GetKnownIngredients(int recipe)
+	{
+		List<int> known = UserDataStorage.KnownMonstersIDs;
+		return Array.FindAll(RecipeIds(recipe), id => known.Contains(id)).Length;
+	}
+
+	/// <summary>
+	/// The recipe's price less the castle's evolve discounts (for all, the race and the class).
+	/// </summary>
 	public int getEvolveCurrentPrice(int recipe)
 	{
 		int price = recipe < evolve_price.Length ? evolve_price[recipe] : 0;
-		float discount = boosters == null ? 1f : Mathf.Min(boosters.getEvolveCurrentRaceDiscount(race), boosters.getEvolveCurrentClassDiscount(monster_class));
-		return Mathf.RoundToInt(price * discount);
+		float discount = boosters == null ? 0f : boosters.evolveDiscountForAll + boosters.getEvolveCurrentRaceDiscount(race) + boosters.getEvolveCurrentClassDiscount(monster_class);
+		return Mathf.RoundToInt(price * Mathf.Clamp01(1f - discount));
 	}
 
 	/// <summary>
