@@ -311,8 +311,8 @@ public class Constants
 	public const string contract_complite_color = "144,255,0";
 	public const string contract_not_complite_color = "255,0,0";
 
-	// rate-the-game prompt
-	public const int rate_game_show_level = 5;
+	// rate-the-game prompt: shown once this level is reached
+	public const string rate_game_show_level = "Level_1_1_5";
 	public const int rate_game_show_times = 3;
 
 	// profile checks
