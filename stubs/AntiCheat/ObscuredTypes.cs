@@ -96,7 +96,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static bool operator !=(ObscuredString a, ObscuredString b) { return a?.value != b?.value; }
 		public override string ToString() { return value; }
 		public override bool Equals(object o) { return o is ObscuredString s && s.value == value; }
-		public override int GetHashCode() { return value.GetHashCode(); }
+		public override int GetHashCode() { return value?.GetHashCode() ?? 0; }
 		XmlSchema IXmlSerializable.GetSchema() { return null; }
 		void IXmlSerializable.ReadXml(XmlReader r) { value = r.ReadElementContentAsString(); }
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteString(value); }
