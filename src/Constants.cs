@@ -312,7 +312,7 @@ public class Constants
 	public const string contract_not_complite_color = "255,0,0";
 
 	// rate-the-game prompt
-	public const int rate_game_show_level = 5;
+	public const string rate_game_show_level = "5";
 	public const int rate_game_show_times = 3;
 
 	// profile checks
