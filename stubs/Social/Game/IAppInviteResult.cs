@@ -1,9 +1,7 @@
 // Stand-in for the Facebook SDK's app-invite result. It extends IResult from the first commit's
 // src/Facebook/Unity/FacebookTypes.cs, so it is compiled into the game (src/Game.csproj includes this
-// folder and defines GAME); the stand-ins project skips it.
-#if GAME
+// folder); the stand-ins project leaves it out.
 namespace Facebook.Unity
 {
     public interface IAppInviteResult : IResult { }
 }
-#endif
