@@ -38,7 +38,7 @@ public class MonsterDataHelper : XMLHandler
 		foreach (MyDataRow row in _readRows("monster_id", "image", "small_atlas_num", "class", "race", "gender", "rarity", "max_rarity", "grade",
 			"growth", "max_level", "attack", "defence", "health", "regen", "speed", "max_level_attack", "max_level_defence", "max_level_health",
 			"max_level_regen", "max_level_speed", "range", "size", "moving", "speaking", "wall", "warlord", "shadow", "catch_chance", "kill_exp",
-			"sell_price", "fuse_exp", "instant_price", "bestiary_group", "effect_id", "effect_size", "next_evolve_step", "prev_evolve_step",
+			"sell_price", "fuse_exp", "instant_price", "bestiary_group", "effect_id", "effect_size", "next_evolve_step",
 			"second_form_id", "star_up_modifier", "max_inborn_modifier", "evolve_id_1", "evolve_id_2", "evolve_id_3", "evolve_id_4", "evolve_id_5",
 			"evolve_level_1", "evolve_level_2", "evolve_level_3", "evolve_level_4", "evolve_level_5", "evolve_unlock_level", "evolve_price"))
 		{
@@ -85,7 +85,6 @@ public class MonsterDataHelper : XMLHandler
 			m.effect_id = i("effect_id");
 			m.effect_size = s("effect_size") == string.Empty ? 1f : f("effect_size");
 			m.next_evolve_step = s("next_evolve_step") == string.Empty ? -1 : i("next_evolve_step");
-			m.prevEvolveStep = s("prev_evolve_step") == string.Empty ? -1 : i("prev_evolve_step");
 			m.secondFormId = s("second_form_id") == string.Empty ? -1 : i("second_form_id");
 			m.star_up_modifier = s("star_up_modifier") == string.Empty ? 1f : f("star_up_modifier");
 			m.maxInbornModifier = f("max_inborn_modifier");
