@@ -1,6 +1,14 @@
 using System.Collections.Generic;
 
 /// <summary>
+/// A rating echelon's reward.
+/// </summary>
+public class EchelonData
+{
+	public LevelReward reward;
+}
+
+/// <summary>
 /// Rewards of the player rating echelons, per rating type and duration; rows as in
 /// GuildEchelonsRewardsDataHelper.
 /// </summary>
