@@ -14,6 +14,7 @@ public class Monster : MonoBehaviour
 	private Vector2 _coords;
 	private UISprite _image;
 	private UISprite _frame;
+	private UISprite _shadow;
 	private bool breathing;
 	protected bool breathingBlocked;
 	protected Vector3 ImageScale = Vector3.one;
@@ -34,6 +35,7 @@ public class Monster : MonoBehaviour
 		{
 			_data = value;
 			if (value == null) return;
+			ShowPicture();
 			FieldMonster fieldMonster = this as FieldMonster;
 			if (fieldMonster != null)
 			{
@@ -73,11 +75,38 @@ public class Monster : MonoBehaviour
 		}
 	}
 
+	public UISprite Shadow
+	{
+		get
+		{
+			if (_shadow == null)
+				_shadow = transform.Find("Shadow").GetComponent<UISprite>();
+			return _shadow;
+		}
+	}
+
+	/// <summary>
+	/// Turns the picture, e.g. to face the enemies' side.
+	/// </summary>
+	public void ApplyEulerAngles(Vector3 angles)
+	{
+		Image.transform.localEulerAngles = angles;
+	}
+
+	/// <summary>
+	/// The monster's big picture (its own atlas) in the monster's tint.
+	/// </summary>
+	void ShowPicture()
+	{
+		Image.atlas = NewAtlasHandler.CheckForPictureAndLoadAtlas(Data.image);
+		Image.spriteName = Data.image;
+		Image.color = Data.color;
+	}
+
 	public virtual void Start()
 	{
 		if (Data == null) return;
-		Image.atlas = AtlasHandler.GetSmallMonsterAtlas(Data.small_atlas_num);
-		Image.spriteName = Data.image;
+		ShowPicture();
 		ResizePicture();
 		CheckStartBreathing();
 	}
