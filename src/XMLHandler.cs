@@ -176,7 +176,7 @@ public class XMLHandler
 
 	/// <summary>
 	/// Reads this config (or the config named by path, e.g. a patch) into a table with the given
-	/// columns. Returns null and logs an error when the config is missing.
+	/// columns. A missing config throws, except when forced to the file at _fullXmlPath (null then).
 	/// </summary>
 	protected MyDataTable _readXml(List<ColumnItem> columns, bool from_resources = false, string table_name = "", bool force_from_xml_path = false, string path = "")
 	{
@@ -185,8 +185,9 @@ public class XMLHandler
 			: ReadConfigText(path, Application.persistentDataPath + "/" + path + XmlHelpersInitializer.ConfigExt, from_resources);
 		if (text == null)
 		{
-			Debug.LogError("Config " + (string.IsNullOrEmpty(path) ? _xmlPath : path) + " not found");
-			return null;
+			if (force_from_xml_path)
+				return null;
+			throw new FileNotFoundException("Config " + (string.IsNullOrEmpty(path) ? _xmlPath : path) + " not found");
 		}
 		MyDataTable table = new MyDataTable(columns.ConvertAll(c => c.Name));
 		XmlDocument doc = new XmlDocument();
