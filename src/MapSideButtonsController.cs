@@ -62,7 +62,7 @@ public class MapSideButtonsController : MonoBehaviour
 
     public void FireButtonsUpdate()
     {
-        foreach (MapSideButton button in buttons)
+        foreach (MapSideButton button in buttons.ToArray())
             button.Refresh();
     }
 
