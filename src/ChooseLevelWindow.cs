@@ -1052,7 +1052,7 @@ public class ChooseLevelWindow : WindowScriptCore<ChooseLevelWindow> {
                         TutorialListener.GetTrigger(trigger_name);
                     }  
                 }
-                if (InviteWindow.IsInstantiatedAndShown()) {
+                if (InviteFBWindow.IsInstantiatedAndShown()) {
                     TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.INVITE_WINDOW_FAKE_OPENED);
                 }
                 TeamPanelWindow.instance.currentFightState = TeamPanelWindow.FightState.SINGLEPLAYER;

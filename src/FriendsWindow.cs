@@ -290,7 +290,7 @@ public class FriendsWindow : WindowScriptCore<FriendsWindow>
     }
     private void onInviteButtonClick()
     {
-        Common.VoidDelegate del = delegate() { InviteWindow.ShowInviteWindow(); };
+        Common.VoidDelegate del = delegate() { InviteFBWindow.ShowInviteWindow(); };
         WindowManager.instance.TweenWindowChangeFadeWithDelegate(del);
     }
 

@@ -179,7 +179,7 @@ public class HelpWindow : WindowScriptCore<HelpWindow>
 		}
 		// The top panel is restored unless the invite window is open. After base.Hide it is hidden
 		// again if the shop or guild window is showing.
-		if(!WindowScriptCore<InviteWindow>.IsInstantiatedAndShown()) TopPanel.instance.show(0);
+		if(!WindowScriptCore<InviteFBWindow>.IsInstantiatedAndShown()) TopPanel.instance.show(0);
 		base.Hide();
 		if(WindowScriptCore<ShopWindow>.IsInstantiatedAndShown() || WindowScriptCore<GuildWindow>.IsInstantiatedAndShown()) TopPanel.instance.hide(0);
 	}

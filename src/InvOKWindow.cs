@@ -46,6 +46,6 @@ public class InvOKWindow : WindowScriptCore<InvOKWindow>
     void onOkButtonClick()
     {        
         WindowManager.HideWindow(NAME);
-        InviteWindow.ShowInviteWindow();
+        InviteFBWindow.ShowInviteWindow();
     }
 }

@@ -180,7 +180,7 @@ public class InviteMonster : MonoBehaviour
         };
         Vector3 fromPos = transform.position;
         MapRewardEffect.CreateRewardEffect(transform, fromPos, redeem.reward, customSettings);
-        InviteWindow.instance.UpdateRedeem();
+        InviteFBWindow.instance.UpdateRedeem();
     }
 
     void OnRedeemChecked(GSErrorDescription operationResult)
@@ -196,7 +196,7 @@ public class InviteMonster : MonoBehaviour
         else
         {
             UserDataStorage.SentCodes.Add((ObscuredString) _delayedRedeem.code);
-            InviteWindow.instance.UpdateRedeem();
+            InviteFBWindow.instance.UpdateRedeem();
             if (!isOffline)
             {
                 PictureWindow.ShowMessage(PictureWindow.ShowMessageType.REDEEM_ALREADY_TAKEN_BY_OTHER);

@@ -559,7 +559,7 @@ public class PvPWindow : WindowScriptCore<PvPWindow>
             TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.PVP_WINDOW_OPENED);
         }
 
-        if (InviteWindow.IsInstantiatedAndShown())
+        if (InviteFBWindow.IsInstantiatedAndShown())
         {
             TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.INVITE_WINDOW_FAKE_OPENED);
         }
@@ -683,7 +683,7 @@ public class PvPWindow : WindowScriptCore<PvPWindow>
             TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.PVP_WINDOW_OPENED);
         }
 
-        if (InviteWindow.IsInstantiatedAndShown())
+        if (InviteFBWindow.IsInstantiatedAndShown())
         {
             TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.INVITE_WINDOW_FAKE_OPENED);
         }

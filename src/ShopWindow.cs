@@ -333,8 +333,8 @@ public class ShopWindow : WindowScriptCore<ShopWindow>
 		if (BuyItemWindow.IsInstantiatedAndShown())
 			BuyItemWindow.instance.SetDepthed(true);
 
-		if (InviteWindow.IsInstantiatedAndShown())
-			InviteWindow.instance.SetDepthed(true);
+		if (InviteFBWindow.IsInstantiatedAndShown())
+			InviteFBWindow.instance.SetDepthed(true);
 		
 		if (FriendsWindow.IsInstantiatedAndShown())
 			FriendsWindow.instance.SetDepthed(true);
@@ -415,8 +415,8 @@ public class ShopWindow : WindowScriptCore<ShopWindow>
 		if (BuyBackpackSlotWindow.IsInstantiatedAndShown())
 			BuyBackpackSlotWindow.instance.SetDepthed(false);
 		
-		if (InviteWindow.IsInstantiatedAndShown())
-			InviteWindow.instance.SetDepthed(false);
+		if (InviteFBWindow.IsInstantiatedAndShown())
+			InviteFBWindow.instance.SetDepthed(false);
 		
 		if (FriendsWindow.IsInstantiatedAndShown())
 			FriendsWindow.instance.SetDepthed(false);
@@ -426,7 +426,7 @@ public class ShopWindow : WindowScriptCore<ShopWindow>
 		// The top panel is kept hidden when any of these windows is open, since they manage it
 		// themselves.
 		if (!MatchLogWindow.IsInstantiatedAndShown() && !BattlefieldWindow.IsInstantiatedAndShown() &&
-		    !InviteWindow.IsInstantiatedAndShown() && !MonsterCompareWindow.IsInstantiatedAndShown() &&
+		    !InviteFBWindow.IsInstantiatedAndShown() && !MonsterCompareWindow.IsInstantiatedAndShown() &&
 		    !GuildWindow.IsInstantiatedAndShown() && !GuildEditWindow.IsInstantiatedAndShown()) {
 	    	TopPanel.instance.show(0f);
 		} else {
