@@ -50,7 +50,7 @@ public class BuyItemWindow : WindowScriptCore<BuyItemWindow>
         if (price > UserDataStorage.Gems)
         {
             Close();
-            NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt(price - UserDataStorage.Gems));
+            NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt((float)(price - UserDataStorage.Gems)));
             return;
         }
         if (item != null)

@@ -26,7 +26,7 @@ public class BuySlotWindow : WindowScriptCore<BuySlotWindow>
         float price = UserDataStorage.GetUnlockTilePrice();
         if (price > UserDataStorage.Gems)
         {
-            NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt(price - UserDataStorage.Gems));
+            NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt((float)(price - UserDataStorage.Gems)));
             return;
         }
         UserDataStorage.BuyNewTile(tile);
