@@ -317,15 +317,15 @@ public class DayRewardWeekElement : MonoBehaviour
 
 		// Assumes max_rarity is no more than the number of star children; a larger value indexes
 		// past the list.
-		for (int i = 0; i < mon.max_rarity; i++)
+		for (int i = 0; i < (int)mon.max_rarity; i++)
 		{
 			stars[i].enabled = true;
-			stars[i].color = i < mon.rarity ? Color.white : Color.grey;
+			stars[i].color = i < (int)mon.rarity ? Color.white : Color.grey;
 		}
 
 		// Each hidden star moves the row 22 units right, keeping the visible stars centred; e.g. 5
 		// slots with max 3 shifts 44.
-		for (int i = mon.max_rarity; i < stars.Count; i++)
+		for (int i = (int)mon.max_rarity; i < stars.Count; i++)
 		{
 			stars[i].enabled = false;
 			starContainer.transform.localPosition += new Vector3(22.0f, 0.0f, 0.0f);

@@ -512,7 +512,7 @@ public class EnemyMonster : FieldMonster
 			SoundManager.Play("fight_drop_ball", loop: false, soundVolume: 1000);
 		}else if(energyChance)
 		{
-			int resPrice = Mathf.RoundToInt(Data.grade * HolidayDataHelper.resourceAmmountMultiplier);
+			int resPrice = Mathf.RoundToInt((int)Data.grade * HolidayDataHelper.resourceAmmountMultiplier);
 			LevelReward eventResReward = new LevelReward(LevelReward.RewardType.holiday_resource, resPrice);
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventResReward);
 			
@@ -537,7 +537,7 @@ public class EnemyMonster : FieldMonster
 			// Booster bonuses are summed with one subtracted, so two neutral 1.0 bonuses give a
 			// factor of 1. Example: rarity 3, GOLD_REWARD_MULT 10, bonuses 1 and 1 give 30. The
 			// amount is then raised to at least 1.
-			int coinPrice = (int) (Data.rarity * Constants.GOLD_REWARD_MULT * (UserDataStorage.TimeBoosterBonuses.levelGold + UserDataStorage.boosterBonuses.levelGold - 1));
+			int coinPrice = (int) ((int)Data.rarity * Constants.GOLD_REWARD_MULT * (UserDataStorage.TimeBoosterBonuses.levelGold + UserDataStorage.boosterBonuses.levelGold - 1));
 			coinPrice = Math.Max(coinPrice, 1);
 			LevelReward eventCoinReward = new LevelReward(LevelReward.RewardType.COIN, coinPrice);
 

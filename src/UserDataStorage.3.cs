@@ -599,7 +599,7 @@ public partial class UserDataStorage
 			max = Mathf.Max(max, item.TowerLevel);
 		}
 
-		return CastleBuildingsHelper.getCurrentTowerPartByLevelAndSub(towerSubId, max);
+		return CastleBuildingsHelper.getCurrentTowerPartByLevelAndSub(towerSubId, max)?.id ?? 0;
 	}
 
 	public static void setUpgradeTimeToTower(int casId, int UpgradeTime)
