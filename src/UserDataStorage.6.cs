@@ -634,6 +634,33 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
+	/// The ingredients are used up for the gold price and the evolved monster, with the inborn
+	/// bonuses they pass on, goes to the backpack (as the warlord when the warlord was evolved).
+	/// </summary>
+	public static void Evolve(MonsterData evolve_monster, List<MonsterData> ingredients, float price, bool warlord_evolved, bool backpack_evolved)
+	{
+		Dictionary<string, object> par = new Dictionary<string, object>();
+		par.Add("monster_id", evolve_monster.monster_id.ToString());
+		par.Add("real_ids", string.Join(",", ingredients.ConvertAll(x => x.real_id.ToString()).ToArray()));
+		par.Add("price", ((int)price).ToString());
+		JalviRo.ValidateAction(ActionType.Evolve, dataobj.user_data, par);
+		MonsterData result = evolve_monster.Clone();
+		result.real_id = 0;
+		foreach (MonsterData ingredient in ingredients)
+		{
+			result.ApplyInbornModifiers(ingredient.inbornModificator, true, true, ingredient.next_evolve_step != result.monster_id);
+			if (dataobj.backpack_monsters.Exists(x => x.real_id == ingredient.real_id))
+				RemoveMonsterFromBackpack(ingredient, false);
+			else
+				dataobj.army_monsters.RemoveAll(x => x.real_id == ingredient.real_id);
+		}
+		Gold -= price;
+		PlaceMonsterToBackpack(result, true, true, warlord_evolved, backpack_evolved);
+		QuestHandler.GetSignal(QuestHandler.QuestSignal.MonsterEvolved, result);
+		CommitValidated();
+	}
+
+	/// <summary>
 	/// Set and booster bonuses of every own monster are counted again.
 	/// </summary>
 	public static void RecountMonstersBoosts()
