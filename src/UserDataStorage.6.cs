@@ -580,15 +580,13 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// Paid with gems: the purchase is recorded and the location's completions are cleared, so its
-	/// levels can be played again today.
+	/// Paid with gems: the purchase is recorded with its date; it counts as an unlock until the
+	/// next daily reset (LocationBoughtCount).
 	/// </summary>
 	public static void BuyLocationUnlock(int sector_id, string sector_type, int location_id, string location_type, int cost, bool is_evo_location)
 	{
 		SpendResource(ResourceType.GEMS, cost);
 		dataobj.bought_locations.Add(new BoughtedLocationObscured { sector_id = sector_id, sector_type = sector_type, location_id = location_id, location_type = location_type, bought_date = serverNowTime });
-		if (!is_evo_location)
-			dataobj.levels_completed.RemoveAll(x => x.sector_id == sector_id && (string)x.sector_type == sector_type && x.location_id == location_id && (string)x.type == location_type);
 		SaveCurrentUserData(UserData.GetFieldsForPartialCommit(PartialCommitType.Bought_Location));
 	}
 
@@ -626,11 +624,19 @@ public partial class UserDataStorage
 		par.Add("price", price.ToString());
 		JalviRo.ValidateAction(ActionType.SellMonsters, dataobj.user_data, par);
 		foreach (MonsterData monster in monsters)
-			RemoveMonsterFromBackpack(monster, false);
+			RemoveOwnMonster(monster);
 		Gold += price;
 		SortMonstersInBackpack();
 		SaveUserMonstersToSaveData();
 		CommitValidated();
+	}
+
+	static void RemoveOwnMonster(MonsterData monster)
+	{
+		if (dataobj.backpack_monsters.Exists(x => x.real_id == monster.real_id))
+			RemoveMonsterFromBackpack(monster, false);
+		else
+			dataobj.army_monsters.RemoveAll(x => x.real_id == monster.real_id);
 	}
 
 	/// <summary>
@@ -649,10 +655,7 @@ public partial class UserDataStorage
 		foreach (MonsterData ingredient in ingredients)
 		{
 			result.ApplyInbornModifiers(ingredient.inbornModificator, true, true, ingredient.next_evolve_step != result.monster_id);
-			if (dataobj.backpack_monsters.Exists(x => x.real_id == ingredient.real_id))
-				RemoveMonsterFromBackpack(ingredient, false);
-			else
-				dataobj.army_monsters.RemoveAll(x => x.real_id == ingredient.real_id);
+			RemoveOwnMonster(ingredient);
 		}
 		Gold -= price;
 		PlaceMonsterToBackpack(result, true, true, warlord_evolved, backpack_evolved);
