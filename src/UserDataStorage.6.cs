@@ -432,8 +432,8 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// The level after the furthest completed one of that sector type and type (the first level
-	/// when none is completed, the last one at the end of the map).
+	/// The furthest completed level of that sector type and type, or null when none is; the map
+	/// puts its swords on the level after it.
 	/// </summary>
 	public static MapLevelDataObscured GetLastOpenedLevel(string sector_type, string level_type)
 	{
@@ -441,9 +441,7 @@ public partial class UserDataStorage
 		foreach (MapLevelDataObscured level in dataobj.levels_completed)
 			if ((string)level.sector_type == sector_type && (string)level.type == level_type && (last == null || level > last))
 				last = level;
-		if (last == null)
-			return new MapLevelDataObscured(1, 1, 1, level_type, sector_type);
-		return MapLevelDataObscured.GetNextLevel(last) ?? last;
+		return last;
 	}
 
 	/// <summary>
