@@ -803,7 +803,7 @@ public partial class UserDataStorage
 
 	public static bool HasRequirementsForGuild(GuildInfoData guild)
 	{
-		return guild.PlayerHasRequirements((int)Level, (int)GetMaxArmyStrength);
+		return guild.PlayerHasRequirements((int)Level, (int)GetUserArmyStrength());
 	}
 
 	/// <summary>
