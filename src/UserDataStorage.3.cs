@@ -53,7 +53,7 @@ public partial class UserDataStorage
 		return (int)essCount;
 	}
 	
-	public static void AddEnemiesStatsDiff(float stats_diff, bool check_for_reset, bool last_level_for_location = false)
+	public static void AddEnemiesStatsDiff(float stats_diff, bool check_for_reset = false, bool last_level_for_location = false)
 	{
 		// Scaling only changes after the hard-stats level is beaten, outside daily and guild
 		// sectors, and on a level not yet completed.

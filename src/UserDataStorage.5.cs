@@ -764,7 +764,7 @@ public partial class UserDataStorage
 	}
 	#endregion
 	
-	public static void BuyBackpackTiles(bool manyColumns)
+	public static void BuyBackpackTiles(bool manyColumns = false)
 	{	
 		int price = manyColumns ? Constants.RESERVE_MANY_COLUMN_PRICE : Constants.RESERVE_ONE_COLUMN_PRICE;
 		int add_tiles_count = manyColumns ? Constants.ITEMS_IN_COLUMN * Constants.RESERVE_MANY_COLUMN_NUM : Constants.ITEMS_IN_COLUMN;
@@ -981,7 +981,7 @@ public partial class UserDataStorage
 		return next_refresh_notification;
 	}
 
-	public static void SetLastVictoryTime(bool multiplayer)
+	public static void SetLastVictoryTime(bool multiplayer = true)
 	{
 		// Resets the count first if the last win was on an earlier day; this must run before
 		// lastVictoryTime is set to now.
