@@ -138,11 +138,11 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// Every window that shows resources redraws them.
+	/// The top panel redraws the resources, once the profile is in and the UI exists.
 	/// </summary>
 	static void BroadcastResourcesChange()
 	{
-		if (TopPanel.instance != null)
+		if (User_Loaded && Initializer.GUI_Root != null)
 			TopPanel.instance.ResourcesChanged();
 	}
 
