@@ -708,7 +708,7 @@ public class InfoMenuElement : MonoBehaviourExt
 			{
 				// Shortfall rounded to whole gems for the top-up window, for example 150 minus 120
 				// equals 30.
-				float needMoney = _instantBuyMonster.instantGetPrice - UserDataStorage.Gems;
+				float needMoney = (float)(_instantBuyMonster.instantGetPrice - UserDataStorage.Gems);
 				int roundedNeedMoney = Mathf.RoundToInt(needMoney);
 
 				NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, roundedNeedMoney, delegate() {

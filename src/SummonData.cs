@@ -929,7 +929,7 @@ public class SummonData
 	/// out of range. Only essence-priced lots are multiplied by the summon count. Example: price
 	/// 100, count 10, essence multiplier 0.2 gives 100 * 0.8 * 10 = 800.
 	/// </summary>
-	public float GetPrice(int num, int summonNum = -1, bool countEssence = true)
+	public float GetPrice(int num = 1, int summonNum = -1, bool countEssence = true)
 	{
 		bool useEssence = hasEssenceSale && UserDataStorage.GetResourceCount (essenceSaleResource) > 0;
 		float mult = (useEssence && countEssence) ? 1f - essencePriceMultipl : 1f;
@@ -959,7 +959,7 @@ public class SummonData
 		return s;
 	}
 
-	public string GetPriceString(int num)
+	public string GetPriceString(int num = 1)
 	{
 		string font_icon = UserDataStorage.GetFontSpriteByResourceType (resource_type);
 		string s = ((int)GetPrice (num)).ToString () + font_icon;

@@ -331,7 +331,7 @@ public class UserDataSaveModule {
                 else
                 {
 				    UserDataStorage.ArmyShallowCopy.Add(curMon);
-				    UserDataStorage.PlaceMonsterToBackpack(curMon, isInBeginLevel: true, inCamp: true,emergency_backpack_placement: false, doDataSave: false);
+				    UserDataStorage.PlaceMonsterToBackpack(curMon, false);
                 }
 			}
 		}
