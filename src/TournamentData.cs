@@ -55,11 +55,11 @@ public class TournamentData
 	}
 
 	/// <summary>
-	/// The dates as one key, e.g. "2026-12-01_2026-12-07".
+	/// The dates as one key, start first, e.g. "01.12.2026,07.12.2026" (VisitedCurrentTournament reads the start).
 	/// </summary>
 	public string GetDatesString()
 	{
-		return date_start.ToString("yyyy-MM-dd") + "_" + date_end.ToString("yyyy-MM-dd");
+		return MyUtil.ParseStringFromDate(date_start) + "," + MyUtil.ParseStringFromDate(date_end);
 	}
 
 	public string GetDates()
