@@ -22,7 +22,7 @@ public class BackPackArmyController : ArmyController
 		}
 	}
 	
-	public override void ClearArmyTiles(bool isTeleporting)
+	public override void ClearArmyTiles(bool isTeleporting = false)
 	{
 		// Tiles go back to the pool before the base class clears the list.
 		for(int i = ArmyTiles.Count-1; i > -1; --i)

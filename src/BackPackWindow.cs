@@ -631,7 +631,8 @@ public class BackPackWindow :WindowScriptCore<BackPackWindow>
         SELL = 4,
         BESTIARY = 5,
         ARMY_VIEW = 6,
-        NO_BUTTON_BESTIARY = 7
+        NO_BUTTON_BESTIARY = 7,
+        EVOLVE_FIELD = 8
     }
     
     public State currentState;
@@ -810,6 +811,17 @@ public class BackPackWindow :WindowScriptCore<BackPackWindow>
         BackPackFilterController.ChooseCurrentButton(_curFilter);
     }
     
+    public void ShowGrade(MonsterData.Grade grade, List<MonsterData> monstersToShow = null, bool slideToBeginning = false,
+        bool emptyEvolve = true, bool showEvoMonsters = true, bool saveMons = true) {
+        ShowByFilter(BackPackFilterController.FilterType.GRADE1 + ((int)grade - 1), monstersToShow, slideToBeginning, emptyEvolve, showEvoMonsters, saveMons);
+    }
+
+    public void ShowRarity(MonsterData.Rarity rarity, List<MonsterData> monstersToShow = null, bool slideToBeginning = false,
+        bool emptyEvolve = true, bool showEvoMonsters = true, bool saveMons = true) {
+        List<MonsterData> all = monstersToShow ?? UserDataStorage.BackPackMonsters.ConvertAll(x => x.data);
+        ShowByFilter(BackPackFilterController.FilterType.ALL, all.FindAll(x => x.rarity == rarity), slideToBeginning, emptyEvolve, showEvoMonsters, saveMons);
+    }
+
     /// <summary>
     /// Redraws the current filters from the kept list, or from the backpack when none is kept.
     /// </summary>

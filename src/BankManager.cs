@@ -326,7 +326,7 @@ public class BankManager {
 			{
 				for (int i = transactionIDs.Count - 1; i> -1; i--)
 				{
-					UserDataBankModule.ApplyTicket(bank_item_data, transactionIDs[i], apply_stats: true);
+					UserDataBankModule.ApplyTicket(bank_item_data, transactionIDs[i]);
 				}
 			}
 		}

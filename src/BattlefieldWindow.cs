@@ -1088,7 +1088,7 @@ public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {
         _bossBoostDescr.text = Localization.instance.Get ("#boss_boost_onlevel_descr").Replace("%val%",(Mathf.RoundToInt(chance*100-100))+String.Empty);
     }
 
-    public void SetEliteChance(bool visible, float chance) {
+    public void SetEliteChance(bool visible, float chance = 0f) {
         // Elite chance always clears the boss boost badge, so a caller that wants both must set
         // the boost after this.
         SetBossBoost(false, 0);
@@ -1096,7 +1096,7 @@ public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {
         _eliteChanceDescr.text = Mathf.RoundToInt(chance * 100) + "%";
     }
 
-    public void SetRainbowChance(bool visible, float chance) {
+    public void SetRainbowChance(bool visible, float chance = 0f) {
         _rainbowChanceContainer.SetActive(visible);
         _rainbowChanceDescr.text = Mathf.RoundToInt(chance * 100) + "%";
     }

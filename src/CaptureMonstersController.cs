@@ -117,7 +117,7 @@ public class CaptureMonstersController : MonoBehaviourExt
             {
                 state = MonsterCaptured.State.Dead;
             }
-            else if (WindowScriptCore<CaptureInfoWindow>.instance.state == CaptureInfoWindow.State.Show)
+            else if (WindowScriptCore<CaptureInfoWindow>.instance.state == CaptureInfoWindow.State.Observe)
             {
                 state = MonsterCaptured.State.Show;
             }

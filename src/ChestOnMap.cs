@@ -393,7 +393,7 @@ public class ChestOnMap : MonoBehaviourExt
             CleareElement();
             if (NewLevelWindow.ShouldShow())
             {
-                NewLevelWindow.ShowNewLevel();
+                NewLevelWindow.ShowNewLevel(delegate { });
             }
         }
         else

@@ -1793,7 +1793,7 @@ public class ChooseLevelWindow : WindowScriptCore<ChooseLevelWindow> {
         
     }
 
-    public static int getCurrentEnergyCostByLevel(LevelInfoData curLevInfo, LevelData.HardType curHard) {
+    public static int getCurrentEnergyCostByLevel(LevelInfoData curLevInfo, LevelData.HardType curHard = LevelData.HardType.NORMAL) {
         int curEnergyNeed = 0;
         if (curLevInfo != null) {
             switch (curHard) {

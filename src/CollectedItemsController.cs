@@ -59,7 +59,7 @@ public class CollectedItemsController : MonoBehaviourExt
 	/// Skips collected items and premium chests. When none is left it returns Count + 1, not Count,
 	/// so callers must check for values past the end.
 	/// </summary>
-	public int GetFirstNonCollectedItem(int index) {
+	public int GetFirstNonCollectedItem(int index = 0) {
 		if(!ItemsToCollect[index].collected && ((ItemsToCollect[index].ItemType != CollectedItem.Type.PREMIUM_CHEST))) {
 			return index;
 		}

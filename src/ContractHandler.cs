@@ -212,6 +212,18 @@ public class ContractHandler
 	}
 
 	/// <summary>
+	/// The contracts' state for a camp save, as SetContractsOnLevel reads it back.
+	/// </summary>
+	public static ContractSave GetContractsSave()
+	{
+		return new ContractSave { contracts = instance.contracts.ConvertAll(c => new ContractSaveData
+		{
+			type = c.type, val = c.val, counter = c.counter, intVal = c.intVal, isFinishedBefore = c.isFinishedBefore,
+			isPossible = c.isPossible, isNumberIndicated = c.isNumberIndicated, difficulty = c.difficulty
+		}).ToArray() };
+	}
+
+	/// <summary>
 	/// Restores the contracts' state from a camp save.
 	/// </summary>
 	public static void SetContractsOnLevel(ContractSave save)

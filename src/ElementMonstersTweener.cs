@@ -22,7 +22,7 @@ public class ElementMonstersTweener : MonoBehaviourExt {
 			foreach (var monsCoord in monstersTween) {
 				// An enemy on the tile takes priority. The army unit is used only when the tile
 				// has no enemy.
-				var monsInField = FieldUtils.EnemyOnTile(monsCoord, false);
+				FieldMonster monsInField = FieldUtils.EnemyOnTile(monsCoord, false);
 				if (monsInField == null) monsInField = FieldUtils.UnitOnTile(monsCoord);
 				if (monsInField != null) TweenMonster(monsInField);
 			}

@@ -370,7 +370,7 @@ public class EvolvePlace : MonoBehaviourExt
 	/// With return_to_backpack, only slots that took a monster out of the backpack put it back,
 	/// after firing any tutorial trigger.
 	/// </summary>
-	public void ResetEvolvePlace(bool return_to_backpack)
+	public void ResetEvolvePlace(bool return_to_backpack = true)
 	{
 		if (return_to_backpack)
 		{

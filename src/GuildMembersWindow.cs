@@ -31,7 +31,7 @@ public class GuildMembersWindow : WindowScriptCore<GuildMembersWindow>
         ButtonEventListener.AddFunctionToButton(StatisticsButton.gameObject, OnStatisticsButtonClick);
     }
 
-    public static void ShowGuildMembersWindow(GuildInfoData guild)
+    public static void ShowGuildMembersWindow(GuildInfoData guild = null)
     {
         if (guild != null)
         {

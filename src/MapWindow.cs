@@ -803,7 +803,7 @@ public class MapWindow : WindowScriptCore<MapWindow>
 		if (!_leftButtonsController.HasButton("TrialsButton") && UserDataStorage.TrialsUnlock()) {
 			MapSideButton.MapButtonAction buttonAction = delegate(MapSideButton self) {
 				self.SetLabel(Localization.instance.Get("#trials_map_name"));
-				var count = UserDataStorage.TrialsToCollectCount();
+				var count = UserDataStorage.TrialsToCollect().Count;
 				self.SetPimpEnabled(count > 0, count.ToString());
 			};
 			_leftButtonsController.AddButton(2, "TrialsButton", "trials", buttonAction, null,  onTrialsPressed);

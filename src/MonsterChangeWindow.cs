@@ -57,7 +57,7 @@ public class MonsterChangeWindow : WindowScriptCore<MonsterChangeWindow>
     Common.VoidDelegate autoOnCompleteDelegate = null;
     bool onCompleteOnClosing = false;
 
-    public static void TweenHideSecondMonster(float time)
+    public static void TweenHideSecondMonster(float time = 0f)
     {
         // Finishes any running evolve tweens first, so the fade starts from their final state and
         // no earlier OnComplete fires later.

@@ -460,7 +460,7 @@ public class MoreWindow : WindowScriptCore<MoreWindow>
 
     void onHelpButtonClick()
     {
-        VoidDelegate del = () => HelpWindow.ShowHelp("main", MoonGame.Data.Tutorial.TutorialScenary.QUEST.MAIN_WINDOW);
+        VoidDelegate del = () => HelpWindow.ShowHelp("main", 1);
         // Help is opened from inside the fade delegate, so the window switch happens during the
         // one-second fade transition.
         WindowManager.instance.TweenWindowChangeFadeWithDelegate(del, 1f);

@@ -132,7 +132,7 @@ public class NewLevelItem : MonoBehaviourExt {
 	/// <summary>
 	/// Despite its name, delay is the tween duration. Only the background tween calls onEnd.
 	/// </summary>
-	public void SetAlpha(int new_alpha, float delay = 0f, TweenDelegate.TweenCallback onEnd = null) {
+	public void SetAlpha(float new_alpha, float delay = 0f, TweenDelegate.TweenCallback onEnd = null) {
 		HOTween.To(GetComponent<UIPanel>(), delay, new TweenParms().Prop("alpha", new_alpha).Ease(EaseType.EaseInCubic));
 		HOTween.To(bgPanel, delay, new TweenParms().Prop("alpha", new_alpha).Ease(EaseType.EaseInCubic).OnComplete(onEnd));
 	}

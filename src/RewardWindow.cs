@@ -42,6 +42,8 @@ public class RewardWindow : WindowScriptCore<RewardWindow>
     private LevelReward curReward;
     private Common.VoidDelegate OnAllShowed;
 
+    private Common.VoidDelegate onShowDelegate;
+
     #endregion Vars
 
     #region Properties
@@ -247,6 +249,7 @@ public class RewardWindow : WindowScriptCore<RewardWindow>
     public override void Show()
     {
         base.Show();
+        if (onShowDelegate != null) { Common.VoidDelegate onShow = onShowDelegate; onShowDelegate = null; onShow(); }
 
         // Title priority: the reward's own title, then the shared rewardTitle, then the localized
         // "#reward_" key for the type.

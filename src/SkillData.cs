@@ -811,7 +811,7 @@ public class SkillData
 	/// Template precedence: the type text, then an id-specific text, then affected_string, and
 	/// finally the ADD_SKILL 100% and SUMMON-on-KILL texts, which override all others.
 	/// </summary>
-	public string GetDescription(MonsterData monster , string affected_string = "")
+	public string GetDescription(MonsterData monster = null, string affected_string = "")
 	{
         string descr = Localization.instance.Get("#skill_" + GetStringBySkillType(skill_type));
 

@@ -507,7 +507,7 @@ public class SpeechWindow : WindowScriptCore<SpeechWindow>
 							string category = "Sections" + ":" + "WarlordChosen" + ":" + MonsterForStats.image;
 							GA.API.Design.NewEvent(category);
 							
-							StatisticsHelper.SendFlury("Warlord_chosen", MonsterForStats.image);
+							StatisticsHelper.SendFlury("Warlord_chosen", new Dictionary<string, string> { { "warlord", MonsterForStats.image } });
 						}
 								
 						for(int i = 0; i < PlayerDataHelper.StartMonstersList.Count; i++)

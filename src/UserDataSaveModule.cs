@@ -91,7 +91,12 @@ public class UserDataSaveModule {
 
     public static void SaveCamp(CampData camp)
     {
-        UserLevelProgressData up = new UserLevelProgressData(camp);
+        UserLevelProgressData up = new UserLevelProgressData(camp, dataobj.army_monsters.FindAll(m => !m.summoned_on_level),
+            UserDataStorage.ArmyInBeginLevel, UserDataStorage.ArmyShallowCopy, UserDataStorage.SummonedOnLevelMonsters,
+            CaptureInfoWindow.capturedMonsters, UserDataStorage.CollectedOnLevelRewards, spentItems, CollectInfoWindow.chests,
+            CollectInfoWindow.premiumChests, CollectInfoWindow.recipes, ContractHandler.GetContractsSave(), UserDataStorage.friend_warlord_id,
+            FieldController.instance.pall_points_count, CollectInfoWindow.sets.ConvertAll(x => x.id), FieldController.instance.friendId,
+            FieldController.instance.friendAccountId, FieldController.StartedAutoCompleteLevel, getDateOfStartPlay);
         // At a curse start level the checkpoint is held in memory only and written to PlayerPrefs
         // later by CheckForDelayedCamp.
         if (FieldScreenController.isCurseStartLevel()) {
