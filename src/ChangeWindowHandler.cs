@@ -1,7 +1,7 @@
 /// <summary>
 /// Opens the window an action or offer points to (MoveToWindow).
 /// </summary>
-public static class ChangeWindowHandler
+public static partial class ChangeWindowHandler
 {
 	public enum MoveToWindow
 	{
@@ -10,27 +10,5 @@ public static class ChangeWindowHandler
 		Summon,
 		Evolve,
 		Fuse
-	}
-
-	/// <summary>
-	/// Opens the window; onBack is what the shop's back button then does.
-	/// </summary>
-	public static void SwitchToWindow(MoveToWindow window, Common.VoidDelegate onBack = null)
-	{
-		switch (window)
-		{
-			case MoveToWindow.Bank:
-				ShopWindow.ShowShop(ShopWindow.State.BANK, onBack);
-				break;
-			case MoveToWindow.Summon:
-				ShopWindow.ShowShop(ShopWindow.State.SUMMON, onBack);
-				break;
-			case MoveToWindow.Evolve:
-				WindowScriptCore<EvolveWindow>.instance.ShowEvolve();
-				break;
-			case MoveToWindow.Fuse:
-				WindowScriptCore<FuseWindow>.instance.ShowFuse(null);
-				break;
-		}
 	}
 }
