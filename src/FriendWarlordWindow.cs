@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
+using static Common;
 
 using Random = UnityEngine.Random;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using static Common;
 using System.Collections.Generic;
 
 public class ShopWindow : WindowScriptCore<ShopWindow>

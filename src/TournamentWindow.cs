@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using static Common;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
