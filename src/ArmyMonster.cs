@@ -298,7 +298,7 @@ public class ArmyMonster : FieldMonster
 		// Only saved units, with a real id above 0, go back to the backpack and lower enemy stats.
 		if (!on_summon_ended && turns_before_unsummon == -1 && Data.real_id > 0) {
 			UserDataStorage.RemoveUnitFromArmyToBackpack(_coords);
-			UserDataStorage.AddEnemiesStatsDiff(-Constants.UNIT_DEATH_ENEMY_STATS_MINUS);
+			UserDataStorage.AddEnemiesStatsDiff(-Constants.UNIT_DEATH_ENEMY_STATS_MINUS, false);
 		}
 		
 		if (on_summon_ended || turns_before_unsummon != -1 || Data.summoned_on_level) 

@@ -271,7 +271,7 @@ public class EnemyMonster : FieldMonster
 		// fireStriked is set, so the turn sequence does not stall.
 		if(_healTargets.Count > 0 && bonus > 0)
 		{
-			HealBunch(_healTargets, bonus, fireStriked, addStatTreasure: false);
+			HealBunch(_healTargets, bonus, fireStriked);
 		}else if(fireStriked)
 		{
 			fireEventStriked(false);
@@ -292,7 +292,7 @@ public class EnemyMonster : FieldMonster
 		{
 			bool isGuildBossRaid = UserDataStorage.InGuildRaidBossLevel;
 			bool isActiveBossHere = false;
-			var bossRaid = JalviRo.AllGuildInfo.GetActiveBossRaid(includePveRatingBattle:false);
+			var bossRaid = JalviRo.AllGuildInfo.GetActiveBossRaid(false);
 			if(bossRaid != null && bossRaid.bossMonster != null)
 			{
 				isActiveBossHere = bossRaid.bossMonster.monster_id == Data.monster_id;
@@ -509,14 +509,14 @@ public class EnemyMonster : FieldMonster
 			Vector3 pos = new Vector3(transform.localPosition.x, transform.localPosition.y - 30, -0.5f);
 			CapturedMonsterItem.CreateCaptureItem(transform.parent, pos, monsterData, Coords - centerShift, initialCoords);
 
-			SoundManager.Play("fight_drop_ball", loop: false, soundVolume: 1000);
+			SoundManager.Play("fight_drop_ball", loop: false, distance: 1000);
 		}else if(energyChance)
 		{
-			int resPrice = Mathf.RoundToInt(Data.grade * HolidayDataHelper.resourceAmmountMultiplier);
+			int resPrice = Mathf.RoundToInt((int)Data.grade * HolidayDataHelper.resourceAmmountMultiplier);
 			LevelReward eventResReward = new LevelReward(LevelReward.RewardType.holiday_resource, resPrice);
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventResReward);
 			
-			SoundManager.Play("fight_fly_chest", loop:false, soundVolume:1000);
+			SoundManager.Play("fight_fly_chest", loop:false, distance: 1000);
 
 			// The reduction timestamp is recorded only when the counter starts from zero.
 			if(UserDataStorage.holidayReduction == 0)
@@ -530,34 +530,34 @@ public class EnemyMonster : FieldMonster
 			LevelReward eventResReward = new LevelReward(LevelReward.RewardType.ENERGY, 1);
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventResReward);
 			
-			SoundManager.Play("fight_fly_chest", loop:false, soundVolume:1000);
+			SoundManager.Play("fight_fly_chest", loop:false, distance: 1000);
 		}
 		else if(coinChance)
 		{
 			// Booster bonuses are summed with one subtracted, so two neutral 1.0 bonuses give a
 			// factor of 1. Example: rarity 3, GOLD_REWARD_MULT 10, bonuses 1 and 1 give 30. The
 			// amount is then raised to at least 1.
-			int coinPrice = (int) (Data.rarity * Constants.GOLD_REWARD_MULT * (UserDataStorage.TimeBoosterBonuses.levelGold + UserDataStorage.boosterBonuses.levelGold - 1));
+			int coinPrice = (int) ((int)Data.rarity * Constants.GOLD_REWARD_MULT * (UserDataStorage.TimeBoosterBonuses.levelGold + UserDataStorage.boosterBonuses.levelGold - 1));
 			coinPrice = Math.Max(coinPrice, 1);
 			LevelReward eventCoinReward = new LevelReward(LevelReward.RewardType.COIN, coinPrice);
 
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventCoinReward);
 			
-			SoundManager.Play("fight_fly_chest", loop:false, soundVolume:1000);
+			SoundManager.Play("fight_fly_chest", loop:false, distance: 1000);
 		}
 		else if(needTryGemDrop)
 		{
 			LevelReward eventGemReward = new LevelReward(LevelReward.RewardType.GEMS, 1);
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventGemReward);
 			
-			SoundManager.Play("fight_fly_chest", loop:false, soundVolume:1000);
+			SoundManager.Play("fight_fly_chest", loop:false, distance: 1000);
 		}
 		else if(needTimeTurnerDrop)
 		{
 			LevelReward eventTimeTurnerDrop = new LevelReward(1, "item_capture_1", false);
 			RewardItem.CreateFieldRewardItem(FieldController.instance.EffectContainer, transform.position, Coords - centerShift, eventTimeTurnerDrop);
 			
-			SoundManager.Play("fight_fly_chest", loop:false, soundVolume:1000);
+			SoundManager.Play("fight_fly_chest", loop:false, distance: 1000);
 		}else if(!FieldController.isMultiplayer && !Data.IsWall) //Runes
 		{
 			RuneData rune = RunesDataHelper.TryGetRune();
@@ -705,7 +705,7 @@ public class EnemyMonster : FieldMonster
 		AppearEffect.PrepareAppearEffect(this, this.effect);
 	}
 
-	public void ReleaseAppearEffect(Common.VoidDelegate onComplete)
+	public void ReleaseAppearEffect(Common.VoidDelegate onComplete = null)
 	{
 		AppearEffect.AnimateAppearEffect(this, this.effect, onComplete);
 		// Flags are cleared as soon as the animation starts, so strike and range checks see the

@@ -523,10 +523,10 @@ public class FieldController : MonoBehaviourExt
             ButtonListener.SetAllButtonsInteractive(false);
             if (UserDataStorage.currentLevel.mapLevel != MapLevelDataObscured.FirstLevel) {
                 SoundManager.Play("int_newrank", false, 1000, false, 1, false, null);
-                WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(text: description, textDelay: END_LEVEL_COLLECT_DELAY, 
-                    bgDelay: CHANCE_TO_RANDOM_MOVE, bgHold: 1f, bgEase: EaseType.EaseOutCubic, bgAnimationTime: 0.8f, 
-                    whenShown: action, whenShownDelay: CHANCE_TO_RANDOM_MOVE, 
-                    text2: string.Empty, text2Delay: 1f, customSpriteName: heroic_marker, hasBlood: hasBlood);
+                WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(description, END_LEVEL_COLLECT_DELAY, 
+                    CHANCE_TO_RANDOM_MOVE, 1f, EaseType.EaseOutCubic, 0.8f, 
+                    action, CHANCE_TO_RANDOM_MOVE, 
+                    string.Empty, 1f, heroic_marker, hasBlood);
             } else {
                 WindowScriptCore<BattlefieldWindow>.instance.hideBattleMessage();
                 Initializer.WaitForProcedure(0.2f, action);
@@ -1023,7 +1023,7 @@ public class FieldController : MonoBehaviourExt
             TopPanel.bankBlocked = false;
             WindowScriptCore<BattlefieldWindow>.instance.SetAllButtonsEnabled(true);
 
-            instance.movementModule.TryTeleport(targetRow, isStage: true, checkInstantKill: true, twoSteps: true);
+            instance.movementModule.TryTeleport(targetRow, true, -1, true, true);
 
             ShowStageLabel(curStage);
             // The camp is saved with ROWS_BEFORE_STAGES added back. GoToCamp subtracts it again
@@ -1052,10 +1052,10 @@ public class FieldController : MonoBehaviourExt
             hasBlood = true;
         }
 
-        WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(text: description, textDelay: END_LEVEL_COLLECT_DELAY, 
-            bgDelay: CHANCE_TO_RANDOM_MOVE, bgHold: 1f, bgEase: EaseType.EaseOutCubic, bgAnimationTime: 0.8f, 
-            whenShown: null, whenShownDelay: CHANCE_TO_RANDOM_MOVE, 
-            text2: string.Empty, text2Delay: 1f, customSpriteName: string.Empty, hasBlood: hasBlood);
+        WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(description, END_LEVEL_COLLECT_DELAY, 
+            CHANCE_TO_RANDOM_MOVE, 1f, EaseType.EaseOutCubic, 0.8f, 
+            null, CHANCE_TO_RANDOM_MOVE, 
+            string.Empty, 1f, string.Empty, hasBlood);
     }
 
     private static Dictionary<FieldEffectData, FieldEffect> effectsOnLevel = new Dictionary<FieldEffectData, FieldEffect>();
@@ -1566,7 +1566,7 @@ public class FieldController : MonoBehaviourExt
         else if (EnemyLiveCount == 0 && FieldCreator.instance.teleportDeclared && !waitForResurrect && ArmyAliveCount != 0 && notTakenRunes == 0 && hasNotOpenedCaves == 0) {
             AddAllFieldItemsToRewards();
             FieldCreator.instance.teleportDeclared = false;
-            movementModule.TryTeleport(FieldCreator.instance.teleportWay, isStage: true, checkInstantKill: true, twoSteps: true);
+            movementModule.TryTeleport(FieldCreator.instance.teleportWay, true, -1, true, true);
         }
         else if (EnemyLiveCount == 0 && FieldCreator.instance.GetActiveTeleportCamp() != null && !waitForResurrect && ArmyAliveCount != 0 && notTakenRunes == 0 && hasNotOpenedCaves == 0) {
             Stage curStage = FieldCreator.instance.GetActiveTeleportCamp().Data;
@@ -1664,7 +1664,7 @@ public class FieldController : MonoBehaviourExt
                     Pause();
                     if (!FieldController.AutoCompletingLevel) {
                         DialogWindow.ShowDialogWindow(DialogWindow.DialogType.EnterCave, 
-                            onPressedYes: onDialogClickedYes, onPressedNo: onDialogClickedNo, customSpriteName: caveName, text: caveDescription);
+                            onDialogClickedYes, onDialogClickedNo, caveName, caveDescription);
                     } else {
                         onDialogClickedNo();
                     }
@@ -2376,10 +2376,10 @@ public class FieldController : MonoBehaviourExt
                             (unit as BossMonster).isMessageShown = true;
                             if (UserDataStorage.currentLevel.mapLevel != MapLevelDataObscured.FirstLevel)
                             {
-                                WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(text: Localization.instance.Get("#boss_battle"), textDelay: 0.6f,
-                                    bgDelay: CHANCE_TO_RANDOM_MOVE, bgHold: 1f, bgEase: EaseType.EaseOutCubic, bgAnimationTime: 1.0f,
-                                    whenShown: null, whenShownDelay: 1.4f,
-                                    text2: Localization.instance.Get("#boss_battle_descr"), text2Delay: 1f);
+                                WindowScriptCore<BattlefieldWindow>.instance.ShowBattleMessage(Localization.instance.Get("#boss_battle"), 0.6f,
+                                    CHANCE_TO_RANDOM_MOVE, 1f, EaseType.EaseOutCubic, 1.0f,
+                                    null, 1.4f,
+                                    Localization.instance.Get("#boss_battle_descr"), 1f);
 
                                 BattleItemsController.instance.BounseTweenItems();
                             }

@@ -399,6 +399,8 @@ public class FieldMonster : Monster
     private Vector3 normalTargetScale;
     static readonly float TARGET_TWEEN_TIME = 0.15f;
     static readonly float TARGET_SCALE_MULT = 1.4f;
+    Vector3 imageScale { get { return ImageScale; } }
+    void SetFastChosen(bool chosen) { SetTargetEnabled(chosen); }
 
     private UISprite _monsterShadow;
     private UISprite monsterShadow

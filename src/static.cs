@@ -273,7 +273,7 @@ public class BattleItemsController : MonoBehaviourExt
 			instance.BattleItemSelectSlider[i].InitSlider(delegate
 			{
 				instance.ShowSelectItems(id);
-			});
+			}, null);
 			instance.BattleItemSelectSlider[i].mouseDown = false;
 		}
 		instance.HideSelectItems();
@@ -341,7 +341,7 @@ public class BattleItemsController : MonoBehaviourExt
 			BattleItems[changingItem].State = BattleItem.BattleItemState.CAN_USE;
 			BattleItems[changingItem].FireVisualInition();
 		}
-		BattleItems[changingItem].SetButtonEnabled();
+		BattleItems[changingItem].SetButtonEnabled(true);
 		MoveMonstersController.SetMoveEnabled(true);
 		isItemSelectedShowing = false;
 	}
