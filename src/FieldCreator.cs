@@ -337,9 +337,9 @@ public class FieldCreator
 	/// </summary>
 	public void TeleportToRow(int row, bool showBackDoor, int backRow, bool comeBackable)
 	{
-		int oldRow = 0;
-		foreach (Tile tile in FieldArmyController.instance.ArmyTiles)
-			oldRow = Mathf.Max(oldRow, tile.row);
+		// The army's row before the jump: a unit's coords less its place in the army.
+		List<ArmyMonster> units = FieldArmyController.instance.ArmyUnits;
+		int oldRow = units.Count > 0 ? Mathf.RoundToInt(units[0].Coords.x - units[0].centerShift.x - units[0].Data.ArmyPlace.x) : 0;
 		ClearField(false);
 		LevelData level = Level;
 		currentDecor = level.currentDoorDecor.ContainsKey(row) ? level.currentDoorDecor[row] : level.decorName;

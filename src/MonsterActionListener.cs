@@ -77,9 +77,20 @@ public class MonsterActionListener : MonoBehaviour
 			behaviour.EthernalSignal(signal);
 	}
 
+	/// <summary>
+	/// The shown monster (army, enemy or backpack) under the pointer, else the field item there.
+	/// </summary>
 	static Object ObjectUnderPointer()
 	{
-		return MoveMonstersController.GetMonsterUnderMouse();
+		Vector3 pos = Initializer.UI_camera.ScreenToWorldPoint(Input.mousePosition);
+		foreach (Monster monster in Resources.FindObjectsOfTypeAll<Monster>())
+		{
+			if (monster.gameObject.activeInHierarchy && monster.Data != null && monster.Collided(pos))
+				return monster;
+		}
+		if (FieldController.inField)
+			return FieldCreator.instance.FieldItems.Find(item => item.Collided(pos));
+		return null;
 	}
 
 	static void Fire(ActionType action, Object obj, bool recheck = false)
