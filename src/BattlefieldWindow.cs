@@ -1678,7 +1678,7 @@ public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {
         if (isButtonsBlocked) {
             return;
         }
-        VoidDelegate OnItemsWindowsShowed = delegate {
+        Common.VoidDelegate OnItemsWindowsShowed = delegate {
             ShopWindow.ShowShop(ShopWindow.State.ITEMS);
         };
         WindowManager.instance.TweenWindowChangeFadeWithDelegate(OnItemsWindowsShowed, 1f, null);
