@@ -367,10 +367,17 @@ public class FieldCreator
 	}
 
 	/// <summary>
-	/// Removes every tile row and field object; keepItems leaves the field items in place.
+	/// Removes every tile row, the enemies and the field objects; keepItems leaves the field items
+	/// in place.
 	/// </summary>
 	public void ClearField(bool keepItems)
 	{
+		foreach (EnemyMonster enemy in FieldController.instance.EnemyMonsters ?? new List<EnemyMonster>())
+		{
+			if (enemy != null)
+				Object.Destroy(enemy.gameObject);
+		}
+		FieldController.instance.EnemyMonsters = new List<EnemyMonster>();
 		foreach (int row in new List<int>(rows.Keys))
 			DestroyRow(row);
 		FieldTiles.Clear();
