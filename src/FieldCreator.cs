@@ -109,6 +109,17 @@ public class FieldCreator
 			? StrenghtDataHelper.CurrentCoefByMaxStrenght((int)MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy()))
 			: 1f;
 		BuildRowsFrom(0);
+		PlaceArmy();
+	}
+
+	/// <summary>
+	/// The player's army on its three rows behind the field (a camp start moves it on later).
+	/// </summary>
+	static void PlaceArmy()
+	{
+		if (FieldArmyController.instance.ArmyUnits != null)
+			FieldArmyController.instance.ClearArmyTiles(false);
+		FieldArmyController.instance.CreateArmyTiles();
 	}
 
 	/// <summary>
@@ -356,6 +367,7 @@ public class FieldCreator
 		currentDecor = Level.decorName;
 		dialogIndicators.Clear();
 		BuildRowsFrom(0);
+		PlaceArmy();
 		int real_id = 4050;
 		foreach (MonsterSaveDataObscured save in enemy.ArmyMonsterSaveData)
 		{
