@@ -361,19 +361,27 @@ public class FieldCreator
 	}
 	#endregion
 
+	/// <summary>
+	/// A PvP field: empty rows with the end at the last one, the player's army behind and the
+	/// rival's army mirrored in front of it (its front row on row 1).
+	/// </summary>
 	public void CreateMultiplayerTiles(PVPPlayer enemy)
 	{
 		ClearField(false);
 		currentDecor = Level.decorName;
 		dialogIndicators.Clear();
-		BuildRowsFrom(0);
+		for (int r = -2; r <= visible_rows; r++)
+			CreateRow(RowData.EmptyRow(r, LANES), false);
+		RowCount = visible_rows;
+		endDeclared = true;
+		endRow = RowCount;
 		PlaceArmy();
 		int real_id = 4050;
 		foreach (MonsterSaveDataObscured save in enemy.ArmyMonsterSaveData)
 		{
 			MonsterData monster = MonsterData.ApplySaveData(save);
 			monster.real_id = real_id++;
-			Vector2 coords = new Vector2(2f - save.ArmyPlace.x, save.ArmyPlace.y);
+			Vector2 coords = new Vector2(1f - save.ArmyPlace.x, save.ArmyPlace.y);
 			PlaceMonster(monster, FieldPosition(coords), coords, true);
 		}
 	}
