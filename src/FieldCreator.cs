@@ -104,7 +104,8 @@ public class FieldCreator
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
 		guarantMonsters = new List<int>(level.guaranteed_ids ?? new List<int>());
-		canCatchMonsters = new List<int>(level.GetAllLevelMonstersExcludeFT());
+		LevelInfoData info = LevelInfoDataHelper.GetLevelInfoData(map_level);
+		canCatchMonsters = info != null ? info.GetMostRecentMonsters() : new List<int>();
 		strengthModifier = level.useStrenghtModifXml
 			? StrenghtDataHelper.CurrentCoefByMaxStrenght((int)MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy()))
 			: 1f;
