@@ -46,7 +46,7 @@ public class SpeechBubble : MonoBehaviour
 
 	public static SpeechBubble CreateScenerySpeechBubble(FieldMonster speaker, int bubbleId)
 	{
-		return Create(speaker, Localization.instance.Get("#scenery_bubble_" + bubbleId), true);
+		return Create(speaker, Localization.instance.Get("#bubble_" + bubbleId), true);
 	}
 
 	public static SpeechBubble CreateDialogSpeechBubble(FieldMonster speaker, string text)
