@@ -36,6 +36,7 @@ public class Tile : MonoBehaviour
 
 	private GameObject _effect;
 	private string _effectName;
+	private FieldDecor _fieldDecor;
 
 	public Vector2 Coords
 	{
@@ -56,13 +57,21 @@ public class Tile : MonoBehaviour
 		return Mathf.Abs(local.x) <= WIDTH / 2f && Mathf.Abs(local.y) <= HEIGHT / 2f;
 	}
 
+	/// <summary>
+	/// The background sprite of the decor; a field tile also gets the decor's tile decoration
+	/// (dimmed while something stands on the tile).
+	/// </summary>
 	public void GenerateDecorAndBg(string decorName)
 	{
-		string sprite = DecorDataHelper.getTileByName(decorName);
-		tile_bg.spriteName = sprite;
-		tile_decor.spriteName = sprite + "_decor_" + Random.Range(1, 4);
-		tile_decor.enabled = Random.Range(0, 3) == 0;
+		tile_bg.spriteName = DecorDataHelper.getTileByName(decorName);
 		SetNotHighlighted();
+		if (this is BackpackTile)
+			return;
+		GameObject decor = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Decors/" + decorName));
+		decor.transform.parent = transform;
+		decor.transform.localPosition = new Vector3(0f, 0f, -0.1f);
+		_fieldDecor = decor.GetComponent<FieldDecor>();
+		_fieldDecor.InitPlace(Coords);
 	}
 
 	public void applyColorTint(Color tileTint, Color decorTint)
@@ -116,11 +125,13 @@ public class Tile : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The level's tile effect ("e&lt;n&gt;" tiles, named in LevelData.tileEffects) is shown while no
-	/// monster stands on the tile.
+	/// Refreshes what depends on the tile's occupancy: the decoration's fade and the level's tile
+	/// effect ("e&lt;n&gt;" tiles, named in LevelData.tileEffects), shown while no monster stands on it.
 	/// </summary>
 	public void UpdateEffects()
 	{
+		if (_fieldDecor != null)
+			_fieldDecor.RecountFade();
 		if (_effectName == null)
 		{
 			_effectName = string.Empty;
