@@ -99,8 +99,9 @@ public class MonsterActionListener : MonoBehaviour
 			return;
 		foreach (IMonsterActionBehaviour behaviour in behaviours.ToArray())
 		{
-			if (behaviour.Fits(action, obj, prevDownObject, recheck))
-				behaviour.Process(action, obj);
+			// A behaviour that answers true has taken the action for itself.
+			if (behaviour.Fits(action, obj, prevDownObject, recheck) && behaviour.Process(action, obj))
+				return;
 		}
 	}
 
