@@ -20,7 +20,10 @@ public class TargetBehaviour : MonsterActionBehaviour<TargetBehaviour>
 
 	public override bool ProcessAction(MonsterActionListener.ActionType action, Object obj)
 	{
+		if (hasTarget)
+			monsterToHit.SetTargetEnabled(false);
 		monsterToHit = obj as EnemyMonster;
+		monsterToHit.SetTargetEnabled(true);
 		return true;
 	}
 
