@@ -339,7 +339,7 @@ public class FieldCreator
 		for (int lane = 1; lane <= LANES; lane++)
 			tileDatas.Remove(new Vector2(row, lane));
 		Doors.RemoveAll(d => d == null || d.goFromRow == row);
-		Object.Destroy(rows[row]);
+		InstantiateHelper.instance.PushTile(rows[row]);
 		rows.Remove(row);
 	}
 
@@ -396,7 +396,7 @@ public class FieldCreator
 		foreach (EnemyMonster enemy in FieldController.instance.EnemyMonsters ?? new List<EnemyMonster>())
 		{
 			if (enemy != null)
-				Object.Destroy(enemy.gameObject);
+				InstantiateHelper.instance.PushFieldMonster(enemy.gameObject);
 		}
 		FieldController.instance.EnemyMonsters = new List<EnemyMonster>();
 		foreach (int row in new List<int>(rows.Keys))
