@@ -1,7 +1,7 @@
 /// <summary>
 /// One cell of a level row, read from its tile string in the level table:
 /// "" plain tile; "m&lt;id&gt;" monster (a trailing "*" makes it easy to capture); "ft&lt;id&gt;" one-time monster;
-/// "b&lt;id&gt;" boss; "c&lt;chest id&gt;" chest; "d&lt;row&gt;" door to a row; "t&lt;row&gt;" teleport to a row;
+/// "b&lt;id&gt;" boss; a chest id ("c&lt;n&gt;", "r&lt;n&gt;" random, "p&lt;n&gt;..." premium) chest; "d&lt;row&gt;" door to a row; "t&lt;row&gt;" teleport to a row;
 /// "s" / "s&lt;row&gt;" stage end (to a row); "a&lt;bubble id&gt;" army speech bubble; "end" level end;
 /// "e&lt;n&gt;" tile effect; "l&lt;n&gt;" tutorial trigger; anything else names the tile's own type ("army_tile").
 /// </summary>
@@ -49,9 +49,9 @@ public class TileData
 		{
 			BossId = Number(s.Substring(1));
 		}
-		else if (s.StartsWith("c") && s.Length > 1)
+		else if ((s.StartsWith("c") || s.StartsWith("p") || s.StartsWith("r")) && s.Length > 1)
 		{
-			ChestId = s.Substring(1);
+			ChestId = s;
 		}
 		else if (s.StartsWith("d"))
 		{
