@@ -43,6 +43,7 @@ public class FieldCreator
 	/// <summary>The last row built (level rows and the empty rows after the end).</summary>
 	public int RowCount;
 
+	private List<LevelData.GuarantedMonster> guaranteedTiles = new List<LevelData.GuarantedMonster>();
 	private readonly Dictionary<int, GameObject> rows = new Dictionary<int, GameObject>();
 	private readonly Dictionary<Vector2, TileData> tileDatas = new Dictionary<Vector2, TileData>();
 
@@ -103,7 +104,8 @@ public class FieldCreator
 		LevelData level = Level;
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
-		guarantMonsters = new List<int>(level.guaranteed_ids ?? new List<int>());
+		guarantMonsters = new List<int>(level.guaranteed_ids);
+		guaranteedTiles = level.GetGuarantedOnCurrentLevel();
 		LevelInfoData info = LevelInfoDataHelper.GetLevelInfoData(map_level);
 		canCatchMonsters = info != null ? info.GetMostRecentMonsters() : new List<int>();
 		strengthModifier = level.useStrenghtModifXml
@@ -184,7 +186,10 @@ public class FieldCreator
 			MonsterData monster = MonsterDataHelper.GetMonsterDataById(LevelMonsterId(data.MonsterId));
 			monster.level = Mathf.Max(1, level.monsters_level);
 			monster.isEasyCapturable = data.easyCapturableMonster;
-			PlaceMonster(monster, FieldPosition(coords), coords, false);
+			EnemyMonster enemy = PlaceMonster(monster, FieldPosition(coords), coords, false);
+			enemy.initialCoords = coords;
+			// Guaranteed entries are kept by (level row index, lane index).
+			enemy.isGuarented = guaranteedTiles.Contains(new LevelData.GuarantedMonster(data.MonsterId, new Vector2(row.row_id - 1, coords.y - 1), data.OneTimeMonster));
 		}
 		else if (data.HasBoss)
 		{
