@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A click on an enemy during the battle makes it the army's chosen target; the target is dropped
-/// when it dies.
+/// A click on an enemy on the field makes it the army's chosen target (marked, and it counts as
+/// striking); the target is dropped when it dies or is clicked again.
 /// </summary>
 public class TargetBehaviour : MonsterActionBehaviour<TargetBehaviour>
 {
@@ -20,16 +20,33 @@ public class TargetBehaviour : MonsterActionBehaviour<TargetBehaviour>
 
 	public override bool ProcessAction(MonsterActionListener.ActionType action, Object obj)
 	{
-		if (hasTarget)
-			monsterToHit.SetTargetEnabled(false);
-		monsterToHit = obj as EnemyMonster;
-		monsterToHit.SetTargetEnabled(true);
+		EnemyMonster clicked = obj as EnemyMonster;
+		bool again = clicked == monsterToHit;
+		SetTarget(null);
+		if (!again)
+			SetTarget(clicked);
 		return true;
+	}
+
+	void SetTarget(EnemyMonster target)
+	{
+		if (monsterToHit != null)
+		{
+			monsterToHit.isTargeted = false;
+			if (!monsterToHit.isDead)
+				monsterToHit.SetTargetEnabled(false);
+		}
+		monsterToHit = target;
+		if (target != null)
+		{
+			target.isTargeted = true;
+			target.SetTargetEnabled(true);
+		}
 	}
 
 	protected override void ProcessEthernalSignal(MonsterActionListener.EthernalSignals signal)
 	{
-		if (!hasTarget)
-			monsterToHit = null;
+		if (signal == MonsterActionListener.EthernalSignals.EnemyDied || signal == MonsterActionListener.EthernalSignals.LevelCompleted)
+			SetTarget(null);
 	}
 }
