@@ -1,13 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// A click on a monster (field or backpack) opens its info window.
+/// A click on a monster (army, backpack, or an enemy off the field) opens its info window; a click
+/// on an enemy on the field is a target choice (TargetBehaviour).
 /// </summary>
 public class InfoBehaviour : MonsterActionBehaviour<InfoBehaviour>
 {
 	public override bool SignalAndObjectFitsBehaviour(MonsterActionListener.ActionType action, Object obj, Object prevObject = null, bool recheck = false)
 	{
 		return actionAllowed && action == MonsterActionListener.ActionType.Click && obj is Monster && (obj as Monster).Data != null
+			&& !(obj is EnemyMonster && FieldController.inField)
 			&& !FieldController.IsBattlePhase && !MonsterActionBehaviour<MoveBehaviour>.instance.dragging;
 	}
 
