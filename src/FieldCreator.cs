@@ -288,14 +288,19 @@ public class FieldCreator
 	#endregion
 
 	#region camps
+	/// <summary>
+	/// The stage camp on the field: the army walks up to it (the field stops growing and
+	/// scrolling), rests there (CheckForCamp), or is taken on from it once the enemies are dead
+	/// (its stage's teleport).
+	/// </summary>
 	public Camp GetActiveCamp()
 	{
-		return Camps.Find(c => c != null && c.Data.teleport_to == -1 && c.Coords.x > FieldController.instance.completedRows);
+		return Camps.Find(c => c != null);
 	}
 
 	public Camp GetActiveTeleportCamp()
 	{
-		return Camps.Find(c => c != null && c.Data.teleport_to != -1);
+		return GetActiveCamp();
 	}
 
 	public void DestroyCamp(Camp camp)
