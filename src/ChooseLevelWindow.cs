@@ -1052,7 +1052,7 @@ public class ChooseLevelWindow : WindowScriptCore<ChooseLevelWindow> {
                         TutorialListener.GetTrigger(trigger_name);
                     }  
                 }
-                if (InviteWindow.IsInstantiatedAndShown()) {
+                if (InviteFBWindow.IsInstantiatedAndShown()) {
                     TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.INVITE_WINDOW_FAKE_OPENED);
                 }
                 TeamPanelWindow.instance.currentFightState = TeamPanelWindow.FightState.SINGLEPLAYER;
@@ -1793,7 +1793,7 @@ public class ChooseLevelWindow : WindowScriptCore<ChooseLevelWindow> {
         
     }
 
-    public static int getCurrentEnergyCostByLevel(LevelInfoData curLevInfo, LevelData.HardType curHard) {
+    public static int getCurrentEnergyCostByLevel(LevelInfoData curLevInfo, LevelData.HardType curHard = LevelData.HardType.NORMAL) {
         int curEnergyNeed = 0;
         if (curLevInfo != null) {
             switch (curHard) {
