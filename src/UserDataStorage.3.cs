@@ -53,7 +53,7 @@ public partial class UserDataStorage
 		return (int)essCount;
 	}
 	
-	public static void AddEnemiesStatsDiff(float stats_diff, bool check_for_reset, bool last_level_for_location = false)
+	public static void AddEnemiesStatsDiff(float stats_diff, bool check_for_reset = false, bool last_level_for_location = false)
 	{
 		// Scaling only changes after the hard-stats level is beaten, outside daily and guild
 		// sectors, and on a level not yet completed.
@@ -599,7 +599,7 @@ public partial class UserDataStorage
 			max = Mathf.Max(max, item.TowerLevel);
 		}
 
-		return CastleBuildingsHelper.getCurrentTowerPartByLevelAndSub(towerSubId, max);
+		return CastleBuildingsHelper.getCurrentTowerPartByLevelAndSub(towerSubId, max)?.id ?? 0;
 	}
 
 	public static void setUpgradeTimeToTower(int casId, int UpgradeTime)
