@@ -1,0 +1,225 @@
+// Stand-in for the game's server: the table of gs_api handlers. Each answers from the store and the
+// request with the fields the client's reader takes; purchases and payments are never paid.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		/// <summary> Guild ranks by the numbers the client sends (PlayerGuildRank). </summary>
+		static readonly string[] Ranks = { "None", "MEMBER", "TREASURER", "SERGEANT", "OFFICER", "GM" };
+		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length. </summary>
+		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24;
+		/// <summary> validate_action types that spend real money: refused without a paid receipt. </summary>
+		static readonly string[] PaidActions = { "BuyBankItem", "Bundles" };
+
+		Dictionary<string, Func<Ctx, JToken>> Handlers()
+		{
+			var h = new Dictionary<string, Func<Ctx, JToken>>
+			{
+				// configs and profile
+				["configs/ping"] = c => new JObject { ["app_version"] = c.UserAgent.Split('/')[0], ["current"] = 1 },
+				["configs/check_updates"] = c => new JObject(),
+				["static_content/check_updates_no_diff"] = c => new JObject(),
+				["profile/load"] = Load,
+				["profile/commit"] = Commit,
+				["profile/check_migrate"] = Migrate,
+				["profile/request_reset"] = c => { c.Me.Remove("data"); c.Me["revision"] = 0; return null; },
+				["profile/clone"] = c => null,
+				["profile/cst"] = c => new JObject { ["steamid"] = "" },
+				["profile/update_facebook_account"] = c => { c.Me["fb_id"] = c.S("fb_id"); return null; },
+				["profile/get_achievements"] = c => new JObject { ["achievements"] = Pack(Data(ProfileOf(c.S("account_id")) ?? c.Me)["achievements"] ?? new JObject()) },
+				["profile/profiles_preview"] = c => new JObject(),
+				["profile/get_parent"] = c => new JObject { ["data"] = Pack(new JArray()) },
+				["profile/merge_profiles"] = c => null,
+				["profile/get_accs_outside_stat"] = c => new JObject { ["data"] = Pack(new JArray()) },
+				// spending checks and payments: in-game spending passes, money is never taken as paid
+				["validate_action/"] = c =>
+				{
+					string action = c.Action.Substring(c.Action.LastIndexOf('/') + 1);
+					if (PaidActions.Contains(action))
+						throw new GsError(1400, action + ": no paid receipt");
+					return new JObject { ["action"] = action, ["valid"] = 1 };
+				},
+				["inapppurchases/check_receipt_android"] = c => throw new GsError(5700, "payment is not valid"),
+				["inapppurchases/check_receipt_apple"] = c => throw new GsError(5400, "payment is not valid"),
+				["inapppurchases/purchases_history"] = c => new JArray(),
+				["inapppurchases/all_purchases_list"] = c => new JArray(),
+				["payments/steam_buy"] = c => throw new GsError(900084, "payment is not valid"),
+				["payments/steam_finalize"] = c => throw new GsError(900085, "payment is not valid"),
+				["payments/get_xsolla_token"] = c => throw new GsError(900082, "payment is not valid"),
+				["payments/rbk_buy"] = c => throw new GsError(900083, "payment is not valid"),
+				["payments/sync_kong_transaction"] = c => throw new GsError(90001, "payment is not valid"),
+				["tickets/create"] = c => throw new GsError(90002, "payment is not valid"),
+				["tickets/upgrade"] = c => throw new GsError(90002, "payment is not valid"),
+				["tickets/create_ios"] = c => throw new GsError(90002, "payment is not valid"),
+				["tickets/upgrade_ios"] = c => throw new GsError(90002, "payment is not valid"),
+				["tickets/get_tickets"] = c => new JObject { ["tickets_b64_gzip_xml_data"] = Pack(new JArray()) },
+				["payments/rbk_statistics_set"] = c => null,
+				// remote rewards, redeem codes, likes
+				["rewards/get_rewards"] = c => List("rewards_b64_gzip_xml_data", Rewards(c).Where(r => (c.S("reward_types") ?? "").Split(',').Contains((string)r["type"])).Take(c.I("limit", 100)).Select(View), "count"),
+				["rewards/get_paid_rewards"] = c => List("rewards", Enumerable.Empty<JObject>(), "count"),
+				["rewards/accept_rewards"] = c =>
+				{
+					var ids = (c.S("reward_ids") ?? "").Split(',');
+					var taken = Rewards(c).Where(r => ids.Contains((string)r["id"])).ToList();
+					taken.ForEach(r => r["accepted"] = 1);
+					return new JObject { ["rewards_b64_gzip_xml_data"] = Pack(new JArray(taken.Select(View))) };
+				},
+				["rewards/check_unique_redeem"] = c =>
+				{
+					var used = db.Where("redeems", "code", c.S("code")).FirstOrDefault();
+					if (used != null)
+						throw new GsError(90004, "code already used");
+					throw new GsError(2004, "no reward for this code");
+				},
+				["rewards/check_email"] = c => (c.S("email") ?? "").Contains("@") ? null : throw new GsError(96429, "incorrect email"),
+				["likes/set_like"] = c => { var p = Need(ProfileOf(c.S("account_id")), 7001); p["likes"] = (int)p["likes"] + 1; return null; },
+				// ratings and tournaments
+				["ratings/get_ratings"] = Ratings,
+				["ratings/apply_pve_rating"] = c =>
+				{
+					var r = (JObject)(c.Me["pve"] ?? (c.Me["pve"] = new JObject()));
+					r[c.S("sector_id") + "_" + c.S("location_id") + "_" + c.S("level_id") + "_" + c.S("difficulty")] = c.I("rating");
+					c.Me["pve_rating"] = r.Properties().Sum(p => (int)p.Value);
+					return null;
+				},
+				["tournaments/send_points"] = c =>
+				{
+					c.Me["tournament_points"] = ((int?)c.Me["tournament_points"] ?? 0) + c.I("points");
+					return null;
+				},
+				["tournaments/get_league"] = c =>
+				{
+					int level = c.I("level");
+					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / 10 == level / 10)
+						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
+						{
+							["account_id"] = p["account_id"], ["position"] = i + 1, ["level"] = p["level"], ["playerName"] = p["name"],
+							["rating"] = p["tournament_points"], ["playerCountry"] = p["country"], ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
+						});
+					return new JObject { ["league_b64_gzip_xml_data"] = Pack(new JObject { ["type"] = "league", ["level"] = level, ["completed"] = false, ["players"] = new JArray(players) }) };
+				},
+			};
+			AddPvp(h);
+			AddSocial(h);
+			AddGuilds(h);
+			return h;
+		}
+
+		// ---------- profile ----------
+
+		JToken Load(Ctx c)
+		{
+			if (c.Me["data"] == null)
+				throw new GsError(704, "profile not found");
+			bool json = (string)c.Me["data_format"] == "json";
+			JToken data = c.Me["data"];
+			if (json)
+				data = JToken.Parse((string)data);
+			return new JObject
+			{
+				["data_format"] = c.Me["data_format"], ["revision"] = c.Me["revision"], ["new_revision"] = c.Me["new_revision"], ["version"] = c.Me["revision"],
+				["king_midas"] = 0, ["paying"] = c.Me["paying"] ?? 0, ["gems"] = (int)((double?)Data(c.Me).SelectToken("attributes.gems") ?? 0),
+				["contribution"] = c.Me["contribution"], ["friends"] = new JArray(Friends(c.Me).Select(p => p["account_id"])),
+				["invites"] = new JArray(Friends(c.Me).Select(p => InviteBetween(c.Me, p))), ["data"] = data
+			};
+		}
+
+		/// <summary> Keeps the data (a partial commit replaces only the keys it sends) and counts the revisions. </summary>
+		JToken Commit(Ctx c)
+		{
+			string format = c.S("data_format", "json"), data = c.S("data");
+			if (string.IsNullOrEmpty(data))
+				throw new GsError(104, "no data");
+			if (format == "json" && c.Has("partial") && c.Me["data"] != null)
+			{
+				var whole = JObject.Parse((string)c.Me["data"]);
+				whole.Merge(JObject.Parse(data), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+				data = whole.ToString(Formatting.None);
+			}
+			if (format == "json")
+				JObject.Parse(data);
+			c.Me["data"] = data;
+			c.Me["data_format"] = format;
+			c.Me["revision"] = Math.Max(c.I("revision"), (int)c.Me["revision"] + 1);
+			c.Me["new_revision"] = (int)c.Me["new_revision"] + 1;
+			c.Me["paying"] = c.I("paying");
+			c.Me["updated"] = Now;
+			var a = Data(c.Me)["attributes"];
+			if (a != null)
+			{
+				c.Me["name"] = a["user_id"] ?? c.Me["name"];
+				c.Me["country"] = a["user_country"] ?? c.Me["country"];
+				c.Me["level"] = (int)((double?)a["level"] ?? 1);
+			}
+			return new JObject { ["revision"] = c.Me["revision"], ["new_revision"] = c.Me["new_revision"] };
+		}
+
+		JToken Migrate(Ctx c)
+		{
+			var from = Need(ProfileOf(c.S("old_account_id")), 704);
+			if (c.Me["data"] != null && c.S("force_rewrite") != "1")
+				throw new GsError(701, "this account already has a profile");
+			foreach (var key in new[] { "data", "data_format", "revision", "name", "country", "level" })
+				c.Me[key] = from[key];
+			return null;
+		}
+
+		/// <summary> The profile's committed JSON data, or an empty object. </summary>
+		static JObject Data(JObject p)
+		{
+			return p != null && (string)p["data_format"] == "json" && p["data"] != null ? JObject.Parse((string)p["data"]) : new JObject();
+		}
+
+		JObject ProfileOf(string account) { return db.Where("profiles", "account_id", account).FirstOrDefault(); }
+
+		static T Need<T>(T row, int code) where T : class
+		{
+			if (row == null)
+				throw new GsError(code, "not found");
+			return row;
+		}
+
+		/// <summary> A count and a packed list under the given names. </summary>
+		static JObject List(string field, IEnumerable<JToken> rows, string countField = "total", string wrap = null)
+		{
+			var arr = new JArray(rows);
+			return new JObject { [countField] = arr.Count, [field] = Pack(wrap == null ? (JToken)arr : new JObject { [wrap] = arr }) };
+		}
+
+		IEnumerable<JObject> Rewards(Ctx c)
+		{
+			return db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => r["accepted"] == null);
+		}
+
+		/// <summary> A row without the server's own keys. </summary>
+		static JObject View(JObject r)
+		{
+			var v = (JObject)r.DeepClone();
+			v.Remove("account_id");
+			v.Remove("accepted");
+			return v;
+		}
+
+		JToken Ratings(Ctx c)
+		{
+			var result = new JObject();
+			foreach (string key in (c.S("type") ?? "").Split(',').Where(k => k != ""))
+			{
+				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament_points" : "rating";
+				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p[field] ?? 0).Select((p, i) => new JObject
+				{
+					["accountId"] = p["account_id"], ["playerName"] = p["name"], ["playerCountry"] = p["country"], ["position"] = i + 1,
+					["level"] = p["level"], ["rating"] = p[field] ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
+				}).ToList();
+				result[key] = List("players", players, "count", "players");
+			}
+			return result;
+		}
+	}
+}
