@@ -130,7 +130,7 @@ namespace GameServer
 			};
 		}
 
-		/// <summary> Keeps the data (a partial commit replaces only the keys it sends) and counts the revisions. </summary>
+		/// <summary> Keeps the data (a partial commit replaces only the fields it names) and counts the revisions. </summary>
 		JToken Commit(Ctx c)
 		{
 			string format = c.S("data_format", "json"), data = c.S("data");
@@ -138,8 +138,9 @@ namespace GameServer
 				throw new GsError(104, "no data");
 			if (format == "json" && c.Has("partial") && c.Me["data"] != null)
 			{
-				var whole = JObject.Parse((string)c.Me["data"]);
-				whole.Merge(JObject.Parse(data), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+				JObject whole = JObject.Parse((string)c.Me["data"]), part = JObject.Parse(data);
+				foreach (var field in c.S("partial").Split(','))
+					whole[field] = part[field];
 				data = whole.ToString(Formatting.None);
 			}
 			if (format == "json")

@@ -136,9 +136,10 @@ namespace GameServer
 				root["result"] = handler(ctx) ?? new JObject();
 				root["status"] = "ok";
 			}
-			catch (GsError e)
+			catch (Exception e)
 			{
-				root["error"] = new JObject { ["code"] = e.Code, ["title"] = "error", ["msg"] = e.Message };
+				root.Remove("result");
+				root["error"] = new JObject { ["code"] = (e as GsError)?.Code ?? (e is JsonException ? 903 : 500), ["title"] = "error", ["msg"] = e.Message };
 				root["status"] = "error";
 			}
 			root["ip"] = c.Request.RemoteEndPoint.Address.ToString();
