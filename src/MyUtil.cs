@@ -145,11 +145,12 @@ public static partial class MyUtil
 	}
 
 	/// <summary>
-	/// A float from a config cell; an empty cell is 0.
+	/// A float from a config cell; an empty cell is 0, a percent is a fraction ("10%" gives 0.1).
 	/// </summary>
 	public static float ValueToFloat(string str)
 	{
-		return string.IsNullOrEmpty(str) ? 0f : ParseStringToFloat(str);
+		if (string.IsNullOrEmpty(str)) return 0f;
+		return str.Contains("%") ? ParseStringToFloat(str.Split('%')[0]) / 100f : ParseStringToFloat(str);
 	}
 
 	public static string FloatToStr(float value)
