@@ -8,6 +8,7 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -554,7 +555,7 @@ public static partial class MyUtil
 	public static string ObjectToString(object obj, bool json)
 	{
 		if (json) return ObjectToJsonString(obj);
-		XmlSerializer serializer = new XmlSerializer(obj.GetType());
+		XmlSerializer serializer = GetXmlSerializer(obj.GetType());
 		using (StringWriter writer = new StringWriter(CultureInfo.InvariantCulture))
 		{
 			serializer.Serialize(writer, obj);
@@ -586,11 +587,74 @@ public static partial class MyUtil
 		return token == null ? new T[0] : token.ToObject<T[]>();
 	}
 
+	/// <summary>
+	/// An object from XML text whatever its root element is called (saved configs name it "DocumentElement").
+	/// </summary>
 	private static T XmlToObject<T>(string str)
 	{
+		string root;
+		using (XmlReader reader = XmlReader.Create(new StringReader(str)))
+		{
+			reader.MoveToContent();
+			root = reader.LocalName;
+		}
 		using (StringReader reader = new StringReader(str))
 		{
-			return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+			return (T)GetXmlSerializer(typeof(T), root).Deserialize(reader);
+		}
+	}
+
+	private static Dictionary<string, XmlSerializer> xmlSerializers = new Dictionary<string, XmlSerializer>();
+
+	/// <summary>
+	/// A serializer (one per type) that leaves out the properties whose setter is not public, as the engine's does.
+	/// </summary>
+	private static XmlSerializer GetXmlSerializer(Type type, string root = null)
+	{
+		XmlSerializer serializer;
+		string key = type.FullName + "/" + root;
+		if (!xmlSerializers.TryGetValue(key, out serializer))
+		{
+			XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+			IgnoreNonPublicSetters(type, overrides, new HashSet<Type>());
+			serializer = xmlSerializers[key] = new XmlSerializer(type, overrides, new Type[0], root == null ? null : new XmlRootAttribute(root), null);
+		}
+		return serializer;
+	}
+
+	private static void IgnoreNonPublicSetters(Type type, XmlAttributeOverrides overrides, HashSet<Type> seen)
+	{
+		if (type.IsArray)
+		{
+			IgnoreNonPublicSetters(type.GetElementType(), overrides, seen);
+			return;
+		}
+		if (type.IsPrimitive || type == typeof(string) || !seen.Add(type))
+		{
+			return;
+		}
+		foreach (Type arg in type.GetGenericArguments())
+		{
+			IgnoreNonPublicSetters(arg, overrides, seen);
+		}
+		foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+		{
+			if (property.GetSetMethod() == null && property.GetSetMethod(true) != null)
+			{
+				overrides.Add(type, property.Name, new XmlAttributes { XmlIgnore = true });
+			}
+			else
+			{
+				IgnoreNonPublicSetters(property.PropertyType, overrides, seen);
+			}
+		}
+		foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			IgnoreNonPublicSetters(field.FieldType, overrides, seen);
+		}
+		if (type.BaseType != null)
+		{
+			IgnoreNonPublicSetters(type.BaseType, overrides, seen);
 		}
 	}
 
