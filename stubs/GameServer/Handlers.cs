@@ -151,7 +151,7 @@ namespace GameServer
 			c.Me["new_revision"] = (int)c.Me["new_revision"] + 1;
 			c.Me["paying"] = c.I("paying");
 			c.Me["updated"] = Now;
-			var a = Data(c.Me)["attributes"];
+			var a = Data(c.Me)["attributes"] as JObject;
 			if (a != null)
 			{
 				c.Me["name"] = a["user_id"] ?? c.Me["name"];

@@ -65,17 +65,28 @@ namespace GameServer
 			return db["profiles"].Where(p => p != c.Me && p["data"] != null).OrderBy(p => Math.Abs(((int?)p["army_strength"] ?? 0) - mine));
 		}
 
-		/// <summary> A profile as the client's PVPPlayer. </summary>
+		/// <summary> A profile as the client's PVPPlayer, with the army, warlord and skins of its committed data. </summary>
 		JObject Player(JObject p)
 		{
 			int rank = db["profiles"].Count(o => (int)o["rating"] > (int)p["rating"]) + 1;
+			var data = Data(p);
 			return new JObject
 			{
+				["ArmyMonsterSaveData"] = data["army_monsters_save"] ?? new JArray(), ["warlord_monster_id"] = Warlord(data)?["monster_id"] ?? 0,
+				["skins"] = new JObject { ["active"] = data["active_skins"] ?? new JArray() },
 				["account_id"] = p["account_id"], ["user_id"] = p["name"], ["player_country"] = p["country"], ["level"] = p["level"],
 				["rating"] = p["rating"], ["armyStrength"] = p["army_strength"] ?? 0, ["maxArmyStrength"] = p["army_strength"] ?? 0,
 				["like_count"] = p["likes"], ["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["pvp_weekly_rank"] = rank, ["pvp_monthly_rank"] = rank
 			};
+		}
+
+		/// <summary> The monster (army or backpack) whose real_id the profile names as its warlord. </summary>
+		static JToken Warlord(JObject data)
+		{
+			var id = data.SelectToken("attributes.warlordRealId");
+			return id == null ? null : new[] { "army_monsters_save", "backpack_monsters_save" }.SelectMany(k => data[k] as JArray ?? new JArray())
+				.FirstOrDefault(m => JToken.DeepEquals(m["real_id"], id));
 		}
 
 		JToken Attack(Ctx c, JObject enemy, JObject revenged)
@@ -322,7 +333,7 @@ namespace GameServer
 				["ID"] = p["account_id"], ["accountID"] = p["account_id"], ["name"] = p["name"], ["level"] = p["level"], ["user_country"] = p["country"],
 				["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["canUseWarlord"] = Today(c.Me, "warlord_used", p) ? 0 : 1, ["canSendEnergy"] = Today(c.Me, "energy_sent", p) ? 0 : 1,
-				["canBeAddedToFriends"] = p != c.Me && !IsFriend(c.Me, p), ["accepted_invites"] = db.Where("invites", "from", p["account_id"]).Count(i => (int)i["accepted"] == 1)
+				["canBeAddedToFriends"] = p != c.Me && !IsFriend(c.Me, p), ["warlordMonster"] = Warlord(Data(p)), ["accepted_invites"] = db.Where("invites", "from", p["account_id"]).Count(i => (int)i["accepted"] == 1)
 			};
 		}
 
