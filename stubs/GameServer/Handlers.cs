@@ -34,9 +34,9 @@ namespace GameServer
 				["profile/update_facebook_account"] = c => { c.Me["fb_id"] = c.S("fb_id"); return null; },
 				["profile/get_achievements"] = c => new JObject { ["achievements"] = Pack(Data(ProfileOf(c.S("account_id")) ?? c.Me)["achievements"] ?? new JObject()) },
 				["profile/profiles_preview"] = c => new JObject(),
-				["profile/get_parent"] = c => new JObject { ["data"] = Pack(new JArray()) },
-				["profile/merge_profiles"] = c => null,
-				["profile/get_accs_outside_stat"] = c => new JObject { ["data"] = Pack(new JArray()) },
+				["profile/get_parent"] = c => Pack(new JArray()),
+				["profile/merge_profiles"] = c => c.S("parent"),
+				["profile/get_accs_outside_stat"] = c => null,
 				// spending checks and payments: in-game spending passes, money is never taken as paid
 				["validate_action/"] = c =>
 				{
@@ -60,6 +60,11 @@ namespace GameServer
 				["tickets/upgrade_ios"] = c => throw new GsError(90002, "payment is not valid"),
 				["tickets/get_tickets"] = c => new JObject { ["tickets_b64_gzip_xml_data"] = Pack(new JArray()) },
 				["payments/rbk_statistics_set"] = c => null,
+				["payments/get_android_ios_buy_items"] = NothingBought,
+				["payments/get_fb_buy_items"] = NothingBought,
+				["payments/get_rbk_buy_items"] = NothingBought,
+				["payments/list_all_xsolla_payments_by_user"] = NothingBought,
+				["payments/steam_get_buy_items"] = NothingBought,
 				// remote rewards, redeem codes, likes
 				["rewards/get_rewards"] = c => List("rewards_b64_gzip_xml_data", Rewards(c).Where(r => (c.S("reward_types") ?? "").Split(',').Contains((string)r["type"])).Take(c.I("limit", 100)).Select(View), "count"),
 				["rewards/get_paid_rewards"] = c => List("rewards", Enumerable.Empty<JObject>(), "count"),
@@ -110,6 +115,9 @@ namespace GameServer
 			AddGuilds(h);
 			return h;
 		}
+
+		/// <summary> The items a player has paid for: none, since no payment is ever taken as paid. </summary>
+		static JToken NothingBought(Ctx c) { return new JObject { ["items"] = "" }; }
 
 		// ---------- profile ----------
 
