@@ -75,13 +75,7 @@ namespace GameServer
 					taken.ForEach(r => r["accepted"] = 1);
 					return new JObject { ["rewards_b64_gzip_xml_data"] = Pack(new JArray(taken.Select(View))) };
 				},
-				["rewards/check_unique_redeem"] = c =>
-				{
-					var used = db.Where("redeems", "code", c.S("code")).FirstOrDefault();
-					if (used != null)
-						throw new GsError(90004, "code already used");
-					throw new GsError(2004, "no reward for this code");
-				},
+				["rewards/check_unique_redeem"] = c => throw new GsError(2004, "no reward for code " + c.S("code")),
 				["rewards/check_email"] = c => (c.S("email") ?? "").Contains("@") ? null : throw new GsError(96429, "incorrect email"),
 				["likes/set_like"] = c => { var p = Need(ProfileOf(c.S("account_id")), 7001); p["likes"] = (int)p["likes"] + 1; return null; },
 				// ratings and tournaments
