@@ -12,8 +12,8 @@ namespace GameServer
 	{
 		/// <summary> Guild ranks by the numbers the client sends (PlayerGuildRank). </summary>
 		static readonly string[] Ranks = { "None", "MEMBER", "TREASURER", "SERGEANT", "OFFICER", "GM" };
-		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length. </summary>
-		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24;
+		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length, levels per league. </summary>
+		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24, LeagueLevels = 10;
 		/// <summary> validate_action types that spend real money: refused without a paid receipt. </summary>
 		static readonly string[] PaidActions = { "BuyBankItem", "Bundles" };
 
@@ -95,7 +95,7 @@ namespace GameServer
 				["tournaments/get_league"] = c =>
 				{
 					int level = c.I("level");
-					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / 10 == level / 10)
+					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / LeagueLevels == level / LeagueLevels)
 						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
 						{
 							["account_id"] = p["account_id"], ["position"] = i + 1, ["level"] = p["level"], ["playerName"] = p["name"],
