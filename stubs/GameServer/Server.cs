@@ -142,7 +142,7 @@ namespace GameServer
 				root["error"] = new JObject { ["code"] = (e as GsError)?.Code ?? (e is JsonException ? 903 : 500), ["title"] = "error", ["msg"] = e.Message };
 				root["status"] = "error";
 			}
-			root["ip"] = c.Request.RemoteEndPoint.Address.ToString();
+			root["ip"] = c.Request.RemoteEndPoint?.Address.ToString();
 			root["time"] = Time;
 			Console.WriteLine(ctx.Action + " -> " + root["status"]);
 			var text = new StringBuilder();
