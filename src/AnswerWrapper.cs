@@ -21,6 +21,7 @@ using UnityEngine;
 		public UserSaveData data;
 }
 
+ [Newtonsoft.Json.JsonObject(MemberSerialization = Newtonsoft.Json.MemberSerialization.Fields)]
  public class ErrorWrapper {
 		private string title;
 		private string msg;
