@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine and the game's state are static, as in one running game: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Does Unity's part for the tests, as host/ does: points the engine at Resources/ with a fresh
+// persistent-data folder, starts the scene's root object and runs frames.
+static class TestGame
+{
+	public static readonly string Repo = FindRepo();
+
+	static string FindRepo()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+			if (Directory.Exists(Path.Combine(d.FullName, "Resources")) && Directory.Exists(Path.Combine(d.FullName, "src")))
+				return d.FullName;
+		throw new DirectoryNotFoundException("Resources");
+	}
+
+	/// <summary>A clean engine: no objects, empty PlayerPrefs, a new persistent-data folder.</summary>
+	public static void InitEngine()
+	{
+		EngineHost.Reset();
+		string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		EngineHost.Init(Path.Combine(Repo, "Resources"), data);
+	}
+
+	public static void RunUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++) EngineHost.Step();
+		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) EngineHost.Step();
+	}
+
+	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in.</summary>
+	public static void StartOffline()
+	{
+		InitEngine();
+		UserDataStorage.User_Loaded = false;
+		UserDataStorage.All_ConfigsXmlLoaded = false;
+		new GameObject("Initializer").AddComponent<Initializer>();
+		RunUntil(() => UserDataStorage.User_Loaded);
+		Frames(30);
+	}
+}
