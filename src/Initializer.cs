@@ -216,6 +216,8 @@ public class Initializer : MonoBehaviour
             JalviRo.CheckForUnfinishedMatch();
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {
+            // A new player starts with the first start army of PlayerData.
+            UserDataStorage.chooseZeroLevelArmy();
             WindowManager.instance.StartShowIntro();
         }
         else
