@@ -12,8 +12,8 @@ namespace GameServer
 	{
 		/// <summary> Guild ranks by the numbers the client sends (PlayerGuildRank). </summary>
 		static readonly string[] Ranks = { "None", "MEMBER", "TREASURER", "SERGEANT", "OFFICER", "GM" };
-		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length. </summary>
-		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24;
+		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length, levels per league. </summary>
+		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24, LeagueLevels = 10;
 		/// <summary> validate_action types that spend real money: refused without a paid receipt. </summary>
 		static readonly string[] PaidActions = { "BuyBankItem", "Bundles" };
 
@@ -34,9 +34,9 @@ namespace GameServer
 				["profile/update_facebook_account"] = c => { c.Me["fb_id"] = c.S("fb_id"); return null; },
 				["profile/get_achievements"] = c => new JObject { ["achievements"] = Pack(Data(ProfileOf(c.S("account_id")) ?? c.Me)["achievements"] ?? new JObject()) },
 				["profile/profiles_preview"] = c => new JObject(),
-				["profile/get_parent"] = c => new JObject { ["data"] = Pack(new JArray()) },
-				["profile/merge_profiles"] = c => null,
-				["profile/get_accs_outside_stat"] = c => new JObject { ["data"] = Pack(new JArray()) },
+				["profile/get_parent"] = c => Pack(new JArray()),
+				["profile/merge_profiles"] = c => c.S("parent"),
+				["profile/get_accs_outside_stat"] = c => null,
 				// spending checks and payments: in-game spending passes, money is never taken as paid
 				["validate_action/"] = c =>
 				{
@@ -60,6 +60,11 @@ namespace GameServer
 				["tickets/upgrade_ios"] = c => throw new GsError(90002, "payment is not valid"),
 				["tickets/get_tickets"] = c => new JObject { ["tickets_b64_gzip_xml_data"] = Pack(new JArray()) },
 				["payments/rbk_statistics_set"] = c => null,
+				["payments/get_android_ios_buy_items"] = NothingBought,
+				["payments/get_fb_buy_items"] = NothingBought,
+				["payments/get_rbk_buy_items"] = NothingBought,
+				["payments/list_all_xsolla_payments_by_user"] = NothingBought,
+				["payments/steam_get_buy_items"] = NothingBought,
 				// remote rewards, redeem codes, likes
 				["rewards/get_rewards"] = c => List("rewards_b64_gzip_xml_data", Rewards(c).Where(r => (c.S("reward_types") ?? "").Split(',').Contains((string)r["type"])).Take(c.I("limit", 100)).Select(View), "count"),
 				["rewards/get_paid_rewards"] = c => List("rewards", Enumerable.Empty<JObject>(), "count"),
@@ -70,13 +75,7 @@ namespace GameServer
 					taken.ForEach(r => r["accepted"] = 1);
 					return new JObject { ["rewards_b64_gzip_xml_data"] = Pack(new JArray(taken.Select(View))) };
 				},
-				["rewards/check_unique_redeem"] = c =>
-				{
-					var used = db.Where("redeems", "code", c.S("code")).FirstOrDefault();
-					if (used != null)
-						throw new GsError(90004, "code already used");
-					throw new GsError(2004, "no reward for this code");
-				},
+				["rewards/check_unique_redeem"] = c => throw new GsError(2004, "no reward for code " + c.S("code")),
 				["rewards/check_email"] = c => (c.S("email") ?? "").Contains("@") ? null : throw new GsError(96429, "incorrect email"),
 				["likes/set_like"] = c => { var p = Need(ProfileOf(c.S("account_id")), 7001); p["likes"] = (int)p["likes"] + 1; return null; },
 				// ratings and tournaments
@@ -96,7 +95,7 @@ namespace GameServer
 				["tournaments/get_league"] = c =>
 				{
 					int level = c.I("level");
-					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / 10 == level / 10)
+					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / LeagueLevels == level / LeagueLevels)
 						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
 						{
 							["account_id"] = p["account_id"], ["position"] = i + 1, ["level"] = p["level"], ["playerName"] = p["name"],
@@ -110,6 +109,9 @@ namespace GameServer
 			AddGuilds(h);
 			return h;
 		}
+
+		/// <summary> The items a player has paid for: none, since no payment is ever taken as paid. </summary>
+		static JToken NothingBought(Ctx c) { return new JObject { ["items"] = "" }; }
 
 		// ---------- profile ----------
 
@@ -151,7 +153,7 @@ namespace GameServer
 			c.Me["new_revision"] = (int)c.Me["new_revision"] + 1;
 			c.Me["paying"] = c.I("paying");
 			c.Me["updated"] = Now;
-			var a = Data(c.Me)["attributes"];
+			var a = Data(c.Me)["attributes"] as JObject;
 			if (a != null)
 			{
 				c.Me["name"] = a["user_id"] ?? c.Me["name"];
