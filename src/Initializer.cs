@@ -239,7 +239,7 @@ public class Initializer : MonoBehaviour
     {
         Debug.Log("Restart");
         StopAllDelayedProcedures();
-        WindowManager.HideAllWindows(string.Empty, true);
+        WindowManager.HideAllWindows();
         if (GameSettings.USE_SERVER)
             JalviRo.ResetJalviRo();
         UserDataStorage.User_Loaded = false;

@@ -299,7 +299,7 @@ public class WindowManager : MonoBehaviour
     public void StartShowIntro()
     {
         Debug.Log("Start: intro for a new player");
-        HideAllWindows(string.Empty, true);
+        HideAllWindows();
         if (!WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
         {
             RecieveIntroFinished();

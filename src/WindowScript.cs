@@ -112,7 +112,7 @@ public class WindowScript : MonoBehaviourExt
     public void GoToMap(string from, bool showMap = true)
     {
         Debug.Log("GoToMap from " + from);
-        WindowManager.HideAllWindows(string.Empty, true);
+        WindowManager.HideAllWindows();
         FieldCreator.instance.ClearField(false);
         FieldController.CloseBattlefield();
         FieldController.inField = false;
