@@ -216,6 +216,8 @@ public class Initializer : MonoBehaviour
             JalviRo.CheckForUnfinishedMatch();
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {
+            // A new player starts with the first start army of PlayerData.
+            UserDataStorage.chooseZeroLevelArmy();
             WindowManager.instance.StartShowIntro();
         }
         else
@@ -237,7 +239,7 @@ public class Initializer : MonoBehaviour
     {
         Debug.Log("Restart");
         StopAllDelayedProcedures();
-        WindowManager.HideAllWindows(string.Empty, true);
+        WindowManager.HideAllWindows();
         if (GameSettings.USE_SERVER)
             JalviRo.ResetJalviRo();
         UserDataStorage.User_Loaded = false;
