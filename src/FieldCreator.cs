@@ -276,7 +276,6 @@ public class FieldCreator
 	{
 		if (!summoned)
 			ScaleEnemy(monster);
-		monster.summoned_on_level = summoned;
 		EnemyMonster enemy = PrefabCreator.CreateFieldMonster(FieldController.instance.MonsterAndObjects, localPosition, monster, coords, MonsterData.OwnerType.ENEMY) as EnemyMonster;
 		enemy.ApplyEulerAngles(ENEMY_ANGLE);
 		enemy.applyColorTint(Level.tempMonsterTint);
