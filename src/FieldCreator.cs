@@ -98,10 +98,23 @@ public class FieldCreator
 	}
 
 	#region level
+	/// <summary>
+	/// Makes the level of map_level (at its chosen difficulty) the current one, starts its tints,
+	/// and builds its field and the army.
+	/// </summary>
 	public void LoadLevelTiles(MapLevelDataObscured map_level)
 	{
+		LevelData level = NewLevelDataHelper.GetLevelData(map_level);
+		level.mapLevel = map_level;
+		level.currentHardType = map_level.currentHard;
+		level.tempTileTint = level.colorTintTile;
+		level.tempDecorTint = level.colorTintDecor;
+		level.tempBackTint = level.colorTintBack;
+		level.tempDoorTint = level.colorTintDoor;
+		level.tempMonsterTint = level.colorTintMonster;
+		level.tempChestTint = level.colorTintChest;
+		UserDataStorage.currentLevel = level;
 		ClearField(false);
-		LevelData level = Level;
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
 		guarantMonsters = new List<int>(level.guaranteed_ids);
