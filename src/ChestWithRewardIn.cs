@@ -10,14 +10,17 @@ public class ChestWithRewardIn {
 		chestSpriteAtlas = SpriteAtlas;
 		chestSpriteName = spriteName;
 	}
+	[System.Xml.Serialization.XmlIgnore]
 	public string chestSpriteName {
 		get;
 		private set;
 	}
+	[System.Xml.Serialization.XmlIgnore]
 	public string chestSpriteAtlas {
 		get;
 		private set;
 	}
+	[System.Xml.Serialization.XmlIgnore]
 	public LevelReward _rewardInData {
 		get;
 		private set;

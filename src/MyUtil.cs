@@ -586,11 +586,20 @@ public static partial class MyUtil
 		return token == null ? new T[0] : token.ToObject<T[]>();
 	}
 
+	static readonly Dictionary<string, XmlSerializer> xmlSerializers = new Dictionary<string, XmlSerializer>();
+
+	/// <summary>
+	/// Reads the object under the document's own root element (the helpers write "DocumentElement").
+	/// </summary>
 	private static T XmlToObject<T>(string str)
 	{
+		string root = System.Xml.Linq.XDocument.Parse(str).Root.Name.LocalName;
+		XmlSerializer serializer;
+		if (!xmlSerializers.TryGetValue(typeof(T).FullName + "/" + root, out serializer))
+			xmlSerializers[typeof(T).FullName + "/" + root] = serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(root));
 		using (StringReader reader = new StringReader(str))
 		{
-			return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+			return (T)serializer.Deserialize(reader);
 		}
 	}
 
