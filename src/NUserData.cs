@@ -1245,7 +1245,7 @@ public class NUserData
         }
         else
         {
-            user_data = UserData.StringToUserData(dataSrc, JalviRo.DataFormat.Xml);
+            user_data = UserData.StringToUserData(dataSrc, JalviRo.DataFormat.Json);
         }
 
         LoadMonstersFromSaveData();
