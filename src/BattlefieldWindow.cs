@@ -1386,6 +1386,7 @@ public class BattlefieldWindow : WindowScriptCore<BattlefieldWindow> {
     public override void Show() {
         // Step order matters here. The window is shown before the field is built, and the field is
         // built before the counters and progress markers, which read field data.
+        goldCount.text = "0";
         TopPanel.instance.ResourcesChanged();
 
         TopPanel.instance.hide(0f);

@@ -662,6 +662,7 @@ public partial class JalviRo
 
 	public static void GetGuildPosts()
 	{
+		if (!JalviRoInited) return;
 		Guilds.Instance.OnGetGuildPostsReceived += HandleGetGuildPostsReceived;
 		// Requests the first page of up to MAX_GUILD_POSTS_COUNT posts.
 		Guilds.Instance.GetGuildPosts(1, Constants.MAX_GUILD_POSTS_COUNT);

@@ -975,7 +975,7 @@ public class MonsterData
 			mon.inbornModificator = save.inbornModificator.Clone();
 			mon.inbornModificator.monster = mon;
 		}
-		mon.ApplyPlayerSkin();
+		if (NUserData._instance != null) mon.ApplyPlayerSkin(); // while the profile itself loads, its monsters keep the default skin
 		mon.health = mon.max_health;
 		return mon;
 	}
