@@ -1,0 +1,18 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	// The start as host/ does it: configs, a new profile, then the intro for a new player.
+	[Fact(Skip = "blocked: the intro's placeholder has no IntroScript.firstStep, so the start goes on to the first level")]
+	public void OfflineStartLoadsConfigsMakesANewProfileAndShowsTheIntro()
+	{
+		TestGame.StartOffline();
+
+		Assert.True(UserDataStorage.All_ConfigsXmlLoaded);
+		Assert.Equal(4, MonsterDataHelper.GetMonsterDataById(4).monster_id);
+		Assert.True(PlayerPrefs.HasKey("all_user_data"));
+		Assert.Empty(UserDataStorage.dataobj.levels_completed);
+		Assert.True(WindowScriptCore<IntroWindow>.IsInstantiatedAndShown());
+	}
+}

@@ -1,0 +1,73 @@
+using UnityEngine;
+using Xunit;
+
+// The jobs of the fuse, summon and daily-reward windows, opened from their callers' entry points
+// in a game started offline.
+public class WindowJobTests
+{
+	static void Click(Transform button)
+	{
+		button.GetComponent<ButtonListener>().OnClick();
+	}
+
+	[Fact(Skip = "blocked: placeholder prefabs leave public Component/GameObject fields null (TeamPanelWindow tiles, PrefabCreator's backpack_tile gives Tile, not BackpackTile)")]
+	public void FusedMonsterGainsTheFedOnesExperienceAndTheFedOneIsGone()
+	{
+		TestGame.StartOffline();
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FuseUnlockLevel);
+		MonsterData target = MonsterDataHelper.GetMonsterDataById(4), fed = MonsterDataHelper.GetMonsterDataById(5);
+		UserDataStorage.PlaceMonsterToBackpack(target);
+		UserDataStorage.PlaceMonsterToBackpack(fed);
+		int expected = target.Exp + fed.GetFuseExp(target.race);
+
+		WindowManager.ShowWindow(TeamPanelWindow.NAME);
+		WindowManager.ShowWindow(BackPackWindow.NAME);
+		TestGame.Frames(60);
+		WindowScriptCore<BackPackWindow>.instance.SwitchToFuse(target, false);
+		TestGame.Frames(60);
+		FuseWindow.instance.CheckForFuseMonster(fed);
+		Click(FuseWindow.instance.transform.Find("FuseButton"));
+		TestGame.Frames(60);
+
+		Assert.Equal(expected, target.Exp);
+		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
+	}
+
+	[Fact(Skip = "blocked: placeholder prefabs leave public GameObject fields null (MonsterInfoWindow.leftButton after the summon)")]
+	public void SummonSpendsItsPriceAndAddsAMonster()
+	{
+		TestGame.StartOffline();
+		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS), monsters = UserDataStorage.BackPack_Monsters.Count;
+
+		ShopWindow.instance.gameObject.SetActive(true);
+		ShopWindow.instance.summonWindow.ShowSummon(1);
+		TestGame.Frames(60);
+		SummonItem lot = SummonWindow.instance.ItemsController.GetTransformOfLotWithId(1).GetComponent<SummonItem>();
+		Click(lot.transform.Find("SummonButton"));
+		TestGame.Frames(60);
+
+		Assert.Equal(gold - (int)lot.Data.GetPrice(1), UserDataStorage.GetResourceCount(ResourceType.COINS));
+		Assert.Equal(monsters + 1, UserDataStorage.BackPack_Monsters.Count);
+	}
+
+	[Fact]
+	public void DailyRewardIsGivenOnce()
+	{
+		TestGame.StartOffline();
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.DAILY_BONUS_UNLOCK_LEVEL);
+		// as the server's rewards answer is taken in (JalviRo.4.cs)
+		UserDataStorage.CleatRewardListsByTypes(new System.Collections.Generic.List<RemoteRewardType> { RemoteRewardType.daily });
+		UserDataStorage.AddDailyRewardFromServer(new RemoteRewardData { id = "1", type = RemoteRewardType.daily, count_days = 1 });
+		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
+
+		DailyRewardWindow.instance.ShowDailyReward(false);
+		TestGame.Frames(30);
+		Transform take = DailyRewardWindow.instance.transform.Find("TakeButton");
+		Click(take);
+		Click(take);
+		TestGame.Frames(30);
+
+		Assert.Equal(gold + 100, UserDataStorage.GetResourceCount(ResourceType.COINS));
+		Assert.False(UserDataStorage.HasDailyReward());
+	}
+}
