@@ -4,7 +4,7 @@ using Xunit;
 public class StartTests
 {
 	// The start as host/ does it: configs, a new profile, then the intro for a new player.
-	[Fact(Skip = "blocked: the intro's placeholder has no IntroScript.firstStep, so the start goes on to the first level")]
+	[Fact(Skip = "blocked: the intro's placeholder has no steps (IntroScript.firstStep), IntroWindow.ShowIntro throws before it shows the window")]
 	public void OfflineStartLoadsConfigsMakesANewProfileAndShowsTheIntro()
 	{
 		TestGame.StartOffline();

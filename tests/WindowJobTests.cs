@@ -10,7 +10,7 @@ public class WindowJobTests
 		button.GetComponent<ButtonListener>().OnClick();
 	}
 
-	[Fact(Skip = "blocked: placeholder prefabs leave public Component/GameObject fields null (TeamPanelWindow tiles, PrefabCreator's backpack_tile gives Tile, not BackpackTile)")]
+	[Fact(Skip = "blocked: no SoundManager scene object (SoundManager.instance finds it by name); MonsterInfoWindow.ShowInfo's button fields are null on its placeholder")]
 	public void FusedMonsterGainsTheFedOnesExperienceAndTheFedOneIsGone()
 	{
 		TestGame.StartOffline();
@@ -20,9 +20,6 @@ public class WindowJobTests
 		UserDataStorage.PlaceMonsterToBackpack(fed);
 		int expected = target.Exp + fed.GetFuseExp(target.race);
 
-		WindowManager.ShowWindow(TeamPanelWindow.NAME);
-		WindowManager.ShowWindow(BackPackWindow.NAME);
-		TestGame.Frames(60);
 		WindowScriptCore<BackPackWindow>.instance.SwitchToFuse(target, false);
 		TestGame.Frames(60);
 		FuseWindow.instance.CheckForFuseMonster(fed);
@@ -33,14 +30,13 @@ public class WindowJobTests
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
 	}
 
-	[Fact(Skip = "blocked: placeholder prefabs leave public GameObject fields null (MonsterInfoWindow.leftButton after the summon)")]
+	[Fact(Skip = "blocked: placeholders leave scripts' GameObject/Component fields null: ShopWindow.BG in Resize, MonsterInfoWindow.leftButton after the summon")]
 	public void SummonSpendsItsPriceAndAddsAMonster()
 	{
 		TestGame.StartOffline();
 		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS), monsters = UserDataStorage.BackPack_Monsters.Count;
 
-		ShopWindow.instance.gameObject.SetActive(true);
-		ShopWindow.instance.summonWindow.ShowSummon(1);
+		ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, 1);
 		TestGame.Frames(60);
 		SummonItem lot = SummonWindow.instance.ItemsController.GetTransformOfLotWithId(1).GetComponent<SummonItem>();
 		Click(lot.transform.Find("SummonButton"));
