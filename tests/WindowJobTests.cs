@@ -30,6 +30,17 @@ public class WindowJobTests
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
 	}
 
+	[Fact]
+	public void FuseStaysLockedUntilItsLevelIsCompleted()
+	{
+		TestGame.StartOffline();
+
+		WindowScriptCore<BackPackWindow>.instance.SwitchToFuse(null, false);
+
+		Assert.True(WindowScriptCore<FuseLockedWindow>.IsInstantiatedAndShown());
+		Assert.False(WindowScriptCore<FuseWindow>.IsInstantiatedAndShown());
+	}
+
 	[Fact(Skip = "blocked: placeholders leave scripts' GameObject/Component fields null: ShopWindow.BG in Resize, MonsterInfoWindow.leftButton after the summon")]
 	public void SummonSpendsItsPriceAndAddsAMonster()
 	{
@@ -61,7 +72,10 @@ public class WindowJobTests
 		Transform take = DailyRewardWindow.instance.transform.Find("TakeButton");
 		Click(take);
 		Click(take);
+		WindowScriptCore<MapWindow>.instance.OnShowNextDailyRewardClicked();
 		TestGame.Frames(30);
+
+		Assert.False(take.gameObject.activeSelf);
 
 		Assert.Equal(gold + 100, UserDataStorage.GetResourceCount(ResourceType.COINS));
 		Assert.False(UserDataStorage.HasDailyReward());
