@@ -644,6 +644,7 @@ public partial class JalviRo
 	
 	public static void  GetAllPurchasesHistory()
 	{
+		if (!GameSettings.USE_SERVER) return;
 		BillingValidator.Instance.PurchaseHistoryReceived += OnPurchasesHistoryRecieved;
 		BillingValidator.Instance.GetPurchasesHistory(PurchasesHistoryType.All_Purchases);
 	}

@@ -1,7 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -14,18 +11,11 @@ public class ServerPlayTests : IDisposable
 
 	public ServerPlayTests()
 	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = TestGame.FreePort();
 		server = new GameServer.Server(port);
 		server.Start();
 		url = "http://127.0.0.1:" + port + "/";
-		JalviRo.ClientParams.Reset();
-		JalviRo.ClientParams.Init("1.0", "test", "device-" + port, "1", "google_play");
-		JalviRo.GSRequest.Reset();
-		JalviRo.GSRequest.Init();
-		JalviRo.Account.Init("Temp", JalviRo.DataFormat.Json, url + "gs_api/profile/load", url + "gs_api/profile/commit", url + "gs_api/profile/clone", url + "gs_api/profile/check_migrate", url + "gs_api/profile/request_reset");
+		TestGame.InitClient(url, "device-" + port);
 	}
 
 	public void Dispose()
@@ -34,16 +24,6 @@ public class ServerPlayTests : IDisposable
 		JalviRo.BillingValidator.Reset();
 		server.Stop();
 		EngineHost.Reset();
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 2000 && !done(); i++)
-		{
-			EngineHost.Step();
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
 	}
 
 	[Fact]
@@ -56,11 +36,11 @@ public class ServerPlayTests : IDisposable
 		JalviRo.Guilds.Instance.OnSearchGuildsReceived += (e, count, total, guilds) => { searched = e; found = guilds; };
 
 		JalviRo.Guilds.Instance.CreateGuild("Wolves", "We hunt", "badge_1", true);
-		RunUntil(() => created != null);
+		TestGame.RunUntilAnswered(() => created != null);
 		Assert.Equal(JalviRo.ErrorCodes.NoError, created.ErrorCode);
 
 		JalviRo.Guilds.Instance.SearchGuilds(new JalviRo.SearchGuildsParams().SetGuildName("wol").SetGuildsCount(10));
-		RunUntil(() => searched != null);
+		TestGame.RunUntilAnswered(() => searched != null);
 		Assert.Equal(JalviRo.ErrorCodes.NoError, searched.ErrorCode);
 		GuildInfoData[] guilds = MyUtil.BytesToObject<GuildInfoData[]>(found, true, true, "guilds");
 		Assert.Equal("Wolves", Assert.Single(guilds).name);
@@ -75,7 +55,7 @@ public class ServerPlayTests : IDisposable
 		JalviRo.BillingValidator.Instance.CheckGoogleReceiptReceived += (e, id) => { checkedReceipt = e; transaction = id; };
 
 		JalviRo.BillingValidator.Instance.CheckGoogleReciept("com.example.game", "gems_pack_1", MyUtil.EncodeTo64("signature") + "|" + MyUtil.EncodeTo64("{\"orderId\":\"1\"}"));
-		RunUntil(() => checkedReceipt != null);
+		TestGame.RunUntilAnswered(() => checkedReceipt != null);
 
 		Assert.Equal(JalviRo.ErrorCodes.GoogleReceiptVerificationRequestError, checkedReceipt.ErrorCode);
 		Assert.NotEqual("1", transaction);

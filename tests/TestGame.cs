@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -39,14 +41,45 @@ static class TestGame
 		for (int i = 0; i < n; i++) EngineHost.Step();
 	}
 
-	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in.</summary>
-	public static void StartOffline()
+	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in
+	/// (then runs the given frames more).</summary>
+	public static void StartOffline(int frames = 30)
 	{
 		InitEngine();
 		UserDataStorage.User_Loaded = false;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntil(() => UserDataStorage.User_Loaded);
-		Frames(30);
+		Frames(frames);
+	}
+
+	public static int FreePort()
+	{
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	/// <summary>The client library set up as the game sets it up, for a server at url (ends with '/').</summary>
+	public static void InitClient(string url, string device)
+	{
+		JalviRo.ClientParams.Reset();
+		JalviRo.ClientParams.Init("1.0", "test", device, "1", "google_play");
+		JalviRo.GSRequest.Reset();
+		JalviRo.GSRequest.Init();
+		JalviRo.Account.Init("Temp", JalviRo.DataFormat.Json, url + "gs_api/profile/load", url + "gs_api/profile/commit", url + "gs_api/profile/clone", url + "gs_api/profile/check_migrate", url + "gs_api/profile/request_reset");
+	}
+
+	/// <summary>Runs frames in real time until done (for answers over the network).</summary>
+	public static void RunUntilAnswered(Func<bool> done)
+	{
+		for (int i = 0; i < 2000 && !done(); i++)
+		{
+			EngineHost.Step();
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.True(done());
 	}
 }
