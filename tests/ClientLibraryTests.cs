@@ -14,6 +14,7 @@ public class ClientLibraryTests : IDisposable
 	readonly HttpListener listener = new HttpListener();
 	readonly string url;
 	string answer, requestBody, signature;
+	int status = 200, requests;
 
 	public ClientLibraryTests()
 	{
@@ -34,9 +35,12 @@ public class ClientLibraryTests : IDisposable
 		using (var text = new StreamReader(gz))
 			requestBody = text.ReadToEnd();
 		signature = c.Request.Headers["secure_string"];
+		requests++;
+		c.Response.StatusCode = status;
 		byte[] bytes = Encoding.UTF8.GetBytes(answer);
 		c.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		c.Response.Close();
+		listener.BeginGetContext(Answer, null);
 	}
 
 	public void Dispose()
@@ -85,5 +89,18 @@ public class ClientLibraryTests : IDisposable
 
 		Assert.Equal(JalviRo.ErrorCodes.ServerMaintenanceError, e.ErrorCode);
 		Assert.Empty(players);
+	}
+
+	[Fact]
+	public void FailedRequestIsTriedThreeTimesThenReachesTheCallback()
+	{
+		status = 500;
+		answer = "";
+
+		JalviRo.GSErrorDescription e = AskWeeklyRating(out _, out _);
+
+		Assert.NotEqual(JalviRo.ErrorCodes.NoError, e.ErrorCode);
+		Assert.Contains("500", e.Message);
+		Assert.Equal(3, requests);
 	}
 }

@@ -33,18 +33,17 @@ public class ProfileTests : IDisposable
 		Assert.Equal(new[] { 1, 2, 3 }, Profile.army_monsters.Select(m => m.monster_id).OrderBy(x => x));
 		UserDataStorage.SetLevelCompleted(PlayFirstLevel());
 		MonsterData wolf = Profile.army_monsters.Find(m => m.monster_id == 2);
-		wolf.Exp = MonsterGrowthHelper.GetExpForGrowthAndLevel(wolf.growth, 3);
-		wolf.CheckForNewLevel();
+		wolf.Exp = 120;
 		UserDataStorage.Gold += 77;
 		UserDataStorage.SaveCurrentUserData();
-		Func<NUserData, string> army = p => string.Join(";", p.army_monsters.OrderBy(m => m.real_id).Select(m => m.real_id + ":" + m.monster_id + ":" + m.level + ":" + m.ArmyPlace));
+		Func<NUserData, string> army = p => string.Join(";", p.army_monsters.OrderBy(m => m.real_id).Select(m => m.real_id + ":" + m.monster_id + ":" + m.Exp + ":" + m.ArmyPlace));
 		string before = army(Profile);
 		double gold = Profile.gold, gems = Profile.gems;
 
 		new NUserData().LoadUser();
 
 		Assert.Equal(before, army(Profile));
-		Assert.Equal(3, Profile.army_monsters.Find(m => m.monster_id == 2).level);
+		Assert.Equal(120, Profile.army_monsters.Find(m => m.monster_id == 2).Exp);
 		Assert.Equal(new[] { gold, gems }, new[] { Profile.gold, Profile.gems });
 		Assert.True(UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel));
 	}
