@@ -92,6 +92,14 @@ public class ClientLibraryTests : IDisposable
 	}
 
 	[Fact]
+	public void AnswerOutsideTheEnvelopeIsAnError()
+	{
+		answer = "<html>busy</html>";
+
+		Assert.NotEqual(JalviRo.ErrorCodes.NoError, AskWeeklyRating(out _, out _).ErrorCode);
+	}
+
+	[Fact]
 	public void FailedRequestIsTriedThreeTimesThenReachesTheCallback()
 	{
 		status = 500;

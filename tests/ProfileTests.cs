@@ -34,16 +34,19 @@ public class ProfileTests : IDisposable
 		UserDataStorage.SetLevelCompleted(PlayFirstLevel());
 		MonsterData wolf = Profile.army_monsters.Find(m => m.monster_id == 2);
 		wolf.Exp = 120;
+		UserDataStorage.PlaceMonsterToBackpack(MonsterDataHelper.GetMonsterDataById(4));
+		UserDataStorage.PlaceMonsterToBackpack(MonsterDataHelper.GetMonsterDataById(4));
 		UserDataStorage.Gold += 77;
 		UserDataStorage.SaveCurrentUserData();
-		Func<NUserData, string> army = p => string.Join(";", p.army_monsters.OrderBy(m => m.real_id).Select(m => m.real_id + ":" + m.monster_id + ":" + m.Exp + ":" + m.ArmyPlace));
-		string before = army(Profile);
+		Func<NUserData, string> owned = p => string.Join(";", p.army_monsters.Concat(p.backpack_monsters).OrderBy(m => m.real_id).Select(m => m.real_id + ":" + m.monster_id + ":" + m.Exp + ":" + m.ArmyPlace));
+		Assert.Equal(2, Profile.backpack_monsters_save.Single(x => x.monster_id == 4).real_ids.Length);
+		string before = owned(Profile);
 		double gold = Profile.gold, gems = Profile.gems;
 
 		new NUserData().LoadUser();
 
-		Assert.Equal(before, army(Profile));
-		Assert.Equal(120, Profile.army_monsters.Find(m => m.monster_id == 2).Exp);
+		Assert.Equal(before, owned(Profile));
+		Assert.Equal(2, Profile.backpack_monsters.Count(m => m.monster_id == 4));
 		Assert.Equal(new[] { gold, gems }, new[] { Profile.gold, Profile.gems });
 		Assert.True(UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel));
 	}
