@@ -11,6 +11,7 @@ namespace UnityEngine
         // asset: a loaded prefab (not in the scene); placeholder: blank art that grows children and
         // components on first request.
         [NonSerialized] internal bool asset, placeholder;
+        [NonSerialized] internal int linkDepth;
         [NonSerialized] readonly Transform transform_;
         public int layer;
         public string tag = "Untagged";
@@ -47,7 +48,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
-            if (c is MonoBehaviour) SerializedDefaults(c, type);
+            if (c is MonoBehaviour) SerializedDefaults(c, type, this);
             c.go = this;
             components.Add(c);
             if (c is MonoBehaviour mb)
@@ -59,14 +60,23 @@ namespace UnityEngine
         }
 
         // As Unity's serializer does, a script's serialized lists, arrays and strings start empty, not null.
-        static void SerializedDefaults(Component c, Type type)
+        // On a placeholder prefab, a game script's links to objects and components (set in the missing
+        // prefab) point at blank children named after the field, a few links deep.
+        static void SerializedDefaults(Component c, Type type, GameObject owner)
         {
             for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
-                    if (ft == typeof(string)) f.SetValue(c, "");
+                    bool link = owner.placeholder && owner.linkDepth < 3 && t.Assembly != typeof(GameObject).Assembly;
+                    if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+                    {
+                        Transform child = owner.transform_.Find(f.Name);
+                        child.go.linkDepth = owner.linkDepth + 1;
+                        f.SetValue(c, ft == typeof(GameObject) ? (object)child.go : child.go.GetComponent(ft));
+                    }
+                    else if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
                 }

@@ -58,6 +58,7 @@ namespace UnityEngine
             var go = new GameObject(src._name, false);
             go.activeSelf_ = src.activeSelf_;
             go.placeholder = src.placeholder;
+            go.linkDepth = src.linkDepth;
             go.layer = src.layer;
             go.tag = src.tag;
             map[src] = go;
