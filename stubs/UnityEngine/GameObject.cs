@@ -60,7 +60,7 @@ namespace UnityEngine
         }
 
         // As Unity's serializer does, a script's serialized lists, arrays and strings start empty, not null.
-        // On a placeholder prefab, a game script's links to objects and components (set in the missing
+        // On a placeholder prefab, a script's links to objects and components (set in the missing
         // prefab) point at blank children named after the field, a few links deep.
         static void SerializedDefaults(Component c, Type type, GameObject owner)
         {
@@ -69,7 +69,7 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
-                    bool link = owner.placeholder && owner.linkDepth < 3 && t.Assembly != typeof(GameObject).Assembly;
+                    bool link = owner.placeholder && owner.linkDepth < 3;
                     if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
                     {
                         Transform child = owner.transform_.Find(f.Name);
