@@ -60,8 +60,8 @@ namespace UnityEngine
         }
 
         // As Unity's serializer does, a script's serialized lists, arrays and strings start empty, not null.
-        // On a placeholder prefab, a script's links to objects and components (set in the missing
-        // prefab) point at blank children named after the field, a few links deep.
+        // On a placeholder prefab, a script's links to objects and to engine and UI components (set in
+        // the missing prefab) point at blank children named after the field, a few links deep.
         static void SerializedDefaults(Component c, Type type, GameObject owner)
         {
             for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
@@ -70,7 +70,7 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     bool link = owner.placeholder && owner.linkDepth < 3;
-                    if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+                    if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(GameObject).Assembly))
                     {
                         Transform child = owner.transform_.Find(f.Name);
                         child.go.linkDepth = owner.linkDepth + 1;
