@@ -140,6 +140,9 @@ public class Initializer : MonoBehaviour
         Map_UI_Root = LoadRoot("Map_UI_Root");
         Battle_UI_Root = LoadRoot("Battle_UI_Root");
         LoadingRoot = LoadRoot("LoadingRoot");
+        // the other scene objects that the code finds by name
+        foreach (string sceneObject in new[] { "SoundManager", "QuestProgressHandler", "BattleCamera", "Difficulty_TF" })
+            LoadRoot(sceneObject);
         UI_camera = GUI_Root.transform.Find("Camera").GetComponent<Camera>();
         Map_Camera = Map_UI_Root.transform.Find("Camera").GetComponent<Camera>();
         Battle_Camera = Battle_UI_Root.transform.Find("Camera").GetComponent<Camera>();
