@@ -118,6 +118,7 @@ public class XmlHelpersInitializer
     {
         new LocalizationHelper(true);
         new EffectsDataHelper(true);
+        new MonsterGrowthHelper(true);
         new MonsterDataHelper(true);
         new PlayerDataHelper(true);
         new ItemsDataHelper(true);
