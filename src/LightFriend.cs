@@ -17,7 +17,7 @@ public class LightFriend
 	public int canUseWarlord;
 	public int canSendEnergy;
 	public bool canBeAddedToFriends = true;
-	public MonsterSaveDataObscured warlordMonster;
+	public MonsterSaveData warlordMonster;
 	public PlayerSkins skins = new PlayerSkins();
 
 	static int fakeCount;
@@ -46,7 +46,7 @@ public class LightFriend
 		friend.user_country = "RU";
 		friend.canUseWarlord = 1;
 		friend.canSendEnergy = 1;
-		friend.warlordMonster = new MonsterSaveDataObscured { monster_id = 1 };
+		friend.warlordMonster = new MonsterSaveData { monster_id = 1 };
 		return friend;
 	}
 }
