@@ -10,7 +10,7 @@ public class WindowJobTests
 		button.GetComponent<ButtonListener>().OnClick();
 	}
 
-	[Fact(Skip = "blocked: no SoundManager scene object (SoundManager.instance finds it by name); MonsterInfoWindow.ShowInfo's button fields are null on its placeholder")]
+	[Fact]
 	public void FusedMonsterGainsTheFedOnesExperienceAndTheFedOneIsGone()
 	{
 		TestGame.StartOffline();
@@ -41,7 +41,7 @@ public class WindowJobTests
 		Assert.False(WindowScriptCore<FuseWindow>.IsInstantiatedAndShown());
 	}
 
-	[Fact(Skip = "blocked: placeholders leave scripts' GameObject/Component fields null: ShopWindow.BG in Resize, MonsterInfoWindow.leftButton after the summon")]
+	[Fact]
 	public void SummonSpendsItsPriceAndAddsAMonster()
 	{
 		TestGame.StartOffline();
