@@ -41,20 +41,25 @@ public class WindowJobTests
 		Assert.False(WindowScriptCore<FuseWindow>.IsInstantiatedAndShown());
 	}
 
+	// The gems lot (30 of the new player's 50 gems): once summoned, then short of its price.
 	[Fact]
-	public void SummonSpendsItsPriceAndAddsAMonster()
+	public void SummonSpendsItsPriceAndAddsAMonsterOnlyWithThePriceAtHand()
 	{
 		TestGame.StartOffline();
-		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS), monsters = UserDataStorage.BackPack_Monsters.Count;
+		int gems = UserDataStorage.GetResourceCount(ResourceType.GEMS), monsters = UserDataStorage.BackPack_Monsters.Count;
 
 		ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, 1);
 		TestGame.Frames(60);
-		SummonItem lot = SummonWindow.instance.ItemsController.GetTransformOfLotWithId(1).GetComponent<SummonItem>();
-		Click(lot.transform.Find("SummonButton"));
-		TestGame.Frames(60);
+		for (int i = 0; i < 2; i++)
+		{
+			// the lots are made again after each summon
+			Click(SummonWindow.instance.ItemsController.GetTransformOfLotWithId(2).Find("SummonButton"));
+			TestGame.Frames(60);
+		}
 
-		Assert.Equal(gold - (int)lot.Data.GetPrice(1), UserDataStorage.GetResourceCount(ResourceType.COINS));
+		Assert.Equal(gems - 30, UserDataStorage.GetResourceCount(ResourceType.GEMS));
 		Assert.Equal(monsters + 1, UserDataStorage.BackPack_Monsters.Count);
+		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
 	}
 
 	[Fact]
