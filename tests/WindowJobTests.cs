@@ -22,12 +22,14 @@ public class WindowJobTests
 
 		WindowScriptCore<BackPackWindow>.instance.SwitchToFuse(target, false);
 		TestGame.Frames(60);
+		FuseWindow.instance.CheckForFuseMonster(UserDataStorage.GetMonsterByRealId(UserDataStorage.WarlordRealId)); // never food
 		FuseWindow.instance.CheckForFuseMonster(fed);
 		Click(FuseWindow.instance.transform.Find("FuseButton"));
 		TestGame.Frames(60);
 
 		Assert.Equal(expected, target.Exp);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
+		Assert.NotNull(UserDataStorage.GetMonsterByRealId(UserDataStorage.WarlordRealId));
 	}
 
 	[Fact]
