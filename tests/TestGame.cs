@@ -20,12 +20,11 @@ static class TestGame
 		throw new DirectoryNotFoundException("Resources");
 	}
 
-	/// <summary>A clean engine: no objects, empty PlayerPrefs, a new persistent-data folder.</summary>
-	public static void InitEngine()
+	/// <summary>A clean engine: no objects, PlayerPrefs of the given persistent-data folder (by default a new one).</summary>
+	public static void InitEngine(string data = null)
 	{
 		EngineHost.Reset();
-		string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-		EngineHost.Init(Path.Combine(Repo, "Resources"), data);
+		EngineHost.Init(Path.Combine(Repo, "Resources"), data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 	}
 
 	public static void RunUntil(Func<bool> done, int maxFrames = 3000)
@@ -39,10 +38,11 @@ static class TestGame
 		for (int i = 0; i < n; i++) EngineHost.Step();
 	}
 
-	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in.</summary>
-	public static void StartOffline()
+	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in
+	/// (from the saved data of an earlier run when its folder is given).</summary>
+	public static void StartOffline(string data = null)
 	{
-		InitEngine();
+		InitEngine(data);
 		UserDataStorage.User_Loaded = false;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();

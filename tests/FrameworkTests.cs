@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Issue 7: the game's framework pieces: click wiring, tutorial triggers, the offline profile.
+public class FrameworkTests
+{
+	[Fact]
+	public void ClickReachesRegisteredHandlerOnceUntilRemoved()
+	{
+		TestGame.InitEngine();
+		GameObject button = new GameObject("button");
+		int clicks = 0;
+		ButtonEventListener.AddFunctionToButton(button, () => clicks++);
+		ButtonListener listener = button.GetComponent<ButtonListener>();
+
+		listener.OnClick();
+		Assert.Equal(1, clicks);
+
+		ButtonListener.SetAllButtonsInteractive(false);
+		listener.OnClick();
+		ButtonListener.SetAllButtonsInteractive(true);
+		Assert.Equal(1, clicks);
+
+		ButtonEventListener.RemoveFunctionFromButton(button);
+		listener.OnClick();
+		Assert.Equal(1, clicks);
+	}
+
+	[Fact]
+	public void TutorialTriggerShowsStepsAndOkFinishesIt()
+	{
+		TestGame.StartOffline();
+		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "XML")).FullName, "Tutorial.xml"),
+			"<Table><Row><id>50</id><step>1</step><start_triggers>LEVEL_STARTED</start_triggers><step_triggers>OK_TUTORIAL_BUTTON_CLICKED</step_triggers></Row>" +
+			"<Row><id>50</id><step>2</step><step_triggers>OK_TUTORIAL_BUTTON_CLICKED</step_triggers></Row></Table>");
+		new TutorialDataHelper(true);
+		WindowScript window = new GameObject("TutorWindow").AddComponent<WindowScript>();
+		WindowManager.instance.windows["TutorWindow"] = window;
+		List<TutorialElement> steps = new List<TutorialElement>();
+		for (int step = 1; step <= 2; step++)
+		{
+			GameObject go = new GameObject("Step" + step);
+			go.transform.parent = window.transform;
+			go.SetActive(false);
+			TutorialElement element = go.AddComponent<TutorialElement>();
+			element.id = 50;
+			element.step = step;
+			steps.Add(element);
+		}
+
+		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.LEVEL_STARTED);
+		Assert.True(TutorialListener.TutorialShown(50, 1));
+		Assert.True(steps[0].gameObject.activeSelf);
+
+		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.OK_TUTORIAL_BUTTON_CLICKED);
+		Assert.True(TutorialListener.TutorialShown(50, 2));
+		Assert.False(steps[0].gameObject.activeSelf);
+
+		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.OK_TUTORIAL_BUTTON_CLICKED);
+		Assert.False(TutorialListener.HasShownTutorials);
+		Assert.True(UserDataStorage.FinishedTutorialsContains(50));
+	}
+
+	[Fact]
+	public void OfflineProfileSavedIsLoadedOnNextStart()
+	{
+		TestGame.StartOffline();
+		UserDataStorage.dataobj.gems = 321;
+		UserDataStorage.SaveCurrentUserData();
+		string data = Application.persistentDataPath;
+
+		TestGame.StartOffline(data);
+
+		Assert.Equal(321, UserDataStorage.Gems);
+		Assert.Equal(3, UserDataStorage.GetCurrentArmy().Count);
+	}
+}

@@ -1,0 +1,64 @@
+using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
+using Xunit;
+
+// Issue 3: the plug-ins the jobs rest on, reached through the game's own code.
+public class PluginTests
+{
+	[Fact]
+	public void GameTweenMovesPropertyThenCallsOnComplete()
+	{
+		TestGame.InitEngine();
+		Transform target = new GameObject("tweened").transform;
+		bool completed = false;
+		MyUtil.TweenShiftTransform(target, 1f, new Vector3(30f, 0f, 0f), () => completed = true);
+
+		TestGame.Frames(15);
+		Assert.False(completed);
+		Assert.InRange(target.localPosition.x, 1f, 29f);
+		TestGame.RunUntil(() => completed, 40);
+		Assert.Equal(30f, target.localPosition.x, 3);
+	}
+
+	[Fact]
+	public void ObscuredProfileValuesSurviveXmlSaveAndLoad()
+	{
+		UserData profile = new UserData();
+		profile.InitArrays();
+		profile.InitUserAttributes();
+		profile.attributes.user_id = "player-7";
+		profile.attributes.gold = 1234.5;
+		profile.attributes.essence = 2.25f;
+		profile.attributes.warlordRealId = 42;
+		profile.attributes.friend_invited = true;
+		profile.finished_tutorials.Add(3);
+		profile.available_army_tiles.Add(new Vector2(1f, -2f));
+
+		UserData loaded = UserData.StringToUserData(UserData.UserDataToXmlString(profile), JalviRo.DataFormat.Xml);
+
+		Assert.Equal("player-7", (string)loaded.attributes.user_id);
+		Assert.Equal(1234.5, (double)loaded.attributes.gold);
+		Assert.Equal(2.25f, (float)loaded.attributes.essence);
+		Assert.Equal(42, (int)loaded.attributes.warlordRealId);
+		Assert.True(loaded.attributes.friend_invited);
+		Assert.Equal(new[] { 3 }, loaded.finished_tutorials.Select(t => (int)t));
+		Assert.Equal(new Vector2(1f, -2f), (Vector2)loaded.available_army_tiles.Single());
+	}
+
+	[Fact]
+	public void BankPurchaseEndsUnpaid()
+	{
+		TestGame.StartOffline();
+		double gems = UserDataStorage.Gems;
+		WindowScriptCore<ShopWindow>.instance.BG = new GameObject("BG").transform;
+		ShopWindow.ShowShop(ShopWindow.State.BANK);
+		BankItem item = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.BankItems[0];
+
+		item.transform.Find("BuyButton").GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(10);
+
+		Assert.Equal(gems, UserDataStorage.Gems);
+		Assert.False(BankItem.buyBlock);
+	}
+}
