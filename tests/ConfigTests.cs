@@ -23,9 +23,10 @@ public class ConfigTests
 		LevelData level = NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel);
 
 		Assert.Equal(5, level.Rows.Count);
-		Assert.Equal(4, level.Rows[2].tiles[2].MonsterId);
-		Assert.Equal(4, level.Rows[1].tiles[3].MonsterId);
-		Assert.Equal(5, level.Rows[2].tiles[4].MonsterId);
+		Assert.Equal(4, level.Rows[2].tiles[1].MonsterId);
+		Assert.Equal(4, level.Rows[1].tiles[2].MonsterId);
+		Assert.Equal(5, level.Rows[2].tiles[3].MonsterId);
+		Assert.True(level.Rows[4].tiles[0].EndDeclared);
 	}
 
 	[Fact]
@@ -34,21 +35,14 @@ public class ConfigTests
 		TestGame.InitEngine();
 		string folder = Path.Combine(Application.persistentDataPath, "XML");
 		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_a.xml"),
-			"<Table>" + Row(2, 999) + Row(9, 5) + "</Table>");
+		string row2 = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Bank_Items.xml"))[2].Replace("<count>550<", "<count>999<");
+		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_a.xml"), "<Table>" + row2 + row2.Replace("<id>2<", "<id>9<") + "</Table>");
 
 		new BankDataHelper(true);
 
 		Assert.Equal(999, BankDataHelper.GetBankItemById(2).count);
-		Assert.Equal(5, BankDataHelper.GetBankItemById(9).count);
+		Assert.Equal(999, BankDataHelper.GetBankItemById(9).count);
 		Assert.Equal(100, BankDataHelper.GetBankItemById(1).count);
-	}
-
-	static string Row(int id, int count)
-	{
-		return "<Row><id>" + id + "</id><position>" + id + "</position><name>gems_" + id + "</name><type>gems</type><count>" + count +
-			"</count><lucky_gem_multiplier>1</lucky_gem_multiplier><price>1</price><time>0</time><ok_price>0</ok_price><days>0</days>" +
-			"<prev_lot_lock>-1</prev_lot_lock><upgrade_to_lot>-1</upgrade_to_lot></Row>";
 	}
 
 	[Fact]

@@ -51,14 +51,20 @@ public class PluginTests
 	{
 		TestGame.StartOffline();
 		double gems = UserDataStorage.Gems;
-		WindowScriptCore<ShopWindow>.instance.BG = new GameObject("BG").transform;
-		ShopWindow.ShowShop(ShopWindow.State.BANK);
-		BankItem item = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.BankItems[0];
+		BankItemsController bank = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController;
+		bank.Init();
+		BankItem item = bank.BankItems[0];
+		string failed = null;
+		System.Action<PurchasableItem> onFailed = p => failed = p.Id;
+		Unibiller.onPurchaseFailed += onFailed;
 
 		item.transform.Find("BuyButton").GetComponent<ButtonListener>().OnClick();
 		TestGame.Frames(10);
+		Unibiller.onPurchaseFailed -= onFailed;
 
+		Assert.Equal(item.Data.name, failed);
 		Assert.Equal(gems, UserDataStorage.Gems);
 		Assert.False(BankItem.buyBlock);
+		Assert.True(item.isClickable);
 	}
 }
