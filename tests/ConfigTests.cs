@@ -37,12 +37,27 @@ public class ConfigTests
 		Directory.CreateDirectory(folder);
 		string row2 = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Bank_Items.xml"))[2].Replace("<count>550<", "<count>999<");
 		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_a.xml"), "<Table>" + row2 + row2.Replace("<id>2<", "<id>9<") + "</Table>");
+		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_b.xml"), "<Table>" + row2.Replace("<count>999<", "<count>1<") + "</Table>");
 
 		new BankDataHelper(true);
 
 		Assert.Equal(999, BankDataHelper.GetBankItemById(2).count);
 		Assert.Equal(999, BankDataHelper.GetBankItemById(9).count);
 		Assert.Equal(100, BankDataHelper.GetBankItemById(1).count);
+	}
+
+	[Fact]
+	public void ServerUpdatedConfigIsReadUntilRemoved()
+	{
+		TestGame.InitEngine();
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "PlayerData", Data = Ionic.Zlib.GZipStream.CompressString(
+			"<Table><Row><monster_id>7</monster_id><coords_x>0</coords_x><coords_y>0</coords_y><army>0</army><warlord>1</warlord></Row></Table>") });
+		new PlayerDataHelper(true);
+		Assert.Equal(7, PlayerDataHelper.StartArmies[0].warlordId);
+
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "PlayerData", Data = Ionic.Zlib.GZipStream.CompressString("remove_this_config") });
+		new PlayerDataHelper(true);
+		Assert.Equal(1, PlayerDataHelper.StartArmies[0].warlordId);
 	}
 
 	[Fact]

@@ -20,12 +20,15 @@ public class FrameworkTests
 
 		ButtonListener.SetAllButtonsInteractive(false);
 		listener.OnClick();
-		ButtonListener.SetAllButtonsInteractive(true);
 		Assert.Equal(1, clicks);
+		ButtonListener.AddExceptionButton(button);
+		listener.OnClick();
+		ButtonListener.SetAllButtonsInteractive(true);
+		Assert.Equal(2, clicks);
 
 		ButtonEventListener.RemoveFunctionFromButton(button);
 		listener.OnClick();
-		Assert.Equal(1, clicks);
+		Assert.Equal(2, clicks);
 	}
 
 	[Fact]
