@@ -70,7 +70,7 @@ public class FrameworkTests
 	public void OfflineProfileSavedIsLoadedOnNextStart()
 	{
 		TestGame.StartOffline();
-		UserDataStorage.dataobj.gems = 321;
+		UserDataStorage.Gems = 321;
 		UserDataStorage.SaveCurrentUserData();
 		string data = Application.persistentDataPath;
 

@@ -51,9 +51,8 @@ public class PluginTests
 	{
 		TestGame.StartOffline();
 		double gems = UserDataStorage.Gems;
-		BankItemsController bank = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController;
-		bank.Init();
-		BankItem item = bank.BankItems[0];
+		ShopWindow.ShowShop(ShopWindow.State.BANK);
+		BankItem item = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.BankItems[0];
 		string failed = null;
 		System.Action<PurchasableItem> onFailed = p => failed = p.Id;
 		Unibiller.onPurchaseFailed += onFailed;

@@ -43,6 +43,7 @@ static class TestGame
 	public static void StartOffline(string data = null)
 	{
 		InitEngine(data);
+		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
