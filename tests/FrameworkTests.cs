@@ -37,7 +37,7 @@ public class FrameworkTests
 		TestGame.StartOffline();
 		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "XML")).FullName, "Tutorial.xml"),
 			"<Table><Row><id>50</id><step>1</step><start_triggers>LEVEL_STARTED</start_triggers><step_triggers>OK_TUTORIAL_BUTTON_CLICKED</step_triggers></Row>" +
-			"<Row><id>50</id><step>2</step><step_triggers>OK_TUTORIAL_BUTTON_CLICKED</step_triggers></Row></Table>");
+			"<Row><id>50</id><step>2</step><step_triggers>ITEM_5_USED</step_triggers></Row></Table>");
 		new TutorialDataHelper(true);
 		WindowScript window = new GameObject("TutorWindow").AddComponent<WindowScript>();
 		WindowManager.instance.windows["TutorWindow"] = window;
@@ -51,17 +51,22 @@ public class FrameworkTests
 			element.id = 50;
 			element.step = step;
 			steps.Add(element);
+			Transform anchor = new GameObject("Anchor").transform, objects = new GameObject("Objects").transform;
+			anchor.parent = go.transform;
+			objects.parent = anchor;
+			new GameObject("OkButton").transform.parent = objects;
 		}
 
 		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.LEVEL_STARTED);
 		Assert.True(TutorialListener.TutorialShown(50, 1));
 		Assert.True(steps[0].gameObject.activeSelf);
 
-		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.OK_TUTORIAL_BUTTON_CLICKED);
+		steps[0].transform.Find("Anchor/Objects/OkButton").GetComponent<ButtonListener>().OnClick();
 		Assert.True(TutorialListener.TutorialShown(50, 2));
 		Assert.False(steps[0].gameObject.activeSelf);
 
-		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.OK_TUTORIAL_BUTTON_CLICKED);
+		Assert.True(TutorialListener.HasCustomTrigger("ITEM_5_USED"));
+		TutorialListener.GetTrigger("ITEM_5_USED");
 		Assert.False(TutorialListener.HasShownTutorials);
 		Assert.True(UserDataStorage.FinishedTutorialsContains(50));
 	}
@@ -71,12 +76,13 @@ public class FrameworkTests
 	{
 		TestGame.StartOffline();
 		UserDataStorage.Gems = 321;
+		List<Vector2> places = UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace);
 		UserDataStorage.SaveCurrentUserData();
 		string data = Application.persistentDataPath;
 
 		TestGame.StartOffline(data);
 
 		Assert.Equal(321, UserDataStorage.Gems);
-		Assert.Equal(3, UserDataStorage.GetCurrentArmy().Count);
+		Assert.Equal(places, UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace));
 	}
 }
