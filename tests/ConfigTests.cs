@@ -16,6 +16,16 @@ public class ConfigTests
 	}
 
 	[Fact]
+	public void TextsReadThroughLocalizationHelperAndMissingKeyShowsItself()
+	{
+		TestGame.StartOffline();
+
+		Assert.Equal("Knight", Localization.instance.Get("#monster_1_name"));
+		Assert.Equal("Wolf", Localization.instance.Get("#monster_2_name"));
+		Assert.Equal("#no_such_text", Localization.instance.Get("#no_such_text"));
+	}
+
+	[Fact]
 	public void LevelTilesReadThroughNewLevelDataHelper()
 	{
 		TestGame.StartOffline();
