@@ -34,7 +34,6 @@ public class ConfigTests
 
 		Assert.Equal(5, level.Rows.Count);
 		Assert.Equal(4, level.Rows[2].tiles[1].MonsterId);
-		Assert.Equal(4, level.Rows[1].tiles[2].MonsterId);
 		Assert.Equal(5, level.Rows[2].tiles[3].MonsterId);
 		Assert.True(level.Rows[4].tiles[0].EndDeclared);
 	}

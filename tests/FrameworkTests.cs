@@ -32,7 +32,7 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void TutorialTriggerShowsStepsAndOkFinishesIt()
+	public void TutorialStartsOnTriggerStepsOnOkAndCustomTriggerThenNeverAgain()
 	{
 		TestGame.StartOffline();
 		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "XML")).FullName, "Tutorial.xml"),
@@ -69,6 +69,8 @@ public class FrameworkTests
 		TutorialListener.GetTrigger("ITEM_5_USED");
 		Assert.False(TutorialListener.HasShownTutorials);
 		Assert.True(UserDataStorage.FinishedTutorialsContains(50));
+		TutorialListener.GetTrigger(TutorialListener.TutorialTrigger.LEVEL_STARTED);
+		Assert.False(TutorialListener.HasShownTutorials);
 	}
 
 	[Fact]
