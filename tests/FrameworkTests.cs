@@ -78,6 +78,7 @@ public class FrameworkTests
 	{
 		TestGame.StartOffline();
 		UserDataStorage.Gems = 321;
+		UserDataStorage.AddFinishedTutorial(50);
 		List<Vector2> places = UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace);
 		UserDataStorage.SaveCurrentUserData();
 		string data = Application.persistentDataPath;
@@ -85,6 +86,7 @@ public class FrameworkTests
 		TestGame.StartOffline(data);
 
 		Assert.Equal(321, UserDataStorage.Gems);
+		Assert.True(UserDataStorage.FinishedTutorialsContains(50));
 		Assert.Equal(places, UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace));
 	}
 }
