@@ -11,7 +11,8 @@ public class ConfigTests
 	{
 		TestGame.StartOffline();
 
-		Assert.Equal(new[] { 1, 2, 3 }, UserDataStorage.GetCurrentArmy().Select(m => m.monster_id).OrderBy(id => id));
+		Assert.Equal("1:(0.0, 2.0) 2:(0.0, 1.0) 3:(-1.0, 2.0)", string.Join(" ",
+			UserDataStorage.GetCurrentArmy().OrderBy(m => m.monster_id).Select(m => m.monster_id + ":" + m.ArmyPlace)));
 		Assert.Equal(1, PlayerDataHelper.WarlordId);
 	}
 

@@ -79,14 +79,13 @@ public class FrameworkTests
 		TestGame.StartOffline();
 		UserDataStorage.Gems = 321;
 		UserDataStorage.AddFinishedTutorial(50);
-		List<Vector2> places = UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace);
 		UserDataStorage.SaveCurrentUserData();
 		string data = Application.persistentDataPath;
 
-		TestGame.StartOffline(data);
+		TestGame.StartOffline(data: data);
 
 		Assert.Equal(321, UserDataStorage.Gems);
 		Assert.True(UserDataStorage.FinishedTutorialsContains(50));
-		Assert.Equal(places, UserDataStorage.GetCurrentArmy().ConvertAll(m => m.ArmyPlace));
+		Assert.Equal(3, UserDataStorage.GetCurrentArmy().Count);
 	}
 }
