@@ -1,5 +1,4 @@
 using System.Linq;
-using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
