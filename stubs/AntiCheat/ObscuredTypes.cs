@@ -1,4 +1,4 @@
-// Stand-in for CodeStage.AntiCheat's ObscuredTypes: plain value holders (nothing is obscured) that convert to and from their value and are written to XML as that value.
+// Stand-in for CodeStage.AntiCheat's ObscuredTypes: plain value holders (nothing is obscured) that convert to and from their value and are written to XML and JSON as that value.
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public struct ObscuredInt : IXmlSerializable
 	{
 		int value;
@@ -21,6 +22,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteValue(value); }
 	}
 
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public struct ObscuredLong : IXmlSerializable
 	{
 		long value;
@@ -34,6 +36,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteValue(value); }
 	}
 
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public struct ObscuredFloat : IXmlSerializable
 	{
 		float value;
@@ -48,6 +51,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteValue(value); }
 	}
 
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public struct ObscuredDouble : IXmlSerializable
 	{
 		double value;
@@ -62,6 +66,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteValue(value); }
 	}
 
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public struct ObscuredBool : IXmlSerializable
 	{
 		bool value;
@@ -87,6 +92,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	}
 
 	/// <summary>A null string converts to a null ObscuredString and back.</summary>
+	[Newtonsoft.Json.JsonConverter(typeof(PlainValueJsonConverter))]
 	public class ObscuredString : IXmlSerializable
 	{
 		string value;
@@ -100,5 +106,24 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		XmlSchema IXmlSerializable.GetSchema() { return null; }
 		void IXmlSerializable.ReadXml(XmlReader r) { value = r.ReadElementContentAsString(); }
 		void IXmlSerializable.WriteXml(XmlWriter w) { w.WriteString(value); }
+	}
+
+	/// <summary>Reads and writes an obscured value in JSON as its plain value.</summary>
+	public sealed class PlainValueJsonConverter : Newtonsoft.Json.JsonConverter
+	{
+		static System.Reflection.MethodInfo Cast(System.Type t, bool toObscured)
+		{
+			return System.Array.Find(t.GetMethods(), m => m.Name == "op_Implicit" && (m.ReturnType == t) == toObscured);
+		}
+		public override bool CanConvert(System.Type t) { return true; }
+		public override object ReadJson(Newtonsoft.Json.JsonReader r, System.Type t, object existing, Newtonsoft.Json.JsonSerializer s)
+		{
+			System.Reflection.MethodInfo m = Cast(t, true);
+			return m.Invoke(null, new[] { s.Deserialize(r, m.GetParameters()[0].ParameterType) });
+		}
+		public override void WriteJson(Newtonsoft.Json.JsonWriter w, object v, Newtonsoft.Json.JsonSerializer s)
+		{
+			s.Serialize(w, Cast(v.GetType(), false).Invoke(null, new[] { v }));
+		}
 	}
 }
