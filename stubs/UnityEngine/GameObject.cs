@@ -13,7 +13,6 @@ namespace UnityEngine
         [NonSerialized] internal bool asset, placeholder;
         [NonSerialized] readonly Transform transform_;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }

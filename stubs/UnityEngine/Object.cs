@@ -59,7 +59,6 @@ namespace UnityEngine
             go.activeSelf_ = src.activeSelf_;
             go.placeholder = src.placeholder;
             go.layer = src.layer;
-            go.tag = src.tag;
             map[src] = go;
             map[src.transform] = go.transform;
             go.transform.parent_ = parent;

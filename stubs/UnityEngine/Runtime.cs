@@ -28,16 +28,15 @@ namespace UnityEngine
     public static class Time
     {
         const float Step = 1f / 30f;
-        static float scaled, unscaled;
+        static float scaled;
         public static float time { get { return scaled; } }
         public static float deltaTime { get { return Step * timeScale; } }
         public static float unscaledDeltaTime { get { return Step; } }
-        public static float realtimeSinceStartup { get { return unscaled; } }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
 
-        internal static void Advance() { scaled += deltaTime; unscaled += Step; frameCount++; }
-        internal static void Reset() { scaled = unscaled = 0f; timeScale = 1f; frameCount = 0; }
+        internal static void Advance() { scaled += deltaTime; frameCount++; }
+        internal static void Reset() { scaled = 0f; timeScale = 1f; frameCount = 0; }
     }
 
     public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
@@ -51,7 +50,6 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         // The player settings of the program that runs the game (its entry assembly).
         public static string version { get { return (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0)).ToString(2); } }
-        public static string identifier { get { return "com.DefaultCompany." + Assembly.GetEntryAssembly()?.GetName().Name; } }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
