@@ -60,7 +60,6 @@ namespace UnityEngine
             go.placeholder = src.placeholder;
             go.linkDepth = src.linkDepth;
             go.layer = src.layer;
-            go.tag = src.tag;
             map[src] = go;
             map[src.transform] = go.transform;
             go.transform.parent_ = parent;
