@@ -83,7 +83,6 @@ public class WindowJobTests
 		TestGame.Frames(30);
 
 		Assert.False(take.gameObject.activeSelf);
-
 		Assert.Equal(gold + 100, UserDataStorage.GetResourceCount(ResourceType.COINS));
 		Assert.False(UserDataStorage.HasDailyReward());
 	}
