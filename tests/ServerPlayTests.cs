@@ -7,7 +7,7 @@ using Xunit;
 public class ServerPlayTests : IDisposable
 {
 	readonly GameServer.Server server;
-	readonly string url;
+	readonly string url, device;
 
 	public ServerPlayTests()
 	{
@@ -15,7 +15,8 @@ public class ServerPlayTests : IDisposable
 		server = new GameServer.Server(port);
 		server.Start();
 		url = "http://127.0.0.1:" + port + "/";
-		TestGame.InitClient(url, "device-" + port);
+		device = "device-" + port;
+		TestGame.InitClient(url, device);
 	}
 
 	public void Dispose()
@@ -44,6 +45,24 @@ public class ServerPlayTests : IDisposable
 		Assert.Equal(JalviRo.ErrorCodes.NoError, searched.ErrorCode);
 		GuildInfoData[] guilds = MyUtil.BytesToObject<GuildInfoData[]>(found, true, true, "guilds");
 		Assert.Equal("Wolves", Assert.Single(guilds).name);
+	}
+
+	[Fact]
+	public void GuildFounderIsReadAsItsMasterMember()
+	{
+		JalviRo.Guilds.Init(url);
+		JalviRo.AllGuildInfo = new GuildInfoCashed();
+		JalviRo.GSErrorDescription created = null;
+		JalviRo.Guilds.Instance.OnCreateGuildReceived += (e, guild) => created = e;
+		JalviRo.Guilds.Instance.CreateGuild("Wolves", "We hunt", "badge_1", true);
+		TestGame.RunUntilAnswered(() => created != null);
+
+		JalviRo.GetGuildMembers();
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetGuildMembers(false) != null);
+
+		GuildMemberData founder = Assert.Single(JalviRo.AllGuildInfo.GetGuildMembers(false));
+		Assert.Equal(PlayerGuildRank.GM, founder.rank);
+		Assert.Equal(device, founder.profile_id);
 	}
 
 	[Fact]

@@ -98,7 +98,7 @@ namespace GameServer
 					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / LeagueLevels == level / LeagueLevels)
 						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
 						{
-							["account_id"] = p["account_id"], ["position"] = i + 1, ["level"] = p["level"], ["playerName"] = p["name"],
+							["account_id"] = p["account_id"], ["position"] = i, ["level"] = p["level"], ["playerName"] = p["name"],
 							["rating"] = p["tournament_points"], ["playerCountry"] = p["country"], ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
 						});
 					return new JObject { ["league_b64_gzip_xml_data"] = Pack(new JObject { ["type"] = "league", ["level"] = level, ["completed"] = false, ["players"] = new JArray(players) }) };
@@ -217,7 +217,7 @@ namespace GameServer
 				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament_points" : "rating";
 				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p[field] ?? 0).Select((p, i) => new JObject
 				{
-					["accountId"] = p["account_id"], ["playerName"] = p["name"], ["playerCountry"] = p["country"], ["position"] = i + 1,
+					["accountId"] = p["account_id"], ["playerName"] = p["name"], ["playerCountry"] = p["country"], ["position"] = i,
 					["level"] = p["level"], ["rating"] = p[field] ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
 				}).ToList();
 				result[key] = List("players", players, "count", "players");

@@ -76,7 +76,7 @@ namespace GameServer
 				["skins"] = new JObject { ["active"] = data["active_skins"] ?? new JArray() },
 				["account_id"] = p["account_id"], ["user_id"] = p["name"], ["player_country"] = p["country"], ["level"] = p["level"],
 				["rating"] = p["rating"], ["armyStrength"] = p["army_strength"] ?? 0, ["maxArmyStrength"] = p["army_strength"] ?? 0,
-				["like_count"] = p["likes"], ["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
+				["like_count"] = p["likes"] ?? 0, ["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["pvp_weekly_rank"] = rank, ["pvp_monthly_rank"] = rank
 			};
 		}
