@@ -173,7 +173,10 @@ public class Initializer : MonoBehaviour
         if (GameSettings.USE_SERVER)
             JalviRo.Init();
         else
+        {
+            JalviRo.AllGuildInfo = new GuildInfoCashed(); // the empty guild cache JalviRo.Init makes
             XmlHelpersInitializer.instance.StartLoadAll();
+        }
     }
 
     void Update()

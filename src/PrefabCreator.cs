@@ -52,7 +52,9 @@ public static class PrefabCreator
 	/// </summary>
 	public static Tile CreateTile(Transform parent, RowData row, int column, int depth, string prefab, string decorName, float z)
 	{
-		Tile tile = Create<Tile>(prefab, parent, new Vector3(0f, (4 - column) * 73f, z));
+		Vector3 position = new Vector3(0f, (4 - column) * 73f, z);
+		// the backpack's tile prefab carries a BackpackTile
+		Tile tile = prefab == "backpack_tile" ? Create<BackpackTile>(prefab, parent, position) : Create<Tile>(prefab, parent, position);
 		tile.name = prefab + "_" + row.row_id + "_" + (column + 1);
 		tile.row = row.row_id;
 		tile.column = column + 1;
