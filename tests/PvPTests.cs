@@ -29,13 +29,12 @@ public class PvPTests : IDisposable
 		}
 
 		// What initPVPWindow sets before its window shows (the team panel cannot show its tiles here),
-		// for a player whose last level was 1-1-2; the start of play offline leaves the guild cache unset.
+		// for a player whose last level was 1-1-2.
 		TeamPanelWindow.instance.currentFightState = TeamPanelWindow.FightState.MULTIPLAYER;
 		pvp.curState = PvPWindow.PvpState.PVP;
 		var last = new MapLevelDataObscured(1, 1, 2, "Level", "Sector");
 		UserDataStorage.currentLevel = NewLevelDataHelper.GetLevelData(last);
 		UserDataStorage.currentLevel.mapLevel = last;
-		JalviRo.AllGuildInfo = new GuildInfoCashed();
 		float rage = UserDataStorage.Rage;
 		double gold = UserDataStorage.Gold;
 
