@@ -336,12 +336,12 @@ public class BattleItemsController : MonoBehaviourExt
 		SelectItemsContainer.localPosition = new Vector3(0f, -100f, 0f);
 		// changingItem defaults to 0, so the first slot is reset when no select list has been
 		// opened yet.
-		if (BattleItems[changingItem].Data != null && BattleItems[changingItem].Data.Type != ItemData.ItemType.NO_TYPE)
+		if (changingItem < BattleItems.Count && BattleItems[changingItem].Data != null && BattleItems[changingItem].Data.Type != ItemData.ItemType.NO_TYPE)
 		{
 			BattleItems[changingItem].State = BattleItem.BattleItemState.CAN_USE;
 			BattleItems[changingItem].FireVisualInition();
 		}
-		BattleItems[changingItem].SetButtonEnabled(true);
+		if (changingItem < BattleItems.Count) BattleItems[changingItem].SetButtonEnabled(true);
 		MoveMonstersController.SetMoveEnabled(true);
 		isItemSelectedShowing = false;
 	}
