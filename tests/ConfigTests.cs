@@ -1,0 +1,82 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 6: configs read through their helpers, patch overlays and a missing config.
+public class ConfigTests
+{
+	[Fact]
+	public void NewPlayerGetsStartArmyFromPlayerData()
+	{
+		TestGame.StartOffline();
+
+		Assert.Equal("1:(0.0, 2.0) 2:(0.0, 1.0) 3:(-1.0, 2.0)", string.Join(" ",
+			UserDataStorage.GetCurrentArmy().OrderBy(m => m.monster_id).Select(m => m.monster_id + ":" + m.ArmyPlace)));
+		Assert.Equal(1, PlayerDataHelper.WarlordId);
+	}
+
+	[Fact]
+	public void TextsReadThroughLocalizationHelperAndMissingKeyShowsItself()
+	{
+		TestGame.StartOffline();
+
+		Assert.Equal("Knight", Localization.instance.Get("#monster_1_name"));
+		Assert.Equal("Wolf", Localization.instance.Get("#monster_2_name"));
+		Assert.Equal("#no_such_text", Localization.instance.Get("#no_such_text"));
+	}
+
+	[Fact]
+	public void LevelTilesReadThroughNewLevelDataHelper()
+	{
+		TestGame.StartOffline();
+
+		LevelData level = NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel);
+
+		Assert.Equal(5, level.Rows.Count);
+		Assert.Equal(4, level.Rows[2].tiles[1].MonsterId);
+		Assert.Equal(5, level.Rows[2].tiles[3].MonsterId);
+		Assert.True(level.Rows[4].tiles[0].EndDeclared);
+	}
+
+	[Fact]
+	public void PatchInPersistentDataOverlaysConfigRows()
+	{
+		TestGame.InitEngine();
+		string folder = Path.Combine(Application.persistentDataPath, "XML");
+		Directory.CreateDirectory(folder);
+		string row2 = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Bank_Items.xml"))[2].Replace("<count>550<", "<count>999<");
+		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_a.xml"), "<Table>" + row2 + row2.Replace("<id>2<", "<id>9<") + "</Table>");
+		File.WriteAllText(Path.Combine(folder, "Bank_Items_patch_b.xml"), "<Table>" + row2.Replace("<count>999<", "<count>1<") + "</Table>");
+
+		new BankDataHelper(true);
+
+		Assert.Equal(999, BankDataHelper.GetBankItemById(2).count);
+		Assert.Equal(999, BankDataHelper.GetBankItemById(9).count);
+		Assert.Equal(100, BankDataHelper.GetBankItemById(1).count);
+	}
+
+	[Fact]
+	public void ServerUpdatedConfigIsReadUntilRemoved()
+	{
+		TestGame.InitEngine();
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "PlayerData", Data = Ionic.Zlib.GZipStream.CompressString(
+			"<Table><Row><monster_id>7</monster_id><coords_x>0</coords_x><coords_y>0</coords_y><army>0</army><warlord>1</warlord></Row></Table>") });
+		new PlayerDataHelper(true);
+		Assert.Equal(7, PlayerDataHelper.StartArmies[0].warlordId);
+
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "PlayerData", Data = Ionic.Zlib.GZipStream.CompressString("remove_this_config") });
+		new PlayerDataHelper(true);
+		Assert.Equal(1, PlayerDataHelper.StartArmies[0].warlordId);
+	}
+
+	[Fact]
+	public void MissingConfigThrowsNamingIt()
+	{
+		TestGame.StartOffline();
+
+		FileNotFoundException e = Assert.Throws<FileNotFoundException>(
+			() => NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_9_1", "Sector")));
+		Assert.Contains("Sector_1_Level_9", e.Message);
+	}
+}
