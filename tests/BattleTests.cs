@@ -51,7 +51,7 @@ public class BattleTests : IDisposable
 			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
-		TestGame.RestartOffline();
+		TestGame.StartOffline(0, Application.persistentDataPath);
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(third);
 

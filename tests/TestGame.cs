@@ -53,18 +53,6 @@ static class TestGame
 		Frames(frames);
 	}
 
-	/// <summary>Starts the game offline again on the same saved data (a returning player), until the profile is in.</summary>
-	public static void RestartOffline()
-	{
-		string data = Application.persistentDataPath;
-		EngineHost.Reset();
-		EngineHost.Init(Path.Combine(Repo, "Resources"), data);
-		UserDataStorage.User_Loaded = false;
-		UserDataStorage.All_ConfigsXmlLoaded = false;
-		new GameObject("Initializer").AddComponent<Initializer>();
-		RunUntil(() => UserDataStorage.User_Loaded);
-	}
-
 	public static int FreePort()
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
