@@ -12,8 +12,6 @@ public class BattleTests : IDisposable
 
 	static LevelCompletedWindow Fight()
 	{
-		// Offline the start makes no guild cache, but every monster's stats read it (JalviRo.opponentStrength).
-		JalviRo.AllGuildInfo = new GuildInfoCashed();
 		TestGame.RunUntil(() =>
 		{
 			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
