@@ -158,6 +158,7 @@ public partial class JalviRo
 	/// windows that are currently shown.
 	/// </summary>
 	public static void UpdateChatsStates() {
+		if (!JalviRoInited) return;
 
 		ChatRequests.Instance.getChatStateInvoker += OnUpdateChatsStates;
 

@@ -36,10 +36,12 @@ public class WindowScriptCore<T> : WindowScript where T : WindowScript
     }
 
     /// <summary>
-    /// Makes the window from its prefab, switched off until it is shown.
+    /// Makes the window from its prefab (once), switched off until it is shown.
     /// </summary>
     public static void LoadWindow()
     {
+        if (_instance != null)
+            return;
         GameObject go = Instantiate(Resources.Load<GameObject>(NAME));
         go.SetActive(false);
         go.name = NAME;
