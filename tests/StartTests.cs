@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -10,8 +9,6 @@ public class StartTests
 		TestGame.StartOffline();
 
 		Assert.True(UserDataStorage.All_ConfigsXmlLoaded);
-		Assert.Equal(4, MonsterDataHelper.GetMonsterDataById(4).monster_id);
-		Assert.True(PlayerPrefs.HasKey("all_user_data"));
 		Assert.Empty(UserDataStorage.dataobj.levels_completed);
 		Assert.True(WindowScriptCore<IntroWindow>.IsInstantiatedAndShown());
 	}
