@@ -26,6 +26,8 @@ static class TestGame
 	public static void InitEngine(string data = null)
 	{
 		EngineHost.Reset();
+		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
+		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
 		EngineHost.Init(Path.Combine(Repo, "Resources"), data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 	}
 
