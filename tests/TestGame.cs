@@ -47,6 +47,7 @@ static class TestGame
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
+		FieldController.isMultiplayer = false;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntil(() => UserDataStorage.User_Loaded);
