@@ -55,6 +55,7 @@ public class UnlockItemsHelper : XMLHandler
 		columns.Add (new ColumnItem ("id", typeof(string)));
 		columns.Add (new ColumnItem ("price", typeof(string)));
         columns.Add (new ColumnItem ("prev_price", typeof(string)));
+        columns.Add (new ColumnItem ("level", typeof(string)));
 		
 		MyDataTable data_table = _readXml(columns, false);
 		
