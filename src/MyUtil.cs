@@ -594,9 +594,10 @@ public static partial class MyUtil
 	private static T XmlToObject<T>(string str)
 	{
 		string root = System.Xml.Linq.XDocument.Parse(str).Root.Name.LocalName;
+		string key = typeof(T).FullName + "/" + root;
 		XmlSerializer serializer;
-		if (!xmlSerializers.TryGetValue(typeof(T).FullName + "/" + root, out serializer))
-			xmlSerializers[typeof(T).FullName + "/" + root] = serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(root));
+		if (!xmlSerializers.TryGetValue(key, out serializer))
+			xmlSerializers[key] = serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(root));
 		using (StringReader reader = new StringReader(str))
 		{
 			return (T)serializer.Deserialize(reader);

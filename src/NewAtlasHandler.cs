@@ -2,15 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The atlases of the big pictures (one atlas per picture, "Atlases/Pictures/&lt;picture&gt;"), loaded when first
+/// The atlases of the big pictures (one atlas per picture, "Atlases/Pictures/&lt;picture&gt;", through AtlasHandler), loaded when first
 /// needed, and the Facebook avatars.
 /// </summary>
 public static class NewAtlasHandler
 {
 	public static Dictionary<string, UIAtlas> fbSpritesCash = new Dictionary<string, UIAtlas>();
 	public static bool isAtlasHandlerReady;
-
-	private static Dictionary<string, UIAtlas> pictureAtlases = new Dictionary<string, UIAtlas>();
 
 	/// <summary>
 	/// The static content (where picture atlases come from) is ready.
@@ -25,14 +23,7 @@ public static class NewAtlasHandler
 	/// </summary>
 	public static UIAtlas CheckForPictureAndLoadAtlas(string picture)
 	{
-		UIAtlas atlas;
-		if (!pictureAtlases.TryGetValue(picture, out atlas))
-		{
-			GameObject obj = Resources.Load("Atlases/Pictures/" + picture) as GameObject;
-			atlas = obj == null ? null : obj.GetComponent<UIAtlas>();
-			pictureAtlases[picture] = atlas;
-		}
-		return atlas;
+		return AtlasHandler.GetAtlasByString("Pictures/" + picture);
 	}
 
 	/// <summary>
