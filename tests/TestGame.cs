@@ -22,10 +22,28 @@ static class TestGame
 		throw new DirectoryNotFoundException("Resources");
 	}
 
+	/// <summary>The exceptions the game logged since the engine was made clean (Unity logs them and goes on).</summary>
+	public static readonly System.Collections.Generic.List<string> Exceptions = new System.Collections.Generic.List<string>();
+
+	static TestGame()
+	{
+		Application.logMessageReceived += (condition, stack, type) =>
+		{
+			if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stack);
+		};
+	}
+
+	/// <summary>A job is done only if no exception was logged on its way.</summary>
+	public static void AssertNoExceptions()
+	{
+		Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+	}
+
 	/// <summary>A clean engine: no objects, PlayerPrefs of the given persistent-data folder (by default a new one).</summary>
 	public static void InitEngine(string data = null)
 	{
 		EngineHost.Reset();
+		Exceptions.Clear();
 		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
 		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
 		EngineHost.Init(Path.Combine(Repo, "Resources"), data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
@@ -46,6 +64,7 @@ static class TestGame
 	/// (from the saved data of an earlier run when its folder is given; then runs the given frames more).</summary>
 	public static void StartOffline(int frames = 30, string data = null)
 	{
+		GameSettings.Options.use_server = false;
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
@@ -54,6 +73,23 @@ static class TestGame
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntil(() => UserDataStorage.User_Loaded);
 		Frames(frames);
+	}
+
+	/// <summary>Starts the game in server play against the game-server stand-in at url (GS_URL, as a player's
+	/// build is pointed at its server), from a clean engine, until the profile is in; then runs the given frames more.</summary>
+	public static void StartServer(string url, int frames = 30, string data = null)
+	{
+		Environment.SetEnvironmentVariable("GS_URL", url);
+		GameSettings.Options.use_server = true;
+		GameSettings.SetServerBuildType(ServerBuildType.DEV);
+		InitEngine(data);
+		NUserData._instance = null;
+		UserDataStorage.User_Loaded = false;
+		FieldController.isMultiplayer = false;
+		UserDataStorage.All_ConfigsXmlLoaded = false;
+		new GameObject("Initializer").AddComponent<Initializer>();
+		RunUntilAnswered(() => UserDataStorage.User_Loaded);
+		for (int i = 0; i < frames; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(2); }
 	}
 
 	public static int FreePort()
