@@ -117,18 +117,20 @@ public class CastleProgress
 }
 
 /// <summary>
-/// The guild castle research the player started: which building and when.
+/// The guild castle research the player started: which building and when; and the researches
+/// done, one entry of its building type each (a building's research level is its count).
 /// </summary>
 [Serializable]
 public class GuildCastleResearchSaveData
 {
 	public GuildCastleData.guildBuildingType ResearchType { get; set; }
 	public DateTime ResearchStart { get; set; }
+	public List<GuildCastleData.guildBuildingType> Researched { get; set; }
 
 	public static implicit operator GuildCastleResearchSaveDataObscured(GuildCastleResearchSaveData value)
 	{
 		if (value == null) return null;
-		return new GuildCastleResearchSaveDataObscured { ResearchType = value.ResearchType, ResearchStart = value.ResearchStart };
+		return new GuildCastleResearchSaveDataObscured { ResearchType = value.ResearchType, ResearchStart = value.ResearchStart, Researched = value.Researched ?? new List<GuildCastleData.guildBuildingType>() };
 	}
 }
 
@@ -136,15 +138,17 @@ public class GuildCastleResearchSaveDataObscured
 {
 	public GuildCastleData.guildBuildingType ResearchType { get; set; }
 	public DateTime ResearchStart { get; set; }
+	public List<GuildCastleData.guildBuildingType> Researched { get; set; }
 
 	public GuildCastleResearchSaveDataObscured()
 	{
 		ResearchType = GuildCastleData.guildBuildingType.NONE;
+		Researched = new List<GuildCastleData.guildBuildingType>();
 	}
 
 	public static implicit operator GuildCastleResearchSaveData(GuildCastleResearchSaveDataObscured value)
 	{
 		if (value == null) return null;
-		return new GuildCastleResearchSaveData { ResearchType = value.ResearchType, ResearchStart = value.ResearchStart };
+		return new GuildCastleResearchSaveData { ResearchType = value.ResearchType, ResearchStart = value.ResearchStart, Researched = value.Researched };
 	}
 }

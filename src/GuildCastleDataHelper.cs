@@ -2,13 +2,13 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The guild castle's buildings, one row per building type and level (GuildCastleData). Upgrade
-/// levels are the guild's (JalviRo.AllGuildInfo.GuildCastle); research levels are the player's.
+/// levels are the guild's (JalviRo.AllGuildInfo.GuildCastle); research levels are the player's
+/// (UserDataStorage.guildCastleResearch, kept with the profile).
 /// </summary>
 public class GuildCastleDataHelper : XMLHandler
 {
 	static GuildCastleDataHelper instance;
 	List<GuildCastleData> _buildings;
-	static readonly Dictionary<GuildCastleData.guildBuildingType, int> researchLevels = new Dictionary<GuildCastleData.guildBuildingType, int>();
 
 	public GuildCastleDataHelper(bool read_xml)
 	{
@@ -71,21 +71,20 @@ public class GuildCastleDataHelper : XMLHandler
 
 	public static int GetBuildingResearchLvlByType(GuildCastleData.guildBuildingType type)
 	{
-		int level;
-		return researchLevels.TryGetValue(type, out level) ? level : 0;
+		return UserDataStorage.guildCastleResearch.Researched.FindAll(x => x == type).Count;
 	}
 
 	public static void IncBuildingResearchLvlByType(GuildCastleData.guildBuildingType type)
 	{
-		researchLevels[type] = GetBuildingResearchLvlByType(type) + 1;
+		UserDataStorage.guildCastleResearch.Researched.Add(type);
 	}
 
 	/// <summary>
-	/// The building of this type at the guild's upgrade level.
+	/// The building of this type at the player's research level.
 	/// </summary>
 	public static GuildCastleData getCurrentTowerByType(GuildCastleData.guildBuildingType type)
 	{
-		return GetBuilding(type, GetBuildingUpgradeLvlByType(type));
+		return GetBuilding(type, GetBuildingResearchLvlByType(type));
 	}
 
 	/// <summary>

@@ -499,6 +499,7 @@ public class GuildElement : MonoBehaviourExt
 				GuildWarData war = new GuildWarData();
                 war.attack_guild = JalviRo.AllGuildInfo.GetPlayerGuild(true);
                 war.defend_guild = Data;
+                war.cur_guild_id = war.attack_guild.id;
                 war.created_on = UserDataStorage.serverNowTime.ToString("yyyy-MM-dd'T'HH:mm:ss");
                 war.expired_on = UserDataStorage.serverNowTime.AddDays(1.0).ToString("yyyy-MM-dd'T'HH:mm:ss");
                 war.id = -1;

@@ -9,6 +9,10 @@ public class GuildsTab : MonoBehaviourExt
 {
     public enum State { Rating, Assortment }
 
+    public UIAnchor LeftElementBorder;
+    public UIAnchor RightElementBorder;
+    public UIAnchor TopElementBorder;
+
     public bool WaitingForSearchGuilds { get; private set; }
     State state;
 
@@ -25,6 +29,7 @@ public class GuildsTab : MonoBehaviourExt
         state = _state;
         gameObject.SetActive(true);
         WaitingForSearchGuilds = false;
+        Guilds.SetBorders(TopElementBorder.transform, LeftElementBorder.transform, RightElementBorder.transform);
         // the cached list now; the fresh one comes with RecieveGuildsChanged
         Guilds.Init(state == State.Rating ? JalviRo.AllGuildInfo.GetGuildsRating() : JalviRo.AllGuildInfo.GetGuildsAssortment(), GuildElement.State.GUILD_VIEW);
     }
@@ -70,6 +75,10 @@ public class GuildsTab : MonoBehaviourExt
 public class GuildAttackTab : MonoBehaviourExt
 {
     const int WARS_SHOWN = 3;
+
+    public UIAnchor LeftElementBorder;
+    public UIAnchor RightElementBorder;
+    public UIAnchor TopElementBorder;
 
     public bool WaitingForGuildWars { get; private set; }
     public bool WaitingForEnemyMembers { get; private set; }
@@ -127,6 +136,7 @@ public class GuildAttackTab : MonoBehaviourExt
     {
         WaitingForEnemyMembers = false;
         Members.gameObject.SetActive(true);
+        Members.SetBorders(TopElementBorder.transform, LeftElementBorder.transform, RightElementBorder.transform);
         Members.InitItems(new List<GuildMemberData>(members ?? new GuildMemberData[0]), new List<MemberRequestInfo>(), new List<RequestProfile>(), GuildMemberElement.State.ENEMY_GUILD, true);
     }
 

@@ -112,9 +112,7 @@ public class GuildsDataHelper : XMLHandler
 	
 	public static int MinGuildLevel()
 	{
-		// The search starts from 0, so the result is never above 0 even when every table level is
-		// 1 or more.
-		int min = 0;
+		int min = int.MaxValue;
 		foreach(GuildStaticData data in instance.AllStaticGuildsList)
 		{
 			min = Mathf.Min(min, data.guild_level);

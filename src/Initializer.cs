@@ -219,7 +219,10 @@ public class Initializer : MonoBehaviour
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
         if (GameSettings.USE_SERVER)
+        {
             JalviRo.CheckForUnfinishedMatch();
+            JalviRo.CheckUnlockedAndInitGuilds();
+        }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {
             // A new player starts with the first start army of PlayerData.

@@ -207,6 +207,12 @@ public partial class JalviRo
             {
                 WindowScriptCore<GuildWindow>.instance.RecieveNewGuildPosts(recieved_new_guild_posts);
             }
+
+            if (WindowScriptCore<ChatWindow>.IsInstantiatedAndShown() &&
+                ChatWindow.WaitingForPosts())
+            {
+                WindowScriptCore<ChatWindow>.instance.RecieveGuildPosts(recieved_new_guild_posts);
+            }
         }
     }
 

@@ -523,7 +523,7 @@ public static partial class MyUtil
 			string str = GetString(data);
 			if (json && IsJson(str))
 			{
-				JToken token = JToken.Parse(str);
+				JToken token = JsonConvert.DeserializeObject<JToken>(str, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 				if (!string.IsNullOrEmpty(field)) token = token[field];
 				return token == null ? default(T) : token.ToObject<T>();
 			}

@@ -1,8 +1,11 @@
 // Stand-in for the game's server: guilds (create, search, entry requests, ranks, posts, donations,
 // shop, castle, boss raids and wars), kept in the store as guild, member, request, post, war and raid rows.
+// Prices, rewards and times come from the game's configs (Resources/XML), the tables the server shares with the client.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -42,7 +45,9 @@ namespace GameServer
 			h["guilds/guilds_rating"] = c => List("guilds", Rated().Take(c.I("limit", 100)).Select(g => GuildView(c, g)), "total", "guilds");
 			h["guilds/get_player_guild_info"] = c =>
 			{
-				var m = Need(MyMember(c), 13380002);
+				var m = MyMember(c);
+				if (m == null)
+					return new JObject { ["player_guild_info"] = Pack(new JObject { ["rank"] = 0 }) };
 				var g = db.Find("guilds", (int)m["guild_id"]);
 				return new JObject
 				{
@@ -85,6 +90,7 @@ namespace GameServer
 				var m = Need(MyMember(c), 1532418);
 				var g = db.Find("guilds", (int)m["guild_id"]);
 				g["gems"] = (int)g["gems"] + c.I("ruby");
+				g["influence"] = (int)g["influence"] + c.I("ruby") * InfluencePerGem;
 				m["gems"] = (int)m["gems"] + c.I("ruby");
 				m["contribution"] = (int)m["contribution"] + c.I("ruby");
 				return null;
@@ -98,8 +104,24 @@ namespace GameServer
 			};
 			h["guilds/buy_guild_shop_item"] = c =>
 			{
-				Need(MyMember(c), 1532418);
+				var m = Need(MyMember(c), 1532418);
+				var lot = Need(ConfigRows("GuildShop").FirstOrDefault(r => (string)r["id"] == c.S("lot_id")), 13381135);
+				if (Rank(m) != Array.IndexOf(Ranks, "MEMBER") && Rank(m) != Array.IndexOf(Ranks, "SERGEANT"))
+				{
+					// the guild master, officers and treasurers pay from the guild's gems (BuyItemWindow.OnBuyClick)
+					var g = db.Find("guilds", (int)m["guild_id"]);
+					if ((int)g["gems"] < (int)lot["price_small"])
+						throw new GsError(13380019, "not enough guild gems");
+					g["gems"] = (int)g["gems"] - (int)lot["price_small"];
+				}
 				db.Add("shop", new JObject { ["account_id"] = c.Me["account_id"], ["lot_id"] = c.S("lot_id"), ["lot_type"] = c.S("lot_type"), ["created_on"] = Now });
+				// the lot arrives as a custom reward (the shop asks for rewards when it closes); its type is its name's first word
+				var reward = db.Add("rewards", new JObject
+				{
+					["account_id"] = c.Me["account_id"], ["type"] = "custom", ["date_appeared"] = Now,
+					["reward"] = new JObject { ["Type"] = ((string)lot["reward_name"]).Split('_')[0].ToUpperInvariant(), ["quantity"] = (int)lot["reward_small_quantity"], ["reward_id"] = lot["reward_name"] }
+				});
+				reward["id"] = reward["id"].ToString();
 				return null;
 			};
 			h["guilds/leave_guild"] = c =>
@@ -229,7 +251,7 @@ namespace GameServer
 			{
 				var rows = db.Where("posts", "guild_id", Guild(c)["id"]).Where(p => (!c.Has("timestamp_from") || Stamp(p["created_on"]) >= c.I("timestamp_from")) && (!c.Has("timestamp_to") || Stamp(p["created_on"]) <= c.I("timestamp_to"))).Reverse();
 				int count = c.I("count", 50);
-				return List("results", rows.Skip(c.I("page") * count).Take(count), "total", "guild_posts");
+				return List("results", rows.Skip((c.I("page", 1) - 1) * count).Take(count), "total", "guild_posts");
 			};
 			h["guilds/send_guild_level_completed"] = c =>
 			{
@@ -251,14 +273,22 @@ namespace GameServer
 			h["guilds/get_guild_castle"] = c => new JObject { ["guild_castle"] = Pack(Castle(c)) };
 			h["guilds/start_building_upgrade"] = c =>
 			{
-				Guild(c, "OFFICER");
+				var g = Guild(c, "OFFICER");
 				var castle = Castle(c);
 				if ((int)castle["update_building"] != -1)
 					throw new GsError(138027, "a building is already upgrading");
-				if (Building(c.I("level")) == null)
+				string b = Building(c.I("level"));
+				if (b == null)
 					throw new GsError(138029, "no such building");
+				var levels = ConfigRows("GuildCastle").Where(r => (string)r["type"] == BuildingType(c.I("level"))).ToList();
+				var now = levels.FirstOrDefault(r => (int)r["level"] == (int)castle[b]);
+				if (now == null || !levels.Any(r => (int)r["level"] == (int)castle[b] + 1))
+					throw new GsError(138028, "no next level");
+				if ((int)g["influence"] < (int)now["upgrade_cost"])
+					throw new GsError(138025, "not enough influence");
+				g["influence"] = (int)g["influence"] - (int)now["upgrade_cost"];
 				castle["update_building"] = c.I("level");
-				castle["end_update_datetime"] = Now;
+				castle["end_update_datetime"] = DateTime.UtcNow.AddSeconds((int)now["upgrade_time"]).ToString(CastleTime);
 				return null;
 			};
 			h["guilds/upgrade_building"] = c =>
@@ -325,11 +355,15 @@ namespace GameServer
 				var g = Guild(c, "OFFICER");
 				if (ActiveRaid(g) != null)
 					throw new GsError(13380077, "the guild has an active raid");
+				var boss = Need(ConfigRows("GuildBossRaids").FirstOrDefault(r => (int)r["id"] == c.I("raid_data_id")), 13381135);
+				if ((int)g["influence"] < (int)boss["influence_cost"])
+					throw new GsError(138025, "not enough influence");
+				g["influence"] = (int)g["influence"] - (int)boss["influence_cost"];
 				var r = db.Add("raids", new JObject { ["guild_id"] = g["id"], ["raidDataId"] = c.I("raid_data_id"), ["bossHp"] = RaidBossHp, ["start"] = DateTime.UtcNow, ["end"] = DateTime.UtcNow.AddHours(RaidHours), ["damage"] = new JObject() });
 				return RaidAnswer(c, r);
 			};
-			h["guilds/get_active_raid"] = c => RaidAnswer(c, Need(ActiveRaid(Guild(c)), 13380000));
-			h["guilds/get_last_completed_raid"] = c => RaidAnswer(c, Need(db.Where("raids", "guild_id", Guild(c)["id"]).LastOrDefault(r => ActiveRaid(Guild(c)) != r), 13380000));
+			h["guilds/get_active_raid"] = c => RaidAnswer(c, Need(ActiveRaid(Guild(c)), 13380046));
+			h["guilds/get_last_completed_raid"] = c => RaidAnswer(c, Need(db.Where("raids", "guild_id", Guild(c)["id"]).LastOrDefault(r => ActiveRaid(Guild(c)) != r), 13380024));
 			h["guilds/send_raid_boss_damage"] = c =>
 			{
 				var r = Need(ActiveRaid(Guild(c)), 13380000);
@@ -350,6 +384,23 @@ namespace GameServer
 				});
 				return new JObject { ["rating"] = Pack(new JObject { ["players"] = new JArray(players) }) };
 			};
+		}
+
+		/// <summary> Server rules the client does not send: wins a member may take in each war, influence a donated gem gives. </summary>
+		const int WarVictories = 3, InfluencePerGem = 1;
+		/// <summary> Castle upgrade end times as the client reads them (GuildCastleSaveData.upgradedEnd). </summary>
+		const string CastleTime = "yyyy-MM-dd HH:mm:ss.ffffff";
+
+		/// <summary> The rows of one of the game's configs, Resources/XML/name.xml (found above the program's folder). </summary>
+		static List<JObject> ConfigRows(string name)
+		{
+			for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+			{
+				string file = Path.Combine(d.FullName, "Resources", "XML", name + ".xml");
+				if (File.Exists(file))
+					return XDocument.Load(file).Root.Elements("Row").Select(r => new JObject(r.Elements().Select(e => new JProperty(e.Name.LocalName, e.Value)))).ToList();
+			}
+			return new List<JObject>();
 		}
 
 		JObject MyMember(Ctx c) { return db.Where("members", "profile_id", c.Me["account_id"]).FirstOrDefault(); }
@@ -382,7 +433,7 @@ namespace GameServer
 			return db.Add("members", new JObject
 			{
 				["guild_id"] = g["id"], ["profile_id"] = p["account_id"], ["rank"] = rank, ["points"] = 0, ["points_gained"] = 0, ["points_lost"] = 0,
-				["contribution"] = 0, ["influence"] = 0, ["gems"] = 0, ["cur_victories"] = 0, ["max_victories"] = 0, ["joinedTime"] = Now
+				["contribution"] = 0, ["influence"] = 0, ["gems"] = 0, ["cur_victories"] = 0, ["max_victories"] = WarVictories, ["joinedTime"] = Now
 			});
 		}
 
@@ -468,6 +519,9 @@ namespace GameServer
 		}
 
 		JObject Castle(Ctx c) { return db.Where("castles", "guild_id", Guild(c)["id"]).First(); }
+
+		/// <summary> A building's type name in the castle config (GuildCastleData.guildBuildingType). </summary>
+		static string BuildingType(int type) { return new[] { "BOOSTERS_ANIMALS", "BOOSTERS_HUMANS", "BOOSTERS_DEMONS", "SHOP", null, null, "BOOSTERS_ALL", "BOSS_RAID" }.ElementAtOrDefault(type); }
 
 		static string Building(int type)
 		{
