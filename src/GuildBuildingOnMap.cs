@@ -81,6 +81,10 @@ public class GuildBuildingOnMap : MonoBehaviourExt {
 					GuildBossWindow.ShowGuildBossWindow();
 				}
 			}
+		} else if(curType == GuildCastleData.guildBuildingType.NONE)
+		{
+			// the castle itself (no research type): its buildings' upgrades
+			GuildCastleWindow.OpenGuildCastelWindow();
 		} else 
 		{
 			GuildCastleResearchWindow.OpenGuildCastelWindow(curType);

@@ -249,7 +249,8 @@ namespace GameServer
 			};
 			h["guilds/get_guild_posts"] = c =>
 			{
-				var rows = db.Where("posts", "guild_id", Guild(c)["id"]).Where(p => (!c.Has("timestamp_from") || Stamp(p["created_on"]) >= c.I("timestamp_from")) && (!c.Has("timestamp_to") || Stamp(p["created_on"]) <= c.I("timestamp_to"))).Reverse();
+				// the map asks on every show, in a guild or not: outside a guild there are none
+				var rows = db.Where("posts", "guild_id", MyMember(c)?["guild_id"]).Where(p => (!c.Has("timestamp_from") || Stamp(p["created_on"]) >= c.I("timestamp_from")) && (!c.Has("timestamp_to") || Stamp(p["created_on"]) <= c.I("timestamp_to"))).Reverse();
 				int count = c.I("count", 50);
 				return List("results", rows.Skip((c.I("page", 1) - 1) * count).Take(count), "total", "guild_posts");
 			};
