@@ -44,10 +44,12 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) { return AddComponent(type, true); }
+        // defaults: false for a view, which sets its values first.
+        internal Component AddComponent(Type type, bool defaults)
         {
             var c = (Component)Activator.CreateInstance(type, true);
-            if (c is MonoBehaviour) SerializedDefaults(c, type, this);
+            if (defaults && c is MonoBehaviour) SerializedDefaults(c, type, this);
             c.go = this;
             components.Add(c);
             if (c is MonoBehaviour mb)
@@ -61,7 +63,7 @@ namespace UnityEngine
         // As Unity's serializer does, a script's serialized lists, arrays and strings start empty, not null.
         // On a placeholder prefab, a script's links to objects and to engine and UI components (set in
         // the missing prefab) point at blank children named after the field, a few links deep.
-        static void SerializedDefaults(Component c, Type type, GameObject owner)
+        internal static void SerializedDefaults(Component c, Type type, GameObject owner)
         {
             for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))

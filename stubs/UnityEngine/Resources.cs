@@ -15,17 +15,21 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-        // A file at the path (without its extension, or with it) is a TextAsset. Anything else is a
+        // A view `<path>.view` is a prefab (a GameObject, or its component of the asked type). Another
+        // file at the path (without its extension, or with it) is a TextAsset. Anything else is a
         // blank placeholder of the asked type: a GameObject for prefabs, an AudioClip under a
         // sound folder when no type is asked.
         public static Object Load(string path, Type type)
         {
-            string file = FindFile(path);
-            if (file == null && type == typeof(Object))
-                type = path.IndexOf("sound", StringComparison.OrdinalIgnoreCase) >= 0 || path.IndexOf("audio", StringComparison.OrdinalIgnoreCase) >= 0 ? typeof(AudioClip) : typeof(GameObject);
+            string file = root != null && File.Exists(Path.Combine(root, path + ".view")) ? Path.Combine(root, path + ".view") : FindFile(path);
+            bool view = file != null && file.EndsWith(".view", StringComparison.Ordinal);
+            if ((file == null || view) && type == typeof(Object))
+                type = !view && (path.IndexOf("sound", StringComparison.OrdinalIgnoreCase) >= 0 || path.IndexOf("audio", StringComparison.OrdinalIgnoreCase) >= 0) ? typeof(AudioClip) : typeof(GameObject);
             string key = type.FullName + ":" + path;
             if (loaded.TryGetValue(key, out Object o)) return o;
-            if (file != null) o = type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file)) : null;
+            if (view && type == typeof(GameObject)) o = View.Load(file, Path.GetFileName(path));
+            else if (view && typeof(Component).IsAssignableFrom(type)) o = Load<GameObject>(path).GetComponent(type);
+            else if (file != null) o = type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file)) : null;
             else
             {
                 string name = Path.GetFileName(path);
@@ -44,11 +48,15 @@ namespace UnityEngine
             string dir = Path.Combine(root ?? "", path);
             var all = new List<T>();
             if (root != null && Directory.Exists(dir))
-                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+            {
+                string[] files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (string f in files)
                 {
                     string rel = Path.GetRelativePath(root, f).Replace('\\', '/');
-                    if (Load(rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), typeof(T)) is T t) all.Add(t);
+                    if (Load(rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), typeof(T)) is T t && !all.Contains(t)) all.Add(t);
                 }
+            }
             return all.ToArray();
         }
 
