@@ -41,9 +41,15 @@ public class GuildTests : IDisposable
 		UserDataStorage.SaveCurrentUserData();
 		RealFrames(100); // the commit's answer
 		PlayerPrefs.Save();
+		Restart(data);
+		return data;
+	}
+
+	/// <summary>The player of that data folder starts the game again, until the guild cache is in.</summary>
+	void Restart(string data)
+	{
 		TestGame.StartServer(url, 30, data);
 		TestGame.RunUntilAnswered(() => JalviRo.GuildInfoReady());
-		return data;
 	}
 
 	/// <summary>Frames in real time, for the server's answers.</summary>
@@ -56,14 +62,112 @@ public class GuildTests : IDisposable
 		}
 	}
 
-	[Fact]
-	public void Explore()
+	/// <summary>A button a player presses (it must be on screen), and the frames until the next tap.</summary>
+	static void Press(Component button)
 	{
-		StartGuildPlayer("Alice");
-		foreach (var e in TestGame.Exceptions) output.WriteLine(e);
-		GuildWindow.ShowGuildWindow();
-		TestGame.Frames(60);
-		foreach (var e in TestGame.Exceptions) output.WriteLine(e);
+		Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen");
+		button.GetComponent<ButtonListener>().OnClick();
+		RealFrames(10);
+	}
+
+	static void Press(Transform parent, string path) { Press(parent.Find(path)); }
+
+	/// <summary>Typing into an input: selected, the text, deselected.</summary>
+	static void Type(UIInput input, string text)
+	{
+		input.selected = true;
+		input.text = text;
+		input.selected = false;
+	}
+
+	/// <summary>The map's guild button.</summary>
+	static GuildWindow OpenGuildWindow()
+	{
+		Press(WindowScriptCore<MapWindow>.instance.transform, "RightButtonContainer/GuildButton");
+		RealFrames(60);
+		Assert.True(WindowScriptCore<GuildWindow>.IsInstantiatedAndShown());
+		return WindowScriptCore<GuildWindow>.instance;
+	}
+
+	/// <summary>The rows of the guilds tab's list.</summary>
+	static GuildElement[] Rows(GuildWindow window)
+	{
+		return Array.FindAll(window.guildsTab.GetComponentsInChildren<GuildElement>(), e => e.Data != null);
+	}
+
+	/// <summary>The guild's names in the guilds tab's list.</summary>
+	static string[] ListedGuilds(GuildWindow window)
+	{
+		return Array.ConvertAll(Rows(window), e => e.Data.name);
+	}
+
+	/// <summary>Creating a guild from the guild window's create tab (the player is outside a guild).</summary>
+	static void CreateGuild(GuildWindow window, string name)
+	{
+		Press(window.guildButtonsPanel.transform, "CreateGuildButton");
+		RealFrames(30);
+		GuildEditWindow edit = WindowScriptCore<GuildEditWindow>.instance;
+		Type(edit.GuildName_Input, name);
+		Press(edit.CreateGuildButton);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
+		RealFrames(30);
+	}
+
+	[Fact]
+	public void PlayersBrowseSearchCreateJoinAndLeaveAGuild()
+	{
+		string alice = StartGuildPlayer("Alice");
+		GuildWindow window = OpenGuildWindow();
+		Press(window.guildButtonsPanel.transform, "CreateGuildButton");
+		RealFrames(30);
+		GuildEditWindow edit = WindowScriptCore<GuildEditWindow>.instance;
+		Type(edit.GuildName_Input, "");
+		Press(edit.CreateGuildButton);
+		RealFrames(30);
+		Assert.False(GuildWaitWindow.WaitingForCreateGuild); // an empty name is refused
+		Assert.False(JalviRo.AllGuildInfo.PlayerInGuild());
+		Press(edit.CloseButton);
+		RealFrames(30);
+		CreateGuild(window, "Wolves");
+		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
+		Assert.Equal(PlayerGuildRank.GM, JalviRo.AllGuildInfo.GetPlayerGuildRank());
+		TestGame.AssertNoExceptions();
+
+		// Bob browses the guilds to join, finds Wolves by name and joins it
+		string bob = StartGuildPlayer("Bob");
+		window = OpenGuildWindow();
+		RealFrames(60);
+		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
+		window.guildsTab.transform.Find("SearchInput").GetComponent<UIInput>().text = "wol";
+		Press(window.guildsTab.transform, "SearchButton");
+		TestGame.RunUntilAnswered(() => !window.guildsTab.WaitingForSearchGuilds);
+		RealFrames(10);
+		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
+		Press(Rows(window)[0].JoinButton);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
+		RealFrames(30);
+		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
+		Assert.Equal(PlayerGuildRank.MEMBER, JalviRo.AllGuildInfo.GetPlayerGuildRank());
+		TestGame.AssertNoExceptions();
+
+		// the guild master makes Bob an officer (a plain member has no leave button); Bob leaves
+		Restart(alice);
+		window = OpenGuildWindow();
+		Press(window.guildButtonsPanel.transform, "MembersButton");
+		RealFrames(60);
+		GuildMemberElement bobsRow = Array.Find(window.guildMembersTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Bob");
+		Press(bobsRow.PromoteButton);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetGuildMembers(false).Find(m => m.player_name == "Bob").rank == PlayerGuildRank.OFFICER);
+		TestGame.AssertNoExceptions();
+
+		Restart(bob);
+		window = OpenGuildWindow();
+		Press(window.overviewTab.guildContainer.LeaveGuildButton);
+		Press(WindowScriptCore<DecisionWindow>.instance.transform, "YesButton");
+		TestGame.RunUntilAnswered(() => !JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
+		RealFrames(60);
+		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window)); // back among the guilds to join
+		Assert.Equal(1, Rows(window)[0].Data.current_members);
 		TestGame.AssertNoExceptions();
 	}
 }

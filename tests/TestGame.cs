@@ -86,7 +86,7 @@ static class TestGame
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
-		FieldController.isMultiplayer = false;
+		FieldController.isMultiplayer = FieldController.inField = false;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntilAnswered(() => UserDataStorage.User_Loaded);

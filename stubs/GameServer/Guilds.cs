@@ -271,7 +271,11 @@ namespace GameServer
 			};
 
 			// castle (building types by GuildCastleData.guildBuildingType)
-			h["guilds/get_guild_castle"] = c => new JObject { ["guild_castle"] = Pack(Castle(c)) };
+			h["guilds/get_guild_castle"] = c =>
+			{
+				Need(MyMember(c), 138023); // outside a guild there is no castle (the client takes this as none)
+				return new JObject { ["guild_castle"] = Pack(Castle(c)) };
+			};
 			h["guilds/start_building_upgrade"] = c =>
 			{
 				var g = Guild(c, "OFFICER");
