@@ -36,6 +36,7 @@ public class GuildTests : IDisposable
 		TestGame.StartServer(url, 0, data);
 		UserDataStorage.dataobj.user_id = name;
 		UserDataStorage.dataobj.level = Constants.GUILDS_UNLOCK_RANK;
+		UserDataStorage.dataobj.maxReserveCount = UserDataStorage.GetBackpackMaxCountByRank(Constants.GUILDS_UNLOCK_RANK);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.GUILDS_UNLOCK_LEVEL);
 		UserDataStorage.SaveCurrentUserData();
@@ -168,6 +169,97 @@ public class GuildTests : IDisposable
 		RealFrames(60);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window)); // back among the guilds to join
 		Assert.Equal(1, Rows(window)[0].Data.current_members);
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary>A guild master of Wolves and a member, as sequential players; returns their data folders.</summary>
+	(string master, string member) WolvesWithAMember()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		string bob = StartGuildPlayer("Bob");
+		GuildWindow window = OpenGuildWindow();
+		Press(Rows(window)[0].JoinButton);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
+		return (alice, bob);
+	}
+
+	/// <summary>The messages the overview tab's chat shows.</summary>
+	static string[] ShownPosts(GuildWindow window)
+	{
+		return Array.ConvertAll(Array.FindAll(window.overviewTab.chatController.GetComponentsInChildren<GuildMessageElement>(), e => e.Data != null), e => e.Data.message);
+	}
+
+	[Fact]
+	public void GuildPostIsReadBackByAnotherMember()
+	{
+		var (alice, bob) = WolvesWithAMember();
+		Restart(alice);
+		GuildWindow window = OpenGuildWindow();
+		RealFrames(30);
+		Type(window.overviewTab.InputField, "Hello wolves");
+		Press(window.overviewTab.SendMessageButton);
+		RealFrames(30);
+		Assert.Contains("Hello wolves", ShownPosts(window));
+		TestGame.AssertNoExceptions();
+
+		Restart(bob);
+		window = OpenGuildWindow();
+		TestGame.RunUntilAnswered(() => !window.overviewTab.WaitingGuildPosts);
+		RealFrames(10);
+		Assert.Equal(new[] { "Hello wolves" }, ShownPosts(window));
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary>On the server: every member joined the guild the given days ago (a player may donate
+	/// a day after joining, GuildDonateTab.UserCanDonate).</summary>
+	void MembersJoinedDaysAgo(int days)
+	{
+		var store = (GameServer.Store)typeof(GameServer.Server).GetField("db", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
+		foreach (var member in store["members"])
+			member["joinedTime"] = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
+	}
+
+	[Fact]
+	public void GuildMasterDonatesAndBuysInTheGuildShopWithTheGuildsGems()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		// a player who joined two days ago and has spent gems on items (donating needs both)
+		MembersJoinedDaysAgo(2);
+		UserDataStorage.dataobj.items[0].gemsSpentOnItem = Constants.NEED_SPEND_FOR_GUILD_DONATE;
+		UserDataStorage.SaveCurrentUserData();
+		RealFrames(100);
+		Restart(alice);
+		int gems = (int)UserDataStorage.Gems;
+
+		GuildWindow window = OpenGuildWindow();
+		Press(window.guildButtonsPanel.transform, "DonateButton");
+		RealFrames(30);
+		Press(window.donateTab.donateButton); // the smallest donation
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForDonateAnswer && !UserDataGuildModule.waitingForDonateCheck);
+		RealFrames(30);
+		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
+		Assert.Equal(Constants.guild_minimum_donate_value, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems);
+		TestGame.AssertNoExceptions();
+
+		// the guild statue: the guild master pays the guild's gems for the gold lot, which comes as a reward
+		GuildShopWindow.ShowShop();
+		RealFrames(60);
+		GuildShopWindow shop = WindowScriptCore<GuildShopWindow>.instance;
+		Press(shop.itemsButton);
+		GuildShopElement gold = Array.Find(shop.controller.GetComponentsInChildren<GuildShopElement>(), e => e.title.text == Localization.instance.Get("#guild_shop_element_title_1"));
+		Press(gold.buyButton.transform);
+		Press(WindowScriptCore<BuyItemWindow>.instance.transform, "BuyButton");
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
+		Press(shop.backButton.transform);
+		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
+		RealFrames(30);
+		LevelReward lot = Assert.Single(UserDataStorage.dataobj.custom_rewards).reward;
+		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
+		Assert.Equal(500, lot.quantity);
+		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
+		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
 		TestGame.AssertNoExceptions();
 	}
 }
