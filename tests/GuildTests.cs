@@ -211,12 +211,18 @@ public class GuildTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	/// <summary>The game-server stand-in's rows of one kind (the state players already have there).</summary>
+	System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject> ServerRows(string kind)
+	{
+		var store = (GameServer.Store)typeof(GameServer.Server).GetField("db", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
+		return store[kind];
+	}
+
 	/// <summary>On the server: every member joined the guild the given days ago (a player may donate
 	/// a day after joining, GuildDonateTab.UserCanDonate).</summary>
 	void MembersJoinedDaysAgo(int days)
 	{
-		var store = (GameServer.Store)typeof(GameServer.Server).GetField("db", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
-		foreach (var member in store["members"])
+		foreach (var member in ServerRows("members"))
 			member["joinedTime"] = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
 	}
 
@@ -260,6 +266,43 @@ public class GuildTests : IDisposable
 		Assert.Equal(500, lot.quantity);
 		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
 		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void GuildMasterUpgradesACastleBuilding()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		ServerRows("guilds")[0]["influence"] = 100; // a guild that has earned influence in its wars
+		Restart(alice);
+
+		OpenGuildWindow(); // the map's guild button asks for the guild's castle
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+		GuildCastleWindow.OpenGuildCastelWindow(); // the castle building's tap in the guild's sector
+		RealFrames(30);
+		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
+		GuildCastleBuildingItem boosters = castle.UpgradeItems.curBuildings.Find(b => b.id == 1); // BOOSTERS_ALL, level 0
+		Press(boosters.UpgradeBtn);
+		Press(castle.UpgradeFullDescr.UpgradeBtn);
+		RealFrames(30);
+		Assert.Equal(GuildCastleData.guildBuildingType.BOOSTERS_ALL, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
+		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
+		TestGame.AssertNoExceptions();
+
+		// the upgrade's time (2 s) over, the guild master comes back to the castle and collects it
+		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > JalviRo.AllGuildInfo.GuildCastle.upgradedEnd.AddSeconds(1));
+		GuildCastleWindow.OpenGuildCastelWindow();
+		RealFrames(30);
+		Assert.True(castle.EffectsShow.gameObject.activeSelf);
+		Press(castle.EffectsShow.transform, "frame");
+		RealFrames(30);
+		Assert.Equal(1, JalviRo.AllGuildInfo.GuildCastle.all);
+		Restart(alice);
+		OpenGuildWindow();
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+		Assert.Equal(1, JalviRo.AllGuildInfo.GuildCastle.all);
+		Assert.Equal(GuildCastleData.guildBuildingType.NONE, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
 		TestGame.AssertNoExceptions();
 	}
 }

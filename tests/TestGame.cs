@@ -82,7 +82,8 @@ static class TestGame
 		Environment.SetEnvironmentVariable("GS_URL", url);
 		GameSettings.Options.use_server = true;
 		GameSettings.SetServerBuildType(ServerBuildType.DEV);
-		JalviRo.ResetJalviRo(); // a new run of the game has none of the last one's server client
+		JalviRo.ResetJalviRo(); // a new run of the game has none of the last one's server client or delayed calls
+		Initializer.StopAllDelayedProcedures();
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
