@@ -381,8 +381,8 @@ public class RedeemWindow : WindowScriptCore<RedeemWindow>
     void Start()
     {       
 		codeInput.eventReceiver = gameObject;
-		// NGUI calls OnInviteInputed on this object when the input is submitted.
-		codeInput.functionName = "OnInviteInputed";
+		// NGUI calls OnInputChanged on this object when the input is submitted.
+		codeInput.functionName = "OnInputChanged";
 		codeInput.validator = CodeInputValidator;
 		// Tapping the input clears it, so the prompt text set after a submit does not stay in
 		// front of the typed code.

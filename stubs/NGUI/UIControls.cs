@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIImageButton, UIInput, UISlider, UICheckbox, UILocalize): they keep their sprites, enabled state, text, value and key.
+// Stand-in for NGUI's controls (UIImageButton, UIInput, UISlider, UICheckbox, UILocalize): they keep their sprites, enabled state, text, value and key; UIInput takes typed text and sends its messages.
 using System;
 using UnityEngine;
 
@@ -70,6 +70,41 @@ public class UIInput : MonoBehaviour
 	public bool selected
 	{
 		set { onSelectedFuncton?.Invoke(value); }
+	}
+
+	/// <summary>Typed characters, as NGUI's camera hands them on: each passes the validator ('\b' deletes one) and a
+	/// change sends onInputChangedFunction; Enter sends functionName with the text; both go to eventReceiver (or this object).</summary>
+	public void OnInput(string input)
+	{
+		foreach (char c in input)
+		{
+			if (c == '\n' || c == '\r')
+			{
+				Send(functionName);
+				return;
+			}
+			string was = mText;
+			char ch = c == '\b' || validator == null ? c : validator(mText, c);
+			if (ch == '\b')
+				text = mText.Length > 0 ? mText.Substring(0, mText.Length - 1) : mText;
+			else if (ch != 0)
+				text = mText + ch;
+			if (mText != was)
+				Send(onInputChangedFunction);
+		}
+	}
+
+	// As NGUI's eventReceiver.SendMessage(name, text, DontRequireReceiver).
+	void Send(string function)
+	{
+		if (string.IsNullOrEmpty(function))
+			return;
+		foreach (MonoBehaviour mb in (eventReceiver != null ? eventReceiver : gameObject).GetComponents<MonoBehaviour>())
+		{
+			System.Reflection.MethodInfo m = EngineHost.FindMethod(mb.GetType(), function, -1);
+			if (m != null)
+				EngineHost.Send(mb, function, m.GetParameters().Length == 1 ? new object[] { mText } : new object[0]);
+		}
 	}
 }
 

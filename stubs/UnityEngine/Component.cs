@@ -37,6 +37,8 @@ namespace UnityEngine
     {
         [NonSerialized] internal Transform parent_;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
+        // Names of children that left (moved away or destroyed): a placeholder makes them no more.
+        [NonSerialized] internal HashSet<string> gone;
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
@@ -56,7 +58,7 @@ namespace UnityEngine
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool was = go.activeInHierarchy;
-            parent_?.children.Remove(this);
+            parent_?.Leave(this);
             parent_ = value;
             value?.children.Add(this);
             position = pos;
@@ -64,6 +66,12 @@ namespace UnityEngine
             Vector3 ps = value == null ? Vector3.one : value.lossyScale;
             localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             if (was != go.activeInHierarchy) EngineHost.Activate(go, !was);
+        }
+
+        internal void Leave(Transform child)
+        {
+            children.Remove(child);
+            (gone ??= new HashSet<string>()).Add(child.go._name);
         }
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
@@ -100,7 +108,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         // A child by name or path ("A/B"), inactive ones included. On a placeholder a missing child is
-        // made blank on first request.
+        // made blank on first request, once: one that left stays gone.
         public Transform Find(string path)
         {
             Transform t = this;
@@ -109,7 +117,7 @@ namespace UnityEngine
                 Transform next = t.children.Find(c => c.go._name == part && !c.go.destroyed);
                 if (next == null)
                 {
-                    if (!t.go.placeholder) return null;
+                    if (!t.go.placeholder || t.gone != null && t.gone.Contains(part)) return null;
                     next = GameObject.Placeholder(part, t.go.asset).transform;
                     next.parent_ = t;
                     t.children.Add(next);

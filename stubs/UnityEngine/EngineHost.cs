@@ -126,7 +126,7 @@ namespace UnityEngine
                 foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.go);
                 foreach (Component c in g.components.ToArray()) DestroyComponent(c, active);
                 g.destroyed = true;
-                g.transform.parent_?.children.Remove(g.transform);
+                g.transform.parent_?.Leave(g.transform);
             }
             else if (o is Component c)
             {

@@ -61,8 +61,11 @@ namespace UnityEngine
         }
 
         // As Unity's serializer does, a script's serialized lists, arrays and strings start empty, not null.
-        // On a placeholder prefab, a script's links to objects and to engine and UI components (set in
-        // the missing prefab) point at blank children named after the field, a few links deep.
+        // On a placeholder prefab (the start's scene objects are placeholders too), a script's links to
+        // objects and components (set in the missing prefab) point at blank children named after the
+        // field, a few links deep. Left null: a link to the script's own kind (a monster's nearest
+        // monster, a step's next step), as a blank cannot stand for another real one; and a field
+        // that a property fills on first read (`_drag` of `drag`), as the property finds its object.
         internal static void SerializedDefaults(Component c, Type type, GameObject owner)
         {
             for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
@@ -71,9 +74,10 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     bool link = owner.placeholder && owner.linkDepth < 3;
-                    if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(GameObject).Assembly))
+                    if (link && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !Kin(type, ft)) && !(f.Name.StartsWith("_") && t.GetProperty(f.Name.Substring(1), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null))
                     {
                         Transform child = owner.transform_.Find(f.Name);
+                        if (child == null) continue;
                         child.go.linkDepth = owner.linkDepth + 1;
                         f.SetValue(c, ft == typeof(GameObject) ? (object)child.go : child.go.GetComponent(ft));
                     }
@@ -81,6 +85,15 @@ namespace UnityEngine
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
                 }
+        }
+
+        // Whether a link's type is of the script's own kind: the script's type, or a base of it below
+        // the first (general) class under MonoBehaviour.
+        static bool Kin(Type type, Type linked)
+        {
+            for (Type t = type; t != typeof(MonoBehaviour) && t.BaseType != typeof(MonoBehaviour); t = t.BaseType)
+                if (t.IsAssignableFrom(linked)) return true;
+            return linked.IsAssignableFrom(type);
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

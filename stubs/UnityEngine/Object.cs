@@ -59,6 +59,7 @@ namespace UnityEngine
             go.activeSelf_ = src.activeSelf_;
             go.placeholder = src.placeholder;
             go.linkDepth = src.linkDepth;
+            if (src.transform.gone != null) go.transform.gone = new HashSet<string>(src.transform.gone);
             go.layer = src.layer;
             map[src] = go;
             map[src.transform] = go.transform;
