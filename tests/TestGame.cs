@@ -83,8 +83,7 @@ static class TestGame
 		Environment.SetEnvironmentVariable("GS_URL", url);
 		GameSettings.Options.use_server = true;
 		GameSettings.SetServerBuildType(ServerBuildType.DEV);
-		JalviRo.ResetJalviRo(); // a new run of the game has none of the last one's server client or delayed calls
-		Initializer.StopAllDelayedProcedures();
+		JalviRo.ResetJalviRo(); // a new run of the game has none of the last one's server client
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
