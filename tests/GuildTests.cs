@@ -305,4 +305,60 @@ public class GuildTests : IDisposable
 		Assert.Equal(GuildCastleData.guildBuildingType.NONE, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
 		TestGame.AssertNoExceptions();
 	}
+
+	[Fact]
+	public void GuildMasterStartsABossRaid()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		ServerRows("guilds")[0]["influence"] = 10; // a guild that has earned influence in its wars
+		Restart(alice);
+		OpenGuildWindow();
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+
+		GuildBossWindow.ShowGuildBossWindow(); // the raid building's tap while no raid runs
+		RealFrames(30);
+		Press(WindowScriptCore<GuildBossWindow>.instance.transform, "ChooseButton"); // the boss of raid 1
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetActiveBossRaid(false) != null && JalviRo.AllGuildInfo.GetActiveBossRaid(false).raidId > 0);
+		RealFrames(30);
+		Assert.True(WindowScriptCore<GuildBossRaidStartWindow>.IsInstantiatedAndShown());
+		Assert.True(JalviRo.AllGuildInfo.HasActiveBossRaid());
+		Assert.Equal(1, JalviRo.AllGuildInfo.GetActiveBossRaid(false).guildRaidInfo.raidDataId);
+		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
+		Assert.Equal(0, (int)ServerRows("guilds")[0]["influence"]);
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void GuildWarAttackReachesItsBattle()
+	{
+		StartGuildPlayer("Carol");
+		CreateGuild(OpenGuildWindow(), "Bears");
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		Restart(alice);
+
+		// Wolves attack Bears from the guilds' list (the first attack is free)
+		GuildWindow window = OpenGuildWindow();
+		Press(window.guildButtonsPanel.transform, "GuildsButton");
+		RealFrames(30);
+		Press(Array.Find(Rows(window), r => r.Data.name == "Bears").AttackButton);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildWarsReady() && JalviRo.AllGuildInfo.GetAttackGuildWars(false).Exists(w => w.id > 0));
+		Press(window.guildButtonsPanel.transform, "AttackButton"); // the attack tab, with the new war's enemies
+		TestGame.RunUntilAnswered(() => !window.attackTab.WaitingForGuildWars && !window.attackTab.WaitingForEnemyMembers);
+		RealFrames(30);
+		GuildWarData war = JalviRo.AllGuildInfo.GetAttackGuildWars(false)[0];
+		Assert.True(war.IsAttackWar());
+		Assert.Equal("Bears", war.GetEnemyGuild().name);
+
+		// in the attack tab, Carol of Bears is attacked: the war's match starts its battle
+		GuildMemberElement carol = Array.Find(window.attackTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Carol");
+		Press(carol.AttackButton);
+		TestGame.RunUntilAnswered(() => WindowScriptCore<BattlefieldWindow>.IsInstantiatedAndShown());
+		RealFrames(30);
+		Assert.True(FieldController.isMultiplayer);
+		Assert.Equal(war.id, JalviRo.AllGuildInfo.GetGuildMatch().guildWarId);
+		Assert.Equal(ServerRows("profiles").Find(p => (string)p["name"] == "Carol")["account_id"].ToString(), JalviRo.AllGuildInfo.GetGuildMatch().defencePVPPlayer.account_id);
+		TestGame.AssertNoExceptions();
+	}
 }

@@ -471,6 +471,7 @@ namespace GameServer
 			v["current_members"] = members.Count;
 			v["current_officers"] = members.Count(m => (string)m["rank"] == "OFFICER");
 			v["have_free_spaces"] = members.Count < MaxMembers ? 1 : 0;
+			v["guild_war_defend_amount"] = Wars(g).Count(w => (int)w["defend_guild_id"] == (int)g["id"]);
 			v["position"] = Rated().ToList().IndexOf(g) + 1;
 			var mine = Requests(g).Where(r => (string)r["profile_id"] == (string)c.Me["account_id"]).ToList();
 			var invite = mine.FirstOrDefault(r => (int)r["state"] == 2);
@@ -495,6 +496,9 @@ namespace GameServer
 			v["army_strength"] = v["max_army_strength"] = p["army_strength"] ?? 0;
 			v["update_datetime"] = p["updated"];
 			v["has_shield"] = m["shield_end"] != null && DateTime.Parse((string)m["shield_end"]).ToUniversalTime() > DateTime.UtcNow ? 1 : 0;
+			// beaten in a war still running, a member is not attacked again (GuildMemberElement's defeated)
+			v["can_attack"] = db["matches"].Any(x => (string)x["defence_pvp_player_account_id"] == (string)m["profile_id"] && (int)x["finished"] == 1 && (int)x["current_player_win"] == 1
+				&& db["wars"].Any(w => (int)w["id"] == (int?)x["guildWarId"] && DateTime.Parse((string)w["expired_on"]) > DateTime.UtcNow)) ? 0 : 1;
 			return v;
 		}
 
