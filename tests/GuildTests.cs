@@ -24,6 +24,9 @@ public class GuildTests : IDisposable
 
 	public void Dispose()
 	{
+		// the next test starts as a new run: offline, with no server client up
+		JalviRo.ResetJalviRo();
+		GameSettings.Options.use_server = false;
 		server.Stop();
 		EngineHost.Reset();
 	}
@@ -87,6 +90,7 @@ public class GuildTests : IDisposable
 		Press(WindowScriptCore<MapWindow>.instance.transform, "RightButtonContainer/GuildButton");
 		RealFrames(60);
 		Assert.True(WindowScriptCore<GuildWindow>.IsInstantiatedAndShown());
+		Assert.False(WindowScriptCore<PictureWindow>.IsInstantiatedAndShown()); // no server error shown on the way
 		return WindowScriptCore<GuildWindow>.instance;
 	}
 
@@ -226,6 +230,23 @@ public class GuildTests : IDisposable
 			member["joinedTime"] = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
 	}
 
+	/// <summary>The guild statue's shop: the gold lot bought, the shop closed, its reward arrived.</summary>
+	static LevelReward BuyGoldLotInGuildShop()
+	{
+		GuildShopWindow.ShowShop();
+		RealFrames(60);
+		GuildShopWindow shop = WindowScriptCore<GuildShopWindow>.instance;
+		Press(shop.itemsButton);
+		GuildShopElement gold = Array.Find(shop.controller.GetComponentsInChildren<GuildShopElement>(), e => e.title.text == Localization.instance.Get("#guild_shop_element_title_1"));
+		Press(gold.buyButton.transform);
+		Press(WindowScriptCore<BuyItemWindow>.instance.transform, "BuyButton");
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
+		Press(shop.backButton.transform);
+		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
+		RealFrames(30);
+		return Assert.Single(UserDataStorage.dataobj.custom_rewards).reward;
+	}
+
 	[Fact]
 	public void GuildMasterDonatesAndBuysInTheGuildShopWithTheGuildsGems()
 	{
@@ -250,18 +271,7 @@ public class GuildTests : IDisposable
 		TestGame.AssertNoExceptions();
 
 		// the guild statue: the guild master pays the guild's gems for the gold lot, which comes as a reward
-		GuildShopWindow.ShowShop();
-		RealFrames(60);
-		GuildShopWindow shop = WindowScriptCore<GuildShopWindow>.instance;
-		Press(shop.itemsButton);
-		GuildShopElement gold = Array.Find(shop.controller.GetComponentsInChildren<GuildShopElement>(), e => e.title.text == Localization.instance.Get("#guild_shop_element_title_1"));
-		Press(gold.buyButton.transform);
-		Press(WindowScriptCore<BuyItemWindow>.instance.transform, "BuyButton");
-		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
-		Press(shop.backButton.transform);
-		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
-		RealFrames(30);
-		LevelReward lot = Assert.Single(UserDataStorage.dataobj.custom_rewards).reward;
+		LevelReward lot = BuyGoldLotInGuildShop();
 		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
 		Assert.Equal(500, lot.quantity);
 		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
@@ -343,6 +353,7 @@ public class GuildTests : IDisposable
 		Press(window.guildButtonsPanel.transform, "GuildsButton");
 		RealFrames(30);
 		Press(Array.Find(Rows(window), r => r.Data.name == "Bears").AttackButton);
+		Assert.Equal(Localization.instance.Get("#guild_attack_war_title"), WindowScriptCore<GuildPvPStartWindow>.instance.titleLabel.text);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildWarsReady() && JalviRo.AllGuildInfo.GetAttackGuildWars(false).Exists(w => w.id > 0));
 		Press(window.guildButtonsPanel.transform, "AttackButton"); // the attack tab, with the new war's enemies
 		TestGame.RunUntilAnswered(() => !window.attackTab.WaitingForGuildWars && !window.attackTab.WaitingForEnemyMembers);
@@ -359,6 +370,58 @@ public class GuildTests : IDisposable
 		Assert.True(FieldController.isMultiplayer);
 		Assert.Equal(war.id, JalviRo.AllGuildInfo.GetGuildMatch().guildWarId);
 		Assert.Equal(ServerRows("profiles").Find(p => (string)p["name"] == "Carol")["account_id"].ToString(), JalviRo.AllGuildInfo.GetGuildMatch().defencePVPPlayer.account_id);
+		TestGame.AssertNoExceptions();
+	}
+
+	// The guild's boosters building is at level 1, the player's research at 0: research is offered,
+	// and the level it reaches stays with the player's profile.
+	[Fact]
+	public void CastleResearchFollowsTheGuildsUpgradeAndStaysWithThePlayer()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		ServerRows("castles")[0]["all"] = 1; // the guild has upgraded its boosters building
+		ServerRows("profiles").Find(p => (string)p["name"] == "Alice")["contribution"] = 10; // and Alice earned contribution
+		Restart(alice);
+		OpenGuildWindow();
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+
+		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL); // the boosters building's tap
+		RealFrames(30);
+		GuildCastleResearchWindow research = WindowScriptCore<GuildCastleResearchWindow>.instance;
+		Press(research.UpgradeItems.curBuilding.UpgradeBtn);
+		Press(research.UpgradeFullDescr.UpgradeBtn);
+		TestGame.RunUntilAnswered(() => (int)ServerRows("profiles").Find(p => (string)p["name"] == "Alice")["contribution"] == 0);
+		Assert.Equal(GuildCastleData.guildBuildingType.BOOSTERS_ALL, UserDataStorage.guildCastleResearch.ResearchType);
+
+		// its time (2 s) over, the research is collected
+		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > UserDataStorage.guildCastleResearch.ResearchStart.AddSeconds(3));
+		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL);
+		RealFrames(30);
+		Press(research.EffectsShow.transform, "frame");
+		RealFrames(100);
+		Assert.Equal(1, GuildCastleDataHelper.GetBuildingResearchLvlByType(GuildCastleData.guildBuildingType.BOOSTERS_ALL));
+		TestGame.AssertNoExceptions();
+
+		Restart(alice);
+		Assert.Equal(1, GuildCastleDataHelper.GetBuildingResearchLvlByType(GuildCastleData.guildBuildingType.BOOSTERS_ALL));
+		TestGame.AssertNoExceptions();
+	}
+
+	// A member (not an officer) pays a shop lot with his own gems; the guild's are not touched.
+	[Fact]
+	public void GuildMemberPaysTheShopLotWithHisOwnGems()
+	{
+		var (alice, bob) = WolvesWithAMember();
+		Restart(bob);
+		int gems = (int)UserDataStorage.Gems;
+		OpenGuildWindow();
+
+		LevelReward lot = BuyGoldLotInGuildShop();
+
+		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
+		Assert.Equal(gems - 10, (int)UserDataStorage.Gems);
+		Assert.Equal(0, (int)ServerRows("guilds")[0]["gems"]);
 		TestGame.AssertNoExceptions();
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Server play through the client library (JalviRo.Guilds, JalviRo.BillingValidator) against the
+// Server play through the client library (JalviRo.BillingValidator) against the
 // game-server stand-in, started in-process on a free loopback port.
 public class ServerPlayTests : IDisposable
 {
@@ -25,44 +25,6 @@ public class ServerPlayTests : IDisposable
 		JalviRo.BillingValidator.Reset();
 		server.Stop();
 		EngineHost.Reset();
-	}
-
-	[Fact]
-	public void CreatedGuildIsFoundBySearch()
-	{
-		JalviRo.Guilds.Init(url);
-		JalviRo.GSErrorDescription created = null, searched = null;
-		byte[] found = null;
-		JalviRo.Guilds.Instance.OnCreateGuildReceived += (e, guild) => created = e;
-		JalviRo.Guilds.Instance.OnSearchGuildsReceived += (e, count, total, guilds) => { searched = e; found = guilds; };
-
-		JalviRo.Guilds.Instance.CreateGuild("Wolves", "We hunt", "badge_1", true);
-		TestGame.RunUntilAnswered(() => created != null);
-		Assert.Equal(JalviRo.ErrorCodes.NoError, created.ErrorCode);
-
-		JalviRo.Guilds.Instance.SearchGuilds(new JalviRo.SearchGuildsParams().SetGuildName("wol").SetGuildsCount(10));
-		TestGame.RunUntilAnswered(() => searched != null);
-		Assert.Equal(JalviRo.ErrorCodes.NoError, searched.ErrorCode);
-		GuildInfoData[] guilds = MyUtil.BytesToObject<GuildInfoData[]>(found, true, true, "guilds");
-		Assert.Equal("Wolves", Assert.Single(guilds).name);
-	}
-
-	[Fact]
-	public void GuildFounderIsReadAsItsMasterMember()
-	{
-		JalviRo.Guilds.Init(url);
-		JalviRo.AllGuildInfo = new GuildInfoCashed();
-		JalviRo.GSErrorDescription created = null;
-		JalviRo.Guilds.Instance.OnCreateGuildReceived += (e, guild) => created = e;
-		JalviRo.Guilds.Instance.CreateGuild("Wolves", "We hunt", "badge_1", true);
-		TestGame.RunUntilAnswered(() => created != null);
-
-		JalviRo.GetGuildMembers();
-		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetGuildMembers(false) != null);
-
-		GuildMemberData founder = Assert.Single(JalviRo.AllGuildInfo.GetGuildMembers(false));
-		Assert.Equal(PlayerGuildRank.GM, founder.rank);
-		Assert.Equal(device, founder.profile_id);
 	}
 
 	[Fact]

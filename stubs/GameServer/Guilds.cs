@@ -93,6 +93,7 @@ namespace GameServer
 				g["influence"] = (int)g["influence"] + c.I("ruby") * InfluencePerGem;
 				m["gems"] = (int)m["gems"] + c.I("ruby");
 				m["contribution"] = (int)m["contribution"] + c.I("ruby");
+				c.Me["contribution"] = (int)c.Me["contribution"] + c.I("ruby"); // the player's own, as the profile load sends it
 				return null;
 			};
 			h["guilds/spend_contribution"] = c => { Spend(c, c.I("count")); return null; };
@@ -453,9 +454,9 @@ namespace GameServer
 		JObject Spend(Ctx c, int amount)
 		{
 			var m = Need(MyMember(c), 1532418);
-			if ((int)m["contribution"] < amount)
+			if ((int)c.Me["contribution"] < amount)
 				throw new GsError(138026, "not enough contribution");
-			m["contribution"] = (int)m["contribution"] - amount;
+			c.Me["contribution"] = (int)c.Me["contribution"] - amount;
 			return m;
 		}
 
