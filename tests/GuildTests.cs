@@ -279,16 +279,23 @@ public class GuildTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	[Fact]
-	public void GuildMasterUpgradesACastleBuilding()
+	/// <summary>Alice, master of Wolves, a guild that has earned influence in its wars, back at the game
+	/// with the guild's castle in (the map's guild button asks for it); returns her data folder.</summary>
+	string GuildMasterWithInfluence(int influence)
 	{
 		string alice = StartGuildPlayer("Alice");
 		CreateGuild(OpenGuildWindow(), "Wolves");
-		ServerRows("guilds")[0]["influence"] = 100; // a guild that has earned influence in its wars
+		ServerRows("guilds")[0]["influence"] = influence;
 		Restart(alice);
-
-		OpenGuildWindow(); // the map's guild button asks for the guild's castle
+		OpenGuildWindow();
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+		return alice;
+	}
+
+	[Fact]
+	public void GuildMasterUpgradesACastleBuilding()
+	{
+		string alice = GuildMasterWithInfluence(100);
 		GuildCastleWindow.OpenGuildCastelWindow(); // the castle building's tap in the guild's sector
 		RealFrames(30);
 		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
@@ -319,12 +326,7 @@ public class GuildTests : IDisposable
 	[Fact]
 	public void GuildMasterStartsABossRaid()
 	{
-		string alice = StartGuildPlayer("Alice");
-		CreateGuild(OpenGuildWindow(), "Wolves");
-		ServerRows("guilds")[0]["influence"] = 10; // a guild that has earned influence in its wars
-		Restart(alice);
-		OpenGuildWindow();
-		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+		GuildMasterWithInfluence(10);
 
 		GuildBossWindow.ShowGuildBossWindow(); // the raid building's tap while no raid runs
 		RealFrames(30);
