@@ -9,6 +9,7 @@ public class MapColiderController : MonoBehaviourExt
 {
 	public static List<MapLocation> currentLocations = new List<MapLocation>();
 	public static List<MapDialog> currentDialogs = new List<MapDialog>();
+	public static List<ChestOnMap> currentChests = new List<ChestOnMap>();
 	public CastleOnMap currentCastleOnMap;
 	public GuildOnMap currentGuildOnMap;
 	public GuildShopOnMap curGuildShop;
@@ -85,8 +86,8 @@ public class MapColiderController : MonoBehaviourExt
 
 	/// <summary>
 	/// Hit-tests in priority order and stops at the first hit: the right panel buttons block the
-	/// map below them, then guild buttons, locations, castle, daily, guild, shop, the other daily
-	/// marker, guild buildings and dialogs.
+	/// map below them, then guild buttons, map chests, locations, castle, daily, guild, shop, the
+	/// other daily marker, guild buildings and dialogs.
 	/// </summary>
 	void tryToColided()
 	{
@@ -115,6 +116,16 @@ public class MapColiderController : MonoBehaviourExt
 		if (isMapShown)
 		{
 			if (WindowScriptCore<MapWindow>.instance._guildButtonsController.Collided(pressPosition))
+			{
+				return;
+			}
+		}
+
+		// A map chest sits on its location and takes the tap first; it tests map world points.
+		Vector3 mapPosition = Initializer.Map_Camera.ScreenToWorldPoint(pressPosition);
+		foreach (ChestOnMap chest in currentChests)
+		{
+			if (chest.Collided(mapPosition))
 			{
 				return;
 			}

@@ -32,6 +32,13 @@ public class MapLocation : MonoBehaviour
 		updateLocationName();
 		setCollectState();
 		SetEnbled(true);
+		// The location's map chests: each can be taken once the location is finished.
+		foreach (ChestOnMap chest in GetComponentsInChildren<ChestOnMap>(true))
+		{
+			chest.Init(Data.sector_id, location_id, !specialLocation, FinishedLocation);
+			if (!MapColiderController.currentChests.Contains(chest))
+				MapColiderController.currentChests.Add(chest);
+		}
 	}
 
 	/// <summary>
@@ -117,13 +124,18 @@ public class MapLocation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The tap on the location: an open one opens the choose level window.
+	/// The tap on the location: an open one opens the choose level window on its first level not
+	/// completed yet (the last one when all are), with the ambush check of a tap on the map.
 	/// </summary>
 	public void FakeClick()
 	{
 		if (Data == null) return;
 		if (isUnlocked() || Data.sector_type == "EventSector")
-			ChooseLevelWindow.ShowChooseLevel(Data);
+		{
+			MapLevelDataObscured lastCompleted = Data.GetLastOpenedLevel();
+			Data.current_level_index = lastCompleted == null ? 0 : Mathf.Min((int)lastCompleted.level_id, Data.mapLevels.Count - 1);
+			ChooseLevelWindow.ShowChooseLevel(Data, true);
+		}
 		else
 			onUnavailableChestClick();
 	}
@@ -132,6 +144,7 @@ public class MapLocation : MonoBehaviour
 	{
 		BoxCollider box = GetComponent<BoxCollider>();
 		if (box == null || !box.enabled || !gameObject.activeInHierarchy) return false;
+		pressPosition = Initializer.Map_Camera.ScreenToWorldPoint(pressPosition);
 		Vector3 half = Vector3.Scale(box.size, transform.lossyScale) / 2f;
 		Vector3 center = transform.position + Vector3.Scale(box.center, transform.lossyScale);
 		if (Mathf.Abs(pressPosition.x - center.x) > half.x || Mathf.Abs(pressPosition.y - center.y) > half.y) return false;
