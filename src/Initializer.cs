@@ -218,6 +218,9 @@ public class Initializer : MonoBehaviour
         LoadingScreen.StopShowLoading();
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
+        // the map's sectors are laid out with their data before any level starts (a new player's
+        // first level finds its location there, FieldController.cs:458)
+        MapManager.SetMapEnabled(true);
         if (GameSettings.USE_SERVER)
             JalviRo.CheckForUnfinishedMatch();
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
