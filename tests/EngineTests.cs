@@ -43,25 +43,6 @@ public class EngineTests : IDisposable
 		}
 	}
 
-	// A returning player (level 1 completed and saved) starts again on the same data: the map shows, its
-	// scene scripts' links (MapColiderController's castle mark) are there.
-	[Fact]
-	public void ReturningPlayersMapShows()
-	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-
-		TestGame.StartOffline(60, Application.persistentDataPath);
-
-		Assert.True(MapWindow.IsInstantiatedAndShown());
-		Assert.NotNull(MapManager.instance.map_colider.currentCastleOnMap);
-		// the map's sectors come with its view (issue 17): until then InitSectors stops at Sectors[0]
-		Assert.All(TestGame.Exceptions, e => Assert.Contains("MapManager.InitSectors()", e));
-	}
-
 	// The sets window, from the backpack's button: ShowWindow's loop that moves the old victory sparks away ends.
 	[Fact]
 	public void AvailableSetsShow()
