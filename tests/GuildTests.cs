@@ -84,6 +84,15 @@ public class GuildTests : IDisposable
 		input.selected = false;
 	}
 
+	/// <summary>Where a point of the map's world is on the screen (the map camera looks straight ahead).</summary>
+	static Vector2 OnScreen(Vector3 world)
+	{
+		Camera camera = Initializer.Map_Camera;
+		float h = camera.orthographicSize, w = h * Screen.width / Screen.height;
+		Vector3 local = world - camera.transform.position;
+		return new Vector2((local.x / w + 1f) / 2f * Screen.width, (local.y / h + 1f) / 2f * Screen.height);
+	}
+
 	/// <summary>The map's guild button.</summary>
 	static GuildWindow OpenGuildWindow()
 	{
@@ -296,7 +305,12 @@ public class GuildTests : IDisposable
 	public void GuildMasterUpgradesACastleBuilding()
 	{
 		string alice = GuildMasterWithInfluence(100);
-		GuildCastleWindow.OpenGuildCastelWindow(); // the castle building's tap in the guild's sector
+		// from the guild window to the guild's sector, where the hall (the castle building) is tapped
+		Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
+		RealFrames(60);
+		Assert.Equal(SectorTypeEnum.GuildSector, MapManager.instance.MapNowAtSectorType);
+		GuildBuildingOnMap hall = Assert.Single(MapManager.instance.map_colider.guildBuildings);
+		Assert.True(hall.Collided(OnScreen(hall.transform.position)));
 		RealFrames(30);
 		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
 		GuildCastleBuildingItem boosters = castle.UpgradeItems.curBuildings.Find(b => b.id == 1); // BOOSTERS_ALL, level 0
