@@ -1,0 +1,55 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class EconomyTests
+{
+	readonly ITestOutputHelper output;
+	public EconomyTests(ITestOutputHelper output) { this.output = output; }
+
+	static void Click(Transform button)
+	{
+		button.GetComponent<ButtonListener>().OnClick();
+	}
+
+	/// <summary>A returning player (the first level won) starts on the map.</summary>
+	static void StartReturning(params MapLevelDataObscured[] completed)
+	{
+		TestGame.StartOffline(0);
+		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		foreach (MapLevelDataObscured level in new[] { MapLevelDataObscured.FirstLevel }.Concat(completed))
+			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		TestGame.Exceptions.RemoveAll(e => e.Contains("MapColiderController.setCheckFadedState")); // TEMP until the map view is in
+	}
+
+	[Fact]
+	public void ShopItemIsBoughtForGemsAndRefusedWithoutThem()
+	{
+		StartReturning();
+		UserDataStorage.Gems = 12;
+		int count = UserDataStorage.GetUpdatedItem(1).count;
+
+		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
+		TestGame.Frames(30);
+		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_1");
+		output.WriteLine("unl " + card.GetComponent<Item>().Data.isUnlocked + " state " + card.GetComponent<Item>().State + " btn " + card.Find("Button").gameObject.activeSelf);
+		for (int i = 0; i < 2; i++)
+		{
+			output.WriteLine("buy shown " + BuyItemWindow.IsInstantiatedAndShown());
+			Click(card.Find("Button"));
+			TestGame.Frames(10);
+			Click(BuyItemWindow.instance.transform.Find("BuyButton"));
+			TestGame.Frames(10);
+		}
+		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+
+		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(1).count);
+		Assert.Equal(2, UserDataStorage.Gems);
+		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+}
