@@ -93,8 +93,10 @@ public class CastleNotEnoughOtherWindow : WindowScriptCore<CastleNotEnoughOtherW
             mainUpgrade.setCollect();
             CastleWindow.instance.buildingItem.setCollect();
             TowersListner.AplyUpgrade(curTower.id);
-            CastleWindow.OpenCastelWindow(curTower.id);
+            // Hidden first (Hide clears curTower): the castle window does not open over this one
+            int castleId = curTower.id;
             Hide();
+            CastleWindow.OpenCastelWindow(castleId);
         }
         else
         {
@@ -139,8 +141,9 @@ public class CastleNotEnoughOtherWindow : WindowScriptCore<CastleNotEnoughOtherW
     {
         if (curTower != null)
         {
-            CastleWindow.OpenCastelWindow(curTower.id);
+            int castleId = curTower.id;
             WindowManager.HideWindow(CastleNotEnoughOtherWindow.NAME);
+            CastleWindow.OpenCastelWindow(castleId);
         }
     }
     #endregion

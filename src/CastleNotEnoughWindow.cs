@@ -119,8 +119,10 @@ public class CastleNotEnoughWindow : WindowScriptCore<CastleNotEnoughWindow>
             mainUpgrade.setCollect();
             CastleWindow.instance.buildingItem.setCollect();
             TowersListner.AplyUpgrade(curTower.id);
-            CastleWindow.OpenCastelWindow(curTower.id);
+            // Hidden first (Hide clears curTower): the castle window does not open over this one
+            int castleId = curTower.id;
             Hide();
+            CastleWindow.OpenCastelWindow(castleId);
         }
         else
         {

@@ -143,6 +143,8 @@ public class Initializer : MonoBehaviour
         // the other scene objects that the code finds by name
         foreach (string sceneObject in new[] { "SoundManager", "QuestProgressHandler", "BattleCamera", "Difficulty_TF" })
             LoadRoot(sceneObject);
+        // the scene's listener that clears finished castle upgrades and researches (nothing looks it up)
+        new GameObject("TowersListner").AddComponent<TowersListner>();
         UI_camera = GUI_Root.transform.Find("Camera").GetComponent<Camera>();
         Map_Camera = Map_UI_Root.transform.Find("Camera").GetComponent<Camera>();
         Battle_Camera = Battle_UI_Root.transform.Find("Camera").GetComponent<Camera>();

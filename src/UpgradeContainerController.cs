@@ -220,8 +220,8 @@ public class UpgradeContainerController : MonoBehaviourExt
 		}
         if (isInNotEnoght && WindowScriptCore<CastleNotEnoughWindow>.IsInstantiatedAndShown())
         {
-            CastleWindow.OpenCastelWindow(WindowScriptCore<CastleWindow>.instance.castleId);
             WindowScriptCore<CastleNotEnoughWindow>.instance.Hide();
+            CastleWindow.OpenCastelWindow(WindowScriptCore<CastleWindow>.instance.castleId);
         }
         else if(isInNotEnoght && WindowScriptCore<CastleNotEnoughOtherWindow>.IsInstantiatedAndShown())
         {

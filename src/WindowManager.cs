@@ -91,8 +91,10 @@ public class WindowManager : MonoBehaviour
                     HideWindow(other);
         }
         w.gameObject.SetActive(true);
-        w.isShown = true;
+        // Show() sees the window as it was (a window that refreshes only when newly shown checks
+        // isShown); it counts as shown after it
         w.Show();
+        w.isShown = true;
         if (forceMapWindowAlpha)
             w.GetComponent<UIPanel>().alpha = 1f;
         if (tween)

@@ -30,12 +30,12 @@ public class EconomyTests
 	public void ShopItemIsBoughtForGemsAndRefusedWithoutThem()
 	{
 		StartReturning();
-		UserDataStorage.Gems = 12;
-		int count = UserDataStorage.GetUpdatedItem(1).count;
+		UserDataStorage.Gems = 17;
+		int count = UserDataStorage.GetUpdatedItem(2).count;
 
 		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
 		TestGame.Frames(30);
-		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_1");
+		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_2");
 		output.WriteLine("unl " + card.GetComponent<Item>().Data.isUnlocked + " state " + card.GetComponent<Item>().State + " btn " + card.Find("Button").gameObject.activeSelf);
 		for (int i = 0; i < 2; i++)
 		{
@@ -47,9 +47,30 @@ public class EconomyTests
 		}
 		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 
-		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(1).count);
+		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(2).count);
 		Assert.Equal(2, UserDataStorage.Gems);
 		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void EnergyIsRefilledFromTheTopPanel()
+	{
+		StartReturning();
+		UserDataStorage.dataobj.level = Constants.energy_rank_lock;
+		UserDataStorage.Energy = 2;
+		int potions = UserDataStorage.GetUpdatedItem(2).count;
+		output.WriteLine("max " + UserDataStorage.MaxEnergy);
+
+		Click(TopPanel.instance.transform.Find("TopLeft/Energy"));
+		TestGame.Frames(10);
+		output.WriteLine("shown " + EnergyWindow.IsInstantiatedAndShown());
+		Click(EnergyWindow.instance.transform.Find("Bottom/Item"));
+		TestGame.Frames(10);
+		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+
+		Assert.Equal(12, UserDataStorage.Energy);
+		Assert.Equal(potions - 1, UserDataStorage.GetUpdatedItem(2).count);
 		TestGame.AssertNoExceptions();
 	}
 }

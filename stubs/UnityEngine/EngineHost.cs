@@ -26,13 +26,16 @@ namespace UnityEngine
             PlayerPrefs.Load();
         }
 
-        // One frame: Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys, clock.
+        // One frame: Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate, end-of-frame
+        // coroutines, destroys, clock.
         public static void Step()
         {
             phase++;
             MonoBehaviour[] all = behaviours.ToArray();
             foreach (MonoBehaviour mb in all)
                 if (!mb.destroyed && mb.awoken && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Send(mb, "Start"); }
+            foreach (MonoBehaviour mb in all)
+                if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) Send(mb, "FixedUpdate");
             foreach (MonoBehaviour mb in all)
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) Send(mb, "Update");
             RunCoroutines(false);
