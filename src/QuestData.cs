@@ -136,9 +136,13 @@ public class QuestData
 		}
 	}
 
+	/// <summary>
+	/// Whether the quest can be got: a row not handed out yet can be handed out (the handler's
+	/// selection); a handed-out one gives its reward once completed, until it is taken.
+	/// </summary>
 	public bool CanGet()
 	{
-		return isCompleted && !isFired;
+		return !isFired && (isCompleted || startTime == DateTime.MinValue);
 	}
 
 	public void StartQuest()

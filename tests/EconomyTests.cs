@@ -18,8 +18,8 @@ public class EconomyTests
 	{
 		TestGame.StartOffline(0);
 		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		foreach (MapLevelDataObscured level in new[] { MapLevelDataObscured.FirstLevel }.Concat(completed))
-			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
+		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
+		UserDataStorage.dataobj.levels_completed.AddRange(completed);
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
 		TestGame.StartOffline(30, Application.persistentDataPath);
@@ -71,6 +71,32 @@ public class EconomyTests
 
 		Assert.Equal(12, UserDataStorage.Energy);
 		Assert.Equal(potions - 1, UserDataStorage.GetUpdatedItem(2).count);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Dailies open with their level: one is handed out at the start, its reward is taken once.
+	[Fact]
+	public void CompletedDailyQuestGivesItsRewardOnce()
+	{
+		StartReturning(MapLevelDataObscured.daily_quests_unlock_level);
+		QuestData daily = UserDataStorage.CurrentQuests.Find(q => q.metatype == QuestData.QuestMetatype.Daily);
+		Assert.NotNull(daily);
+		daily.progress = daily.value;
+		// the dailies give gold or gems
+		System.Func<int> money = () => UserDataStorage.GetResourceCount(ResourceType.COINS) + UserDataStorage.GetResourceCount(ResourceType.GEMS);
+		int before = money();
+
+		WindowScriptCore<QuestWindow>.instance.ChangeStateToQuest();
+		TestGame.Frames(30);
+		Transform get = WindowScriptCore<QuestWindow>.instance.transform.Find("QuestAnchor/QuestContainer/DailyQuestContainer/Quest_" + daily.id + "/GetButton");
+		output.WriteLine("active " + get.gameObject.activeSelf);
+		Click(get);
+		Click(get);
+		TestGame.Frames(30);
+		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+
+		Assert.Equal(before + daily.reward.quantity, money());
+		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
 		TestGame.AssertNoExceptions();
 	}
 }
