@@ -99,4 +99,25 @@ public class EconomyTests
 		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
 		TestGame.AssertNoExceptions();
 	}
+
+	[Fact]
+	public void CastleExplore()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
+		output.WriteLine("gold " + gold + " gems " + UserDataStorage.Gems);
+		CastleWindow.OpenCastelWindow(6);
+		TestGame.Frames(10);
+		output.WriteLine("castle shown " + CastleWindow.IsInstantiatedAndShown() + " state " + CastleWindow.instance.upgradeController.curState);
+		Click(CastleWindow.instance.upgradeController.transform.Find("UpgradeButton"));
+		TestGame.Frames(10);
+		output.WriteLine("gold " + UserDataStorage.GetResourceCount(ResourceType.COINS) + " notenough " + CastleNotEnoughWindow.IsInstantiatedAndShown() + " castle " + CastleWindow.IsInstantiatedAndShown());
+		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+		output.WriteLine("gems " + UserDataStorage.Gems + " notenough " + CastleNotEnoughWindow.IsInstantiatedAndShown() + " castle " + CastleWindow.IsInstantiatedAndShown() + " state " + CastleWindow.instance.upgradeController.curState);
+		Click(CastleWindow.instance.upgradeController.transform.Find("UpgradeButton"));
+		TestGame.Frames(10);
+		output.WriteLine("tower " + UserDataStorage.getCurrentTowerPart(2) + " state " + CastleWindow.instance.upgradeController.curState + " upgr " + TowersListner.getCurrentUpgradedItem());
+		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+	}
 }
