@@ -117,15 +117,38 @@ public class MapLocation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The tap on the location: an open one opens the choose level window.
+	/// The tap on the location: a tower of the castle is tapped as a tower; an open one opens the
+	/// choose level window.
 	/// </summary>
 	public void FakeClick()
 	{
 		if (Data == null) return;
-		if (isUnlocked() || Data.sector_type == "EventSector")
+		if (Data.isCastleLocation)
+			TapTower();
+		else if (isUnlocked() || Data.sector_type == "EventSector")
 			ChooseLevelWindow.ShowChooseLevel(Data);
 		else
 			onUnavailableChestClick();
+	}
+
+	/// <summary>
+	/// A tower of the castle (the building of the location's first level): what it has mined is
+	/// taken when ready; a tower the player has not built on yet is announced first, its button
+	/// opens the castle window on it; later taps open the castle window.
+	/// </summary>
+	void TapTower()
+	{
+		int subTypeId = CastleBuildingsHelper.getCurrentTowerPartByCastleId(Data.buildingId).subTypeId;
+		if (UserDataStorage.hasResourseToCollect(Data.buildingId))
+		{
+			UserDataStorage.ApplyReward(UserDataStorage.getResourseToCollect(subTypeId));
+			UserDataStorage.setCollectedToTower(subTypeId);
+			UserDataStorage.SaveCurrentUserData();
+		}
+		else if (UserDataStorage.getCurrentTowerProgress(subTypeId).Count == 0)
+			TowerUnlockedWindow.ShowTowerUnlockedWindow(Data.buildingId);
+		else
+			CastleWindow.OpenCastelWindow(Data.buildingId);
 	}
 
 	public bool Collided(Vector3 pressPosition)
