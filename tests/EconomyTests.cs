@@ -120,4 +120,20 @@ public class EconomyTests
 		output.WriteLine("tower " + UserDataStorage.getCurrentTowerPart(2) + " state " + CastleWindow.instance.upgradeController.curState + " upgr " + TowersListner.getCurrentUpgradedItem());
 		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 	}
+
+	[Fact]
+	public void TrialExplore()
+	{
+		StartReturning(MapLevelDataObscured.DailyMissionUnlockLevel);
+		UserDataStorage.dataobj.level = Constants.trials_unlock_rank;
+		WindowScriptCore<MapWindow>.instance.onTrialsPressed();
+		TestGame.Frames(10);
+		Transform controller = TrialsWindow.instance.transform.Find("Anchor/Container/Controller");
+		for (int i = 0; i < controller.childCount; i++) output.WriteLine(controller.GetChild(i).name + " fight " + controller.GetChild(i).Find("Open/FightButton").gameObject.activeSelf);
+		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
+		Click(controller.Find("item_1/Open/FightButton"));
+		TestGame.Frames(30);
+		output.WriteLine("battle " + BattlefieldWindow.IsInstantiatedAndShown() + " level " + UserDataStorage.currentLevel?.mapLevel);
+		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+	}
 }
