@@ -23,7 +23,7 @@ public class EconomyTests
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
 		TestGame.StartOffline(30, Application.persistentDataPath);
-		TestGame.Exceptions.RemoveAll(e => e.Contains("MapColiderController.setCheckFadedState")); // TEMP until the map view is in
+		TestGame.Exceptions.RemoveAll(e => e.Contains("MapManager.InitSectors()")); // TEMP until the map view is in
 	}
 
 	[Fact]
