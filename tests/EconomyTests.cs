@@ -22,8 +22,8 @@ public class EconomyTests
 		UserDataStorage.dataobj.levels_completed.AddRange(completed);
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
+		ButtonListener.SetAllButtonsInteractive(true); // a new run: the first level's battle had them off
 		TestGame.StartOffline(30, Application.persistentDataPath);
-		TestGame.Exceptions.RemoveAll(e => e.Contains("MapManager.InitSectors()")); // TEMP until the map view is in
 	}
 
 	[Fact]
@@ -60,7 +60,7 @@ public class EconomyTests
 		UserDataStorage.dataobj.level = Constants.energy_rank_lock;
 		UserDataStorage.Energy = 2;
 		int potions = UserDataStorage.GetUpdatedItem(2).count;
-		output.WriteLine("max " + UserDataStorage.MaxEnergy);
+		output.WriteLine("max " + UserDataStorage.MaxEnergy + " tut " + TutorialListener.HasShownTutorials + " descr " + DescriptionListener.isDescrShown + " lc " + WindowScriptCore<LevelCompletedWindow>.instance.isLevelFinishedShowing + " en " + UserDataStorage.Energy + " inter " + typeof(ButtonListener).GetField("allButtonsInteractive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
 
 		Click(TopPanel.instance.transform.Find("TopLeft/Energy"));
 		TestGame.Frames(10);
@@ -100,25 +100,45 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The castle's gems tower, tapped on the castle sector: announced, rebuilt from its ruins for gold,
+	// sped up for a gem, collected; a second upgrade is taken once the first is done (the player's main
+	// tower is at level 2, the rank the next level asks).
 	[Fact]
-	public void CastleExplore()
+	public void CastleTowerIsUpgradedTwice()
 	{
 		StartReturning(MapLevelDataObscured.castle_unlock_level);
-		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
-		output.WriteLine("gold " + gold + " gems " + UserDataStorage.Gems);
-		CastleWindow.OpenCastelWindow(6);
+		UserDataStorage.dataobj.level = 5;
+		UserDataStorage.addTowerProgress(new CastleProgress(1, 2, 2, 2) { isUpgraded = true });
+		UserDataStorage.Gold = 2200;
+		UserDataStorage.Stones = 100;
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapManager.instance.Sectors[0].getLocationById(1).FakeClick();
 		TestGame.Frames(10);
-		output.WriteLine("castle shown " + CastleWindow.IsInstantiatedAndShown() + " state " + CastleWindow.instance.upgradeController.curState);
-		Click(CastleWindow.instance.upgradeController.transform.Find("UpgradeButton"));
+		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
 		TestGame.Frames(10);
-		output.WriteLine("gold " + UserDataStorage.GetResourceCount(ResourceType.COINS) + " notenough " + CastleNotEnoughWindow.IsInstantiatedAndShown() + " castle " + CastleWindow.IsInstantiatedAndShown());
+		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
+		Click(upgrade);
+		TestGame.Frames(10);
+		Assert.Equal(2000, UserDataStorage.Gold);
 		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
 		TestGame.Frames(10);
-		output.WriteLine("gems " + UserDataStorage.Gems + " notenough " + CastleNotEnoughWindow.IsInstantiatedAndShown() + " castle " + CastleWindow.IsInstantiatedAndShown() + " state " + CastleWindow.instance.upgradeController.curState);
-		Click(CastleWindow.instance.upgradeController.transform.Find("UpgradeButton"));
+		Assert.True(CastleWindow.IsInstantiatedAndShown());
+		Click(upgrade);
 		TestGame.Frames(10);
-		output.WriteLine("tower " + UserDataStorage.getCurrentTowerPart(2) + " state " + CastleWindow.instance.upgradeController.curState + " upgr " + TowersListner.getCurrentUpgradedItem());
+		Click(upgrade);
+		TestGame.Frames(10);
 		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+
+		Assert.Equal(gems - 1, UserDataStorage.Gems);
+		Assert.Equal(3, UserDataStorage.getCurrentTowerPart(2));
+		Assert.Equal(0, UserDataStorage.Gold);
+		Assert.Equal(0, UserDataStorage.Stones);
+		Assert.Equal(3, TowersListner.getCurrentUpgradedItem());
+		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
 	}
 
 	[Fact]
