@@ -1,13 +1,9 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class EconomyTests
 {
-	readonly ITestOutputHelper output;
-	public EconomyTests(ITestOutputHelper output) { this.output = output; }
-
 	static void Click(Transform button)
 	{
 		button.GetComponent<ButtonListener>().OnClick();
@@ -36,7 +32,6 @@ public class EconomyTests
 		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
 		TestGame.Frames(30);
 		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_2");
-		output.WriteLine("unl " + card.GetComponent<Item>().Data.isUnlocked + " state " + card.GetComponent<Item>().State + " btn " + card.Find("Button").gameObject.activeSelf);
 		for (int i = 0; i < 2; i++)
 		{
 			output.WriteLine("buy shown " + BuyItemWindow.IsInstantiatedAndShown());
@@ -45,7 +40,6 @@ public class EconomyTests
 			Click(BuyItemWindow.instance.transform.Find("BuyButton"));
 			TestGame.Frames(10);
 		}
-		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 
 		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(2).count);
 		Assert.Equal(2, UserDataStorage.Gems);
@@ -60,14 +54,11 @@ public class EconomyTests
 		UserDataStorage.dataobj.level = Constants.energy_rank_lock;
 		UserDataStorage.Energy = 2;
 		int potions = UserDataStorage.GetUpdatedItem(2).count;
-		output.WriteLine("max " + UserDataStorage.MaxEnergy + " tut " + TutorialListener.HasShownTutorials + " descr " + DescriptionListener.isDescrShown + " lc " + WindowScriptCore<LevelCompletedWindow>.instance.isLevelFinishedShowing + " en " + UserDataStorage.Energy + " inter " + typeof(ButtonListener).GetField("allButtonsInteractive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
 
 		Click(TopPanel.instance.transform.Find("TopLeft/Energy"));
 		TestGame.Frames(10);
-		output.WriteLine("shown " + EnergyWindow.IsInstantiatedAndShown());
 		Click(EnergyWindow.instance.transform.Find("Bottom/Item"));
 		TestGame.Frames(10);
-		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 
 		Assert.Equal(12, UserDataStorage.Energy);
 		Assert.Equal(potions - 1, UserDataStorage.GetUpdatedItem(2).count);
@@ -89,11 +80,9 @@ public class EconomyTests
 		WindowScriptCore<QuestWindow>.instance.ChangeStateToQuest();
 		TestGame.Frames(30);
 		Transform get = WindowScriptCore<QuestWindow>.instance.transform.Find("QuestAnchor/QuestContainer/DailyQuestContainer/Quest_" + daily.id + "/GetButton");
-		output.WriteLine("active " + get.gameObject.activeSelf);
 		Click(get);
 		Click(get);
 		TestGame.Frames(30);
-		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 
 		Assert.Equal(before + daily.reward.quantity, money());
 		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
@@ -130,7 +119,6 @@ public class EconomyTests
 		TestGame.Frames(10);
 		Click(upgrade);
 		TestGame.Frames(10);
-		output.WriteLine(string.Join("\n", TestGame.Exceptions));
 
 		Assert.Equal(gems - 1, UserDataStorage.Gems);
 		Assert.Equal(3, UserDataStorage.getCurrentTowerPart(2));
@@ -141,19 +129,74 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// A gems tower built two days ago has mined its day's gems: a tap on it takes them, the next tap
+	// (nothing mined since) opens the castle window on it.
 	[Fact]
-	public void TrialExplore()
+	public void GemsTowerGivesWhatItMinedOnce()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		System.DateTime built = UserDataStorage.serverNowTime.AddDays(-2);
+		UserDataStorage.addTowerProgress(new CastleProgress(2, 6, 0, 0) { isUpgraded = true, upgradeEnd = built, resourceCollected = built });
+		UserDataStorage.addTowerProgress(new CastleProgress(2, 3, 1, 0) { isUpgraded = true, upgradeEnd = built, resourceCollected = built });
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(1);
+		tower.FakeClick();
+		tower.FakeClick();
+		TestGame.Frames(10);
+
+		Assert.Equal(gems + 5, UserDataStorage.Gems);
+		Assert.True(CastleWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy) Click(t);
+	}
+
+	// The first trial (level 1-2-1, finished without demons: the army has none) from the map's trials
+	// button: its Fight plays the level; won, its contract's gold is paid with the victory and recorded.
+	[Fact]
+	public void TrialIsWonAndItsContractPaid()
 	{
 		StartReturning(MapLevelDataObscured.DailyMissionUnlockLevel);
 		UserDataStorage.dataobj.level = Constants.trials_unlock_rank;
+		MapLevelDataObscured trialLevel = new MapLevelDataObscured("Level_1_2_1", "Sector");
+
 		WindowScriptCore<MapWindow>.instance.onTrialsPressed();
 		TestGame.Frames(10);
-		Transform controller = TrialsWindow.instance.transform.Find("Anchor/Container/Controller");
-		for (int i = 0; i < controller.childCount; i++) output.WriteLine(controller.GetChild(i).name + " fight " + controller.GetChild(i).Find("Open/FightButton").gameObject.activeSelf);
-		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
-		Click(controller.Find("item_1/Open/FightButton"));
-		TestGame.Frames(30);
-		output.WriteLine("battle " + BattlefieldWindow.IsInstantiatedAndShown() + " level " + UserDataStorage.currentLevel?.mapLevel);
-		output.WriteLine(string.Join("\n", TestGame.Exceptions));
+		Click(TrialsWindow.instance.transform.Find("Anchor/Container/Controller/item_1/Open/FightButton"));
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return LevelCompletedWindow.IsInstantiatedAndShown();
+		}, 5000);
+		Assert.Equal(trialLevel, UserDataStorage.currentLevel.mapLevel);
+		Assert.True(FieldController.JustWon);
+		TestGame.Frames(300);
+		double gold = UserDataStorage.Gold;
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
+				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
+			}
+			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
+		}, 3000);
+
+		Assert.Contains(UserDataStorage.completedContracts, c => c.completed && c.sector == 1 && c.location == 2 && c.level == 1);
+		Assert.Equal(gold + 20 + 60, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
 	}
 }
