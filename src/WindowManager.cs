@@ -300,21 +300,10 @@ public class WindowManager : MonoBehaviour
     {
         Debug.Log("Start: intro for a new player");
         HideAllWindows();
-        if (!WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
-        {
-            RecieveIntroFinished();
-            return;
-        }
-        try
-        {
+        if (WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
             IntroWindow.ShowIntro(1);
-        }
-        catch (Exception e)
-        {
-            // An intro without its art (scenes and steps) cannot play; the first level follows.
-            Debug.LogException(e);
+        else
             RecieveIntroFinished();
-        }
     }
 
     public static void RecieveIntroFinished()

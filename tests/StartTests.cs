@@ -2,13 +2,13 @@ using Xunit;
 
 public class StartTests
 {
-	// The start as host/ does it: configs, a new profile, then what a new player gets first. The intro is
-	// art only (its steps are in the missing prefab), so the start goes on to the first level.
+	// The start as host/ does it: configs, a new profile, then what a new player gets first: the intro
+	// plays to its end and the first level follows.
 	[Fact]
 	public void OfflineStartLoadsConfigsMakesANewProfileAndStartsTheFirstLevel()
 	{
 		TestGame.StartOffline();
-		TestGame.RunUntil(() => UserDataStorage.currentLevel != null);
+		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown());
 
 		Assert.True(UserDataStorage.All_ConfigsXmlLoaded);
 		Assert.Empty(UserDataStorage.dataobj.levels_completed);

@@ -43,6 +43,7 @@ static class TestGame
 	public static void InitEngine(string data = null)
 	{
 		EngineHost.Reset();
+		Initializer.StopAllDelayedProcedures();
 		Exceptions.Clear();
 		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
 		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
