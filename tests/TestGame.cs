@@ -42,8 +42,12 @@ static class TestGame
 	/// <summary>A clean engine: no objects, PlayerPrefs of the given persistent-data folder (by default a new one).</summary>
 	public static void InitEngine(string data = null)
 	{
+		// a new run: nothing left of the run before it (tutorial steps shown, the game's delayed procedures,
+		// the strike handler of a battle left midway)
+		TutorialListener.instance.ResetTutorials();
 		EngineHost.Reset();
 		Initializer.StopAllDelayedProcedures();
+		typeof(FieldMonster).GetField("MonsterStriked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Exceptions.Clear();
 		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
 		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
