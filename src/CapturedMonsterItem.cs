@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A captured monster lying on the field as a ball until the army collects it; collecting adds
-/// the monster to the player's captured monsters.
+/// A captured monster lying on the field as a ball until the army collects it; collecting puts
+/// the monster in the capture window's list, to be captured there after the level.
 /// </summary>
 public class CapturedMonsterItem : FieldItem
 {
@@ -42,7 +42,8 @@ public class CapturedMonsterItem : FieldItem
 
 	public override void Collect()
 	{
-		UserDataStorage.AddCapturedMonster(captData);
+		CaptureInfoWindow.AddCaptureItem(captData, initialCoords);
+		BattlefieldWindow.UpdateCapturedCount();
 		base.Collect();
 		Destroy(gameObject);
 	}

@@ -50,7 +50,12 @@ public class MonsterActionListener : MonoBehaviour
 	{
 		behaviours.Add(behaviour);
 		if (listener == null)
+		{
 			listener = new GameObject("MonsterActionListener").AddComponent<MonsterActionListener>();
+			// Taps on field items and on the capture window's monsters: no other code asks for these two.
+			_ = MonsterActionBehaviour<FieldItemCollectBehaviour>.instance;
+			_ = MonsterActionBehaviour<CaptureBehaviour>.instance;
+		}
 	}
 
 	public static void SetMonsterActionsEnabled(bool enabled)

@@ -106,13 +106,15 @@ public class WindowScript : MonoBehaviourExt
     }
 
     /// <summary>
-    /// Leaves the battle from the window named from: the field is closed, every window hidden, and
-    /// the map shown unless the caller opens another window itself.
+    /// Leaves the battle from the window named from: the field is closed, the level's captures
+    /// forgotten, every window hidden, and the map shown unless the caller opens another window
+    /// itself.
     /// </summary>
     public void GoToMap(string from, bool showMap = true)
     {
         Debug.Log("GoToMap from " + from);
         WindowManager.HideAllWindows();
+        CaptureInfoWindow.ForgetCapture();
         FieldCreator.instance.ClearField(false);
         FieldController.CloseBattlefield();
         FieldController.inField = false;
