@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -85,11 +86,19 @@ public class PictureWindow : WindowScriptCore<PictureWindow>
     }
 
     /// <summary>
-    /// After every item of the field is picked up at once.
+    /// After the field's items are picked up: shown only when the level's pick-ups hold boost items
+    /// (stat boosts, FieldController.itemsGrabbedInLevel), not after every move.
     /// </summary>
     public static void ShowAllBoostItems()
     {
-        Open(Localization.instance.Get("#all_boost_items_collected"));
+        foreach (KeyValuePair<int, int> grabbed in FieldController.instance.itemsGrabbedInLevel)
+        {
+            if (grabbed.Value > 0 && ItemsDataHelper.GetItemDataById(grabbed.Key).Type == ItemData.ItemType.STAT_BOOST)
+            {
+                Open(Localization.instance.Get("#all_boost_items_collected"));
+                return;
+            }
+        }
     }
 
     static void Open(string text)
