@@ -289,7 +289,8 @@ public class MonsterData
 
 	public bool HasModifier(SkillData.ModifierType mod)
 	{
-		return Modifiers.Contains(mod);
+		// Asked for the targets of the player's items: the player's own monsters are their friends.
+		return Modifiers.Contains(mod) || mod == SkillData.ModifierType.FRIENDS && Owner == OwnerType.PLAYER;
 	}
 
 	public bool HasModifiersFromList(List<SkillData.ModifierType> mods)
