@@ -15,9 +15,9 @@ public class DataTests : IDisposable
 	}
 
 	// A new player wins level 1-1-1 (the game then plays level 1-1-2 at once), takes the victory
-	// window's OK and the windows after it, and is back on the map; the completed levels and their
-	// gold and experience are in the profile that a second start reads.
-	[Fact(Skip = "views: the intro's IntroScript has no steps (IntroScript.cs:39 throws at the start) and the map's MapColiderController has no CastleOnMap (MapColiderController.cs:82 throws when the map is shown); the rest of the way passes")]
+	// window's OK and the windows after it (capturing all in the capture window), and is back on the
+	// map; the completed levels and their gold and experience are in the profile that a second start reads.
+	[Fact]
 	public void FirstLevelIsWonAndItsRewardsSurviveARestart()
 	{
 		TestGame.StartOffline(0);
@@ -41,6 +41,7 @@ public class DataTests : IDisposable
 				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
 				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
 				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
 				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
 			}
 			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;

@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Issues 17, 19, 20: a new player's start through the intro into the first level, its tutorial, the battle's
+// item slots and drags, and a capture after a level, as the player plays them.
+public class IntroAndBattleTests : IDisposable
+{
+	public void Dispose() { EngineHost.Reset(); }
+
+	static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
+	}
+
+	// A new player skips the intro into the first level.
+	static BattlefieldWindow SkipIntro()
+	{
+		TestGame.StartOffline(0);
+		Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
+		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null);
+		return WindowScriptCore<BattlefieldWindow>.instance;
+	}
+
+	// The army waits for the player: standing still, or its melee paused for a swipe.
+	static bool ArmyWaits()
+	{
+		return !FieldController.instance.movementModule.isMoving && (!FieldController.IsBattlePhase || FieldController.instance.swipePaused);
+	}
+
+	// The monster action listener's own calls for one press and release on obj (there is no pointer).
+	static void Tap(UnityEngine.Object obj)
+	{
+		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", flags);
+		typeof(MonsterActionListener).GetField("prevDownObject", flags).SetValue(null, down.GetValue(null));
+		down.SetValue(null, obj);
+		foreach (MonsterActionListener.ActionType action in new[] { MonsterActionListener.ActionType.MouseDown, MonsterActionListener.ActionType.NoDelayClick, MonsterActionListener.ActionType.Click })
+			typeof(MonsterActionListener).GetMethod("Fire", flags).Invoke(null, new object[] { action, obj, false });
+	}
+
+	[Fact]
+	public void IntroPlaysItsStepsAndSkipLeadsToTheFirstLevel()
+	{
+		TestGame.StartOffline(0);
+		Transform intro = WindowScriptCore<IntroWindow>.instance.transform.Find("Intro1");
+
+		Assert.True(IntroWindow.IsInstantiatedAndShown());
+		Assert.True(intro.Find("Step1").gameObject.activeInHierarchy);
+		TestGame.Frames(100);
+		Assert.False(intro.Find("Step1").gameObject.activeSelf);
+		Assert.True(intro.Find("Step2").gameObject.activeInHierarchy);
+		Assert.False(BattlefieldWindow.IsInstantiatedAndShown());
+
+		Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
+		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown());
+
+		Assert.False(IntroWindow.IsInstantiatedAndShown());
+		Assert.True(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel);
+		TestGame.AssertNoExceptions();
+	}
+
+	// The first level's tutorial shows its first step, goes to the second on the Forward tap, hides it while
+	// the army fights, shows it again when the melee pauses for the player, and is finished by the next tap.
+	[Fact]
+	public void FirstLevelTutorialShowsItsStepAndFollowsTheForwardTaps()
+	{
+		BattlefieldWindow window = SkipIntro();
+		Transform first = window.transform.Find("Tutorials/Tutorial_1_1"), second = window.transform.Find("Tutorials/Tutorial_1_2");
+
+		Assert.True(TutorialListener.TutorialShown(1, 1));
+		Assert.True(first.gameObject.activeInHierarchy);
+		Assert.Equal("Tap Forward: your army moves on and fights the enemies ahead.", first.Find("Anchor/Objects/Text").GetComponent<UILabel>().text);
+
+		Press(window, "BottomRight/MoveButton");
+		Assert.False(first.gameObject.activeSelf);
+		Assert.True(TutorialListener.TutorialShown(1, 2));
+		TestGame.RunUntil(() => FieldController.IsBattlePhase);
+		Assert.False(second.gameObject.activeSelf);
+		TestGame.RunUntil(ArmyWaits);
+		Assert.True(second.gameObject.activeInHierarchy);
+
+		Press(window, "BottomRight/MoveButton");
+		Assert.False(TutorialListener.HasShownTutorials);
+		Assert.True(UserDataStorage.FinishedTutorialsContains(1));
+		TestGame.AssertNoExceptions();
+	}
+
+	// The first level's second item slot holds the healing potion: refused while the army is unhurt, used once
+	// it is hurt.
+	[Fact]
+	public void ItemFromTheBattleItemSlotIsUsedOnlyWhenItCanWork()
+	{
+		BattlefieldWindow window = SkipIntro();
+		BattleItem slot = window.transform.Find("BottomCenter/BattleItems/BattleItemsContainer/BattleItem2").GetComponent<BattleItem>();
+		Assert.Equal(3, slot.Data.count);
+
+		Press(slot, "Button");
+		Assert.Equal(3, UserDataStorage.GetUpdatedItem(slot.Data.item_id).count);
+
+		TestGame.RunUntil(() =>
+		{
+			if (FieldArmyController.instance.HasDamagedUnits() && ArmyWaits()) return true;
+			if (ArmyWaits()) BattlefieldWindow.AutoMoveForward();
+			return false;
+		});
+		float health = FieldArmyController.instance.ArmyUnits.Sum(u => u.health);
+		Press(slot, "Button");
+		TestGame.Frames(30);
+
+		Assert.Equal(2, UserDataStorage.GetUpdatedItem(slot.Data.item_id).count);
+		Assert.Equal(2, slot.Data.count);
+		Assert.True(FieldArmyController.instance.ArmyUnits.Sum(u => u.health) > health);
+		TestGame.AssertNoExceptions();
+	}
+
+	// After a move (which picks up the items ahead) the army may be rearranged when its melee pauses: the
+	// picture of boost items does not stay open in the way.
+	[Fact]
+	public void ArmyMonsterCanBeDraggedAfterAMove()
+	{
+		BattlefieldWindow window = SkipIntro();
+		Press(window, "BottomRight/MoveButton");
+		TestGame.RunUntil(() => FieldController.IsBattlePhase && FieldController.instance.swipePaused);
+		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0];
+
+		Assert.False(PictureWindow.IsInstantiatedAndShown());
+		Assert.False(WindowManager.ShouldDisableClicksOnFieldObjects);
+		Tap(monster);
+		typeof(MonsterActionListener).GetMethod("Fire", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { MonsterActionListener.ActionType.DragStarts, monster, false });
+		Assert.True(MonsterActionBehaviour<MoveBehaviour>.instance.dragging);
+		Assert.Same(monster, MonsterActionBehaviour<MoveBehaviour>.instance.draggingMonster);
+		TestGame.AssertNoExceptions();
+	}
+
+	// A new player wins the first two levels; the monsters caught on the way wait in the capture window, a
+	// double tap on each captures it, and Next puts them in the backpack, each with an id of its own.
+	[Fact]
+	public void MonstersCapturedInBattleLandInTheBackpackWithTheirOwnIds()
+	{
+		SkipIntro();
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving) BattlefieldWindow.AutoMoveForward();
+			return LevelCompletedWindow.IsInstantiatedAndShown();
+		}, 5000);
+		int caught = CaptureInfoWindow.capturedMonsters.Count;
+		Assert.True(caught > 0);
+		Assert.Empty(UserDataStorage.BackPack_Monsters);
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+			}
+			return CaptureInfoWindow.IsInstantiatedAndShown();
+		});
+		CaptureInfoWindow window = WindowScriptCore<CaptureInfoWindow>.instance;
+		MonsterCaptured[] cards = window.GetComponentsInChildren<MonsterCaptured>();
+		Assert.Equal(caught, cards.Length);
+		Assert.False(window.transform.Find("BottomRight/NextButton").gameObject.activeSelf);
+
+		foreach (MonsterCaptured card in cards)
+		{
+			Monster monster = card.transform.Find("Monster").GetComponent<Monster>();
+			Tap(monster);
+			Assert.Equal(MonsterCaptured.State.CanCapture, card.state);
+			Tap(monster);
+		}
+		TestGame.Frames(30);
+		Assert.All(cards, card => Assert.Equal(MonsterCaptured.State.Captured, card.state));
+		Press(window, "BottomRight/NextButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown());
+
+		Assert.Equal(cards.Select(c => c.monData.monster_id).OrderBy(id => id), UserDataStorage.BackPack_Monsters.Select(m => m.monster_id).OrderBy(id => id));
+		Assert.All(UserDataStorage.BackPack_Monsters, m => Assert.True(m.real_id > 0));
+		Assert.Equal(caught, UserDataStorage.BackPack_Monsters.Select(m => m.real_id).Distinct().Count());
+		Assert.Empty(CaptureInfoWindow.capturedMonsters);
+		TestGame.AssertNoExceptions();
+	}
+}
