@@ -8,12 +8,6 @@ public class DataTests : IDisposable
 {
 	public void Dispose() { EngineHost.Reset(); }
 
-	static void Press(Component window, string button)
-	{
-		Transform t = window.transform.Find(button);
-		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
-	}
-
 	// A new player wins level 1-1-1 (the game then plays level 1-1-2 at once), takes the victory
 	// window's OK and the windows after it (capturing all in the capture window), and is back on the
 	// map; the completed levels and their gold and experience are in the profile that a second start reads.
@@ -36,13 +30,13 @@ public class DataTests : IDisposable
 		{
 			if (++n % 60 == 0)
 			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
-				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
-				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
-				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) TestGame.Press(RewardWindow.instance, "Bottom/GetRewardButton");
+				if (CollectInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
 			}
 			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
 		}, 3000);

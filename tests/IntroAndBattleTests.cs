@@ -10,17 +10,11 @@ public class IntroAndBattleTests : IDisposable
 {
 	public void Dispose() { EngineHost.Reset(); }
 
-	static void Press(Component window, string button)
-	{
-		Transform t = window.transform.Find(button);
-		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
-	}
-
 	// A new player skips the intro into the first level.
 	static BattlefieldWindow SkipIntro()
 	{
 		TestGame.StartOffline(0);
-		Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
+		TestGame.Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
 		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null);
 		return WindowScriptCore<BattlefieldWindow>.instance;
 	}
@@ -55,7 +49,7 @@ public class IntroAndBattleTests : IDisposable
 		Assert.True(intro.Find("Step2").gameObject.activeInHierarchy);
 		Assert.False(BattlefieldWindow.IsInstantiatedAndShown());
 
-		Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
+		TestGame.Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
 		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown());
 
 		Assert.False(IntroWindow.IsInstantiatedAndShown());
@@ -75,7 +69,7 @@ public class IntroAndBattleTests : IDisposable
 		Assert.True(first.gameObject.activeInHierarchy);
 		Assert.Equal("Tap Forward: your army moves on and fights the enemies ahead.", first.Find("Anchor/Objects/Text").GetComponent<UILabel>().text);
 
-		Press(window, "BottomRight/MoveButton");
+		TestGame.Press(window, "BottomRight/MoveButton");
 		Assert.False(first.gameObject.activeSelf);
 		Assert.True(TutorialListener.TutorialShown(1, 2));
 		TestGame.RunUntil(() => FieldController.IsBattlePhase);
@@ -83,7 +77,7 @@ public class IntroAndBattleTests : IDisposable
 		TestGame.RunUntil(ArmyWaits);
 		Assert.True(second.gameObject.activeInHierarchy);
 
-		Press(window, "BottomRight/MoveButton");
+		TestGame.Press(window, "BottomRight/MoveButton");
 		Assert.False(TutorialListener.HasShownTutorials);
 		Assert.True(UserDataStorage.FinishedTutorialsContains(1));
 		TestGame.AssertNoExceptions();
@@ -98,7 +92,7 @@ public class IntroAndBattleTests : IDisposable
 		BattleItem slot = window.transform.Find("BottomCenter/BattleItems/BattleItemsContainer/BattleItem2").GetComponent<BattleItem>();
 		Assert.Equal(3, slot.Data.count);
 
-		Press(slot, "Button");
+		TestGame.Press(slot, "Button");
 		Assert.Equal(3, UserDataStorage.GetUpdatedItem(slot.Data.item_id).count);
 
 		TestGame.RunUntil(() =>
@@ -108,7 +102,7 @@ public class IntroAndBattleTests : IDisposable
 			return false;
 		});
 		float health = FieldArmyController.instance.ArmyUnits.Sum(u => u.health);
-		Press(slot, "Button");
+		TestGame.Press(slot, "Button");
 		TestGame.Frames(30);
 
 		Assert.Equal(2, UserDataStorage.GetUpdatedItem(slot.Data.item_id).count);
@@ -123,7 +117,7 @@ public class IntroAndBattleTests : IDisposable
 	public void ArmyMonsterCanBeDraggedAfterAMove()
 	{
 		BattlefieldWindow window = SkipIntro();
-		Press(window, "BottomRight/MoveButton");
+		TestGame.Press(window, "BottomRight/MoveButton");
 		TestGame.RunUntil(() => FieldController.IsBattlePhase && FieldController.instance.swipePaused);
 		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0];
 
@@ -155,8 +149,8 @@ public class IntroAndBattleTests : IDisposable
 		{
 			if (++n % 60 == 0)
 			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
 			}
 			return CaptureInfoWindow.IsInstantiatedAndShown();
 		});
@@ -174,7 +168,7 @@ public class IntroAndBattleTests : IDisposable
 		}
 		TestGame.Frames(30);
 		Assert.All(cards, card => Assert.Equal(MonsterCaptured.State.Captured, card.state));
-		Press(window, "BottomRight/NextButton");
+		TestGame.Press(window, "BottomRight/NextButton");
 		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown());
 
 		Assert.Equal(cards.Select(c => c.monData.monster_id).OrderBy(id => id), UserDataStorage.BackPack_Monsters.Select(m => m.monster_id).OrderBy(id => id));

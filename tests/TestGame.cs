@@ -126,4 +126,11 @@ static class TestGame
 		}
 		Assert.True(done());
 	}
+
+	/// <summary>Presses a window's button at the given path as a player does, if it is there and on.</summary>
+	public static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
+	}
 }
