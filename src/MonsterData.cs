@@ -67,7 +67,7 @@ public class MonsterData
 	public SkinData currentSkin;
 
 	// one copy's state
-	public int real_id = -1;
+	public int real_id = 0;
 	public int level = 1;
 	public int Exp;
 	public Vector2 ArmyPlace;
@@ -289,7 +289,8 @@ public class MonsterData
 
 	public bool HasModifier(SkillData.ModifierType mod)
 	{
-		return Modifiers.Contains(mod);
+		// Asked for the targets of the player's items: the player's own monsters are their friends.
+		return Modifiers.Contains(mod) || mod == SkillData.ModifierType.FRIENDS && Owner == OwnerType.PLAYER;
 	}
 
 	public bool HasModifiersFromList(List<SkillData.ModifierType> mods)
@@ -924,7 +925,7 @@ public class MonsterData
 		copy.permanentSources = new Dictionary<string, KeyValuePair<ItemData.ParameterType, float>>(permanentSources);
 		copy.fieldView = copy.backpackArmyView = null;
 		copy.backpackPlaceView = null;
-		copy.real_id = -1;
+		copy.real_id = 0;
 		copy.level = 1;
 		copy.Exp = 0;
 		copy.ArmyPlace = Vector2.zero;
