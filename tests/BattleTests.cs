@@ -10,7 +10,7 @@ public class BattleTests : IDisposable
 {
 	public void Dispose() { EngineHost.Reset(); }
 
-	static LevelCompletedWindow Fight()
+	internal static LevelCompletedWindow Fight()
 	{
 		TestGame.RunUntil(() =>
 		{

@@ -25,21 +25,7 @@ public class DataTests : IDisposable
 		Assert.Contains(MapLevelDataObscured.FirstLevel, UserDataStorage.dataobj.levels_completed);
 		TestGame.Frames(300);
 
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) TestGame.Press(RewardWindow.instance, "Bottom/GetRewardButton");
-				if (CollectInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
-				if (CaptureInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
-				if (CaptureInfoWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
-			}
-			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
-		}, 3000);
+		TestGame.PressBackToMap();
 		double gold = UserDataStorage.Gold, exp = UserDataStorage.Exp;
 		Assert.True(gold >= goldBefore + 60);
 		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);

@@ -34,7 +34,6 @@ public class EconomyTests
 		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_2");
 		for (int i = 0; i < 2; i++)
 		{
-			output.WriteLine("buy shown " + BuyItemWindow.IsInstantiatedAndShown());
 			Click(card.Find("Button"));
 			TestGame.Frames(10);
 			Click(BuyItemWindow.instance.transform.Find("BuyButton"));
@@ -152,12 +151,6 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	static void Press(Component window, string button)
-	{
-		Transform t = window.transform.Find(button);
-		if (t != null && t.gameObject.activeInHierarchy) Click(t);
-	}
-
 	// The first trial (level 1-2-1, finished without demons: the army has none) from the map's trials
 	// button: its Fight plays the level; won, its contract's gold is paid with the victory and recorded.
 	[Fact]
@@ -170,30 +163,11 @@ public class EconomyTests
 		WindowScriptCore<MapWindow>.instance.onTrialsPressed();
 		TestGame.Frames(10);
 		Click(TrialsWindow.instance.transform.Find("Anchor/Container/Controller/item_1/Open/FightButton"));
-		TestGame.RunUntil(() =>
-		{
-			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
-				BattlefieldWindow.AutoMoveForward();
-			return LevelCompletedWindow.IsInstantiatedAndShown();
-		}, 5000);
+		BattleTests.Fight();
 		Assert.Equal(trialLevel, UserDataStorage.currentLevel.mapLevel);
 		Assert.True(FieldController.JustWon);
-		TestGame.Frames(300);
 		double gold = UserDataStorage.Gold;
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
-				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
-				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
-			}
-			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
-		}, 3000);
+		TestGame.PressBackToMap();
 
 		Assert.Contains(UserDataStorage.completedContracts, c => c.completed && c.sector == 1 && c.location == 2 && c.level == 1);
 		Assert.Equal(gold + 20 + 60, UserDataStorage.Gold);
