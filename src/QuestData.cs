@@ -178,7 +178,7 @@ public class QuestData
 	/// </summary>
 	public void TakeReward()
 	{
-		if (!CanGet()) return;
+		if (!isCompleted || isFired) return;
 		isFired = true;
 		if (reward != null)
 			UserDataStorage.ApplyReward(reward, true);
