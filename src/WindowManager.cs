@@ -91,8 +91,10 @@ public class WindowManager : MonoBehaviour
                     HideWindow(other);
         }
         w.gameObject.SetActive(true);
-        w.isShown = true;
+        // Show() sees the window as it was (a window that refreshes only when newly shown checks
+        // isShown); it counts as shown after it
         w.Show();
+        w.isShown = true;
         if (forceMapWindowAlpha)
             w.GetComponent<UIPanel>().alpha = 1f;
         if (tween)
@@ -300,21 +302,10 @@ public class WindowManager : MonoBehaviour
     {
         Debug.Log("Start: intro for a new player");
         HideAllWindows();
-        if (!WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
-        {
-            RecieveIntroFinished();
-            return;
-        }
-        try
-        {
+        if (WindowScriptCore<IntroWindow>.instance.ShowIntroEnabled)
             IntroWindow.ShowIntro(1);
-        }
-        catch (Exception e)
-        {
-            // An intro without its art (scenes and steps) cannot play; the first level follows.
-            Debug.LogException(e);
+        else
             RecieveIntroFinished();
-        }
     }
 
     public static void RecieveIntroFinished()

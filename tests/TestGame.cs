@@ -42,8 +42,12 @@ static class TestGame
 	/// <summary>A clean engine: no objects, PlayerPrefs of the given persistent-data folder (by default a new one).</summary>
 	public static void InitEngine(string data = null)
 	{
+		// a new run: nothing left of the run before it (tutorial steps shown, the game's delayed procedures,
+		// the strike handler of a battle left midway)
+		TutorialListener.instance.ResetTutorials();
 		EngineHost.Reset();
-		Initializer.StopAllDelayedProcedures(); // a new run has none of the last one's delayed calls
+		Initializer.StopAllDelayedProcedures();
+		typeof(FieldMonster).GetField("MonsterStriked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Exceptions.Clear();
 		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
 		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
@@ -122,5 +126,33 @@ static class TestGame
 			System.Threading.Thread.Sleep(5);
 		}
 		Assert.True(done());
+	}
+
+	/// <summary>Presses a window's button at the given path as a player does, if it is there and on.</summary>
+	public static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
+	}
+
+	/// <summary>After a level's end: takes the result windows' buttons (victory, experience, new rank, rewards,
+	/// collected items, captures) as a player does, until the map is back.</summary>
+	public static void PressBackToMap()
+	{
+		int n = 0;
+		RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
+				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
+				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
+			}
+			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
+		}, 3000);
 	}
 }
