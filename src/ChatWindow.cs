@@ -584,8 +584,9 @@ public class ChatWindow : WindowScriptCore<ChatWindow>
                     type = CommonMessage.MESSAGETYPE.OFFICER;
                 }
 
+				// the post's id tells a refresh's new posts from those shown (RecievePosts)
 				chatPosts.Add(new CommonMessage(guidlPost.player_name, guidlPost.profile_id, guidlPost.message,
-                    guidlPost.GetMessageDateTime(), type, guidlPost.extra));
+                    guidlPost.GetMessageDateTime(), type, guidlPost.extra) { message_id = guidlPost.id.ToString() });
             }
         }
         chatPosts.Reverse();

@@ -222,6 +222,21 @@ public class GuildTests : IDisposable
 		RealFrames(10);
 		Assert.Equal(new[] { "Hello wolves" }, ShownPosts(window));
 		TestGame.AssertNoExceptions();
+
+		// the chat's guild tab: Alice's post, then Bob's own, shown at once and brought back by the
+		// chat's next refresh of new posts
+		Press(window.CloseButton);
+		Press(WindowScriptCore<MapWindow>.instance.transform, "RightButtonContainer/ChatButton");
+		ChatWindow chat = WindowScriptCore<ChatWindow>.instance;
+		Press(chat.GuildBtn);
+		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
+		Assert.Equal(new[] { "Hello wolves" }, chat.chatController.Messages_Data.ConvertAll(m => m.message));
+		Type(chat.InputField, "Hi Alice");
+		Press(chat.SendBtn.transform);
+		Assert.Single(chat.chatController.ThisPlayerLocalMessages);
+		TestGame.RunUntilAnswered(() => chat.chatController.ThisPlayerLocalMessages.Count == 0);
+		Assert.Equal(new[] { "Hello wolves", "Hi Alice" }, chat.chatController.Messages_Data.ConvertAll(m => m.message));
+		TestGame.AssertNoExceptions();
 	}
 
 	/// <summary>The game-server stand-in's rows of one kind (the state players already have there).</summary>
