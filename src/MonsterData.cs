@@ -67,7 +67,7 @@ public class MonsterData
 	public SkinData currentSkin;
 
 	// one copy's state
-	public int real_id = -1;
+	public int real_id;
 	public int level = 1;
 	public int Exp;
 	public Vector2 ArmyPlace;
@@ -924,7 +924,7 @@ public class MonsterData
 		copy.permanentSources = new Dictionary<string, KeyValuePair<ItemData.ParameterType, float>>(permanentSources);
 		copy.fieldView = copy.backpackArmyView = null;
 		copy.backpackPlaceView = null;
-		copy.real_id = -1;
+		copy.real_id = 0;
 		copy.level = 1;
 		copy.Exp = 0;
 		copy.ArmyPlace = Vector2.zero;

@@ -51,7 +51,7 @@ public class MonsterSaveDataObscured
 
 	public MonsterSaveDataObscured()
 	{
-		real_id = -1;
+		real_id = 0;
 	}
 
 	/// <summary>
