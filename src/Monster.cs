@@ -10,7 +10,7 @@ public class Monster : MonoBehaviour
 	static readonly float BREATH_TIME = 1.2f;
 	static readonly float BREATH_SCALE = 1.04f;
 
-	private MonsterData _data;
+	private MonsterData _data = new MonsterData();
 	private Vector2 _coords;
 	private UISprite _image;
 	private UISprite _frame;
