@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A click on a monster (army, backpack, or an enemy off the field) opens its info window; a click
-/// on an enemy on the field is a target choice (TargetBehaviour).
+/// on an enemy on the field is a target choice (TargetBehaviour). While the fuse, sell or evolve
+/// window is shown, the click is theirs.
 /// </summary>
 public class InfoBehaviour : MonsterActionBehaviour<InfoBehaviour>
 {
@@ -10,7 +11,8 @@ public class InfoBehaviour : MonsterActionBehaviour<InfoBehaviour>
 	{
 		return actionAllowed && action == MonsterActionListener.ActionType.Click && obj is Monster && (obj as Monster).Data != null
 			&& !(obj is EnemyMonster && FieldController.inField)
-			&& !FieldController.IsBattlePhase && !MonsterActionBehaviour<MoveBehaviour>.instance.dragging;
+			&& !FieldController.IsBattlePhase && !MonsterActionBehaviour<MoveBehaviour>.instance.dragging
+			&& !WindowScriptCore<FuseWindow>.IsInstantiatedAndShown() && !WindowScriptCore<SellWindow>.IsInstantiatedAndShown() && !WindowScriptCore<EvolveWindow>.IsInstantiatedAndShown();
 	}
 
 	public override bool ProcessAction(MonsterActionListener.ActionType action, Object obj)
