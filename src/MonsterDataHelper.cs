@@ -102,6 +102,8 @@ public class MonsterDataHelper : XMLHandler
 			m.evolve_price = a("evolve_price");
 			if (monsterSkills.ContainsKey(m.monster_id))
 				m.Skills = monsterSkills[m.monster_id];
+			// the row's own look is the monster's default skin, family -1 in the skin chooser
+			m.defaultSkin = m.currentSkin = new SkinData { familyId = -1, monsterId = m.monster_id, image = m.image, imageScale = m.imageScale, small_atlas_num = m.small_atlas_num };
 			_monsters.Add(m);
 			_byId[m.monster_id] = m;
 		}
