@@ -3,7 +3,8 @@ using Holoville.HOTween;
 
 /// <summary>
 /// Slides its object along x by the pointer drag, kept between leftDragLimit and rightDragLimit;
-/// reaching the right or left limit calls the delegate given for it.
+/// a move that reaches the right or left limit calls the delegate given for it (a move by 0 only
+/// keeps the object within the limits).
 /// </summary>
 public class Drag_Zoom : MonoBehaviour
 {
@@ -51,13 +52,13 @@ public class Drag_Zoom : MonoBehaviour
 		if (x >= rightDragLimit)
 		{
 			x = rightDragLimit;
-			if (onRightLimit != null)
+			if (dx != 0f && onRightLimit != null)
 				onRightLimit();
 		}
 		else if (x <= leftDragLimit)
 		{
 			x = leftDragLimit;
-			if (onLeftLimit != null)
+			if (dx != 0f && onLeftLimit != null)
 				onLeftLimit();
 		}
 		transform.localPosition = new Vector3(x, transform.localPosition.y, transform.localPosition.z);
