@@ -14,12 +14,14 @@ public partial class UserDataStorage
 	#region Load, save and time
 
 	/// <summary>
-	/// The profile is in: energy and rage that came back meanwhile are added, the flag the start
-	/// polls is set and the bank applies purchases that waited for it. The start (Initializer)
-	/// then closes the loading screen and opens the map.
+	/// The profile is in: the level's unlocks are applied again and its monsters marked known,
+	/// energy and rage that came back meanwhile are added, the flag the start polls is set and the
+	/// bank applies purchases that waited for it. The start (Initializer) then closes the loading
+	/// screen and opens the map.
 	/// </summary>
 	public static void RecieveUserLoaded()
 	{
+		RecountLevelsAndUnlock();
 		RestoreEnergyAndRage();
 		User_Loaded = true;
 		BankManager.RecieveUserLoaded();
