@@ -10,9 +10,9 @@ public class FuseBehaviour : MonsterActionBehaviour<FuseBehaviour>
 
 	public override bool SignalAndObjectFitsBehaviour(MonsterActionListener.ActionType action, Object obj, Object prevObject = null, bool recheck = false)
 	{
-		if (action != MonsterActionListener.ActionType.Click || !(obj is BackpackMonster) || !WindowScriptCore<FuseWindow>.IsInstantiatedAndShown())
-			return false;
-		bool fits = actionAllowed && !oneActionBlock;
+		bool fits = action == MonsterActionListener.ActionType.Click && obj is BackpackMonster && WindowScriptCore<FuseWindow>.IsInstantiatedAndShown()
+			&& actionAllowed && !oneActionBlock;
+		// any signal ends the block (as EvolveBehaviour's), so it skips only the click of the tap that opened the window
 		oneActionBlock = false;
 		return fits;
 	}

@@ -10,9 +10,9 @@ public class SellBehaviour : MonsterActionBehaviour<SellBehaviour>
 
 	public override bool SignalAndObjectFitsBehaviour(MonsterActionListener.ActionType action, Object obj, Object prevObject = null, bool recheck = false)
 	{
-		if (action != MonsterActionListener.ActionType.Click || !(obj is BackpackMonster) || !WindowScriptCore<SellWindow>.IsInstantiatedAndShown())
-			return false;
-		bool fits = actionAllowed && !oneTimeBlock;
+		bool fits = action == MonsterActionListener.ActionType.Click && obj is BackpackMonster && WindowScriptCore<SellWindow>.IsInstantiatedAndShown()
+			&& actionAllowed && !oneTimeBlock;
+		// any signal ends the block (as EvolveBehaviour's), so it skips only the click of the tap that opened the window
 		oneTimeBlock = false;
 		return fits;
 	}
