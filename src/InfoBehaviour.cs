@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// A click on a monster (army, backpack, or an enemy off the field) opens its info window; a click
-/// on an enemy on the field is a target choice (TargetBehaviour). While the fuse, sell or evolve
-/// window is shown, the click is theirs.
+/// A click on a monster (army, backpack, or an enemy off the field) opens its info in the compare
+/// window (compare, skins, warlord); a click on an enemy on the field is a target choice
+/// (TargetBehaviour). While the fuse, sell or evolve window is shown, the click is theirs.
 /// </summary>
 public class InfoBehaviour : MonsterActionBehaviour<InfoBehaviour>
 {
@@ -17,7 +17,11 @@ public class InfoBehaviour : MonsterActionBehaviour<InfoBehaviour>
 
 	public override bool ProcessAction(MonsterActionListener.ActionType action, Object obj)
 	{
-		MonsterInfoWindow.ShowInfo((obj as Monster).Data, null, obj is BackpackMonster);
+		// while a monster's info is shown, a tap on one of the listed monsters compares the two
+		if (MonsterCompareWindow.CanShowSecondMonster)
+			MonsterCompareWindow.ShowSecondMonsterInfo((obj as Monster).Data);
+		else
+			MonsterCompareWindow.ShowMonsterInfo((obj as Monster).Data);
 		return true;
 	}
 }
