@@ -1,0 +1,259 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The monster jobs of a returning player, from the map's army button: evolve, sell, a monster's
+// info with a skin bought, the army rearranged with backpack slots bought, and the sets.
+public class MonsterTests : IDisposable
+{
+	public void Dispose() { EngineHost.Reset(); }
+
+	static void Click(Transform button)
+	{
+		button.GetComponent<ButtonListener>().OnClick();
+	}
+
+	static readonly BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+
+	/// <summary>A tap on a monster as MonsterActionListener turns one into actions (press, no-delay click, click).</summary>
+	static void Tap(Monster monster)
+	{
+		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", Static);
+		typeof(MonsterActionListener).GetField("prevDownObject", Static).SetValue(null, down.GetValue(null));
+		down.SetValue(null, monster);
+		foreach (MonsterActionListener.ActionType action in new[] { MonsterActionListener.ActionType.MouseDown, MonsterActionListener.ActionType.NoDelayClick, MonsterActionListener.ActionType.Click })
+			typeof(MonsterActionListener).GetMethod("Fire", Static).Invoke(null, new object[] { action, monster, false });
+		TestGame.Frames(30);
+	}
+
+	/// <summary>Two taps on a monster after a button was pressed (what the evolve window takes).</summary>
+	static void DoubleTap(Monster monster)
+	{
+		typeof(MonsterActionListener).GetField("downObject", Static).SetValue(null, null);
+		Tap(monster);
+		Tap(monster);
+	}
+
+	/// <summary>The backpack's picture of an owned monster of this kind.</summary>
+	static Monster InBackpack(int monsterId)
+	{
+		return BackpackUnitsController.instance.BackPackUnits.Find(p => p.Monster_Pic.gameObject.activeSelf && p.Monster_Pic.Data != null && p.Monster_Pic.Data.monster_id == monsterId).Monster_Pic;
+	}
+
+	static MonsterData Own(int monsterId, int exp = 0)
+	{
+		MonsterData monster = MonsterDataHelper.GetMonsterDataById(monsterId);
+		UserDataStorage.PlaceMonsterToBackpack(monster);
+		monster.Exp = exp;
+		return monster;
+	}
+
+	/// <summary>A player who won the first level and has what 'had' gives starts again on the saved
+	/// profile, and opens the army from the map's army button.</summary>
+	static void StartReturningAndOpenArmy(Action had)
+	{
+		TestGame.StartOffline(0);
+		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+		had();
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
+		TestGame.Frames(60);
+	}
+
+	static Transform Backpack(string path) { return WindowScriptCore<BackPackWindow>.instance.transform.Find(path); }
+
+	// The direwolf's recipe: a wolf and an imp, both from level 5, and 500 gold.
+	[Fact]
+	public void EvolveTakesTheRecipesIngredientsAndPriceAndASecondTryWithoutThemIsRefused()
+	{
+		StartReturningAndOpenArmy(() =>
+		{
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.EvolveUnlockLevel);
+			UserDataStorage.dataobj.level = 3;
+			UserDataStorage.dataobj.AddRecipe(6);
+			UserDataStorage.Gold = 1000;
+			UserDataStorage.dataobj.army_monsters.Find(m => m.monster_id == 2).Exp = 100000;
+			Own(2, 100000);
+			Own(4, 100000);
+		});
+
+		Click(Backpack("BottomButtonsPanel/EvolveStateButton"));
+		TestGame.Frames(60);
+		DoubleTap(InBackpack(2));
+		DoubleTap(InBackpack(4));
+		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
+		Transform tapToGoOn = EvolveWindow.instance.transform.Find("MegaEvolve/Fade");
+		TestGame.RunUntil(() => tapToGoOn.GetComponent<ButtonListener>() != null && tapToGoOn.GetComponent<ButtonListener>().function != null);
+		Click(tapToGoOn);
+		TestGame.Frames(60);
+
+		Assert.Equal(500, (int)UserDataStorage.Gold);
+		MonsterData direwolf = UserDataStorage.BackPack_Monsters.Single(m => m.monster_id == 6);
+		Assert.True(direwolf.real_id > 0);
+		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 2);
+		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4);
+
+		// the wolf left has no imp beside it
+		DoubleTap(InBackpack(2));
+		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
+		TestGame.Frames(300);
+
+		Assert.Equal(500, (int)UserDataStorage.Gold);
+		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 6);
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void TwoTappedMonstersAreSoldForTheirPrice()
+	{
+		StartReturningAndOpenArmy(() =>
+		{
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.SellUnlockLevel);
+			Own(4);
+			Own(5);
+		});
+		double gold = UserDataStorage.Gold;
+
+		Click(Backpack("BottomButtonsPanel/SellButton"));
+		TestGame.Frames(60);
+		Tap(InBackpack(4));
+		Tap(InBackpack(5));
+		Assert.False(MonsterCompareWindow.IsInstantiatedAndShown());
+		Click(SellWindow.instance.transform.Find("SellButton"));
+		TestGame.Frames(60);
+
+		Assert.Equal(gold + 15 + 15, UserDataStorage.Gold);
+		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4 || m.monster_id == 5);
+		TestGame.AssertNoExceptions();
+	}
+
+	// The knight's gold skin (family 2) costs 300 gems.
+	[Fact]
+	public void TappedMonstersInfoShowsAndItsSkinIsBought()
+	{
+		StartReturningAndOpenArmy(() =>
+		{
+			UserDataStorage.Gems = 400;
+			Own(4); // listed beside the info for comparing
+		});
+		MonsterData knight = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1);
+
+		Tap(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data == knight));
+		Assert.True(MonsterCompareWindow.IsInstantiatedAndShown());
+		Click(MonsterCompareWindow.instance.transform.Find("RightMenu/SkinContainer/SkinButton"));
+		TestGame.Frames(60);
+		Transform chooser = ChooseHeroWindow.instance.transform;
+		for (int i = 0; i < 2; i++)
+		{
+			Click(chooser.Find("Container/ArrowRight"));
+			TestGame.Frames(30);
+		}
+		Click(chooser.Find("Container/ChooseButton"));
+		TestGame.Frames(60);
+
+		Assert.Equal(100, (int)UserDataStorage.Gems);
+		Assert.Equal(2, (int)UserDataStorage.GetActualSkin(1).familyId);
+		Assert.Equal("knight_gold", knight.image);
+		TestGame.AssertNoExceptions();
+	}
+
+	// 10 gems: short of the gold skin (300) and of a backpack column (20).
+	[Fact]
+	public void SkinAndBackpackSlotsAreRefusedWithoutTheirGems()
+	{
+		StartReturningAndOpenArmy(() => UserDataStorage.Gems = 10);
+		int slots = UserDataStorage.BackPackMaxCount;
+
+		Click(BackpackUnitsController.instance.transform.Find("BuySlotRow"));
+		TestGame.Frames(30);
+		Click(BuyBackpackSlotWindow.instance.transform.Find("ButtonsPanel/BuySlotSmall"));
+		TestGame.Frames(30);
+		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		Click(NoMoneyWindow.instance.transform.Find("CloseButton"));
+		TestGame.Frames(30);
+		Click(BuyBackpackSlotWindow.instance.transform.Find("CloseButton"));
+		TestGame.Frames(30);
+		Tap(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 1));
+		Click(MonsterCompareWindow.instance.transform.Find("RightMenu/SkinContainer/SkinButton"));
+		TestGame.Frames(60);
+		for (int i = 0; i < 2; i++)
+		{
+			Click(ChooseHeroWindow.instance.transform.Find("Container/ArrowRight"));
+			TestGame.Frames(30);
+		}
+		Click(ChooseHeroWindow.instance.transform.Find("Container/ChooseButton"));
+		TestGame.Frames(60);
+
+		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		Assert.Equal(10, (int)UserDataStorage.Gems);
+		Assert.Equal(slots, UserDataStorage.BackPackMaxCount);
+		Assert.Null(UserDataStorage.GetActualSkin(1));
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void ArmyIsRearrangedFromTheMapsArmyButtonAndBackpackSlotsAreBought()
+	{
+		StartReturningAndOpenArmy(() =>
+		{
+			UserDataStorage.Gems = Constants.RESERVE_ONE_COLUMN_PRICE;
+			Own(4);
+		});
+		Assert.True(TeamPanelWindow.IsInstantiatedAndShown() && BackPackWindow.IsInstantiatedAndShown());
+		MonsterData wolf = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 2), archer = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 3);
+		Vector2 wolfPlace = wolf.ArmyPlace, archerPlace = archer.ArmyPlace;
+		int slots = UserDataStorage.BackPackMaxCount;
+
+		// the archer dropped on the wolf (what MoveBehaviour's drop does), the imp dropped on a free place
+		ArmyMonster archerView = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data == archer);
+		MoveMonstersController.SwapMonsters(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data == wolf), archerView, false, false, false, false);
+		Vector2 free = UserDataStorage.dataobj.available_army_tiles.Select(t => (Vector2)t).First(t => !UserDataStorage.GetCurrentArmy().Exists(m => m.ArmyPlace == t));
+		MoveMonstersController.PlaceMonster(free, InBackpack(4), null, false, false, false, true, true, true);
+		TestGame.Frames(30);
+		Click(BackpackUnitsController.instance.transform.Find("BuySlotRow"));
+		TestGame.Frames(30);
+		Click(BuyBackpackSlotWindow.instance.transform.Find("ButtonsPanel/BuySlotSmall"));
+		TestGame.Frames(30);
+
+		Assert.Equal(new[] { archerPlace, wolfPlace }, new[] { wolf.ArmyPlace, archer.ArmyPlace });
+		Assert.Equal(free, UserDataStorage.GetCurrentArmy().Single(m => m.monster_id == 4).ArmyPlace);
+		Assert.Equal(4, BackPackArmyController.instance.ArmyUnits.Count);
+		Assert.Equal(slots + Constants.ITEMS_IN_COLUMN, UserDataStorage.BackPackMaxCount);
+		Assert.Equal(0, (int)UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Set 1 needs the knight and the archer (the start army), set 2 the imp and the brute.
+	[Fact]
+	public void SetsCountOwnedMonstersAndACompletedSetGivesItsBonus()
+	{
+		StartReturningAndOpenArmy(() =>
+		{
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.SetsUnlockLevel);
+			UserDataStorage.KnewSet(SetsDataHelper.GetSetById(1));
+			UserDataStorage.KnewSet(SetsDataHelper.GetSetById(2));
+			Own(4);
+		});
+		MonsterData knight = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1);
+		float attack = knight.permanentAttackBonus;
+
+		Click(Backpack("BottomButtonsPanel/ReceptButton"));
+		TestGame.Frames(60);
+		SetElement[] rows = SetWindow.instance.GetComponentsInChildren<SetElement>();
+
+		Assert.Equal(new[] { 2, 1 }, new[] { SetsDataHelper.GetSetById(1).collectedNum(), SetsDataHelper.GetSetById(2).collectedNum() });
+		Assert.Equal(new[] { true, false }, new[] { 1, 2 }.Select(i => rows[1].transform.Find("Elements/Element_" + i + "/Check").GetComponent<UISprite>().enabled));
+		Click(rows[0].transform.Find("ActionButton"));
+		TestGame.Frames(60);
+
+		Assert.True(UserDataStorage.IsSetActual(1));
+		Assert.False(UserDataStorage.IsSetActual(2));
+		Assert.True(knight.permanentAttackBonus > attack);
+		TestGame.AssertNoExceptions();
+	}
+}
