@@ -143,6 +143,8 @@ public class Initializer : MonoBehaviour
         // the other scene objects that the code finds by name
         foreach (string sceneObject in new[] { "SoundManager", "QuestProgressHandler", "BattleCamera", "Difficulty_TF" })
             LoadRoot(sceneObject);
+        // the scene's listener that clears finished castle upgrades and researches (nothing looks it up)
+        new GameObject("TowersListner").AddComponent<TowersListner>();
         UI_camera = GUI_Root.transform.Find("Camera").GetComponent<Camera>();
         Map_Camera = Map_UI_Root.transform.Find("Camera").GetComponent<Camera>();
         Battle_Camera = Battle_UI_Root.transform.Find("Camera").GetComponent<Camera>();
@@ -218,6 +220,9 @@ public class Initializer : MonoBehaviour
         LoadingScreen.StopShowLoading();
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
+        // the map's sectors are laid out with their data before any level starts (a new player's
+        // first level finds its location there, FieldController.cs:458)
+        MapManager.SetMapEnabled(true);
         if (GameSettings.USE_SERVER)
             JalviRo.CheckForUnfinishedMatch();
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))

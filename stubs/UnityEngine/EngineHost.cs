@@ -26,13 +26,16 @@ namespace UnityEngine
             PlayerPrefs.Load();
         }
 
-        // One frame: Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys, clock.
+        // One frame: Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate, end-of-frame
+        // coroutines, destroys, clock.
         public static void Step()
         {
             phase++;
             MonoBehaviour[] all = behaviours.ToArray();
             foreach (MonoBehaviour mb in all)
                 if (!mb.destroyed && mb.awoken && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Send(mb, "Start"); }
+            foreach (MonoBehaviour mb in all)
+                if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) Send(mb, "FixedUpdate");
             foreach (MonoBehaviour mb in all)
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) Send(mb, "Update");
             RunCoroutines(false);
@@ -126,7 +129,7 @@ namespace UnityEngine
                 foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.go);
                 foreach (Component c in g.components.ToArray()) DestroyComponent(c, active);
                 g.destroyed = true;
-                g.transform.parent_?.children.Remove(g.transform);
+                g.transform.parent_?.Leave(g.transform);
             }
             else if (o is Component c)
             {

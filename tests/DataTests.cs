@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 18: the data rows the jobs read, checked through the start as a new player plays.
+public class DataTests : IDisposable
+{
+	public void Dispose() { EngineHost.Reset(); }
+
+	// A new player wins level 1-1-1 (the game then plays level 1-1-2 at once), takes the victory
+	// window's OK and the windows after it (capturing all in the capture window), and is back on the
+	// map; the completed levels and their gold and experience are in the profile that a second start reads.
+	[Fact]
+	public void FirstLevelIsWonAndItsRewardsSurviveARestart()
+	{
+		TestGame.StartOffline(0);
+		int goldBefore = (int)UserDataStorage.Gold;
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return LevelCompletedWindow.IsInstantiatedAndShown();
+		}, 5000);
+		Assert.Contains(MapLevelDataObscured.FirstLevel, UserDataStorage.dataobj.levels_completed);
+		TestGame.Frames(300);
+
+		TestGame.PressBackToMap();
+		double gold = UserDataStorage.Gold, exp = UserDataStorage.Exp;
+		Assert.True(gold >= goldBefore + 60);
+		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
+		TestGame.AssertNoExceptions();
+
+		TestGame.StartOffline(0, Application.persistentDataPath);
+
+		Assert.Equal(gold, UserDataStorage.Gold);
+		Assert.Equal(exp, UserDataStorage.Exp);
+		Assert.Contains(MapLevelDataObscured.FirstLevel, UserDataStorage.dataobj.levels_completed);
+		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
+		TestGame.AssertNoExceptions();
+	}
+}

@@ -1,0 +1,176 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EconomyTests
+{
+	static void Click(Transform button)
+	{
+		button.GetComponent<ButtonListener>().OnClick();
+	}
+
+	/// <summary>A returning player (the first level won) starts on the map.</summary>
+	static void StartReturning(params MapLevelDataObscured[] completed)
+	{
+		TestGame.StartOffline(0);
+		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
+		UserDataStorage.dataobj.levels_completed.AddRange(completed);
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		ButtonListener.SetAllButtonsInteractive(true); // a new run: the first level's battle had them off
+		TestGame.StartOffline(30, Application.persistentDataPath);
+	}
+
+	[Fact]
+	public void ShopItemIsBoughtForGemsAndRefusedWithoutThem()
+	{
+		StartReturning();
+		UserDataStorage.Gems = 17;
+		int count = UserDataStorage.GetUpdatedItem(2).count;
+
+		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
+		TestGame.Frames(30);
+		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_2");
+		for (int i = 0; i < 2; i++)
+		{
+			Click(card.Find("Button"));
+			TestGame.Frames(10);
+			Click(BuyItemWindow.instance.transform.Find("BuyButton"));
+			TestGame.Frames(10);
+		}
+
+		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(2).count);
+		Assert.Equal(2, UserDataStorage.Gems);
+		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void EnergyIsRefilledFromTheTopPanel()
+	{
+		StartReturning();
+		UserDataStorage.dataobj.level = Constants.energy_rank_lock;
+		UserDataStorage.Energy = 2;
+		int potions = UserDataStorage.GetUpdatedItem(2).count;
+
+		Click(TopPanel.instance.transform.Find("TopLeft/Energy"));
+		TestGame.Frames(10);
+		Click(EnergyWindow.instance.transform.Find("Bottom/Item"));
+		TestGame.Frames(10);
+
+		Assert.Equal(12, UserDataStorage.Energy);
+		Assert.Equal(potions - 1, UserDataStorage.GetUpdatedItem(2).count);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Dailies open with their level: one is handed out at the start, its reward is taken once.
+	[Fact]
+	public void CompletedDailyQuestGivesItsRewardOnce()
+	{
+		StartReturning(MapLevelDataObscured.daily_quests_unlock_level);
+		QuestData daily = UserDataStorage.CurrentQuests.Find(q => q.metatype == QuestData.QuestMetatype.Daily);
+		Assert.NotNull(daily);
+		daily.progress = daily.value;
+		// the dailies give gold or gems
+		System.Func<int> money = () => UserDataStorage.GetResourceCount(ResourceType.COINS) + UserDataStorage.GetResourceCount(ResourceType.GEMS);
+		int before = money();
+
+		WindowScriptCore<QuestWindow>.instance.ChangeStateToQuest();
+		TestGame.Frames(30);
+		Transform get = WindowScriptCore<QuestWindow>.instance.transform.Find("QuestAnchor/QuestContainer/DailyQuestContainer/Quest_" + daily.id + "/GetButton");
+		Click(get);
+		Click(get);
+		TestGame.Frames(30);
+
+		Assert.Equal(before + daily.reward.quantity, money());
+		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
+		TestGame.AssertNoExceptions();
+	}
+
+	// The castle's gems tower, tapped on the castle sector: announced, rebuilt from its ruins for gold,
+	// sped up for a gem, collected; a second upgrade is taken once the first is done (the player's main
+	// tower is at level 2, the rank the next level asks).
+	[Fact]
+	public void CastleTowerIsUpgradedTwice()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.dataobj.level = 5;
+		UserDataStorage.addTowerProgress(new CastleProgress(1, 2, 2, 2) { isUpgraded = true });
+		UserDataStorage.Gold = 2200;
+		UserDataStorage.Stones = 100;
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapManager.instance.Sectors[0].getLocationById(1).FakeClick();
+		TestGame.Frames(10);
+		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
+		TestGame.Frames(10);
+		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
+		Click(upgrade);
+		TestGame.Frames(10);
+		Assert.Equal(2000, UserDataStorage.Gold);
+		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+		Assert.True(CastleWindow.IsInstantiatedAndShown());
+		Click(upgrade);
+		TestGame.Frames(10);
+		Click(upgrade);
+		TestGame.Frames(10);
+
+		Assert.Equal(gems - 1, UserDataStorage.Gems);
+		Assert.Equal(3, UserDataStorage.getCurrentTowerPart(2));
+		Assert.Equal(0, UserDataStorage.Gold);
+		Assert.Equal(0, UserDataStorage.Stones);
+		Assert.Equal(3, TowersListner.getCurrentUpgradedItem());
+		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// A gems tower built two days ago has mined its day's gems: a tap on it takes them, the next tap
+	// (nothing mined since) opens the castle window on it.
+	[Fact]
+	public void GemsTowerGivesWhatItMinedOnce()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		System.DateTime built = UserDataStorage.serverNowTime.AddDays(-2);
+		UserDataStorage.addTowerProgress(new CastleProgress(2, 6, 0, 0) { isUpgraded = true, upgradeEnd = built, resourceCollected = built });
+		UserDataStorage.addTowerProgress(new CastleProgress(2, 3, 1, 0) { isUpgraded = true, upgradeEnd = built, resourceCollected = built });
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(1);
+		tower.FakeClick();
+		tower.FakeClick();
+		TestGame.Frames(10);
+
+		Assert.Equal(gems + 5, UserDataStorage.Gems);
+		Assert.True(CastleWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// The first trial (level 1-2-1, finished without demons: the army has none) from the map's trials
+	// button: its Fight plays the level; won, its contract's gold is paid with the victory and recorded.
+	[Fact]
+	public void TrialIsWonAndItsContractPaid()
+	{
+		StartReturning(MapLevelDataObscured.DailyMissionUnlockLevel);
+		UserDataStorage.dataobj.level = Constants.trials_unlock_rank;
+		MapLevelDataObscured trialLevel = new MapLevelDataObscured("Level_1_2_1", "Sector");
+
+		WindowScriptCore<MapWindow>.instance.onTrialsPressed();
+		TestGame.Frames(10);
+		Click(TrialsWindow.instance.transform.Find("Anchor/Container/Controller/item_1/Open/FightButton"));
+		BattleTests.Fight();
+		Assert.Equal(trialLevel, UserDataStorage.currentLevel.mapLevel);
+		Assert.True(FieldController.JustWon);
+		double gold = UserDataStorage.Gold;
+		TestGame.PressBackToMap();
+
+		Assert.Contains(UserDataStorage.completedContracts, c => c.completed && c.sector == 1 && c.location == 2 && c.level == 1);
+		Assert.Equal(gold + 20 + 60, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+	}
+}
