@@ -216,7 +216,8 @@ public class FieldCreator
 		}
 		else if (data.HasChest)
 		{
-			ChestData chestData = level.GetChestById(data.ChestId);
+			// a premium chest's id carries its level (SerializeChestsDataHelper.PushBuffer: "p1_level_1_1_3")
+			ChestData chestData = level.GetChestById(data.ChestId.StartsWith("p") ? data.ChestId + "_level_" + level.mapLevel.sector_id + "_" + level.mapLevel.location_id + "_" + level.mapLevel.level_id : data.ChestId);
 			if (chestData != null)
 			{
 				Chest chest = Chest.CreateChest(FieldController.instance.MonsterAndObjects, FieldPosition(coords), coords, chestData);

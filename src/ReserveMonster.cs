@@ -54,5 +54,7 @@ public class PremiumChest : MonoBehaviour
 	{
 		if (data == null) return;
 		transform.Find("Image").GetComponent<UISprite>().spriteName = data.sprite;
+		// a tap on the chest in the backpack asks to open (or destroy) it (PremiumChestUnlockWindow.Show)
+		ButtonEventListener.AddFunctionToButton(gameObject, delegate { PremiumChestUnlockWindow.askForOpening(data); });
 	}
 }

@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Special offers, bundles, premium chests and the store DLC window, reached as an offline player
+// reaches them.
+public class OffersTests : IDisposable
+{
+	public void Dispose() { EngineHost.Reset(); }
+
+	static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
+	}
+
+	// A returning player who has completed the given levels (saved), started again on that data.
+	static void ReturnWith(Action more, params MapLevelDataObscured[] levels)
+	{
+		TestGame.StartOffline(0);
+		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		foreach (MapLevelDataObscured level in levels)
+			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
+		if (more != null) more();
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		TestGame.StartOffline(60, Application.persistentDataPath);
+	}
+
+	[Fact]
+	public void ActionsButtonShowsTheOffersAndItsCardLeadsToTheBank()
+	{
+		ReturnWith(null, MapLevelDataObscured.FirstLevel, MapLevelDataObscured.action_button_unlock_level);
+		GameObject button = GameObject.Find("ActionsButton");
+		Assert.True(button.transform.Find("Pimp").gameObject.activeSelf);
+
+		button.GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(30);
+
+		Assert.True(ActionWindow.IsInstantiatedAndShown());
+		Transform list = ActionWindow.instance.transform.Find("SmallActionsContainer/ActionsContainer/ActionsElementContainer");
+		// the bundle's card first, then the action's (Actions.xml row 1)
+		Assert.Equal(new[] { "smallBundle_bundle_starter", "smallAction_action_gems" }, Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name));
+		Assert.Contains(1, UserDataStorage.SeenActions.Select(x => (int)x));
+		Assert.False(button.transform.Find("Pimp").gameObject.activeSelf);
+
+		list.Find("smallAction_action_gems/Button").GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(60);
+		Assert.True(ShopWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// Bundles.xml row 1 costs real money: billing answers unpaid, so nothing is given or charged and it can be bought later.
+	[Fact]
+	public void BundleFromItsMapButtonIsRefusedUnpaid()
+	{
+		ReturnWith(null, MapLevelDataObscured.FirstLevel);
+		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
+
+		GameObject.Find("Bundle_1").GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(60);
+		Assert.True(BundleWindow.IsInstantiatedAndShown());
+		BundleElement bundle = BundleWindow.instance.GetComponentInChildren<BundleElement>();
+		// Bundles.xml row 1: its rewards' icons (from the first interface atlas) and counts
+		Assert.Equal(new[] { "gems:100", "gold:2000" }, bundle.grid.GetComponentsInChildren<BundleGridElement>().Select(c => (c.image.enabled ? c.image.spriteName : "") + ":" + c.countLabel.text));
+		bundle.buyButton.GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(30);
+
+		Assert.Equal(gems, UserDataStorage.Gems);
+		Assert.Equal(gold, UserDataStorage.Gold);
+		Assert.Equal(0, (int)UserDataBankModule.GetBundleSaveDataById(1, false).interface_bought_count);
+		Assert.True(BundleElement.canBuy);
+		Assert.True(bundle.buyButton.activeSelf);
+		Assert.Contains(BundleDataHelper.GetActualBundleData(), b => b.id == 1);
+		TestGame.AssertNoExceptions();
+	}
+
+	static void WinThirdLevel()
+	{
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_1_3", "Sector"));
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			if (NewEnemyWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewEnemyWindow>.instance, "OkButton");
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
+			}
+			return CollectInfoWindow.IsInstantiatedAndShown();
+		}, 8000);
+		TestGame.Frames(60);
+		Assert.True(FieldController.JustWon);
+	}
+
+	// Each win on level 1-1-3 finds its premium chest p1 (Sector_1_Level_1.xml: gold 50 at 100%, price 5 gems) and
+	// puts it in the backpack; the first is opened from the chests window, the second destroyed from the backpack.
+	[Fact]
+	public void PremiumChestWonOnLevel3IsOpenedForGemsAndAnotherDestroyedFromTheBackpack()
+	{
+		// the player's army: two level-20 elite direwolves beside the warlord (the level's enemies are level-20 direwolves)
+		ReturnWith(() =>
+		{
+			var army = UserDataStorage.dataobj.army_monsters;
+			for (int i = 0; i < army.Count; i++)
+			{
+				if (army[i].real_id == UserDataStorage.WarlordRealId) continue;
+				MonsterData wolf = MonsterDataHelper.GetMonsterDataById(6);
+				wolf.real_id = army[i].real_id;
+				wolf.ArmyPlace = army[i].ArmyPlace;
+				wolf.Exp = MonsterGrowthHelper.GetExpForGrowthAndLevel(wolf.growth, 20);
+				wolf.inbornModificator = wolf.CreateFullMegaEvolveInbornModifier(true, true);
+				army[i] = wolf;
+			}
+		}, MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel);
+
+		WinThirdLevel();
+		Assert.Single(UserDataStorage.BackPackChests);
+		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
+		WindowScriptCore<CollectInfoWindow>.instance.GetComponentsInChildren<CollectedItem>().Single(c => c.ItemType == CollectedItem.Type.PREMIUM_CHEST).GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(30);
+		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/OpenButton");
+		TestGame.Frames(60);
+		Assert.Equal(gems - 5, UserDataStorage.Gems);
+		Assert.Equal(gold + 50, UserDataStorage.Gold);
+		Assert.Empty(UserDataStorage.BackPackChests);
+		Press(PremiumChestUnlockWindow.instance, "OkButton");
+		TestGame.Frames(60);
+		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
+
+		WinThirdLevel();
+		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
+		TestGame.Frames(30);
+		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // "later" outside the backpack
+		TestGame.Frames(60);
+		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
+		Assert.Single(UserDataStorage.BackPackChests);
+		gems = UserDataStorage.Gems;
+		gold = UserDataStorage.Gold;
+
+		Press(WindowScriptCore<MapWindow>.instance, "ButtonsPanel/ArmyButton");
+		TestGame.Frames(60);
+		UnitPlace place = BackPackWindow.instance.GetComponentsInChildren<UnitPlace>().Single(u => u.hasChest);
+		place.chestPic.GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(30);
+		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton");
+		TestGame.Frames(60);
+
+		Assert.Empty(UserDataStorage.BackPackChests);
+		Assert.Equal(gems, UserDataStorage.Gems);
+		Assert.Equal(gold, UserDataStorage.Gold);
+		Assert.False(PremiumChestUnlockWindow.IsInstantiatedAndShown());
+		Assert.True(BackPackWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// Nothing in the game calls ShowDLC: the store's ownership check does, as this test does for DLC 1 (Dlc.xml: 50 gems, 500 gold).
+	[Fact]
+	public void DlcWindowsOkAppliesItsRewardsOnce()
+	{
+		ReturnWith(null, MapLevelDataObscured.FirstLevel);
+		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
+		int vip = (int)UserDataStorage.vipPoints;
+
+		SteamDLCWindow.instance.ShowDLC(1);
+		TestGame.Frames(30);
+		Assert.True(SteamDLCWindow.IsInstantiatedAndShown());
+		SteamDlcItem dlc = SteamDLCWindow.instance.GetComponentInChildren<SteamDlcItem>();
+		Press(dlc, "OkButton");
+		Press(dlc, "OkButton");
+		TestGame.Frames(60);
+		Press(dlc, "GetButton");
+		TestGame.Frames(60);
+
+		Assert.Equal(gems + 50, UserDataStorage.Gems);
+		Assert.Equal(gold + 500, UserDataStorage.Gold);
+		Assert.Equal(vip + 50, (int)UserDataStorage.vipPoints);
+		Assert.Equal("1|", (string)UserDataStorage.steamUsedDLC);
+		Assert.False(SteamDLCWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+}
