@@ -9,12 +9,6 @@ public class OffersTests : IDisposable
 {
 	public void Dispose() { EngineHost.Reset(); }
 
-	static void Press(Component window, string button)
-	{
-		Transform t = window.transform.Find(button);
-		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
-	}
-
 	// A returning player who has completed the given levels (saved), started again on that data.
 	static void ReturnWith(Action more, params MapLevelDataObscured[] levels)
 	{
@@ -85,13 +79,13 @@ public class OffersTests : IDisposable
 		{
 			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
 				BattlefieldWindow.AutoMoveForward();
-			if (NewEnemyWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewEnemyWindow>.instance, "OkButton");
+			if (NewEnemyWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewEnemyWindow>.instance, "OkButton");
 			if (++n % 60 == 0)
 			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) TestGame.Press(RewardWindow.instance, "Bottom/GetRewardButton");
 			}
 			return CollectInfoWindow.IsInstantiatedAndShown();
 		}, 8000);
@@ -125,33 +119,33 @@ public class OffersTests : IDisposable
 		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
 		WindowScriptCore<CollectInfoWindow>.instance.GetComponentsInChildren<CollectedItem>().Single(c => c.ItemType == CollectedItem.Type.PREMIUM_CHEST).GetComponent<ButtonListener>().OnClick();
 		TestGame.Frames(30);
-		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/OpenButton");
+		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/OpenButton");
 		TestGame.Frames(60);
 		Assert.Equal(gems - 5, UserDataStorage.Gems);
 		Assert.Equal(gold + 50, UserDataStorage.Gold);
 		Assert.Empty(UserDataStorage.BackPackChests);
-		Press(PremiumChestUnlockWindow.instance, "OkButton");
+		TestGame.Press(PremiumChestUnlockWindow.instance, "OkButton");
 		TestGame.Frames(60);
-		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
 		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
 
 		WinThirdLevel();
-		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
+		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
 		TestGame.Frames(30);
-		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // "later" outside the backpack
+		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // "later" outside the backpack
 		TestGame.Frames(60);
-		Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
 		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
 		Assert.Single(UserDataStorage.BackPackChests);
 		gems = UserDataStorage.Gems;
 		gold = UserDataStorage.Gold;
 
-		Press(WindowScriptCore<MapWindow>.instance, "ButtonsPanel/ArmyButton");
+		TestGame.Press(WindowScriptCore<MapWindow>.instance, "ButtonsPanel/ArmyButton");
 		TestGame.Frames(60);
 		UnitPlace place = BackPackWindow.instance.GetComponentsInChildren<UnitPlace>().Single(u => u.hasChest);
 		place.chestPic.GetComponent<ButtonListener>().OnClick();
 		TestGame.Frames(30);
-		Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton");
+		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton");
 		TestGame.Frames(60);
 
 		Assert.Empty(UserDataStorage.BackPackChests);
@@ -174,10 +168,10 @@ public class OffersTests : IDisposable
 		TestGame.Frames(30);
 		Assert.True(SteamDLCWindow.IsInstantiatedAndShown());
 		SteamDlcItem dlc = SteamDLCWindow.instance.GetComponentInChildren<SteamDlcItem>();
-		Press(dlc, "OkButton");
-		Press(dlc, "OkButton");
+		TestGame.Press(dlc, "OkButton");
+		TestGame.Press(dlc, "OkButton");
 		TestGame.Frames(60);
-		Press(dlc, "GetButton");
+		TestGame.Press(dlc, "GetButton");
 		TestGame.Frames(60);
 
 		Assert.Equal(gems + 50, UserDataStorage.Gems);
