@@ -70,27 +70,25 @@ public class OffersTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// Level 1-1-3 played and won, its result windows pressed up to the collected chests.
 	static void WinThirdLevel()
 	{
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_1_3", "Sector"));
+		BattleTests.Fight();
+		Assert.True(FieldController.JustWon);
 		int n = 0;
 		TestGame.RunUntil(() =>
 		{
-			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
-				BattlefieldWindow.AutoMoveForward();
-			if (NewEnemyWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewEnemyWindow>.instance, "OkButton");
 			if (++n % 60 == 0)
 			{
 				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
 				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
 				if (NewLevelWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) TestGame.Press(RewardWindow.instance, "Bottom/GetRewardButton");
 			}
 			return CollectInfoWindow.IsInstantiatedAndShown();
-		}, 8000);
+		});
 		TestGame.Frames(60);
-		Assert.True(FieldController.JustWon);
 	}
 
 	// Each win on level 1-1-3 finds its premium chest p1 (Sector_1_Level_1.xml: gold 50 at 100%, price 5 gems) and
@@ -126,16 +124,14 @@ public class OffersTests : IDisposable
 		Assert.Empty(UserDataStorage.BackPackChests);
 		TestGame.Press(PremiumChestUnlockWindow.instance, "OkButton");
 		TestGame.Frames(60);
-		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
-		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
+		TestGame.PressBackToMap();
 
 		WinThirdLevel();
 		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
 		TestGame.Frames(30);
 		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // "later" outside the backpack
 		TestGame.Frames(60);
-		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
-		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField);
+		TestGame.PressBackToMap();
 		Assert.Single(UserDataStorage.BackPackChests);
 		gems = UserDataStorage.Gems;
 		gold = UserDataStorage.Gold;

@@ -43,8 +43,9 @@ static class TestGame
 	public static void InitEngine(string data = null)
 	{
 		// a new run: nothing left of the run before it (tutorial steps shown, the game's delayed procedures,
-		// the strike handler of a battle left midway)
+		// the strike handler of a battle left midway, the chests a battle left midway gathered)
 		TutorialListener.instance.ResetTutorials();
+		CollectInfoWindow.chests = new System.Collections.Generic.List<ChestData>(); CollectInfoWindow.premiumChests = new System.Collections.Generic.List<PremiumChestData>(); CollectInfoWindow.recipes = new System.Collections.Generic.List<int>(); CollectInfoWindow.sets = new System.Collections.Generic.List<SetData>();
 		EngineHost.Reset();
 		Initializer.StopAllDelayedProcedures();
 		typeof(FieldMonster).GetField("MonsterStriked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
