@@ -34,7 +34,7 @@ public class QuestContainer : MonoBehaviour
 		quests.Add(new KeyValuePair<QuestData, GameObject>(quest, row));
 		Transform get = row.transform.Find("GetButton");
 		if (get != null)
-			ButtonEventListener.AddFunctionToButton(get.gameObject, quest.TakeReward);
+			ButtonEventListener.AddFunctionToButton(get.gameObject, () => { if (quest.TakeReward()) WindowScriptCore<QuestWindow>.instance.ShowReward(quest.reward); });
 		UpdateQuests();
 		if (tweening)
 			TweenAlpha(row, 0f, 1f, 0.3f);

@@ -174,16 +174,17 @@ public class QuestData
 	}
 
 	/// <summary>
-	/// Gives the reward of a completed quest once.
+	/// Gives the reward of a completed quest once; true when a reward was given.
 	/// </summary>
-	public void TakeReward()
+	public bool TakeReward()
 	{
-		if (!isCompleted || isFired) return;
+		if (!isCompleted || isFired) return false;
 		isFired = true;
 		if (reward != null)
 			UserDataStorage.ApplyReward(reward, true);
 		QuestHandler.GetSignal(QuestHandler.QuestSignal.QuestCompleted, this);
 		QuestHandler.UpdateQuests();
+		return reward != null;
 	}
 
 	/// <summary>

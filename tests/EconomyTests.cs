@@ -64,7 +64,7 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// Dailies open with their level: one is handed out at the start, its reward is taken once.
+	// Dailies open with their level: one is handed out at the start, its reward is taken once and shown in a pop-up.
 	[Fact]
 	public void CompletedDailyQuestGivesItsRewardOnce()
 	{
@@ -85,6 +85,10 @@ public class EconomyTests
 
 		Assert.Equal(before + daily.reward.quantity, money());
 		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
+		Transform shown = WindowScriptCore<QuestWindow>.instance.transform.Find("RewardContainer");
+		Assert.Equal(daily.reward.quantity.ToString(), shown.Find("Reward_Count").GetComponent<UILabel>().text);
+		TestGame.Frames(30);
+		Assert.False(shown.gameObject.activeSelf);
 		TestGame.AssertNoExceptions();
 	}
 
