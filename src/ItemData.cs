@@ -87,9 +87,9 @@ public class ItemData
     public float Value
     {
         set { _Value = value; }
-        // The raw value is scaled by the booster bonus for this item and rounded to a whole
-        // number. For example, 10 * 1.2 gives 12.
-        get {return Mathf.RoundToInt(_Value * UserDataStorage.boosterBonuses.getItemsPowerByItemName(item_name_id)); }
+        // The raw value is scaled by the booster bonus for this item; a flat value is rounded to a
+        // whole number (10 * 1.2 gives 12), a percent value stays the fraction it is applied as.
+        get {float value = _Value * UserDataStorage.boosterBonuses.getItemsPowerByItemName(item_name_id); return is_procent ? value : Mathf.RoundToInt(value); }
     }
 
     public float getClearVal()

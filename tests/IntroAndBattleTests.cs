@@ -111,6 +111,30 @@ public class IntroAndBattleTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// The first level leads straight to the second, whose first item slot holds the attack potion: it raises
+	// each army monster's attack by its 20%.
+	[Fact]
+	public void AttackPotionRaisesTheArmysAttackByItsPercent()
+	{
+		BattlefieldWindow window = SkipIntro();
+		TestGame.RunUntil(() =>
+		{
+			if (ArmyWaits() && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.SecondLevel) return true;
+			if (ArmyWaits() && !FieldController.LevelEnded) BattlefieldWindow.AutoMoveForward();
+			return false;
+		}, 5000);
+		BattleItem slot = window.transform.Find("BottomCenter/BattleItems/BattleItemsContainer/BattleItem1").GetComponent<BattleItem>();
+		Assert.Equal(3, slot.Data.item_id);
+		int[] attack = FieldArmyController.instance.ArmyUnits.Select(u => (int)u.Data.attack).ToArray();
+
+		TestGame.Press(slot, "Button");
+		TestGame.Frames(30);
+
+		Assert.Equal(attack.Select(a => (int)(a * 0.2f)), FieldArmyController.instance.ArmyUnits.Select(u => u.Data.attack_buff));
+		Assert.All(FieldArmyController.instance.ArmyUnits, u => Assert.True(u.Data.attack_buff > 0));
+		TestGame.AssertNoExceptions();
+	}
+
 	// After a move (which picks up the items ahead) the army may be rearranged when its melee pauses: the
 	// picture of boost items does not stay open in the way.
 	[Fact]
