@@ -79,13 +79,15 @@ public class MapLocation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the chest mark while a chest of the location is not taken.
+	/// Shows the chest mark while a chest of the location is not taken; on a castle tower, while it
+	/// has mined resources or a finished upgrade or research to collect.
 	/// </summary>
 	public void setCollectState()
 	{
 		Transform chest = transform.Find("Chest");
 		if (chest == null || Data == null) return;
-		bool hasChest = Data.levelChest != null && Data.levelChest.Exists(id => !UserDataStorage.CheckMapRewardForTaken(id));
+		bool hasChest = Data.isCastleLocation ? UserDataStorage.hasResourseToCollect(Data.buildingId) || UserDataStorage.hasItemToCollect(Data.buildingId)
+			: Data.levelChest != null && Data.levelChest.Exists(id => !UserDataStorage.CheckMapRewardForTaken(id));
 		chest.gameObject.SetActive(hasChest && AvailableLocation);
 	}
 
@@ -156,6 +158,7 @@ public class MapLocation : MonoBehaviour
 			UserDataStorage.ApplyReward(UserDataStorage.getResourseToCollect(subTypeId));
 			UserDataStorage.setCollectedToTower(subTypeId);
 			UserDataStorage.SaveCurrentUserData();
+			setCollectState();
 		}
 		else if (UserDataStorage.getCurrentTowerProgress(subTypeId).Count == 0)
 			TowerUnlockedWindow.ShowTowerUnlockedWindow(Data.buildingId);

@@ -132,8 +132,8 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// A gems tower built two days ago has mined its day's gems: a tap on it takes them, the next tap
-	// (nothing mined since) opens the castle window on it.
+	// A gems tower built two days ago has mined its day's gems, its mark shows it: a tap on it takes them
+	// (the mark goes), the next tap (nothing mined since) opens the castle window on it.
 	[Fact]
 	public void GemsTowerGivesWhatItMinedOnce()
 	{
@@ -146,7 +146,9 @@ public class EconomyTests
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
 		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(1);
+		Assert.True(tower.transform.Find("Chest").gameObject.activeSelf);
 		tower.FakeClick();
+		Assert.False(tower.transform.Find("Chest").gameObject.activeSelf);
 		tower.FakeClick();
 		TestGame.Frames(10);
 
