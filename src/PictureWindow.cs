@@ -85,20 +85,31 @@ public class PictureWindow : WindowScriptCore<PictureWindow>
         Open(text);
     }
 
+    static Dictionary<int, int> shownForLevel;
+
     /// <summary>
-    /// After the field's items are picked up: shown only when the level's pick-ups hold boost items
-    /// (stat boosts, FieldController.itemsGrabbedInLevel), not after every move.
+    /// After the field's items are picked up: shown once a level (its pick-up list
+    /// FieldController.itemsGrabbedInLevel is made anew at each start), when the level's pick-ups
+    /// hold a boost item (a stat boost) and no chest left on the field holds one.
     /// </summary>
     public static void ShowAllBoostItems()
     {
-        foreach (KeyValuePair<int, int> grabbed in FieldController.instance.itemsGrabbedInLevel)
-        {
-            if (grabbed.Value > 0 && ItemsDataHelper.GetItemDataById(grabbed.Key).Type == ItemData.ItemType.STAT_BOOST)
-            {
-                Open(Localization.instance.Get("#all_boost_items_collected"));
-                return;
-            }
-        }
+        Dictionary<int, int> grabbed = FieldController.instance.itemsGrabbedInLevel;
+        if (grabbed == shownForLevel || !new List<int>(grabbed.Keys).Exists(IsBoostItem) ||
+            FieldCreator.instance.FieldItems.Exists(x => x is Chest && IsBoostReward((x as Chest).Data.reward)))
+            return;
+        shownForLevel = grabbed;
+        Open(Localization.instance.Get("#all_boost_items_collected"));
+    }
+
+    static bool IsBoostReward(LevelReward reward)
+    {
+        return reward != null && reward.Type == LevelReward.RewardType.ITEM && IsBoostItem(reward.item_reward_id);
+    }
+
+    static bool IsBoostItem(int itemId)
+    {
+        return ItemsDataHelper.GetItemDataById(itemId).Type == ItemData.ItemType.STAT_BOOST;
     }
 
     static void Open(string text)
