@@ -64,7 +64,7 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// Dailies open with their level: one is handed out at the start, its reward is taken once.
+	// Dailies open with their level: one is handed out at the start, its reward is taken once and shown in a pop-up.
 	[Fact]
 	public void CompletedDailyQuestGivesItsRewardOnce()
 	{
@@ -85,6 +85,10 @@ public class EconomyTests
 
 		Assert.Equal(before + daily.reward.quantity, money());
 		Assert.DoesNotContain(UserDataStorage.CurrentQuests, q => q.id == daily.id);
+		Transform shown = WindowScriptCore<QuestWindow>.instance.transform.Find("RewardContainer");
+		Assert.Equal(daily.reward.quantity.ToString(), shown.Find("Reward_Count").GetComponent<UILabel>().text);
+		TestGame.Frames(30);
+		Assert.False(shown.gameObject.activeSelf);
 		TestGame.AssertNoExceptions();
 	}
 
@@ -128,8 +132,8 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// A gems tower built two days ago has mined its day's gems: a tap on it takes them, the next tap
-	// (nothing mined since) opens the castle window on it.
+	// A gems tower built two days ago has mined its day's gems, its mark shows it: a tap on it takes them
+	// (the mark goes), the next tap (nothing mined since) opens the castle window on it.
 	[Fact]
 	public void GemsTowerGivesWhatItMinedOnce()
 	{
@@ -142,7 +146,9 @@ public class EconomyTests
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
 		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(1);
+		Assert.True(tower.transform.Find("Chest").gameObject.activeSelf);
 		tower.FakeClick();
+		Assert.False(tower.transform.Find("Chest").gameObject.activeSelf);
 		tower.FakeClick();
 		TestGame.Frames(10);
 
