@@ -587,6 +587,13 @@ public class FriendsWindow : WindowScriptCore<FriendsWindow>
             JalviRo.AcceptInvite(friendData.invite.InvitationID);
             JalviRo.CachedInvitesActions.Add(new KeyValuePair<string, JalviRo.CachedActions>(friendData.ID, JalviRo.CachedActions.Accept));
         }
+        else
+        {
+            // Offline the fake caches change as JalviRo.AcceptInvite changes them: the list is
+            // drawn from them.
+            JalviRo.cachedInvites.Remove(friendData.invite);
+            JalviRo.cachedFriends.Add(friendData.invite.friendCandidate);
+        }
         UserDataStorage.RemoveInvite(friendData.invite.friendCandidate.ID);
         UserDataStorage.AddFriend(friendData.invite.friendCandidate);
         InitFriendsAndInvitesFromCache();
@@ -734,8 +741,7 @@ public class FriendsWindow : WindowScriptCore<FriendsWindow>
 		FriendController.EnableSlide(true);
      
         InviteButton.SetActive(true);
-        // Closing chat leaves the redeem button hidden.
-        redeemButton.SetActive(false);
+        redeemButton.SetActive(true);
         FriendsButton.gameObject.SetActive(true);
         ChatShown = false;
         

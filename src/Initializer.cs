@@ -53,7 +53,8 @@ public class Initializer : MonoBehaviour
         JalviRo.CheckForMatchesLogRecieved, JalviRo.CheckForTicketsRecieved, JalviRo.CheckForTicketOperationRecieved,
         JalviRo.CheckForPvP_OpponetsRecieved, JalviRo.CheckForSupportAnswered, JalviRo.CheckForAchievRecieved,
         JalviRo.CheckForGuildDonation, JalviRo.CheckForGuildStatus, JalviRo.CheckForFriendsAndInvites,
-        JalviRo.CheckForGuildsRecieved, JalviRo.CheckForRatingsRecieved, JalviRo.CheckForLeagueRecieved
+        JalviRo.CheckForGuildsRecieved, JalviRo.CheckForRatingsRecieved, JalviRo.CheckForLeagueRecieved,
+        JalviRo.CheckPalPointsForFriendWarlord
     };
 
     bool profileRequested;
@@ -218,6 +219,7 @@ public class Initializer : MonoBehaviour
         LoadingScreen.StopShowLoading();
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
+        MapWindow.GetAllRewards();
         if (GameSettings.USE_SERVER)
             JalviRo.CheckForUnfinishedMatch();
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))

@@ -188,8 +188,7 @@ public class InviteMonster : MonoBehaviour
         ButtonListener.SetAllButtonsInteractive(true);
         MonsterActionListener.SetMonsterActionsEnabled(true);
         bool isOffline = JalviRo.CheckForErrorRecieved(operationResult, "redeemUniqueCheck", false);
-        bool alreadyUsed = operationResult.ErrorCode == JalviRo.ErrorCodes.RedeemAlreadyUsed;
-        if (!isOffline && !alreadyUsed)
+        if (operationResult.ErrorCode == JalviRo.ErrorCodes.NoError)
         {
             ApplyRedeem(_delayedRedeem);
         }

@@ -515,9 +515,8 @@ public class RedeemWindow : WindowScriptCore<RedeemWindow>
         ButtonListener.SetAllButtonsInteractive(true);
         MonsterActionListener.SetMonsterActionsEnabled(true);
         bool wasError = JalviRo.CheckForErrorRecieved(operationResult, "redeemUniqueCheck", false, null);
-        bool alreadyUsed = operationResult.ErrorCode == JalviRo.ErrorCodes.RedeemAlreadyUsed;
 
-        if (!wasError && !alreadyUsed)
+        if (operationResult.ErrorCode == JalviRo.ErrorCodes.NoError)
         {
             this.ApplyRedeem(_delayedRedeem);
         }

@@ -26,8 +26,12 @@ public class RewardsWindow : WindowScriptCore<RewardsWindow>
             Close();
     }
 
+    /// <summary>
+    /// The taken rewards are committed and confirmed to the server as the inbox closes.
+    /// </summary>
     void Close()
     {
+        UserDataStorage.CheckForAcceptedRewardsAndCommit();
         WindowManager.HideWindow(NAME);
         WindowScriptCore<MapWindow>.instance.InitButtons();
     }

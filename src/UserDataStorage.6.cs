@@ -14,13 +14,16 @@ public partial class UserDataStorage
 	#region Load, save and time
 
 	/// <summary>
-	/// The profile is in: energy and rage that came back meanwhile are added, the flag the start
+	/// The profile is in: energy and rage that came back meanwhile are added, the reward lists start
+	/// empty (with the daily rewards that came before the profile), the flag the start
 	/// polls is set and the bank applies purchases that waited for it. The start (Initializer)
 	/// then closes the loading screen and opens the map.
 	/// </summary>
 	public static void RecieveUserLoaded()
 	{
 		RestoreEnergyAndRage();
+		ClearAllRewardsLists();
+		SaveRecievedDailyRewards();
 		User_Loaded = true;
 		BankManager.RecieveUserLoaded();
 	}

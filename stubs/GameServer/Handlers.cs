@@ -32,7 +32,14 @@ namespace GameServer
 				["profile/clone"] = c => null,
 				["profile/cst"] = c => new JObject { ["steamid"] = "" },
 				["profile/update_facebook_account"] = c => { c.Me["fb_id"] = c.S("fb_id"); return null; },
-				["profile/get_achievements"] = c => new JObject { ["achievements"] = Pack(Data(ProfileOf(c.S("account_id")) ?? c.Me)["achievements"] ?? new JObject()) },
+				["profile/get_achievements"] = c =>
+				{
+					// as the client's UserAchiev, with the player's invite code (PlayerInfoWindow invites by it)
+					var p = ProfileOf(c.S("account_id")) ?? c.Me;
+					var a = Data(p)["achievements"] as JObject ?? new JObject();
+					a["UserSocialId"] = SocialId(p);
+					return new JObject { ["achievements"] = Pack(new JObject { ["achievements"] = a }) };
+				},
 				["profile/profiles_preview"] = c => new JObject(),
 				["profile/get_parent"] = c => Pack(new JArray()),
 				["profile/merge_profiles"] = c => c.S("parent"),
@@ -66,7 +73,7 @@ namespace GameServer
 				["payments/list_all_xsolla_payments_by_user"] = NothingBought,
 				["payments/steam_get_buy_items"] = NothingBought,
 				// remote rewards, redeem codes, likes
-				["rewards/get_rewards"] = c => List("rewards_b64_gzip_xml_data", Rewards(c).Where(r => (c.S("reward_types") ?? "").Split(',').Contains((string)r["type"])).Take(c.I("limit", 100)).Select(View), "count"),
+				["rewards/get_rewards"] = c => List("rewards_b64_gzip_xml_data", Daily(c).Where(r => (c.S("reward_types") ?? "").Split(',').Contains((string)r["type"])).Take(c.I("limit", 100)).Select(View), "count"),
 				["rewards/get_paid_rewards"] = c => List("rewards", Enumerable.Empty<JObject>(), "count"),
 				["rewards/accept_rewards"] = c =>
 				{
@@ -75,9 +82,24 @@ namespace GameServer
 					taken.ForEach(r => r["accepted"] = 1);
 					return new JObject { ["rewards_b64_gzip_xml_data"] = Pack(new JArray(taken.Select(View))) };
 				},
-				["rewards/check_unique_redeem"] = c => throw new GsError(2004, "no reward for code " + c.S("code")),
+				["rewards/check_unique_redeem"] = c =>
+				{
+					// a unique code is granted once, to whoever sends it first
+					if (db.Where("redeems", "code", c.S("code")).Any())
+						throw new GsError(90004, "code already used");
+					db.Add("redeems", new JObject { ["code"] = c.S("code"), ["account_id"] = c.Me["account_id"] });
+					return null;
+				},
 				["rewards/check_email"] = c => (c.S("email") ?? "").Contains("@") ? null : throw new GsError(96429, "incorrect email"),
-				["likes/set_like"] = c => { var p = Need(ProfileOf(c.S("account_id")), 7001); p["likes"] = (int)p["likes"] + 1; return null; },
+				["likes/set_like"] = c =>
+				{
+					var p = Need(ProfileOf(c.S("account_id")), 7001);
+					if (Liked(c.Me, p))
+						throw new GsError(500, "already liked");
+					((JArray)(p["likers"] ?? (p["likers"] = new JArray()))).Add(c.Me["account_id"]);
+					p["likes"] = ((JArray)p["likers"]).Count;
+					return null;
+				},
 				// ratings and tournaments
 				["ratings/get_ratings"] = Ratings,
 				["ratings/apply_pve_rating"] = c =>
@@ -188,6 +210,9 @@ namespace GameServer
 			return row;
 		}
 
+		/// <summary> Whether a player has liked another one (once each). </summary>
+		static bool Liked(JObject me, JObject p) { return p["likers"] is JArray l && l.Any(id => (string)id == (string)me["account_id"]); }
+
 		/// <summary> A count and a packed list under the given names. </summary>
 		static JObject List(string field, IEnumerable<JToken> rows, string countField = "total", string wrap = null)
 		{
@@ -197,7 +222,48 @@ namespace GameServer
 
 		IEnumerable<JObject> Rewards(Ctx c)
 		{
-			return db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => r["accepted"] == null);
+			return db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => r["accepted"] == null && ((string)r["type"] != "daily" || (string)r["day"] == Today()));
+		}
+
+		static string Today() { return DateTime.UtcNow.ToString("yyyy-MM-dd"); }
+
+		/// <summary>
+		/// The rewards after today's daily one is made (one per server day): count_days goes on from yesterday's
+		/// taken one around the days of the configs' daily rewards, else starts at 1.
+		/// </summary>
+		IEnumerable<JObject> Daily(Ctx c)
+		{
+			var mine = db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => (string)r["type"] == "daily").ToList();
+			if (DayRewards.Count > 0 && !mine.Any(r => (string)r["day"] == Today()))
+			{
+				var last = mine.LastOrDefault(r => r["accepted"] != null && (string)r["day"] == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+				int day = last == null ? 1 : (int)last["count_days"] % DayRewards.Count + 1;
+				var r = db.Add("rewards", new JObject
+				{
+					["account_id"] = c.Me["account_id"], ["type"] = "daily", ["day"] = Today(), ["count_days"] = day, ["date_appeared"] = Now,
+					["reward"] = DayRewards.First(d => (int)d["day"] == day)["reward"]
+				});
+				r["id"] = r["id"].ToString();
+			}
+			return Rewards(c);
+		}
+
+		/// <summary> The daily rewards of the configs the game is served (XML/DayRewards: day, reward_type, reward_count). </summary>
+		static readonly List<JObject> DayRewards = ReadDayRewards();
+
+		static List<JObject> ReadDayRewards()
+		{
+			for (var d = new System.IO.DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+			{
+				string file = System.IO.Path.Combine(d.FullName, "Resources", "XML", "DayRewards.xml");
+				if (System.IO.File.Exists(file))
+					return System.Xml.Linq.XDocument.Load(file).Root.Elements("Row").Select(row => new JObject
+					{
+						["day"] = (int)row.Element("day"),
+						["reward"] = new JObject { ["Type"] = ((string)row.Element("reward_type")).ToUpperInvariant(), ["quantity"] = (int)row.Element("reward_count") }
+					}).ToList();
+			}
+			return new List<JObject>();
 		}
 
 		/// <summary> A row without the server's own keys. </summary>

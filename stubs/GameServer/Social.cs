@@ -49,7 +49,7 @@ namespace GameServer
 				var list = log.Reverse().Take(c.I("limit", 50)).Select(MatchView);
 				return List("matches_b64_gzip_xml_data", list, "count");
 			};
-			h["pvp/get_players_by_id"] = c => new JObject { ["players"] = Pack(new JArray((c.S("account_ids") ?? "").Split(',').Select(ProfileOf).Where(p => p != null).Select(Player))) };
+			h["pvp/get_players_by_id"] = c => new JObject { ["players"] = Pack(new JArray((c.S("account_ids") ?? "").Split(',').Select(ProfileOf).Where(p => p != null).Select(p => { var v = Player(p); v["liked"] = Liked(c.Me, p); return v; }))) };
 			h["pvp/get_revenge_count"] = c => new JObject { ["revenge_count"] = db.Where("matches", "defence_pvp_player_account_id", c.Me["account_id"]).Count(m => (int)m["canRevenge"] == 1) };
 			h["pvp/close_revenge_match"] = c =>
 			{
@@ -156,19 +156,19 @@ namespace GameServer
 			};
 			h["friends/remove"] = c =>
 			{
-				var f = Need(Friends(c.Me).FirstOrDefault(p => (string)p["account_id"] == c.S("player_unique_id")), 50404);
+				var f = Need(Friends(c.Me).FirstOrDefault(p => SocialId(p) == c.S("player_unique_id")), 50404);
 				Unfriend(c.Me, f);
 				return null;
 			};
 			h["friends/use_warlord"] = c =>
 			{
-				var f = Need(Friends(c.Me).FirstOrDefault(p => (string)p["account_id"] == c.S("player_unique_id")), 50404);
+				var f = Need(Friends(c.Me).FirstOrDefault(p => SocialId(p) == c.S("player_unique_id")), 50404);
 				if (Today(c.Me, "warlord_used", f))
 					throw new GsError(50405, "warlord already used today");
 				Mark(c.Me, "warlord_used", f);
 				return null;
 			};
-			h["friends/send_energy"] = c => SendEnergy(c, Need(Friends(c.Me).FirstOrDefault(p => (string)p["account_id"] == c.S("friend_unique_id")), 50404));
+			h["friends/send_energy"] = c => SendEnergy(c, Need(Friends(c.Me).FirstOrDefault(p => SocialId(p) == c.S("friend_unique_id")), 50404));
 			h["friends/send_energy_all_friends"] = c =>
 			{
 				foreach (var f in Friends(c.Me).Where(f => !Today(c.Me, "energy_sent", f)).ToList())
@@ -177,16 +177,18 @@ namespace GameServer
 			};
 			h["friends/get_resources_usage_stats_by_friends"] = c => new JObject
 			{
-				["usage_stats_by_friends"] = Pack(new JArray(Friends(c.Me).Where(f => Today(f, "warlord_used", c.Me)).Select(f => new JObject { ["socialID"] = f["account_id"] })))
+				["usage_stats_by_friends"] = Pack(new JArray(Friends(c.Me).Where(f => Today(f, "warlord_used", c.Me)).Select(f => new JObject { ["socialID"] = SocialId(f) })))
 			};
-			h["friends/load_social_id"] = c => new JObject { ["social_id"] = c.Me["account_id"] };
+			h["friends/load_social_id"] = c => new JObject { ["social_id"] = SocialId(c.Me) };
 			h["friends/get_fb_invite"] = c => throw new GsError(50404, "nobody is signed in to the social network");
 			h["friends/kong_private_message"] = c => null;
 			h["friends/create_support_message"] = c => { db.Add("support", new JObject { ["account_id"] = c.Me["account_id"], ["msg"] = c.S("msg"), ["created_on"] = Now }); return null; };
 
 			h["invites/create"] = c =>
 			{
-				var to = Need(ProfileOf(c.S("player_unique_id") ?? c.S("custom_data")), 50404);
+				// a player's invite code, or the code after "pvp_invite__" in an invite sent from a player's info
+				string code = c.S("player_unique_id") ?? c.S("custom_data", "").Replace("pvp_invite__", "");
+				var to = Need(db["profiles"].FirstOrDefault(p => SocialId(p) == code), 50404);
 				if (to == c.Me || IsFriend(c.Me, to))
 					throw new GsError(50505, "already friends");
 				if (Invites(c.Me, to).Any())
@@ -205,7 +207,7 @@ namespace GameServer
 				var from = ProfileOf((string)i["from"]);
 				((JArray)c.Me["friends"]).Add(from["account_id"]);
 				((JArray)from["friends"]).Add(c.Me["account_id"]);
-				return new JObject { ["accepted"] = 1, ["social_id"] = from["account_id"] };
+				return new JObject { ["accepted"] = 1, ["social_id"] = SocialId(from) };
 			};
 			h["invites/remove"] = c => { db["invites"].Remove(Need(db.Find("invites", c.I("invite_id")), 40404)); return null; };
 			h["invites/get_list"] = c =>
@@ -291,6 +293,20 @@ namespace GameServer
 			};
 		}
 
+		/// <summary> A player's invite code: six letters, made on first use (the client sends an invite only for six). </summary>
+		string SocialId(JObject p)
+		{
+			while (p["social_id"] == null)
+			{
+				string code = new string(Enumerable.Range(0, 6).Select(i => (char)('a' + codes.Next(26))).ToArray());
+				if (!db["profiles"].Any(o => (string)o["social_id"] == code))
+					p["social_id"] = code;
+			}
+			return (string)p["social_id"];
+		}
+
+		readonly Random codes = new Random();
+
 		IEnumerable<JObject> Friends(JObject p) { return ((JArray)p["friends"]).Select(id => ProfileOf((string)id)).Where(f => f != null); }
 
 		static bool IsFriend(JObject a, JObject b) { return ((JArray)a["friends"]).Any(id => (string)id == (string)b["account_id"]); }
@@ -330,19 +346,23 @@ namespace GameServer
 		{
 			return new JObject
 			{
-				["ID"] = p["account_id"], ["accountID"] = p["account_id"], ["name"] = p["name"], ["level"] = p["level"], ["user_country"] = p["country"],
+				["ID"] = SocialId(p), ["accountID"] = p["account_id"], ["name"] = p["name"], ["level"] = p["level"], ["user_country"] = p["country"],
 				["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["canUseWarlord"] = Today(c.Me, "warlord_used", p) ? 0 : 1, ["canSendEnergy"] = Today(c.Me, "energy_sent", p) ? 0 : 1,
 				["canBeAddedToFriends"] = p != c.Me && !IsFriend(c.Me, p), ["warlordMonster"] = Warlord(Data(p)), ["accepted_invites"] = db.Where("invites", "from", p["account_id"]).Count(i => (int)i["accepted"] == 1)
 			};
 		}
 
+		/// <summary> Energy one friend's gift holds (a server rule). </summary>
+		const int EnergyGift = 5;
+
 		JToken SendEnergy(Ctx c, JObject friend)
 		{
 			if (Today(c.Me, "energy_sent", friend))
 				throw new GsError(50405, "energy already sent today");
 			Mark(c.Me, "energy_sent", friend);
-			var reward = db.Add("rewards", new JObject { ["account_id"] = friend["account_id"], ["type"] = "social", ["friend_name"] = c.Me["name"], ["date_appeared"] = Now });
+			var reward = db.Add("rewards", new JObject { ["account_id"] = friend["account_id"], ["type"] = "social", ["friend_name"] = c.Me["name"], ["date_appeared"] = Now,
+				["reward"] = new JObject { ["Type"] = "ENERGY", ["quantity"] = EnergyGift } });
 			reward["id"] = reward["id"].ToString();
 			return new JObject { ["energy_link_id"] = (int)c.Me["id"], ["energy_reward_id"] = int.Parse((string)reward["id"]) };
 		}
@@ -358,12 +378,14 @@ namespace GameServer
 			return new JObject { ["message_id"] = m["message_id"] };
 		}
 
-		/// <summary> The last 50 messages of a channel as CommonMessage JSON, typed for the reader. </summary>
+		/// <summary> The last 50 messages of a channel as CommonMessage JSON, typed for the reader: oldest first, but newest
+		/// first for the private and officer chats, which the client reverses (ChatWindow.RecievePrivatePosts). </summary>
 		string Chat(Ctx c, string channel)
 		{
 			string me = (string)c.Me["account_id"];
 			var rows = db.Where("chat", "channel", channel).Where(m => channel != "private" || (string)m["from_profile_id"] == me || (string)m["to_profile_id"] == me);
-			return new JArray(rows.Reverse().Take(50).Reverse().Select(m =>
+			var last = rows.Reverse().Take(50);
+			return new JArray((channel == "private" || channel.StartsWith("officer") ? last : last.Reverse()).Select(m =>
 			{
 				var v = (JObject)m.DeepClone();
 				v.Remove("id");
