@@ -54,7 +54,7 @@ public class Initializer : MonoBehaviour
         JalviRo.CheckForPvP_OpponetsRecieved, JalviRo.CheckForSupportAnswered, JalviRo.CheckForAchievRecieved,
         JalviRo.CheckForGuildDonation, JalviRo.CheckForGuildStatus, JalviRo.CheckForFriendsAndInvites,
         JalviRo.CheckForGuildsRecieved, JalviRo.CheckForRatingsRecieved, JalviRo.CheckForLeagueRecieved,
-        JalviRo.CheckPalPointsForFriendWarlord
+        JalviRo.CheckPalPointsForFriendWarlord, JalviRo.CheckMigrationFinished
     };
 
     bool profileRequested;
@@ -199,7 +199,7 @@ public class Initializer : MonoBehaviour
             profileRequested = true;
             Debug.Log("Start: loading the profile");
             if (GameSettings.USE_SERVER)
-                JalviRo.CheckForReadyToLoadProfile();
+                OfferProfileChoice();
             else
                 NUserData.InitUserData();
         }
@@ -208,6 +208,45 @@ public class Initializer : MonoBehaviour
             userLoadedHandled = true;
             OnUserLoaded();
         }
+    }
+
+    /// <summary>
+    /// Server play: when more than one of this device's logins (its own, a social network's) has a
+    /// profile on the server, the player chooses which one to play, and another login's profile is
+    /// taken into this account before the profile loads; with one login it loads at once.
+    /// </summary>
+    static void OfferProfileChoice()
+    {
+        var logins = new Dictionary<string, LoginHelper.LoginUtils.LoginType>();
+        foreach (LoginHelper.LoginUtils.LoginType type in Enum.GetValues(typeof(LoginHelper.LoginUtils.LoginType)))
+            if (!string.IsNullOrEmpty(LoginHelper.GetLoginId(type)))
+                logins[LoginHelper.GetLoginId(type)] = type;
+        if (logins.Count < 2)
+        {
+            JalviRo.CheckForReadyToLoadProfile();
+            return;
+        }
+        JalviRo.ProfileIdManager.GetProfilePreview((result, previews) =>
+        {
+            if (previews.Count < 2)
+            {
+                JalviRo.CheckForReadyToLoadProfile();
+                return;
+            }
+            ChooseAccountWindow.ShowAccountChoose(previews.ConvertAll(p => new ChooseAccountWindow.AccountChooseData
+            {
+                preview = p,
+                type = AccountElement.AccountTypeFromLoginType(logins[p.deviceId])
+            }), (id, data) =>
+            {
+                if (id == JalviRo.GetAccountId())
+                    JalviRo.CheckForReadyToLoadProfile();
+                else
+#pragma warning disable 618
+                    JalviRo.Migrate(id, JalviRo.CheckForReadyToLoadProfile, JalviRo.CheckForReadyToLoadProfile, true);
+#pragma warning restore 618
+            });
+        }, new List<string>(logins.Keys));
     }
 
     /// <summary>
