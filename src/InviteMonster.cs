@@ -22,7 +22,7 @@ public class InviteMonster : MonoBehaviour
     void Start()
     {
         input.eventReceiver = gameObject;
-        input.functionName = "OnInviteInputed";
+        input.functionName = "OnInputChanged";
         input.validator = CodeInputValidator;
         input.onSelectedFuncton = OnSelectedInput;
         ButtonEventListener.AddFunctionToButton(input.gameObject, InCodeInputClick);
