@@ -32,7 +32,9 @@ public class SocialTests : IDisposable
 	/// <summary> A start in server play of the player whose data folder is given. </summary>
 	void Start(string data, int frames = 60)
 	{
-		JalviRo.ResetJalviRo(); // as in a new process
+		// as in a new process: no client service up, no other player's invite code in memory
+		JalviRo.ResetJalviRo();
+		typeof(JalviRo).GetField("_Social_Id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		TestGame.StartServer(url, frames, data);
 	}
 
@@ -136,6 +138,79 @@ public class SocialTests : IDisposable
 
 		TestGame.StartOffline(30, data);
 		Assert.False(UserDataStorage.Sound);
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary> Types text into an input as a player does and submits it (TEMPORARY until the engine's UIInput sends its messages). </summary>
+	static void Type(UIInput input, string text)
+	{
+		input.text = "";
+		foreach (char ch in text)
+		{
+			char c = input.validator != null ? input.validator(input.text, ch) : ch;
+			if (c != '\0') input.text += c;
+			Send(input, input.onInputChangedFunction);
+		}
+		Send(input, input.functionName);
+	}
+
+	static void Send(UIInput input, string method)
+	{
+		if (input.eventReceiver == null || string.IsNullOrEmpty(method)) return;
+		foreach (var mb in input.eventReceiver.GetComponents<MonoBehaviour>())
+		{
+			var m = mb.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			if (m != null) m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { input.text });
+		}
+	}
+
+	/// <summary> Player b invites player a by a's invite code (the friends window's redeem button, the code typed and
+	/// sent); a accepts the invite in the friends window. </summary>
+	void Befriend(string a, string codeOfA, string b)
+	{
+		Start(b);
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.Frames(10);
+		Click(FriendsWindow.instance.transform.Find("LeftContainer/RedeemButton").gameObject);
+		TestGame.Frames(40);
+		RedeemWindow redeem = RedeemWindow.instance;
+		Assert.True(redeem.isShown);
+		Type(redeem.transform.Find("Top/InputContainer/Invite_Input").GetComponent<UIInput>(), codeOfA);
+		Click(redeem.transform.Find("Top/InviteButton").gameObject);
+		TestGame.RunUntilAnswered(() => PictureWindow.IsInstantiatedAndShown());
+
+		Start(a);
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && !FriendsWindow.WaitingForInvites && FriendsWindow.instance.FriendController.ElementNum > 0);
+		TestGame.Frames(2);
+		FriendElement invite = FriendsWindow.instance.FriendController.GetComponentsInChildren<FriendElement>()[0];
+		Assert.False(invite.Data.IsFriend);
+		Click(invite.transform.Find("AcceptButton").gameObject);
+		TestGame.RunUntilAnswered(() => JalviRo.cachedFriends.Count == 1);
+		TestGame.Frames(30);
+	}
+
+	// A friend added by code: b sends a's invite code from the redeem window, a accepts it in the friends window;
+	// each then has the other as a friend.
+	[Fact]
+	public void FriendAddedByCodeAndAccepted()
+	{
+		string a = NewPlayer(), b = NewPlayer();
+		Returning(a);
+		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
+		Returning(b);
+		string codeOfB = JalviRo.GetSocialIdFromPlayerPrefs();
+
+		Befriend(a, codeOfA, b);
+		Assert.Equal(codeOfB, JalviRo.cachedFriends[0].ID);
+		Assert.True(FriendsWindow.instance.FriendController.GetComponentsInChildren<FriendElement>()[0].Data.IsFriend);
+		TestGame.AssertNoExceptions();
+
+		Start(b);
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && FriendsWindow.instance.FriendController.ElementNum > 0);
+		Assert.Equal(codeOfA, JalviRo.cachedFriends[0].ID);
+		Assert.Contains(codeOfA, UserDataStorage.CurFriends_IDs_List);
 		TestGame.AssertNoExceptions();
 	}
 }

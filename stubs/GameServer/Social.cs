@@ -150,7 +150,7 @@ namespace GameServer
 			h["friends/get_friend_list"] = h["friends/get_light_friend_list"] = c =>
 			{
 				var r = List("friends_b64_gzip_xml_data", Friends(c.Me).Take(c.I("max", 1000)).Select(p => Friend(c, p)), "count");
-				r["current_unique_id"] = c.Me["account_id"];
+				r["current_unique_id"] = SocialId(c.Me);
 				r["current_social_player_b64_gzip_xml_data"] = Pack(Friend(c, c.Me));
 				return r;
 			};
