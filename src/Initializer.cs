@@ -260,7 +260,10 @@ public class Initializer : MonoBehaviour
         MapManager.instance.UserLoaded();
         MapWindow.GetAllRewards();
         if (GameSettings.USE_SERVER)
+        {
             JalviRo.CheckForUnfinishedMatch();
+            JalviRo.GetFriendsAndInvitesAndRequests();
+        }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {
             // A new player starts with the first start army of PlayerData.

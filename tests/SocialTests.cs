@@ -43,10 +43,11 @@ public class SocialTests : IDisposable
 	/// levels done and the rank reached as such a player has them, committed; then the start again, on the map.
 	/// Returns the player's account id.
 	/// </summary>
-	string Returning(string data, int rank = 4)
+	string Returning(string data, int rank = 10)
 	{
 		Start(data, 0);
-		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+		foreach (MapLevelDataObscured level in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.MapWindowFriendButtonLockLevel, MapLevelDataObscured.FriendWarlordUnlockLevel })
+			UserDataStorage.dataobj.levels_completed.Add(level);
 		UserDataStorage.dataobj.level = rank;
 		UserDataStorage.SaveCurrentUserData();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer && JalviRo.GetSocialIdFromPlayerPrefs() != JalviRo.NO_SOCIAL_ID);
@@ -141,27 +142,11 @@ public class SocialTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	/// <summary> Types text into an input as a player does and submits it (TEMPORARY until the engine's UIInput sends its messages). </summary>
+	/// <summary> A tap on the input, then the text typed and Enter. </summary>
 	static void Type(UIInput input, string text)
 	{
-		input.text = "";
-		foreach (char ch in text)
-		{
-			char c = input.validator != null ? input.validator(input.text, ch) : ch;
-			if (c != '\0') input.text += c;
-			Send(input, input.onInputChangedFunction);
-		}
-		Send(input, input.functionName);
-	}
-
-	static void Send(UIInput input, string method)
-	{
-		if (input.eventReceiver == null || string.IsNullOrEmpty(method)) return;
-		foreach (var mb in input.eventReceiver.GetComponents<MonoBehaviour>())
-		{
-			var m = mb.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-			if (m != null) m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { input.text });
-		}
+		Click(input.gameObject);
+		input.OnInput(text + "\n");
 	}
 
 	/// <summary> Player b invites player a by a's invite code (the friends window's redeem button, the code typed and
@@ -211,6 +196,103 @@ public class SocialTests : IDisposable
 		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && FriendsWindow.instance.FriendController.ElementNum > 0);
 		Assert.Equal(codeOfA, JalviRo.cachedFriends[0].ID);
 		Assert.Contains(codeOfA, UserDataStorage.CurFriends_IDs_List);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Two messages typed and sent in the global chat are read back by another player; an empty one is not sent.
+	[Fact]
+	public void ChatMessagesAreReadBackByAnotherPlayer()
+	{
+		string a = NewPlayer(), b = NewPlayer();
+		Returning(b);
+		string accountOfA = Returning(a);
+		ChatWindow.showChatWindow();
+		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
+		ChatWindow chat = ChatWindow.instance;
+		foreach (string message in new[] { "Hello there", "Good luck", "" })
+		{
+			chat.InputField.selected = true;
+			chat.InputField.OnInput(message);
+			Click(chat.SendBtn);
+			TestGame.Frames((int)(Constants.NEW_POST_WAITE_TIME_INTERVAL * 30) + 10);
+		}
+		TestGame.AssertNoExceptions();
+
+		Start(b);
+		ChatWindow.showChatWindow();
+		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
+		Assert.Equal(new[] { "Hello there", "Good luck" }, ChatWindow.instance.chatController.Messages_Data.FindAll(m => m.from_profile_id == accountOfA).ConvertAll(m => m.message));
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary> Frames in real time while the server answers what was sent. </summary>
+	static void Answered() { for (int i = 0; i < 60; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(5); } }
+
+	// A friend's energy gift lands in the inbox: taken once from the rewards window, it is gone from the inbox and
+	// the energy is kept after a restart.
+	[Fact]
+	public void InboxRewardIsTakenOnceAndKeptAfterARestart()
+	{
+		string a = NewPlayer(), b = NewPlayer();
+		Returning(a);
+		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
+		Returning(b);
+		Befriend(a, codeOfA, b);
+		Click(FriendsWindow.instance.transform.Find("FriendContainer/SendAllButton").gameObject);
+		Answered();
+
+		Start(b);
+		TestGame.RunUntilAnswered(() => UserDataStorage.GetRewardsFromServer().Exists(r => r.type == RemoteRewardType.social));
+		float energy = UserDataStorage.Energy;
+		MapWindow.instance.onRewardsButtonPressed();
+		TestGame.Frames(5);
+		// the gift's row (the other is the monster b got for inviting a friend)
+		GameObject accept = Array.Find(RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>(), r => r.transform.Find("Reward/RewardCount").GetComponent<UILabel>().text == "5").transform.Find("AcceptButton").gameObject;
+		Click(accept);
+		Click(accept);
+		TestGame.Frames(30);
+		Assert.Equal(energy + 5, UserDataStorage.Energy);
+		Click(RewardsWindow.instance.transform.Find("CloseButton").gameObject);
+		Answered();
+		TestGame.AssertNoExceptions();
+
+		Start(b);
+		Answered();
+		Assert.DoesNotContain(UserDataStorage.GetRewardsFromServer(), r => r.type == RemoteRewardType.social);
+		Assert.Equal(energy + 5, UserDataStorage.Energy);
+		TestGame.AssertNoExceptions();
+	}
+
+	// A friend's warlord borrowed for a level: chosen in the warlord window at the level's start, it fights, and the
+	// pal points for using it are paid once the server has taken the use.
+	[Fact]
+	public void FriendsWarlordIsBorrowedWithThePalPointsPaid()
+	{
+		string a = NewPlayer(), b = NewPlayer();
+		Returning(a);
+		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
+		Returning(b);
+		Befriend(a, codeOfA, b);
+		Start(b);
+		TestGame.RunUntilAnswered(() => JalviRo.cachedFriends.Count == 1);
+		float pal = UserDataStorage.PallPoints;
+
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(MapLevelDataObscured.SecondLevel);
+		TestGame.RunUntilAnswered(() => FriendWarlordWindow.IsInstantiatedAndShown());
+		TestGame.Frames(2);
+		Click(FriendWarlordWindow.instance.transform.Find("ButtonsContainer/ChooseButton").gameObject);
+		TestGame.RunUntil(() => !FriendWarlordWindow.IsInstantiatedAndShown());
+		Assert.True(UserDataStorage.HasFriendWarlord);
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return LevelCompletedWindow.IsInstantiatedAndShown();
+		}, 5000);
+		TestGame.RunUntilAnswered(() => UserDataStorage.PallPoints != pal);
+
+		Assert.Equal(pal + Constants.PAL_POINTS_PER_USE_FROM, UserDataStorage.PallPoints);
 		TestGame.AssertNoExceptions();
 	}
 }

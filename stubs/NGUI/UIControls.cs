@@ -67,9 +67,16 @@ public class UIInput : MonoBehaviour
 		}
 	}
 
+	/// <summary>Selected (a tap on it), an input showing its prompt (defaultText) is emptied for typing, as NGUI's is
+	/// unless useLabelTextAtStart.</summary>
 	public bool selected
 	{
-		set { onSelectedFuncton?.Invoke(value); }
+		set
+		{
+			if (value && !useLabelTextAtStart && mText == defaultText)
+				text = "";
+			onSelectedFuncton?.Invoke(value);
+		}
 	}
 
 	/// <summary>Typed characters, as NGUI's camera hands them on: each passes the validator ('\b' deletes one) and a
