@@ -21,6 +21,8 @@ public class SocialTests : IDisposable
 
 	public void Dispose()
 	{
+		JalviRo.ResetJalviRo();
+		GameSettings.Options.use_server = false;
 		server.Stop();
 		EngineHost.Reset();
 	}
@@ -34,6 +36,7 @@ public class SocialTests : IDisposable
 	{
 		// as in a new process: no client service up, no other player's invite code in memory
 		JalviRo.ResetJalviRo();
+		FieldController.inField = false;
 		typeof(JalviRo).GetField("_Social_Id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		TestGame.StartServer(url, frames, data);
 	}
@@ -50,7 +53,8 @@ public class SocialTests : IDisposable
 			UserDataStorage.dataobj.levels_completed.Add(level);
 		UserDataStorage.dataobj.level = rank;
 		UserDataStorage.SaveCurrentUserData();
-		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer && JalviRo.GetSocialIdFromPlayerPrefs() != JalviRo.NO_SOCIAL_ID);
+		// committed: the invite code is asked for after the first commit
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer && (JalviRo.GetSocialIdFromPlayerPrefs() ?? JalviRo.NO_SOCIAL_ID) != JalviRo.NO_SOCIAL_ID);
 		PlayerPrefs.Save();
 		Start(data);
 		Assert.True(MapWindow.IsInstantiatedAndShown());
@@ -89,6 +93,7 @@ public class SocialTests : IDisposable
 	/// <summary> An offline returning player (level 1 done, saved), started again on the map. </summary>
 	static string ReturningOffline()
 	{
+		FieldController.inField = false;
 		TestGame.StartOffline(0);
 		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
 		UserDataStorage.SaveCurrentUserData();
@@ -293,6 +298,69 @@ public class SocialTests : IDisposable
 		TestGame.RunUntilAnswered(() => UserDataStorage.PallPoints != pal);
 
 		Assert.Equal(pal + Constants.PAL_POINTS_PER_USE_FROM, UserDataStorage.PallPoints);
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary> The redeem window, opened with the friends window's redeem button. </summary>
+	static RedeemWindow OpenRedeem()
+	{
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.Frames(10);
+		Click(FriendsWindow.instance.transform.Find("LeftContainer/RedeemButton").gameObject);
+		TestGame.Frames(40);
+		Assert.True(RedeemWindow.instance.isShown);
+		return RedeemWindow.instance;
+	}
+
+	/// <summary> A code typed and sent in the redeem window, until the server's answer is in. </summary>
+	static void Redeem(RedeemWindow redeem, string code)
+	{
+		Type(redeem.transform.Find("Top/InputContainer/Invite_Input").GetComponent<UIInput>(), code);
+		Click(redeem.transform.Find("Top/InviteButton").gameObject);
+		Answered();
+	}
+
+	// A unique redeem code gives its gems once: sent again, or by another player, it gives nothing; nor does a wrong code.
+	[Fact]
+	public void RedeemCodeIsUsedOnceAndAWrongOneGivesNothing()
+	{
+		Returning(NewPlayer());
+		RedeemWindow redeem = OpenRedeem();
+		int gems = UserDataStorage.GetResourceCount(ResourceType.GEMS);
+		Redeem(redeem, "welcome");
+		Assert.Equal(gems + 10, UserDataStorage.GetResourceCount(ResourceType.GEMS));
+		Redeem(redeem, "welcome");
+		Redeem(redeem, "nosuch");
+		Assert.Equal(gems + 10, UserDataStorage.GetResourceCount(ResourceType.GEMS));
+		TestGame.AssertNoExceptions();
+
+		Returning(NewPlayer());
+		redeem = OpenRedeem();
+		gems = UserDataStorage.GetResourceCount(ResourceType.GEMS);
+		Redeem(redeem, "welcome");
+		Assert.Equal(gems, UserDataStorage.GetResourceCount(ResourceType.GEMS));
+		Assert.Contains(UserDataStorage.SentCodes, c => c == "welcome");
+		TestGame.AssertNoExceptions();
+	}
+
+	// Offline, the friends window lists fake friends and invites; an accepted invite's row becomes a friend's.
+	[Fact]
+	public void OfflineAcceptedInviteBecomesAFriend()
+	{
+		ReturningOffline();
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.Frames(10);
+		FriendElementsController list = FriendsWindow.instance.FriendController;
+		int friends = JalviRo.cachedFriends.Count, rows = list.ElementNum;
+		FriendElement invite = Array.Find(list.GetComponentsInChildren<FriendElement>(), e => !e.Data.IsFriend);
+		string candidate = invite.Data.ID;
+
+		Click(invite.transform.Find("AcceptButton").gameObject);
+		TestGame.Frames(5);
+
+		Assert.Equal(rows, list.ElementNum);
+		Assert.Equal(friends + 1, JalviRo.cachedFriends.Count);
+		Assert.True(Array.Find(list.GetComponentsInChildren<FriendElement>(), e => e.Data.ID == candidate).Data.IsFriend);
 		TestGame.AssertNoExceptions();
 	}
 }
