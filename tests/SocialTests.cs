@@ -154,20 +154,17 @@ public class SocialTests : IDisposable
 		input.OnInput(text + "\n");
 	}
 
-	/// <summary> Player b invites player a by a's invite code (the friends window's redeem button, the code typed and
-	/// sent); a accepts the invite in the friends window. </summary>
-	void Befriend(string a, string codeOfA, string b)
+	/// <summary> Two returning players a and b with their invite codes, made friends: b invites a by a's code (the
+	/// friends window's redeem button, the code typed and sent), a accepts the invite in the friends window. </summary>
+	(string a, string b, string codeOfA, string codeOfB) Befriend()
 	{
-		Start(b);
-		FriendsWindow.ShowFriendsWindow();
-		TestGame.Frames(10);
-		Click(FriendsWindow.instance.transform.Find("LeftContainer/RedeemButton").gameObject);
-		TestGame.Frames(40);
-		RedeemWindow redeem = RedeemWindow.instance;
-		Assert.True(redeem.isShown);
-		Type(redeem.transform.Find("Top/InputContainer/Invite_Input").GetComponent<UIInput>(), codeOfA);
-		Click(redeem.transform.Find("Top/InviteButton").gameObject);
-		TestGame.RunUntilAnswered(() => PictureWindow.IsInstantiatedAndShown());
+		string a = NewPlayer(), b = NewPlayer();
+		Returning(a);
+		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
+		Returning(b);
+		string codeOfB = JalviRo.GetSocialIdFromPlayerPrefs();
+		Redeem(OpenRedeem(), codeOfA);
+		Assert.True(PictureWindow.IsInstantiatedAndShown());
 
 		Start(a);
 		FriendsWindow.ShowFriendsWindow();
@@ -178,6 +175,7 @@ public class SocialTests : IDisposable
 		Click(invite.transform.Find("AcceptButton").gameObject);
 		TestGame.RunUntilAnswered(() => JalviRo.cachedFriends.Count == 1);
 		TestGame.Frames(30);
+		return (a, b, codeOfA, codeOfB);
 	}
 
 	// A friend added by code: b sends a's invite code from the redeem window, a accepts it in the friends window;
@@ -185,13 +183,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void FriendAddedByCodeAndAccepted()
 	{
-		string a = NewPlayer(), b = NewPlayer();
-		Returning(a);
-		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
-		Returning(b);
-		string codeOfB = JalviRo.GetSocialIdFromPlayerPrefs();
-
-		Befriend(a, codeOfA, b);
+		var (_, b, codeOfA, codeOfB) = Befriend();
 		Assert.Equal(codeOfB, JalviRo.cachedFriends[0].ID);
 		Assert.True(FriendsWindow.instance.FriendController.GetComponentsInChildren<FriendElement>()[0].Data.IsFriend);
 		TestGame.AssertNoExceptions();
@@ -238,11 +230,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void InboxRewardIsTakenOnceAndKeptAfterARestart()
 	{
-		string a = NewPlayer(), b = NewPlayer();
-		Returning(a);
-		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
-		Returning(b);
-		Befriend(a, codeOfA, b);
+		string b = Befriend().b;
 		Click(FriendsWindow.instance.transform.Find("FriendContainer/SendAllButton").gameObject);
 		Answered();
 
@@ -273,11 +261,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void FriendsWarlordIsBorrowedWithThePalPointsPaid()
 	{
-		string a = NewPlayer(), b = NewPlayer();
-		Returning(a);
-		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
-		Returning(b);
-		Befriend(a, codeOfA, b);
+		string b = Befriend().b;
 		Start(b);
 		TestGame.RunUntilAnswered(() => JalviRo.cachedFriends.Count == 1);
 		float pal = UserDataStorage.PallPoints;
