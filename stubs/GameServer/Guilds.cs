@@ -162,7 +162,7 @@ namespace GameServer
 				if (c.Has("invite_profile_id") || c.Has("social_id"))
 				{
 					Guild(c, "SERGEANT");
-					var who = Need(db["profiles"].FirstOrDefault(p => (int)p["id"] == c.I("invite_profile_id") || (string)p["account_id"] == c.S("social_id")), 13380002);
+					var who = Need(db["profiles"].FirstOrDefault(p => (int)p["id"] == c.I("invite_profile_id") || SocialId(p) == c.S("social_id")), 13380002);
 					if (db.Where("members", "profile_id", who["account_id"]).Any())
 						throw new GsError(19423472, "the player is in a guild");
 					Request(g, who, 2, c.Me);
