@@ -121,6 +121,7 @@ public class SocialTests : IDisposable
 		TestGame.Frames(10);
 
 		Assert.Equal(name, UserDataStorage.UserName);
+		PlayerPrefs.Save(); // as Unity does when the game quits
 		TestGame.StartOffline(30, data);
 		Assert.Equal(name, UserDataStorage.UserName);
 		TestGame.AssertNoExceptions();
@@ -142,6 +143,7 @@ public class SocialTests : IDisposable
 		TestGame.Frames(5);
 		Assert.Null(GameObject.Find("SOUND_int_reward"));
 
+		PlayerPrefs.Save(); // as Unity does when the game quits
 		TestGame.StartOffline(30, data);
 		Assert.False(UserDataStorage.Sound);
 		TestGame.AssertNoExceptions();
