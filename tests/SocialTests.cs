@@ -157,7 +157,8 @@ public class SocialTests : IDisposable
 	}
 
 	/// <summary> Two returning players a and b with their invite codes, made friends: b invites a by a's code (the
-	/// friends window's redeem button, the code typed and sent), a accepts the invite in the friends window. </summary>
+	/// friends window's invite button, the code typed and sent in the invite window), a accepts the invite in the
+	/// friends window. </summary>
 	(string a, string b, string codeOfA, string codeOfB) Befriend()
 	{
 		string a = NewPlayer(), b = NewPlayer();
@@ -165,22 +166,29 @@ public class SocialTests : IDisposable
 		string codeOfA = JalviRo.GetSocialIdFromPlayerPrefs();
 		Returning(b);
 		string codeOfB = JalviRo.GetSocialIdFromPlayerPrefs();
-		Redeem(OpenRedeem(), codeOfA);
+		FriendsWindow.ShowFriendsWindow();
+		TestGame.Frames(10);
+		Click(FriendsWindow.instance.transform.Find("LeftContainer/InviteButton").gameObject);
+		TestGame.Frames(40);
+		InviteMonster invite = InviteFBWindow.instance.inviteMonster;
+		Type(invite.input, codeOfA);
+		Click(invite.button.gameObject);
+		Answered();
 		Assert.True(PictureWindow.IsInstantiatedAndShown());
 
 		Start(a);
 		FriendsWindow.ShowFriendsWindow();
 		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && !FriendsWindow.WaitingForInvites && FriendsWindow.instance.FriendController.ElementNum > 0);
 		TestGame.Frames(2);
-		FriendElement invite = FriendsWindow.instance.FriendController.GetComponentsInChildren<FriendElement>()[0];
-		Assert.False(invite.Data.IsFriend);
-		Click(invite.transform.Find("AcceptButton").gameObject);
+		FriendElement row = FriendsWindow.instance.FriendController.GetComponentsInChildren<FriendElement>()[0];
+		Assert.False(row.Data.IsFriend);
+		Click(row.transform.Find("AcceptButton").gameObject);
 		TestGame.RunUntilAnswered(() => JalviRo.cachedFriends.Count == 1);
 		TestGame.Frames(30);
 		return (a, b, codeOfA, codeOfB);
 	}
 
-	// A friend added by code: b sends a's invite code from the redeem window, a accepts it in the friends window;
+	// A friend added by code: b sends a's invite code from the invite window, a accepts it in the friends window;
 	// each then has the other as a friend.
 	[Fact]
 	public void FriendAddedByCodeAndAccepted()
