@@ -266,8 +266,8 @@ public class SocialTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// A friend's warlord borrowed for a level: chosen in the warlord window at the level's start, it fights, and the
-	// pal points for using it are paid once the server has taken the use.
+	// A friend's warlord borrowed for a level: chosen in the warlord window at the level's start, it fights, the pal
+	// points for using it are paid once the server has taken the use, and it leaves the army back on the map.
 	[Fact]
 	public void FriendsWarlordIsBorrowedWithThePalPointsPaid()
 	{
@@ -283,15 +283,12 @@ public class SocialTests : IDisposable
 		Click(FriendWarlordWindow.instance.transform.Find("ButtonsContainer/ChooseButton").gameObject);
 		TestGame.RunUntil(() => !FriendWarlordWindow.IsInstantiatedAndShown());
 		Assert.True(UserDataStorage.HasFriendWarlord);
-		TestGame.RunUntil(() =>
-		{
-			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
-				BattlefieldWindow.AutoMoveForward();
-			return LevelCompletedWindow.IsInstantiatedAndShown();
-		}, 5000);
+		BattleTests.Fight();
 		TestGame.RunUntilAnswered(() => UserDataStorage.PallPoints != pal);
+		TestGame.PressBackToMap();
 
 		Assert.Equal(pal + Constants.PAL_POINTS_PER_USE_FROM, UserDataStorage.PallPoints);
+		Assert.False(UserDataStorage.HasFriendWarlord);
 		TestGame.AssertNoExceptions();
 	}
 
