@@ -103,27 +103,26 @@ public class SocialTests : IDisposable
 		return data;
 	}
 
-	// The name button of the army screen opens the name window; a new name is typed and accepted, and kept.
+	// The name button of the army screen (the map's army button) opens the name window; a new name is typed and
+	// accepted, and kept.
 	[Fact]
 	public void NewNameIsSaved()
 	{
 		string data = ReturningOffline();
-		WindowManager.ShowWindow(TeamPanelWindow.NAME);
-		WindowScriptCore<TeamPanelWindow>.instance.SwitchToArmy();
-		TestGame.Frames(30);
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton").gameObject);
+		TestGame.Frames(60);
 		Click(BackPackWindow.instance.transform.Find("TopPanel/RightPanel/UnitsInArmy/ChangeNameButton").gameObject);
 		TestGame.Frames(10);
 		ChangeNameWindow names = ChangeNameWindow.instance;
 		Assert.True(names.isShown);
-		Click(names.transform.Find("Input/RandomizeButton").gameObject);
-		string name = names.transform.Find("Input/InputContainer/Name_Label").GetComponent<UILabel>().text;
+		Type(names.transform.Find("Input/InputContainer/Name_Input").GetComponent<UIInput>(), "Hero_7");
 		Click(names.transform.Find("Input/AcceptButton").gameObject);
 		TestGame.Frames(10);
 
-		Assert.Equal(name, UserDataStorage.UserName);
+		Assert.Equal("Hero_7", UserDataStorage.UserName);
 		PlayerPrefs.Save(); // as Unity does when the game quits
 		TestGame.StartOffline(30, data);
-		Assert.Equal(name, UserDataStorage.UserName);
+		Assert.Equal("Hero_7", UserDataStorage.UserName);
 		TestGame.AssertNoExceptions();
 	}
 
