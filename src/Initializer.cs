@@ -150,6 +150,7 @@ public class Initializer : MonoBehaviour
         BottomRight = GUI_Root.transform.Find("BottomRight");
         UpdateScreen();
         SetMap_UI_Active(false);
+        RatingInfo.InitAllRatings();
     }
 
     void Start()
@@ -219,7 +220,10 @@ public class Initializer : MonoBehaviour
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
         if (GameSettings.USE_SERVER)
+        {
             JalviRo.CheckForUnfinishedMatch();
+            JalviRo.CacheAllRatings();
+        }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {
             // A new player starts with the first start army of PlayerData.

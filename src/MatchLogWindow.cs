@@ -512,8 +512,7 @@ public class MatchLogWindow : WindowScriptCore<MatchLogWindow>
         int strength = (int)UserDataStorage.GetUserArmyStrength();
         instance.InitPlayersStats(warlord, strength);
 
-        // Input stays disabled until Hide calls EnableAllButtonsAndTutors; nothing in this class
-        // re-enables it when the data arrives.
+        // Input stays disabled until the log is shown (ShowMatchLog) or Hide enables it again.
         WindowManager.DisableAllButtonsAndTutors();
         if (GameSettings.USE_SERVER)
         {
@@ -638,6 +637,7 @@ public class MatchLogWindow : WindowScriptCore<MatchLogWindow>
     private void ShowMatchLog(List<PVPMatch> matches_list, List<PVPPlayer> opponents)
     {
         WaitForResultWindow.HideWaitForResultWindow();
+        WindowManager.EnableAllButtonsAndTutors();
 
         // Each opponent becomes a synthetic PVPMatch with the local player as attacker and
         // canRevenge 0, so it is never counted as a revenge in ShowMatchesLogWindow. Example: 3

@@ -91,8 +91,8 @@ public class WindowManager : MonoBehaviour
                     HideWindow(other);
         }
         w.gameObject.SetActive(true);
-        w.isShown = true;
         w.Show();
+        w.isShown = true;
         if (forceMapWindowAlpha)
             w.GetComponent<UIPanel>().alpha = 1f;
         if (tween)

@@ -82,6 +82,7 @@ static class TestGame
 		Environment.SetEnvironmentVariable("GS_URL", url);
 		GameSettings.Options.use_server = true;
 		GameSettings.SetServerBuildType(ServerBuildType.DEV);
+		JalviRo.ResetJalviRo(); // as in a new process, no client service of an earlier start is up
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
