@@ -99,10 +99,9 @@ public class FieldCreator
 
 	#region level
 	/// <summary>
-	/// Makes the level of map_level (at its chosen difficulty) the current one, starts its tints,
-	/// and builds its field and the army.
+	/// Makes the level of map_level (at its chosen difficulty) the current one and starts its tints.
 	/// </summary>
-	public void LoadLevelTiles(MapLevelDataObscured map_level)
+	static LevelData SetCurrentLevel(MapLevelDataObscured map_level)
 	{
 		LevelData level = NewLevelDataHelper.GetLevelData(map_level);
 		level.mapLevel = map_level;
@@ -114,6 +113,15 @@ public class FieldCreator
 		level.tempMonsterTint = level.colorTintMonster;
 		level.tempChestTint = level.colorTintChest;
 		UserDataStorage.currentLevel = level;
+		return level;
+	}
+
+	/// <summary>
+	/// Makes the level of map_level the current one and builds its field and the army.
+	/// </summary>
+	public void LoadLevelTiles(MapLevelDataObscured map_level)
+	{
+		LevelData level = SetCurrentLevel(map_level);
 		ClearField(false);
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
@@ -391,6 +399,9 @@ public class FieldCreator
 	public void CreateMultiplayerTiles(PVPPlayer enemy)
 	{
 		ClearField(false);
+		// a fight from the map before any level was played: the field of the player's last level
+		if (Level == null)
+			SetCurrentLevel(new MapLevelDataObscured(UserDataStorage.lastSectorId, UserDataStorage.lastLocationId, UserDataStorage.lastLevelId, "Level", "Sector"));
 		currentDecor = Level.decorName;
 		dialogIndicators.Clear();
 		for (int r = -2; r <= visible_rows; r++)
