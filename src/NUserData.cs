@@ -1164,6 +1164,8 @@ public class NUserData
         // starter against it.
         PlayerDataHelper.WarlordId = PlayerDataHelper.StartArmies[0].warlordId;
         InitAllMonsterArrays();
+        // The start army is the strongest army the player has had so far (the opponent search sends it).
+        max_army_strength = Math.Max(max_army_strength, MonsterDataHelper.GetListMonstersStrength(army_monsters));
     }
 
     /// <summary>
