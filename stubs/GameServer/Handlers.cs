@@ -78,7 +78,7 @@ namespace GameServer
 				["rewards/check_unique_redeem"] = c => throw new GsError(2004, "no reward for code " + c.S("code")),
 				["rewards/check_email"] = c => (c.S("email") ?? "").Contains("@") ? null : throw new GsError(96429, "incorrect email"),
 				["likes/set_like"] = c => { var p = Need(ProfileOf(c.S("account_id")), 7001); p["likes"] = (int)p["likes"] + 1; return null; },
-				// ratings and tournaments
+				// ratings
 				["ratings/get_ratings"] = Ratings,
 				["ratings/apply_pve_rating"] = c =>
 				{
@@ -87,24 +87,9 @@ namespace GameServer
 					c.Me["pve_rating"] = r.Properties().Sum(p => (int)p.Value);
 					return null;
 				},
-				["tournaments/send_points"] = c =>
-				{
-					c.Me["tournament_points"] = ((int?)c.Me["tournament_points"] ?? 0) + c.I("points");
-					return null;
-				},
-				["tournaments/get_league"] = c =>
-				{
-					int level = c.I("level");
-					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / LeagueLevels == level / LeagueLevels)
-						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
-						{
-							["account_id"] = p["account_id"], ["position"] = i, ["level"] = p["level"], ["playerName"] = p["name"],
-							["rating"] = p["tournament_points"], ["playerCountry"] = p["country"], ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
-						});
-					return new JObject { ["league_b64_gzip_xml_data"] = Pack(new JObject { ["type"] = "league", ["level"] = level, ["completed"] = false, ["players"] = new JArray(players) }) };
-				},
 			};
 			AddPvp(h);
+			AddTournaments(h);
 			AddSocial(h);
 			AddGuilds(h);
 			return h;

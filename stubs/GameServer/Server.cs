@@ -80,8 +80,11 @@ namespace GameServer
 
 	public partial class Server
 	{
-		public static string Now { get { return DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss"); } }
-		public static long Time { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+		/// <summary> The server's clock: real time moved on by ClockShift (as a server running later). </summary>
+		public static TimeSpan ClockShift = TimeSpan.Zero;
+		public static DateTime UtcNow { get { return DateTime.UtcNow + ClockShift; } }
+		public static string Now { get { return UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss"); } }
+		public static long Time { get { return new DateTimeOffset(UtcNow).ToUnixTimeSeconds(); } }
 
 		readonly HttpListener listener = new HttpListener();
 		readonly Store db = new Store();
@@ -129,6 +132,7 @@ namespace GameServer
 			{
 				ctx.F = ReadFields(body);
 				ctx.Me = Profile(Cookie(c.Request.Headers["X-GS-Cookie"]));
+				EndTournamentDays();
 				string action = ctx.Action.StartsWith("validate_action/") ? "validate_action/" : ctx.Action;
 				if (!handlers.TryGetValue(action, out handler))
 					throw new GsError(104, "unknown request " + ctx.Action);

@@ -62,8 +62,11 @@ namespace GameServer
 		IEnumerable<JObject> Opponents(Ctx c)
 		{
 			int mine = (int?)c.Me["army_strength"] ?? 0;
-			return db["profiles"].Where(p => p != c.Me && p["data"] != null).OrderBy(p => Math.Abs(((int?)p["army_strength"] ?? 0) - mine));
+			return db["profiles"].Where(p => p != c.Me && p["data"] != null).OrderBy(p => Math.Abs(Strength(Data(p)) - mine));
 		}
+
+		/// <summary> The army strength a profile holds: the strongest its army has been (attributes.max_army_strength). </summary>
+		static float Strength(JObject data) { return (float?)data.SelectToken("attributes.max_army_strength") ?? 0; }
 
 		/// <summary> A profile as the client's PVPPlayer, with the army, warlord and skins of its committed data. </summary>
 		JObject Player(JObject p)
@@ -75,7 +78,8 @@ namespace GameServer
 				["ArmyMonsterSaveData"] = data["army_monsters_save"] ?? new JArray(), ["warlord_monster_id"] = Warlord(data)?["monster_id"] ?? 0,
 				["skins"] = new JObject { ["active"] = data["active_skins"] ?? new JArray() },
 				["account_id"] = p["account_id"], ["user_id"] = p["name"], ["player_country"] = p["country"], ["level"] = p["level"],
-				["rating"] = p["rating"], ["armyStrength"] = p["army_strength"] ?? 0, ["maxArmyStrength"] = p["army_strength"] ?? 0,
+				["rating"] = p["rating"], ["armyStrength"] = Strength(data), ["maxArmyStrength"] = Strength(data),
+				["gold"] = (int)((double?)data.SelectToken("attributes.gold") ?? 0),
 				["like_count"] = p["likes"] ?? 0, ["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["pvp_weekly_rank"] = rank, ["pvp_monthly_rank"] = rank
 			};
@@ -98,7 +102,7 @@ namespace GameServer
 				["currentAttackerRating"] = c.Me["rating"], ["currentDefenderRating"] = enemy["rating"],
 				["currentAttackerStrength"] = c.I("army_strength"), ["currentDefenderStrength"] = c.I("enemy_army_strength"),
 				["current_player_win"] = 0, ["canRevenge"] = 0, ["isRevenge"] = revenged == null ? 0 : 1, ["revengeNum"] = 0,
-				["stake"] = Math.Max(1, 10 + ((int)enemy["rating"] - (int)c.Me["rating"]) / 10), ["guildWarId"] = c.I("guild_war_id"),
+				["stake"] = revenged?["stake"] ?? 0, ["guildWarId"] = c.I("guild_war_id"),
 				["freeGuildPvP"] = c.Action.EndsWith("_free"), ["finished"] = 0
 			});
 			m["matchID"] = m["id"].ToString();
@@ -118,21 +122,28 @@ namespace GameServer
 			return v;
 		}
 
-		/// <summary> Moves the stake of rating to the winner; the defender may take revenge on a loss. </summary>
+		/// <summary>
+		/// A won fight adds the rating (calc_rating) and the tournament points (calc_tournament) that the client counts
+		/// for it, from the defender's army strength, and keeps the gold taken (stake) for a revenge to win back; the
+		/// defender may take revenge.
+		/// </summary>
 		JToken Finish(Ctx c)
 		{
 			var m = Need(db["matches"].FirstOrDefault(x => (string)x["matchID"] == c.S("match_id") && (string)x["attack_pvp_player_account_id"] == (string)c.Me["account_id"]), 7002);
 			if ((int)m["finished"] == 1)
 				throw new GsError(7006, "match already finished");
 			var enemy = ProfileOf((string)m["defence_pvp_player_account_id"]);
-			bool win = c.I("is_win") == 1, draw = c.I("is_draw") == 1;
-			int stake = c.I("stake", (int)m["stake"]);
+			bool win = c.I("is_win") == 1 && c.I("is_draw") == 0;
 			m["finished"] = 1;
 			m["current_player_win"] = win ? 1 : 0;
-			if (!draw && c.S("calc_rating") != "0")
+			if (win)
 			{
-				c.Me["rating"] = Math.Max(0, (int)c.Me["rating"] + (win ? stake : -stake));
-				enemy["rating"] = Math.Max(0, (int)enemy["rating"] + (win ? -stake : stake));
+				m["stake"] = Math.Max(0, c.I("stake"));
+				int points = (int)Math.Sqrt(Strength(Data(enemy)));
+				if (c.S("calc_rating") == "1")
+					c.Me["rating"] = (int)c.Me["rating"] + points;
+				if (c.S("calc_tournament") == "1")
+					AddTournamentPoints(c.Me, "PVP", points);
 			}
 			c.Me["wins"] = win ? (int)c.Me["wins"] + 1 : 0;
 			m["canRevenge"] = win ? 1 : 0;
