@@ -3,48 +3,94 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Offline PvP: the practice rivals PvPWindow makes, and a won attack on one of them to its result.
+// Offline PvP from the map: the revenge button opens the match log with practice rivals
+// (PvPWindow.GetFakeEnemies), a rival's Attack opens PvPWindow, and its Fight starts the battle.
 public class PvPTests : IDisposable
 {
-	// A new player after the offline start, once the intro has started its level.
+	// A returning player whose PvP is open (rank 6, level 1-6-1 played), started again on the map.
 	public PvPTests()
 	{
 		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.currentLevel != null);
+		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
+		UserDataStorage.dataobj.level = 6;
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		TestGame.StartOffline(30, Application.persistentDataPath);
 	}
 
 	public void Dispose() { EngineHost.Reset(); }
 
-	[Fact]
-	public void WonOfflineAttackOnAFakeRivalPaysTheWinReward()
+	static void Click(Transform button)
 	{
-		PvPWindow pvp = PvPWindow.instance;
-		pvp.curEnemies = PvPWindow.GetFakeEnemies();
-		var places = UserDataStorage.GetCurrentArmy().Select(m => m.ArmyPlace).OrderBy(p => p.x).ThenBy(p => p.y);
-		Assert.Equal(3, pvp.curEnemies.Select(e => e.user_id).Distinct().Count());
-		foreach (PVPPlayer rival in pvp.curEnemies)
-		{
-			Assert.Equal(places, rival.ArmyMonsterSaveData.Select(m => (Vector2)m.ArmyPlace).OrderBy(p => p.x).ThenBy(p => p.y));
-			Assert.Contains(rival.ArmyMonsterSaveData, m => m.monster_id == rival.warlord_monster_id);
-		}
+		button.GetComponent<ButtonListener>().OnClick();
+	}
 
-		// What initPVPWindow sets before its window shows (the team panel cannot show its tiles here),
-		// for a player whose last level was 1-1-2.
-		TeamPanelWindow.instance.currentFightState = TeamPanelWindow.FightState.MULTIPLAYER;
-		pvp.curState = PvPWindow.PvpState.PVP;
-		var last = new MapLevelDataObscured(1, 1, 2, "Level", "Sector");
-		UserDataStorage.currentLevel = NewLevelDataHelper.GetLevelData(last);
-		UserDataStorage.currentLevel.mapLevel = last;
+	/// <summary> The map's revenge button, then Attack on the match log's first rival: PvPWindow with that rival. </summary>
+	static void OpenRivalFromTheMatchLog()
+	{
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton"));
+		TestGame.RunUntil(() => MatchLogWindow.IsInstantiatedAndShown());
+		TestGame.Frames(30);
+		MatchElement rival = MatchLogWindow.instance.GetComponentsInChildren<MatchElement>().First(m => m.IsOpponent);
+		Click(rival.transform.Find("AttackButton"));
+		TestGame.RunUntil(() => PvPWindow.IsInstantiatedAndShown());
+		TestGame.Frames(5);
+	}
+
+	static void Fight(bool win)
+	{
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		TestGame.RunUntil(() => FieldController.isMultiplayer && BattlefieldWindow.IsInstantiatedAndShown());
+		TestGame.Frames(30);
+		FieldController.TryShowLevelEnded(win);
+		TestGame.Frames(300);
+	}
+
+	[Fact]
+	public void WonAttackOnARivalFromTheMapSpendsRageAndPaysTheWinGold()
+	{
 		float rage = UserDataStorage.Rage;
 		double gold = UserDataStorage.Gold;
 
-		pvp.fakeFight();
-		TestGame.RunUntil(() => FieldController.isMultiplayer);
-		FieldController.TryShowLevelEnded(true);
-		TestGame.RunUntil(() => UserDataStorage.Gold != gold);
+		OpenRivalFromTheMatchLog();
+		Assert.Single(PvPWindow.instance.curEnemies);
+		Fight(true);
 
 		Assert.Equal(rage - 1, UserDataStorage.Rage);
 		Assert.True(LevelCompletedWindow.IsInstantiatedAndShown());
 		Assert.Equal(gold + UserDataStorage.GetCoinsCountForPvPWin(), UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void LostAttackOnARivalFromTheMapSpendsRageAndPaysNothing()
+	{
+		float rage = UserDataStorage.Rage;
+		double gold = UserDataStorage.Gold;
+
+		OpenRivalFromTheMatchLog();
+		Fight(false);
+
+		Assert.Equal(rage - 1, UserDataStorage.Rage);
+		Assert.True(PvPDefeatWindow.IsInstantiatedAndShown());
+		Assert.Equal(gold, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Without rage, Fight offers the rage refill instead of a battle.
+	[Fact]
+	public void FightWithoutRageOffersRageInsteadOfABattle()
+	{
+		UserDataStorage.Rage = 0;
+
+		OpenRivalFromTheMatchLog();
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		TestGame.Frames(30);
+
+		Assert.True(EnergyWindow.IsInstantiatedAndShown());
+		Assert.False(FieldController.isMultiplayer);
+		Assert.Equal(0, UserDataStorage.Rage);
 	}
 }

@@ -69,6 +69,8 @@ static class TestGame
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
 		FieldController.isMultiplayer = false;
+		FieldController.inField = false; // nor in a battle or a level of an earlier start
+		UserDataStorage.currentLevel = null;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntil(() => UserDataStorage.User_Loaded);
@@ -87,6 +89,8 @@ static class TestGame
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
 		FieldController.isMultiplayer = false;
+		FieldController.inField = false; // nor in a battle or a level of an earlier start
+		UserDataStorage.currentLevel = null;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntilAnswered(() => UserDataStorage.User_Loaded);

@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// PvP in server play against the game-server stand-in (in-process, on a free port): two players,
+// each a start with its own data folder on the one server, with PvP open (rank 6, level 1-6-1 played).
+// B finds A through the server, wins, and the fight is in both match logs; tournaments and ratings
+// count it.
+public class PvPServerPlayTests : IDisposable
+{
+	readonly GameServer.Server server;
+	readonly string url;
+	readonly string a, b, aId, bId; // the players' data folders and accounts
+
+	public PvPServerPlayTests()
+	{
+		int port = TestGame.FreePort();
+		server = new GameServer.Server(port);
+		server.Start();
+		url = "http://127.0.0.1:" + port + "/";
+		a = NewPlayer(out aId);
+		b = NewPlayer(out bId);
+	}
+
+	public void Dispose()
+	{
+		GameServer.Server.ClockShift = TimeSpan.Zero;
+		JalviRo.ResetJalviRo();
+		server.Stop();
+		EngineHost.Reset();
+	}
+
+	static void Click(Transform button)
+	{
+		button.GetComponent<ButtonListener>().OnClick();
+	}
+
+	static void Wait(int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			EngineHost.Step();
+			System.Threading.Thread.Sleep(5);
+		}
+	}
+
+	/// <summary> A new player who has played on to the PvP unlock, the progress kept on the server. </summary>
+	string NewPlayer(out string account)
+	{
+		TestGame.StartServer(url, 0);
+		TestGame.RunUntilAnswered(() => FieldController.inField && UserDataStorage.currentLevel != null);
+		Wait(30);
+		WindowScriptCore<BattlefieldWindow>.instance.GoToMap("first level left", false);
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
+		UserDataStorage.dataobj.level = 6;
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		UserDataStorage.SaveCurrentUserData();
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		account = JalviRo.GetAccountId();
+		return Application.persistentDataPath;
+	}
+
+	/// <summary> The player of a data folder starts the game again (on the map), as a new process: the league list not yet measured. </summary>
+	void Start(string player)
+	{
+		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		TestGame.StartServer(url, 30, player);
+	}
+
+	/// <summary> The map's revenge button: the match log with the server's opponents and the player's matches. </summary>
+	static MatchElement[] OpenMatchLog()
+	{
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton"));
+		TestGame.RunUntilAnswered(() => MatchLogWindow.IsInstantiatedAndShown() && !MatchLogWindow.WaitingForMatchLogToRecieve && !MatchLogWindow.WaitingForOpponentToRecieve);
+		Wait(10);
+		return MatchLogWindow.instance.GetComponentsInChildren<MatchElement>();
+	}
+
+	/// <summary> The battle of the server's match is ended (won or lost), and its result and rewards come in. </summary>
+	static PVPMatch EndFight(bool win)
+	{
+		TestGame.RunUntilAnswered(() => FieldController.isMultiplayer && BattlefieldWindow.IsInstantiatedAndShown() && JalviRo.currentPvPMatch != null);
+		Wait(10);
+		PVPMatch match = JalviRo.currentPvPMatch;
+		FieldController.TryShowLevelEnded(win);
+		TestGame.RunUntilAnswered(() => (LevelCompletedWindow.IsInstantiatedAndShown() || PvPDefeatWindow.IsInstantiatedAndShown()));
+		Wait(60);
+		return match;
+	}
+
+	/// <summary> B attacks the opponent the server found for the match log (A) and wins. </summary>
+	void BWinsAgainstA()
+	{
+		Start(b);
+		MatchElement opponent = Assert.Single(OpenMatchLog(), m => m.IsOpponent);
+		Assert.Equal(aId, opponent.Data.Opponent.account_id);
+		Click(opponent.transform.Find("AttackButton"));
+		TestGame.RunUntilAnswered(() => PvPWindow.IsInstantiatedAndShown() && !PvPWindow.WaitingPvPPlayerByAccountId);
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		EndFight(true);
+	}
+
+	[Fact]
+	public void FightWithAPlayerTheServerFoundIsRecordedAndAvengedFromTheMatchLog()
+	{
+		BWinsAgainstA();
+		// the win takes 10% of A's gold (500)
+		Assert.Equal(500 + 50, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+
+		Start(a);
+		float rage = UserDataStorage.Rage;
+		MatchElement match = Assert.Single(OpenMatchLog(), m => !m.IsOpponent);
+		Assert.Equal(bId, match.Data.Opponent.account_id);
+		Assert.True(match.Data.Can_Revenge);
+		Click(match.transform.Find("RevengeButton"));
+
+		Assert.True(EndFight(true).Is_Revenge);
+		Assert.Equal(rage - 1, UserDataStorage.Rage);
+		Assert.Equal(500 + 50, UserDataStorage.Gold); // the revenge wins the taken gold back
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
+	{
+		BWinsAgainstA();
+		Start(a);
+		Click(TopPanel.instance.transform.Find("Top/PvP_Tournament"));
+		TestGame.RunUntilAnswered(() => !TournamentWindow.WaitingForLeagueToRecieve);
+		Wait(30);
+		TournamentElement[] rows = TournamentWindow.instance.GetComponentsInChildren<TournamentElement>();
+		Assert.Equal(new[] { bId, aId }, rows.Select(r => r.Data.account_id));
+		Assert.Equal("2", rows.Single(r => r.Data.account_id == aId).Place_TF.text);
+		TestGame.AssertNoExceptions();
+
+		// the next day: B, first of the league, has the first place's reward (50 gold) waiting
+		GameServer.Server.ClockShift = TimeSpan.FromDays(1);
+		Start(b);
+		double gold = UserDataStorage.Gold;
+		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
+		Transform ok = TournamentRewardWindow.instance.transform.Find("BottomContainer/OkButton");
+		Click(ok);
+		Click(ok);
+		Wait(60);
+		Assert.Equal(gold + 50, UserDataStorage.Gold);
+		Start(b);
+		TestGame.RunUntilAnswered(() => !MapWindow.WaitingForCustomRewards);
+		Assert.False(UserDataStorage.HasTournamentRewards());
+		Assert.Equal(gold + 50, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void RatingsListShowsThePlayersOwnPlace()
+	{
+		BWinsAgainstA();
+		Start(a);
+		TestGame.RunUntilAnswered(() => JalviRo.RatingsListsCachedAndReady);
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RatingButton"));
+		Wait(30);
+		TestGame.RunUntilAnswered(() => RatingWindow.IsInstantiatedAndShown() && !RatingWindow.WaitingForRatingsListToRecieve);
+		Wait(10);
+
+		RatingElement[] rows = RatingWindow.instance.GetComponentsInChildren<RatingElement>();
+		RatingElement mine = rows.Single(r => r.Data.accountId == aId), winner = rows.Single(r => r.Data.accountId == bId);
+		Assert.Equal("2", mine.Place_TF.text);
+		Assert.Equal("1", winner.Place_TF.text);
+		Assert.Equal(9, winner.Data.rating); // the square root of A's army strength (83)
+		TestGame.AssertNoExceptions();
+	}
+}
