@@ -199,11 +199,11 @@ namespace GameServer
 			var result = new JObject();
 			foreach (string key in (c.S("type") ?? "").Split(',').Where(k => k != ""))
 			{
-				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament_points" : "rating";
-				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p[field] ?? 0).Select((p, i) => new JObject
+				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament.points" : "rating";
+				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p.SelectToken(field) ?? 0).Select((p, i) => new JObject
 				{
 					["accountId"] = p["account_id"], ["playerName"] = p["name"], ["playerCountry"] = p["country"], ["position"] = i,
-					["level"] = p["level"], ["rating"] = p[field] ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
+					["level"] = p["level"], ["rating"] = p.SelectToken(field) ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
 				}).ToList();
 				result[key] = List("players", players, "count", "players");
 			}
