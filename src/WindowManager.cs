@@ -91,6 +91,8 @@ public class WindowManager : MonoBehaviour
                     HideWindow(other);
         }
         w.gameObject.SetActive(true);
+        // Show() sees the window as it was (a window that refreshes only when newly shown checks
+        // isShown); it counts as shown after it
         w.Show();
         w.isShown = true;
         if (forceMapWindowAlpha)

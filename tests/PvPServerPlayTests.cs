@@ -67,6 +67,11 @@ public class PvPServerPlayTests : IDisposable
 	{
 		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		TestGame.StartServer(url, 30, player);
+		if (RateGameWindow.IsInstantiatedAndShown()) // the map's rate prompt: not now
+		{
+			Click(RateGameWindow.instance.transform.Find("TopRight/CloseBtn"));
+			Wait(30);
+		}
 	}
 
 	/// <summary> The map's revenge button: the match log with the server's opponents and the player's matches. </summary>
