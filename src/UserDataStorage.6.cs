@@ -20,6 +20,7 @@ public partial class UserDataStorage
 	/// </summary>
 	public static void RecieveUserLoaded()
 	{
+		ClearAllRewardsLists(); //TEMP
 		RestoreEnergyAndRage();
 		User_Loaded = true;
 		BankManager.RecieveUserLoaded();

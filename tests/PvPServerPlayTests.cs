@@ -55,6 +55,9 @@ public class PvPServerPlayTests : IDisposable
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
 		UserDataStorage.dataobj.level = 6;
+		// the map's offers answered before: the rate prompt, the running tournament's announcement
+		UserDataStorage.RateGameWindowShowed = true;
+		UserDataStorage.SetCurrentTournamentVisited();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
 		UserDataStorage.SaveCurrentUserData();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
