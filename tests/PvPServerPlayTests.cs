@@ -149,6 +149,7 @@ public class PvPServerPlayTests : IDisposable
 		Start(b);
 		double gold = UserDataStorage.Gold;
 		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
+		Wait(5);
 		Transform ok = TournamentRewardWindow.instance.transform.Find("BottomContainer/OkButton");
 		Click(ok);
 		Click(ok);
