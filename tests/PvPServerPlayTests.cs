@@ -98,6 +98,33 @@ public class PvPServerPlayTests : IDisposable
 		return match;
 	}
 
+	static void Press(Component window, string button)
+	{
+		Transform t = window.transform.Find(button);
+		if (t != null && t.gameObject.activeInHierarchy)
+			Click(t);
+	}
+
+	/// <summary> The windows after a won fight pressed through, back on the map, the profile sent to the server. </summary>
+	static void BackToTheMap()
+	{
+		int n = 0;
+		TestGame.RunUntilAnswered(() =>
+		{
+			if (++n % 20 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
+				if (InviteOpponentWindow.IsInstantiatedAndShown()) Press(InviteOpponentWindow.instance, "ButtonsContainer/SkipButton");
+			}
+			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
+		});
+		Wait(30);
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+	}
+
 	/// <summary> B attacks the opponent the server found for the match log (A) and wins. </summary>
 	void BWinsAgainstA()
 	{
@@ -108,14 +135,15 @@ public class PvPServerPlayTests : IDisposable
 		TestGame.RunUntilAnswered(() => PvPWindow.IsInstantiatedAndShown() && !PvPWindow.WaitingPvPPlayerByAccountId);
 		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
 		EndFight(true);
+		BackToTheMap();
 	}
 
 	[Fact]
 	public void FightWithAPlayerTheServerFoundIsRecordedAndAvengedFromTheMatchLog()
 	{
 		BWinsAgainstA();
-		// the win takes 10% of A's gold (500)
-		Assert.Equal(500 + 50, UserDataStorage.Gold);
+		// 10% of A's gold (500) and the first win's strike reward (PvP_Rewards.xml)
+		Assert.Equal(500 + 50 + 100, UserDataStorage.Gold);
 		TestGame.AssertNoExceptions();
 
 		Start(a);
@@ -126,8 +154,9 @@ public class PvPServerPlayTests : IDisposable
 		Click(match.transform.Find("RevengeButton"));
 
 		Assert.True(EndFight(true).Is_Revenge);
+		BackToTheMap();
 		Assert.Equal(rage - 1, UserDataStorage.Rage);
-		Assert.Equal(500 + 50, UserDataStorage.Gold); // the revenge wins the taken gold back
+		Assert.Equal(500 + 50 + 100, UserDataStorage.Gold); // the gold B took, won back, and the first win's strike reward
 		TestGame.AssertNoExceptions();
 	}
 
@@ -150,7 +179,7 @@ public class PvPServerPlayTests : IDisposable
 		double gold = UserDataStorage.Gold;
 		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
 		Wait(5);
-		Transform ok = TournamentRewardWindow.instance.transform.Find("BottomContainer/OkButton");
+		Transform ok = TournamentRewardWindow.instance.transform.Find("Bottom/OkButton");
 		Click(ok);
 		Click(ok);
 		Wait(60);
