@@ -219,7 +219,6 @@ public class Initializer : MonoBehaviour
         LoadingScreen.StopShowLoading();
         SetMap_UI_Active(true);
         MapManager.instance.UserLoaded();
-        MapWindow.GetAllRewards(); //TEMP
         if (GameSettings.USE_SERVER)
         {
             JalviRo.CheckForUnfinishedMatch();

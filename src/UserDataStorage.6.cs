@@ -20,7 +20,6 @@ public partial class UserDataStorage
 	/// </summary>
 	public static void RecieveUserLoaded()
 	{
-		ClearAllRewardsLists(); //TEMP
 		RestoreEnergyAndRage();
 		User_Loaded = true;
 		BankManager.RecieveUserLoaded();
