@@ -160,6 +160,26 @@ public class PvPServerPlayTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// A lost fight is in the defender's log too, but gives no revenge and no rating.
+	[Fact]
+	public void LostFightGivesNoRevengeAndNoRating()
+	{
+		Start(b);
+		Click(Assert.Single(OpenMatchLog(), m => m.IsOpponent).transform.Find("AttackButton"));
+		TestGame.RunUntilAnswered(() => PvPWindow.IsInstantiatedAndShown() && !PvPWindow.WaitingPvPPlayerByAccountId);
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		EndFight(false);
+		Assert.True(PvPDefeatWindow.IsInstantiatedAndShown());
+
+		Start(a);
+		MatchElement match = Assert.Single(OpenMatchLog(), m => !m.IsOpponent);
+		Assert.Equal(bId, match.Data.Opponent.account_id);
+		Assert.False(match.Data.Can_Revenge);
+		Assert.False(match.transform.Find("RevengeButton").gameObject.activeSelf);
+		TestGame.RunUntilAnswered(() => JalviRo.RatingsListsCachedAndReady);
+		Assert.All(JalviRo.GetCachedRatingsList(JalviRo.RatingType.PvP, JalviRo.RatingDurationType.Monthly), p => Assert.Equal(0, p.rating));
+	}
+
 	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
