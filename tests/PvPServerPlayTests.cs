@@ -98,30 +98,10 @@ public class PvPServerPlayTests : IDisposable
 		return match;
 	}
 
-	static void Press(Component window, string button)
-	{
-		Transform t = window.transform.Find(button);
-		if (t != null && t.gameObject.activeInHierarchy)
-			Click(t);
-	}
-
 	/// <summary> The windows after a won fight pressed through, back on the map, the profile sent to the server. </summary>
 	static void BackToTheMap()
 	{
-		int n = 0;
-		TestGame.RunUntilAnswered(() =>
-		{
-			if (++n % 20 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
-				if (InviteOpponentWindow.IsInstantiatedAndShown()) Press(InviteOpponentWindow.instance, "ButtonsContainer/SkipButton");
-			}
-			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
-		});
-		Wait(30);
+		TestGame.PressBackToMap();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
 	}
 
