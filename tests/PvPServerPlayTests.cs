@@ -48,6 +48,7 @@ public class PvPServerPlayTests : IDisposable
 	/// <summary> A new player who has played on to the PvP unlock, the progress kept on the server. </summary>
 	string NewPlayer(out string account)
 	{
+		NewRun();
 		TestGame.StartServer(url, 0);
 		TestGame.RunUntilAnswered(() => FieldController.inField && UserDataStorage.currentLevel != null);
 		Wait(30);
@@ -65,16 +66,23 @@ public class PvPServerPlayTests : IDisposable
 		return Application.persistentDataPath;
 	}
 
-	/// <summary> The player of a data folder starts the game again (on the map), as a new process: the league list not yet measured. </summary>
+	/// <summary>
+	/// What a new process of the game starts without: the server client's services, a battle and a level of
+	/// the last run, the league list's measure.
+	/// </summary>
+	static void NewRun()
+	{
+		JalviRo.ResetJalviRo();
+		FieldController.inField = false;
+		UserDataStorage.currentLevel = null;
+		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+	}
+
+	/// <summary> The player of a data folder starts the game again (on the map). </summary>
 	void Start(string player)
 	{
-		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		NewRun();
 		TestGame.StartServer(url, 30, player);
-		if (RateGameWindow.IsInstantiatedAndShown()) // the map's rate prompt: not now
-		{
-			Click(RateGameWindow.instance.transform.Find("TopRight/CloseBtn"));
-			Wait(30);
-		}
 	}
 
 	/// <summary> The map's revenge button: the match log with the server's opponents and the player's matches. </summary>
