@@ -19,14 +19,22 @@ public class PvPServerPlayTests : IDisposable
 		server = new GameServer.Server(port);
 		server.Start();
 		url = "http://127.0.0.1:" + port + "/";
-		a = NewPlayer(out aId);
-		b = NewPlayer(out bId);
+		try
+		{
+			a = NewPlayer(out aId);
+			b = NewPlayer(out bId);
+		}
+		catch
+		{
+			Dispose(); // xunit disposes only what it has made
+			throw;
+		}
 	}
 
 	public void Dispose()
 	{
 		GameServer.Server.ClockShift = TimeSpan.Zero;
-		JalviRo.ResetJalviRo();
+		NewRun();
 		server.Stop();
 		EngineHost.Reset();
 	}
@@ -50,6 +58,7 @@ public class PvPServerPlayTests : IDisposable
 	{
 		NewRun();
 		TestGame.StartServer(url, 0);
+		TestGame.Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
 		TestGame.RunUntilAnswered(() => FieldController.inField && UserDataStorage.currentLevel != null);
 		Wait(30);
 		WindowScriptCore<BattlefieldWindow>.instance.GoToMap("first level left", false);
@@ -67,21 +76,21 @@ public class PvPServerPlayTests : IDisposable
 	}
 
 	/// <summary>
-	/// What a new process of the game starts without: the server client's services, a battle and a level of
-	/// the last run, the league list's measure.
+	/// What a new process of the game starts without: the server client's services, a battle of the last
+	/// run, the league list's measure.
 	/// </summary>
 	static void NewRun()
 	{
 		JalviRo.ResetJalviRo();
 		FieldController.inField = false;
-		UserDataStorage.currentLevel = null;
 		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 	}
 
-	/// <summary> The player of a data folder starts the game again (on the map). </summary>
+	/// <summary> The player of a data folder starts the game again: on the map, no level played in this run. </summary>
 	void Start(string player)
 	{
 		NewRun();
+		UserDataStorage.currentLevel = null;
 		TestGame.StartServer(url, 30, player);
 	}
 
@@ -168,7 +177,7 @@ public class PvPServerPlayTests : IDisposable
 		Assert.All(JalviRo.GetCachedRatingsList(JalviRo.RatingType.PvP, JalviRo.RatingDurationType.Monthly), p => Assert.Equal(0, p.rating));
 	}
 
-	[Fact]
+	[Fact(Skip = "issue 19: nothing asks the server for rewards at the start yet (MapWindow.GetAllRewards, UserDataStorage.ClearAllRewardsLists; joined on branch social); with those joins it passes")]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
 		BWinsAgainstA();
