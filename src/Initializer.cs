@@ -53,7 +53,8 @@ public class Initializer : MonoBehaviour
         JalviRo.CheckForMatchesLogRecieved, JalviRo.CheckForTicketsRecieved, JalviRo.CheckForTicketOperationRecieved,
         JalviRo.CheckForPvP_OpponetsRecieved, JalviRo.CheckForSupportAnswered, JalviRo.CheckForAchievRecieved,
         JalviRo.CheckForGuildDonation, JalviRo.CheckForGuildStatus, JalviRo.CheckForFriendsAndInvites,
-        JalviRo.CheckForGuildsRecieved, JalviRo.CheckForRatingsRecieved, JalviRo.CheckForLeagueRecieved
+        JalviRo.CheckForGuildsRecieved, JalviRo.CheckForRatingsRecieved, JalviRo.CheckForLeagueRecieved,
+        JalviRo.CheckPalPointsForFriendWarlord, JalviRo.CheckMigrationFinished
     };
 
     bool profileRequested;
@@ -201,7 +202,7 @@ public class Initializer : MonoBehaviour
             profileRequested = true;
             Debug.Log("Start: loading the profile");
             if (GameSettings.USE_SERVER)
-                JalviRo.CheckForReadyToLoadProfile();
+                OfferProfileChoice();
             else
                 NUserData.InitUserData();
         }
@@ -210,6 +211,45 @@ public class Initializer : MonoBehaviour
             userLoadedHandled = true;
             OnUserLoaded();
         }
+    }
+
+    /// <summary>
+    /// Server play: when more than one of this device's logins (its own, a social network's) has a
+    /// profile on the server, the player chooses which one to play, and another login's profile is
+    /// taken into this account before the profile loads; with one login it loads at once.
+    /// </summary>
+    static void OfferProfileChoice()
+    {
+        var logins = new Dictionary<string, LoginHelper.LoginUtils.LoginType>();
+        foreach (LoginHelper.LoginUtils.LoginType type in Enum.GetValues(typeof(LoginHelper.LoginUtils.LoginType)))
+            if (!string.IsNullOrEmpty(LoginHelper.GetLoginId(type)))
+                logins[LoginHelper.GetLoginId(type)] = type;
+        if (logins.Count < 2)
+        {
+            JalviRo.CheckForReadyToLoadProfile();
+            return;
+        }
+        JalviRo.ProfileIdManager.GetProfilePreview((result, previews) =>
+        {
+            if (previews.Count < 2)
+            {
+                JalviRo.CheckForReadyToLoadProfile();
+                return;
+            }
+            ChooseAccountWindow.ShowAccountChoose(previews.ConvertAll(p => new ChooseAccountWindow.AccountChooseData
+            {
+                preview = p,
+                type = AccountElement.AccountTypeFromLoginType(logins[p.deviceId])
+            }), (id, data) =>
+            {
+                if (id == JalviRo.GetAccountId())
+                    JalviRo.CheckForReadyToLoadProfile();
+                else
+#pragma warning disable 618
+                    JalviRo.Migrate(id, JalviRo.CheckForReadyToLoadProfile, JalviRo.CheckForReadyToLoadProfile, true);
+#pragma warning restore 618
+            });
+        }, new List<string>(logins.Keys));
     }
 
     /// <summary>
@@ -224,10 +264,12 @@ public class Initializer : MonoBehaviour
         // the map's sectors are laid out with their data before any level starts (a new player's
         // first level finds its location there, FieldController.cs:458)
         MapManager.SetMapEnabled(true);
+        MapWindow.GetAllRewards();
         if (GameSettings.USE_SERVER)
         {
             JalviRo.CheckForUnfinishedMatch();
             JalviRo.CacheAllRatings();
+            JalviRo.GetFriendsAndInvitesAndRequests();
         }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {

@@ -22,7 +22,7 @@ public class InviteMonster : MonoBehaviour
     void Start()
     {
         input.eventReceiver = gameObject;
-        input.functionName = "OnInviteInputed";
+        input.functionName = "OnInputChanged";
         input.validator = CodeInputValidator;
         input.onSelectedFuncton = OnSelectedInput;
         ButtonEventListener.AddFunctionToButton(input.gameObject, InCodeInputClick);
@@ -188,8 +188,7 @@ public class InviteMonster : MonoBehaviour
         ButtonListener.SetAllButtonsInteractive(true);
         MonsterActionListener.SetMonsterActionsEnabled(true);
         bool isOffline = JalviRo.CheckForErrorRecieved(operationResult, "redeemUniqueCheck", false);
-        bool alreadyUsed = operationResult.ErrorCode == JalviRo.ErrorCodes.RedeemAlreadyUsed;
-        if (!isOffline && !alreadyUsed)
+        if (operationResult.ErrorCode == JalviRo.ErrorCodes.NoError)
         {
             ApplyRedeem(_delayedRedeem);
         }

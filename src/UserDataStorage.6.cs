@@ -15,14 +15,17 @@ public partial class UserDataStorage
 
 	/// <summary>
 	/// The profile is in: the level's unlocks are applied again and its monsters marked known,
-	/// energy and rage that came back meanwhile are added, the flag the start polls is set and the
-	/// bank applies purchases that waited for it. The start (Initializer) then closes the loading
+	/// energy and rage that came back meanwhile are added, the reward lists start empty (with the
+	/// daily rewards that came before the profile), the flag the start polls is set and the bank
+	/// applies purchases that waited for it. The start (Initializer) then closes the loading
 	/// screen and opens the map.
 	/// </summary>
 	public static void RecieveUserLoaded()
 	{
 		RecountLevelsAndUnlock();
 		RestoreEnergyAndRage();
+		ClearAllRewardsLists();
+		SaveRecievedDailyRewards();
 		User_Loaded = true;
 		BankManager.RecieveUserLoaded();
 	}

@@ -177,7 +177,7 @@ public class PvPServerPlayTests : IDisposable
 		Assert.All(JalviRo.GetCachedRatingsList(JalviRo.RatingType.PvP, JalviRo.RatingDurationType.Monthly), p => Assert.Equal(0, p.rating));
 	}
 
-	[Fact(Skip = "issue 19: nothing asks the server for rewards at the start yet (MapWindow.GetAllRewards, UserDataStorage.ClearAllRewardsLists; joined on branch social); with those joins it passes")]
+	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
 		BWinsAgainstA();
