@@ -153,6 +153,7 @@ public class Initializer : MonoBehaviour
         BottomRight = GUI_Root.transform.Find("BottomRight");
         UpdateScreen();
         SetMap_UI_Active(false);
+        RatingInfo.InitAllRatings();
     }
 
     void Start()
@@ -268,6 +269,7 @@ public class Initializer : MonoBehaviour
         {
             JalviRo.CheckForUnfinishedMatch();
             JalviRo.CheckUnlockedAndInitGuilds();
+            JalviRo.CacheAllRatings();
             JalviRo.GetFriendsAndInvitesAndRequests();
         }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))

@@ -100,7 +100,7 @@ namespace GameServer
 					p["likes"] = ((JArray)p["likers"]).Count;
 					return null;
 				},
-				// ratings and tournaments
+				// ratings
 				["ratings/get_ratings"] = Ratings,
 				["ratings/apply_pve_rating"] = c =>
 				{
@@ -109,24 +109,9 @@ namespace GameServer
 					c.Me["pve_rating"] = r.Properties().Sum(p => (int)p.Value);
 					return null;
 				},
-				["tournaments/send_points"] = c =>
-				{
-					c.Me["tournament_points"] = ((int?)c.Me["tournament_points"] ?? 0) + c.I("points");
-					return null;
-				},
-				["tournaments/get_league"] = c =>
-				{
-					int level = c.I("level");
-					var players = db["profiles"].Where(p => p["tournament_points"] != null && (int)p["level"] / LeagueLevels == level / LeagueLevels)
-						.OrderByDescending(p => (int)p["tournament_points"]).Select((p, i) => new JObject
-						{
-							["account_id"] = p["account_id"], ["position"] = i, ["level"] = p["level"], ["playerName"] = p["name"],
-							["rating"] = p["tournament_points"], ["playerCountry"] = p["country"], ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
-						});
-					return new JObject { ["league_b64_gzip_xml_data"] = Pack(new JObject { ["type"] = "league", ["level"] = level, ["completed"] = false, ["players"] = new JArray(players) }) };
-				},
 			};
 			AddPvp(h);
+			AddTournaments(h);
 			AddSocial(h);
 			AddGuilds(h);
 			return h;
@@ -280,11 +265,11 @@ namespace GameServer
 			var result = new JObject();
 			foreach (string key in (c.S("type") ?? "").Split(',').Where(k => k != ""))
 			{
-				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament_points" : "rating";
-				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p[field] ?? 0).Select((p, i) => new JObject
+				string field = key.StartsWith("pve") ? "pve_rating" : key.StartsWith("tournament") ? "tournament.points" : "rating";
+				var players = db["profiles"].Where(p => p["data"] != null).OrderByDescending(p => (int?)p.SelectToken(field) ?? 0).Select((p, i) => new JObject
 				{
 					["accountId"] = p["account_id"], ["playerName"] = p["name"], ["playerCountry"] = p["country"], ["position"] = i,
-					["level"] = p["level"], ["rating"] = p[field] ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
+					["level"] = p["level"], ["rating"] = p.SelectToken(field) ?? 0, ["canAttack"] = p == c.Me ? 0 : 1, ["isFriend"] = IsFriend(c.Me, p) ? 1 : 0
 				}).ToList();
 				result[key] = List("players", players, "count", "players");
 			}
