@@ -88,13 +88,10 @@ static class TestGame
 		Environment.SetEnvironmentVariable("GS_URL", url);
 		GameSettings.Options.use_server = true;
 		GameSettings.SetServerBuildType(ServerBuildType.DEV);
-		JalviRo.ResetJalviRo(); // as in a new process, no client service of an earlier start is up
 		InitEngine(data);
 		NUserData._instance = null;
 		UserDataStorage.User_Loaded = false;
 		FieldController.isMultiplayer = false;
-		FieldController.inField = false; // nor in a battle or a level of an earlier start
-		UserDataStorage.currentLevel = null;
 		UserDataStorage.All_ConfigsXmlLoaded = false;
 		new GameObject("Initializer").AddComponent<Initializer>();
 		RunUntilAnswered(() => UserDataStorage.User_Loaded);
