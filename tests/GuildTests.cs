@@ -2,35 +2,12 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // Guilds in server play: players started through the game's own start against the game-server
 // stand-in (in-process on a free loopback port); several players are sequential starts with
 // different data folders on one server.
-public class GuildTests : IDisposable
+public class GuildTests : ServerPlayTest
 {
-	readonly GameServer.Server server;
-	readonly string url;
-	readonly ITestOutputHelper output;
-
-	public GuildTests(ITestOutputHelper output)
-	{
-		this.output = output;
-		int port = TestGame.FreePort();
-		server = new GameServer.Server(port);
-		server.Start();
-		url = "http://127.0.0.1:" + port + "/";
-	}
-
-	public void Dispose()
-	{
-		// the next test starts as a new run: offline, with no server client up
-		JalviRo.ResetJalviRo();
-		GameSettings.Options.use_server = false;
-		server.Stop();
-		EngineHost.Reset();
-	}
-
 	/// <summary>A player who has reached the guilds (rank 10, the guild unlock level played), started
 	/// from the start as a returning player; returns the player's data folder.</summary>
 	string StartGuildPlayer(string name)

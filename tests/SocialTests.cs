@@ -6,27 +6,8 @@ using Xunit;
 // Friends, chat, player info, inbox, redeem and settings, each a player's job from the start: offline,
 // or in server play against the game-server stand-in (several players are sequential starts with
 // their own data folders on one server).
-public class SocialTests : IDisposable
+public class SocialTests : ServerPlayTest
 {
-	readonly GameServer.Server server;
-	readonly string url;
-
-	public SocialTests()
-	{
-		int port = TestGame.FreePort();
-		server = new GameServer.Server(port);
-		server.Start();
-		url = "http://127.0.0.1:" + port + "/";
-	}
-
-	public void Dispose()
-	{
-		JalviRo.ResetJalviRo();
-		GameSettings.Options.use_server = false;
-		server.Stop();
-		EngineHost.Reset();
-	}
-
 	static string NewPlayer() { return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")); }
 
 	static void Click(GameObject button) { button.GetComponent<ButtonListener>().OnClick(); }

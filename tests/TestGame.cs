@@ -156,3 +156,27 @@ static class TestGame
 		}, 3000);
 	}
 }
+
+/// <summary>A test class in server play: the game-server stand-in in-process on a free loopback port; after each
+/// test no server client is up and server play is off, as a new run of the game starts.</summary>
+public abstract class ServerPlayTest : IDisposable
+{
+	protected readonly GameServer.Server server;
+	protected readonly string url;
+
+	protected ServerPlayTest()
+	{
+		int port = TestGame.FreePort();
+		server = new GameServer.Server(port);
+		server.Start();
+		url = "http://127.0.0.1:" + port + "/";
+	}
+
+	public void Dispose()
+	{
+		JalviRo.ResetJalviRo();
+		GameSettings.Options.use_server = false;
+		server.Stop();
+		EngineHost.Reset();
+	}
+}
