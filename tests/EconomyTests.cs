@@ -18,7 +18,6 @@ public class EconomyTests
 		UserDataStorage.dataobj.levels_completed.AddRange(completed);
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
-		ButtonListener.SetAllButtonsInteractive(true); // a new run: the first level's battle had them off
 		TestGame.StartOffline(30, Application.persistentDataPath);
 	}
 

@@ -27,7 +27,6 @@ public class MapTests : IDisposable
 		if (rank > 0) UserDataStorage.dataobj.level = rank;
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
-		typeof(UserDataStorage).GetField("eventSectorAvailabilityCached", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		TestGame.StartOffline(60, Application.persistentDataPath);
 	}
 

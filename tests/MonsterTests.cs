@@ -54,9 +54,6 @@ public class MonsterTests : IDisposable
 	/// profile, and opens the army from the map's army button.</summary>
 	static void StartReturningAndOpenArmy(Action had)
 	{
-		// a new run is out of any battle an earlier test left going (these are static)
-		FieldController.inField = false;
-		MonsterActionBehaviour<MoveBehaviour>.instance.dragging = false;
 		TestGame.StartOffline(0);
 		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);

@@ -34,7 +34,7 @@ public class PvPServerPlayTests : IDisposable
 	public void Dispose()
 	{
 		GameServer.Server.ClockShift = TimeSpan.Zero;
-		NewRun();
+		JalviRo.ResetJalviRo();
 		server.Stop();
 		EngineHost.Reset();
 	}
@@ -56,7 +56,6 @@ public class PvPServerPlayTests : IDisposable
 	/// <summary> A new player who has played on to the PvP unlock, the progress kept on the server. </summary>
 	string NewPlayer(out string account)
 	{
-		NewRun();
 		TestGame.StartServer(url, 0);
 		TestGame.Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
 		TestGame.RunUntilAnswered(() => FieldController.inField && UserDataStorage.currentLevel != null);
@@ -75,22 +74,9 @@ public class PvPServerPlayTests : IDisposable
 		return Application.persistentDataPath;
 	}
 
-	/// <summary>
-	/// What a new process of the game starts without: the server client's services, a battle of the last
-	/// run, the league list's measure.
-	/// </summary>
-	static void NewRun()
-	{
-		JalviRo.ResetJalviRo();
-		FieldController.inField = false;
-		typeof(TournamentWindow).GetField("AnchorsInitedAndResized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-	}
-
 	/// <summary> The player of a data folder starts the game again: on the map, no level played in this run. </summary>
 	void Start(string player)
 	{
-		NewRun();
-		UserDataStorage.currentLevel = null;
 		TestGame.StartServer(url, 30, player);
 	}
 

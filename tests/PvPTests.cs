@@ -17,9 +17,6 @@ public class PvPTests : IDisposable
 		UserDataStorage.dataobj.level = 6;
 		UserDataStorage.SaveCurrentUserData();
 		PlayerPrefs.Save();
-		// a new run: out of the first level's battle
-		FieldController.inField = false;
-		UserDataStorage.currentLevel = null;
 		TestGame.StartOffline(30, Application.persistentDataPath);
 	}
 

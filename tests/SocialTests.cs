@@ -34,10 +34,6 @@ public class SocialTests : IDisposable
 	/// <summary> A start in server play of the player whose data folder is given. </summary>
 	void Start(string data, int frames = 60)
 	{
-		// as in a new process: no client service up, no other player's invite code in memory
-		JalviRo.ResetJalviRo();
-		FieldController.inField = false;
-		typeof(JalviRo).GetField("_Social_Id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		TestGame.StartServer(url, frames, data);
 	}
 
@@ -93,7 +89,6 @@ public class SocialTests : IDisposable
 	/// <summary> An offline returning player (level 1 done, saved), started again on the map. </summary>
 	static string ReturningOffline()
 	{
-		FieldController.inField = false;
 		TestGame.StartOffline(0);
 		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
 		UserDataStorage.SaveCurrentUserData();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,63 @@ static class TestGame
 		{
 			if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stack);
 		};
+		EngineHost.Init(Path.Combine(Repo, "Resources"), Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		TakeFreshStatics();
+	}
+
+	// The game's static state as a new process has it, taken before any test runs and put back before each
+	// start, so that no test sees what an earlier one left (a battle midway, a level, a cached answer).
+	static readonly System.Collections.Generic.List<(FieldInfo field, object value, object[] contents)> fresh = new System.Collections.Generic.List<(FieldInfo, object, object[])>();
+
+	static System.Collections.Generic.IEnumerable<FieldInfo> GameStatics()
+	{
+		var types = new System.Collections.Generic.HashSet<Type>();
+		foreach (Type t in typeof(Initializer).Assembly.GetTypes())
+			for (Type b = t; b != null && b.Assembly == t.Assembly; b = b.BaseType)
+				if (!b.ContainsGenericParameters) types.Add(b); // closed generic bases too (WindowScriptCore<X>)
+		foreach (Type t in types)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!f.IsLiteral) yield return f;
+	}
+
+	static object Read(FieldInfo f)
+	{
+		try { return f.GetValue(null); }
+		catch (TargetInvocationException) { return null; } // a type whose initializer fails outside the game
+		catch (TypeInitializationException) { return null; }
+	}
+
+	static void TakeFreshStatics()
+	{
+		var fields = new System.Collections.Generic.List<FieldInfo>(GameStatics());
+		foreach (FieldInfo f in fields) Read(f); // every initializer runs first (windows register their loaders)
+		foreach (FieldInfo f in fields)
+		{
+			object v = Read(f);
+			var contents = v is System.Collections.IDictionary || v is System.Collections.IList && !(v is Array) ? new System.Collections.ArrayList() : null;
+			if (v is System.Collections.IDictionary d) foreach (System.Collections.DictionaryEntry e in d) contents.Add(e);
+			else if (contents != null) contents.AddRange((System.Collections.IList)v);
+			fresh.Add((f, v, contents?.ToArray()));
+		}
+	}
+
+	static void PutBackFreshStatics()
+	{
+		foreach (var (field, value, contents) in fresh)
+		{
+			if (!field.IsInitOnly) field.SetValue(null, value);
+			if (value is System.Collections.IDictionary d)
+			{
+				d.Clear();
+				foreach (System.Collections.DictionaryEntry e in contents) d[e.Key] = e.Value;
+			}
+			else if (contents != null)
+			{
+				var l = (System.Collections.IList)value;
+				l.Clear();
+				foreach (object e in contents) l.Add(e);
+			}
+		}
 	}
 
 	/// <summary>A job is done only if no exception was logged on its way.</summary>
@@ -42,13 +100,11 @@ static class TestGame
 	/// <summary>A clean engine: no objects, PlayerPrefs of the given persistent-data folder (by default a new one).</summary>
 	public static void InitEngine(string data = null)
 	{
-		// a new run: nothing left of the run before it (tutorial steps shown, the game's delayed procedures,
-		// the strike handler of a battle left midway, the chests a battle left midway gathered)
+		// a new run: nothing left of the run before it (the game's statics as a new process has them, the
+		// tutorial steps shown)
 		TutorialListener.instance.ResetTutorials();
-		CollectInfoWindow.chests = new System.Collections.Generic.List<ChestData>(); CollectInfoWindow.premiumChests = new System.Collections.Generic.List<PremiumChestData>(); CollectInfoWindow.recipes = new System.Collections.Generic.List<int>(); CollectInfoWindow.sets = new System.Collections.Generic.List<SetData>();
 		EngineHost.Reset();
-		Initializer.StopAllDelayedProcedures();
-		typeof(FieldMonster).GetField("MonsterStriked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		PutBackFreshStatics();
 		Exceptions.Clear();
 		// the game's own dice (Common.IsChance off Unity's Random) start from the same seed each test, as Unity's do
 		typeof(Common).GetField("systemRandom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
