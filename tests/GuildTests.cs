@@ -13,7 +13,6 @@ public class GuildTests : ServerPlayTest
 	string StartGuildPlayer(string name)
 	{
 		string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-		NewRun();
 		TestGame.StartServer(url, 0, data);
 		UserDataStorage.dataobj.user_id = name;
 		UserDataStorage.dataobj.level = Constants.GUILDS_UNLOCK_RANK;
@@ -27,18 +26,9 @@ public class GuildTests : ServerPlayTest
 		return data;
 	}
 
-	/// <summary>What a new run of the game (a new process) starts without: the last run's server client and battle.</summary>
-	static void NewRun()
-	{
-		JalviRo.ResetJalviRo();
-		FieldController.inField = false;
-	}
-
 	/// <summary>The player of that data folder starts the game again, until the guild cache is in.</summary>
 	void Restart(string data)
 	{
-		NewRun();
-		UserDataStorage.currentLevel = null; // a returning player's run has played no level yet
 		TestGame.StartServer(url, 30, data);
 		TestGame.RunUntilAnswered(() => JalviRo.GuildInfoReady());
 	}
