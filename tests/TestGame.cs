@@ -126,13 +126,7 @@ static class TestGame
 	/// (from the saved data of an earlier run when its folder is given; then runs the given frames more).</summary>
 	public static void StartOffline(int frames = 30, string data = null)
 	{
-		GameSettings.Options.use_server = false;
-		InitEngine(data);
-		NUserData._instance = null;
-		UserDataStorage.User_Loaded = false;
-		FieldController.isMultiplayer = false;
-		UserDataStorage.All_ConfigsXmlLoaded = false;
-		new GameObject("Initializer").AddComponent<Initializer>();
+		Start(false, data);
 		RunUntil(() => UserDataStorage.User_Loaded);
 		Frames(frames);
 	}
@@ -142,16 +136,16 @@ static class TestGame
 	public static void StartServer(string url, int frames = 30, string data = null)
 	{
 		Environment.SetEnvironmentVariable("GS_URL", url);
-		GameSettings.Options.use_server = true;
-		GameSettings.SetServerBuildType(ServerBuildType.DEV);
-		InitEngine(data);
-		NUserData._instance = null;
-		UserDataStorage.User_Loaded = false;
-		FieldController.isMultiplayer = false;
-		UserDataStorage.All_ConfigsXmlLoaded = false;
-		new GameObject("Initializer").AddComponent<Initializer>();
+		Start(true, data);
 		RunUntilAnswered(() => UserDataStorage.User_Loaded);
 		for (int i = 0; i < frames; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(2); }
+	}
+
+	static void Start(bool server, string data)
+	{
+		InitEngine(data);
+		GameSettings.Options.use_server = server;
+		new GameObject("Initializer").AddComponent<Initializer>();
 	}
 
 	public static int FreePort()
