@@ -234,22 +234,11 @@ namespace GameServer
 		}
 
 		/// <summary> The daily rewards of the configs the game is served (XML/DayRewards: day, reward_type, reward_count). </summary>
-		static readonly List<JObject> DayRewards = ReadDayRewards();
-
-		static List<JObject> ReadDayRewards()
+		static readonly List<JObject> DayRewards = ConfigRows("DayRewards").Select(row => new JObject
 		{
-			for (var d = new System.IO.DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-			{
-				string file = System.IO.Path.Combine(d.FullName, "Resources", "XML", "DayRewards.xml");
-				if (System.IO.File.Exists(file))
-					return System.Xml.Linq.XDocument.Load(file).Root.Elements("Row").Select(row => new JObject
-					{
-						["day"] = (int)row.Element("day"),
-						["reward"] = new JObject { ["Type"] = ((string)row.Element("reward_type")).ToUpperInvariant(), ["quantity"] = (int)row.Element("reward_count") }
-					}).ToList();
-			}
-			return new List<JObject>();
-		}
+			["day"] = (int)row["day"],
+			["reward"] = new JObject { ["Type"] = ((string)row["reward_type"]).ToUpperInvariant(), ["quantity"] = (int)row["reward_count"] }
+		}).ToList();
 
 		/// <summary> A row without the server's own keys. </summary>
 		static JObject View(JObject r)

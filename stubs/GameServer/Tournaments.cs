@@ -6,9 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -53,23 +51,17 @@ namespace GameServer
 
 		readonly List<Tournament> tournaments = ReadTournaments();
 
-		/// <summary> The events config the client holds, found by walking up from the program to the repo's Resources/XML. </summary>
+		/// <summary> The events config the client holds (ConfigRows). </summary>
 		static List<Tournament> ReadTournaments()
 		{
 			var list = new List<Tournament>();
-			string file = null;
-			for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null && file == null; d = d.Parent)
-				if (File.Exists(Path.Combine(d.FullName, "Resources", "XML", "Events.xml")))
-					file = Path.Combine(d.FullName, "Resources", "XML", "Events.xml");
-			if (file == null)
-				return list;
-			foreach (var ev in XDocument.Load(file).Root.Elements("Row").GroupBy(r => (string)r.Element("event_id")))
+			foreach (var ev in ConfigRows("Events").GroupBy(r => (string)r["event_id"]))
 			{
 				var t = new Tournament { Id = int.Parse(ev.Key) };
 				foreach (var row in ev)
 				{
-					string value = ((string)row.Element("value") ?? "").Trim();
-					switch (((string)row.Element("name") ?? "").Trim())
+					string value = ((string)row["value"] ?? "").Trim();
+					switch (((string)row["name"] ?? "").Trim())
 					{
 						case "date_start": t.Start = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
 						case "date_end": t.End = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
@@ -77,7 +69,7 @@ namespace GameServer
 						case "players_in_team": t.Team = int.Parse(value); break;
 						case "first_places": t.First = int.Parse(value); break;
 						case "last_places": t.Last = int.Parse(value); break;
-						case "league": t.Leagues[int.Parse(value)] = row.Elements().ToDictionary(e => e.Name.LocalName, e => e.Value.Trim()); break;
+						case "league": t.Leagues[int.Parse(value)] = row.Properties().ToDictionary(e => e.Name, e => ((string)e.Value).Trim()); break;
 					}
 				}
 				list.Add(t);
