@@ -20,7 +20,7 @@ public class GuildTests : ServerPlayTest
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.GUILDS_UNLOCK_LEVEL);
 		UserDataStorage.SaveCurrentUserData();
-		RealFrames(100); // the commit's answer
+		TestGame.RealFrames(100); // the commit's answer
 		PlayerPrefs.Save();
 		Restart(data);
 		return data;
@@ -33,22 +33,12 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => JalviRo.GuildInfoReady());
 	}
 
-	/// <summary>Frames in real time, for the server's answers.</summary>
-	static void RealFrames(int n)
-	{
-		for (int i = 0; i < n; i++)
-		{
-			EngineHost.Step();
-			System.Threading.Thread.Sleep(5);
-		}
-	}
-
 	/// <summary>A button a player presses (it must be on screen), and the frames until the next tap.</summary>
 	static void Press(Component button)
 	{
 		Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen");
 		button.GetComponent<ButtonListener>().OnClick();
-		RealFrames(10);
+		TestGame.RealFrames(10);
 	}
 
 	static void Press(Transform parent, string path) { Press(parent.Find(path)); }
@@ -74,7 +64,7 @@ public class GuildTests : ServerPlayTest
 	static GuildWindow OpenGuildWindow()
 	{
 		Press(WindowScriptCore<MapWindow>.instance.transform, "RightButtonContainer/GuildButton");
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		Assert.True(WindowScriptCore<GuildWindow>.IsInstantiatedAndShown());
 		Assert.False(WindowScriptCore<PictureWindow>.IsInstantiatedAndShown()); // no server error shown on the way
 		return WindowScriptCore<GuildWindow>.instance;
@@ -96,12 +86,12 @@ public class GuildTests : ServerPlayTest
 	static void CreateGuild(GuildWindow window, string name)
 	{
 		Press(window.guildButtonsPanel.transform, "CreateGuildButton");
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		GuildEditWindow edit = WindowScriptCore<GuildEditWindow>.instance;
 		Type(edit.GuildName_Input, name);
 		Press(edit.CreateGuildButton);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
-		RealFrames(30);
+		TestGame.RealFrames(30);
 	}
 
 	[Fact]
@@ -110,15 +100,15 @@ public class GuildTests : ServerPlayTest
 		string alice = StartGuildPlayer("Alice");
 		GuildWindow window = OpenGuildWindow();
 		Press(window.guildButtonsPanel.transform, "CreateGuildButton");
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		GuildEditWindow edit = WindowScriptCore<GuildEditWindow>.instance;
 		Type(edit.GuildName_Input, "");
 		Press(edit.CreateGuildButton);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.False(GuildWaitWindow.WaitingForCreateGuild); // an empty name is refused
 		Assert.False(JalviRo.AllGuildInfo.PlayerInGuild());
 		Press(edit.CloseButton);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		CreateGuild(window, "Wolves");
 		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
 		Assert.Equal(PlayerGuildRank.GM, JalviRo.AllGuildInfo.GetPlayerGuildRank());
@@ -127,16 +117,16 @@ public class GuildTests : ServerPlayTest
 		// Bob browses the guilds to join, finds Wolves by name and joins it
 		string bob = StartGuildPlayer("Bob");
 		window = OpenGuildWindow();
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
 		window.guildsTab.transform.Find("SearchInput").GetComponent<UIInput>().text = "wol";
 		Press(window.guildsTab.transform, "SearchButton");
 		TestGame.RunUntilAnswered(() => !window.guildsTab.WaitingForSearchGuilds);
-		RealFrames(10);
+		TestGame.RealFrames(10);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
 		Press(Rows(window)[0].JoinButton);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
 		Assert.Equal(PlayerGuildRank.MEMBER, JalviRo.AllGuildInfo.GetPlayerGuildRank());
 		TestGame.AssertNoExceptions();
@@ -145,7 +135,7 @@ public class GuildTests : ServerPlayTest
 		Restart(alice);
 		window = OpenGuildWindow();
 		Press(window.guildButtonsPanel.transform, "MembersButton");
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		GuildMemberElement bobsRow = Array.Find(window.guildMembersTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Bob");
 		Press(bobsRow.PromoteButton);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetGuildMembers(false).Find(m => m.player_name == "Bob").rank == PlayerGuildRank.OFFICER);
@@ -156,7 +146,7 @@ public class GuildTests : ServerPlayTest
 		Press(window.overviewTab.guildContainer.LeaveGuildButton);
 		Press(WindowScriptCore<DecisionWindow>.instance.transform, "YesButton");
 		TestGame.RunUntilAnswered(() => !JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window)); // back among the guilds to join
 		Assert.Equal(1, Rows(window)[0].Data.current_members);
 		TestGame.AssertNoExceptions();
@@ -186,17 +176,17 @@ public class GuildTests : ServerPlayTest
 		var (alice, bob) = WolvesWithAMember();
 		Restart(alice);
 		GuildWindow window = OpenGuildWindow();
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Type(window.overviewTab.InputField, "Hello wolves");
 		Press(window.overviewTab.SendMessageButton);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.Contains("Hello wolves", ShownPosts(window));
 		TestGame.AssertNoExceptions();
 
 		Restart(bob);
 		window = OpenGuildWindow();
 		TestGame.RunUntilAnswered(() => !window.overviewTab.WaitingGuildPosts);
-		RealFrames(10);
+		TestGame.RealFrames(10);
 		Assert.Equal(new[] { "Hello wolves" }, ShownPosts(window));
 		TestGame.AssertNoExceptions();
 
@@ -235,7 +225,7 @@ public class GuildTests : ServerPlayTest
 	static LevelReward BuyGoldLotInGuildShop()
 	{
 		GuildShopWindow.ShowShop();
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		GuildShopWindow shop = WindowScriptCore<GuildShopWindow>.instance;
 		Press(shop.itemsButton);
 		GuildShopElement gold = Array.Find(shop.controller.GetComponentsInChildren<GuildShopElement>(), e => e.title.text == Localization.instance.Get("#guild_shop_element_title_1"));
@@ -244,7 +234,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
 		Press(shop.backButton.transform);
 		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		return Assert.Single(UserDataStorage.dataobj.custom_rewards).reward;
 	}
 
@@ -257,16 +247,16 @@ public class GuildTests : ServerPlayTest
 		MembersJoinedDaysAgo(2);
 		UserDataStorage.dataobj.items[0].gemsSpentOnItem = Constants.NEED_SPEND_FOR_GUILD_DONATE;
 		UserDataStorage.SaveCurrentUserData();
-		RealFrames(100);
+		TestGame.RealFrames(100);
 		Restart(alice);
 		int gems = (int)UserDataStorage.Gems;
 
 		GuildWindow window = OpenGuildWindow();
 		Press(window.guildButtonsPanel.transform, "DonateButton");
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Press(window.donateTab.donateButton); // the smallest donation
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForDonateAnswer && !UserDataGuildModule.waitingForDonateCheck);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
 		Assert.Equal(Constants.guild_minimum_donate_value, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems);
 		TestGame.AssertNoExceptions();
@@ -299,16 +289,16 @@ public class GuildTests : ServerPlayTest
 		string alice = GuildMasterWithInfluence(100);
 		// from the guild window to the guild's sector, where the hall (the castle building) is tapped
 		Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
-		RealFrames(60);
+		TestGame.RealFrames(60);
 		Assert.Equal(SectorTypeEnum.GuildSector, MapManager.instance.MapNowAtSectorType);
 		GuildBuildingOnMap hall = Assert.Single(MapManager.instance.map_colider.guildBuildings);
 		Assert.True(hall.Collided(OnScreen(hall.transform.position)));
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
 		GuildCastleBuildingItem boosters = castle.UpgradeItems.curBuildings.Find(b => b.id == 1); // BOOSTERS_ALL, level 0
 		Press(boosters.UpgradeBtn);
 		Press(castle.UpgradeFullDescr.UpgradeBtn);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.Equal(GuildCastleData.guildBuildingType.BOOSTERS_ALL, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
 		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
 		TestGame.AssertNoExceptions();
@@ -316,10 +306,10 @@ public class GuildTests : ServerPlayTest
 		// the upgrade's time (2 s) over, the guild master comes back to the castle and collects it
 		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > JalviRo.AllGuildInfo.GuildCastle.upgradedEnd.AddSeconds(1));
 		GuildCastleWindow.OpenGuildCastelWindow();
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.True(castle.EffectsShow.gameObject.activeSelf);
 		Press(castle.EffectsShow.transform, "frame");
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.Equal(1, JalviRo.AllGuildInfo.GuildCastle.all);
 		Restart(alice);
 		OpenGuildWindow();
@@ -335,10 +325,10 @@ public class GuildTests : ServerPlayTest
 		GuildMasterWithInfluence(10);
 
 		GuildBossWindow.ShowGuildBossWindow(); // the raid building's tap while no raid runs
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Press(WindowScriptCore<GuildBossWindow>.instance.transform, "ChooseButton"); // the boss of raid 1
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetActiveBossRaid(false) != null && JalviRo.AllGuildInfo.GetActiveBossRaid(false).raidId > 0);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.True(WindowScriptCore<GuildBossRaidStartWindow>.IsInstantiatedAndShown());
 		Assert.True(JalviRo.AllGuildInfo.HasActiveBossRaid());
 		Assert.Equal(1, JalviRo.AllGuildInfo.GetActiveBossRaid(false).guildRaidInfo.raidDataId);
@@ -359,13 +349,13 @@ public class GuildTests : ServerPlayTest
 		// Wolves attack Bears from the guilds' list (the first attack is free)
 		GuildWindow window = OpenGuildWindow();
 		Press(window.guildButtonsPanel.transform, "GuildsButton");
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Press(Array.Find(Rows(window), r => r.Data.name == "Bears").AttackButton);
 		Assert.Equal(Localization.instance.Get("#guild_attack_war_title"), WindowScriptCore<GuildPvPStartWindow>.instance.titleLabel.text);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildWarsReady() && JalviRo.AllGuildInfo.GetAttackGuildWars(false).Exists(w => w.id > 0));
 		Press(window.guildButtonsPanel.transform, "AttackButton"); // the attack tab, with the new war's enemies
 		TestGame.RunUntilAnswered(() => !window.attackTab.WaitingForGuildWars && !window.attackTab.WaitingForEnemyMembers);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		GuildWarData war = JalviRo.AllGuildInfo.GetAttackGuildWars(false)[0];
 		Assert.True(war.IsAttackWar());
 		Assert.Equal("Bears", war.GetEnemyGuild().name);
@@ -374,7 +364,7 @@ public class GuildTests : ServerPlayTest
 		GuildMemberElement carol = Array.Find(window.attackTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Carol");
 		Press(carol.AttackButton);
 		TestGame.RunUntilAnswered(() => WindowScriptCore<BattlefieldWindow>.IsInstantiatedAndShown());
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Assert.True(FieldController.isMultiplayer);
 		Assert.Equal(war.id, JalviRo.AllGuildInfo.GetGuildMatch().guildWarId);
 		Assert.Equal(ServerRows("profiles").Find(p => (string)p["name"] == "Carol")["account_id"].ToString(), JalviRo.AllGuildInfo.GetGuildMatch().defencePVPPlayer.account_id);
@@ -395,7 +385,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
 
 		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL); // the boosters building's tap
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		GuildCastleResearchWindow research = WindowScriptCore<GuildCastleResearchWindow>.instance;
 		Press(research.UpgradeItems.curBuilding.UpgradeBtn);
 		Press(research.UpgradeFullDescr.UpgradeBtn);
@@ -405,9 +395,9 @@ public class GuildTests : ServerPlayTest
 		// its time (2 s) over, the research is collected
 		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > UserDataStorage.guildCastleResearch.ResearchStart.AddSeconds(3));
 		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL);
-		RealFrames(30);
+		TestGame.RealFrames(30);
 		Press(research.EffectsShow.transform, "frame");
-		RealFrames(100);
+		TestGame.RealFrames(100);
 		Assert.Equal(1, GuildCastleDataHelper.GetBuildingResearchLvlByType(GuildCastleData.guildBuildingType.BOOSTERS_ALL));
 		TestGame.AssertNoExceptions();
 

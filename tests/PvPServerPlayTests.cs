@@ -44,22 +44,13 @@ public class PvPServerPlayTests : IDisposable
 		button.GetComponent<ButtonListener>().OnClick();
 	}
 
-	static void Wait(int frames)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			EngineHost.Step();
-			System.Threading.Thread.Sleep(5);
-		}
-	}
-
 	/// <summary> A new player who has played on to the PvP unlock, the progress kept on the server. </summary>
 	string NewPlayer(out string account)
 	{
 		TestGame.StartServer(url, 0);
 		TestGame.Press(WindowScriptCore<IntroWindow>.instance, "SkipButton");
 		TestGame.RunUntilAnswered(() => FieldController.inField && UserDataStorage.currentLevel != null);
-		Wait(30);
+		TestGame.RealFrames(30);
 		WindowScriptCore<BattlefieldWindow>.instance.GoToMap("first level left", false);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
@@ -85,7 +76,7 @@ public class PvPServerPlayTests : IDisposable
 	{
 		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton"));
 		TestGame.RunUntilAnswered(() => MatchLogWindow.IsInstantiatedAndShown() && !MatchLogWindow.WaitingForMatchLogToRecieve && !MatchLogWindow.WaitingForOpponentToRecieve);
-		Wait(10);
+		TestGame.RealFrames(10);
 		return MatchLogWindow.instance.GetComponentsInChildren<MatchElement>();
 	}
 
@@ -93,11 +84,11 @@ public class PvPServerPlayTests : IDisposable
 	static PVPMatch EndFight(bool win)
 	{
 		TestGame.RunUntilAnswered(() => FieldController.isMultiplayer && BattlefieldWindow.IsInstantiatedAndShown() && JalviRo.currentPvPMatch != null);
-		Wait(10);
+		TestGame.RealFrames(10);
 		PVPMatch match = JalviRo.currentPvPMatch;
 		FieldController.TryShowLevelEnded(win);
 		TestGame.RunUntilAnswered(() => (LevelCompletedWindow.IsInstantiatedAndShown() || PvPDefeatWindow.IsInstantiatedAndShown()));
-		Wait(60);
+		TestGame.RealFrames(60);
 		return match;
 	}
 
@@ -170,7 +161,7 @@ public class PvPServerPlayTests : IDisposable
 		Start(a);
 		Click(TopPanel.instance.transform.Find("Top/PvP_Tournament"));
 		TestGame.RunUntilAnswered(() => !TournamentWindow.WaitingForLeagueToRecieve);
-		Wait(30);
+		TestGame.RealFrames(30);
 		TournamentElement[] rows = TournamentWindow.instance.GetComponentsInChildren<TournamentElement>();
 		Assert.Equal(new[] { bId, aId }, rows.Select(r => r.Data.account_id));
 		Assert.Equal("2", rows.Single(r => r.Data.account_id == aId).Place_TF.text);
@@ -181,11 +172,11 @@ public class PvPServerPlayTests : IDisposable
 		Start(b);
 		double gold = UserDataStorage.Gold;
 		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
-		Wait(5);
+		TestGame.RealFrames(5);
 		Transform ok = TournamentRewardWindow.instance.transform.Find("Bottom/OkButton");
 		Click(ok);
 		Click(ok);
-		Wait(60);
+		TestGame.RealFrames(60);
 		Assert.Equal(gold + 50, UserDataStorage.Gold);
 		Start(b);
 		TestGame.RunUntilAnswered(() => !MapWindow.WaitingForCustomRewards);
@@ -201,9 +192,9 @@ public class PvPServerPlayTests : IDisposable
 		Start(a);
 		TestGame.RunUntilAnswered(() => JalviRo.RatingsListsCachedAndReady);
 		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RatingButton"));
-		Wait(30);
+		TestGame.RealFrames(30);
 		TestGame.RunUntilAnswered(() => RatingWindow.IsInstantiatedAndShown() && !RatingWindow.WaitingForRatingsListToRecieve);
-		Wait(10);
+		TestGame.RealFrames(10);
 
 		RatingElement[] rows = RatingWindow.instance.GetComponentsInChildren<RatingElement>();
 		RatingElement mine = rows.Single(r => r.Data.accountId == aId), winner = rows.Single(r => r.Data.accountId == bId);

@@ -148,7 +148,7 @@ public class SocialTests : ServerPlayTest
 		InviteMonster invite = InviteFBWindow.instance.inviteMonster;
 		Type(invite.input, codeOfA);
 		Click(invite.button.gameObject);
-		Answered();
+		TestGame.RealFrames(60);
 		Assert.True(PictureWindow.IsInstantiatedAndShown());
 
 		Start(a);
@@ -207,9 +207,6 @@ public class SocialTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
-	/// <summary> Frames in real time while the server answers what was sent. </summary>
-	static void Answered() { for (int i = 0; i < 60; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(5); } }
-
 	// A friend's energy gift lands in the inbox: taken once from the rewards window, it is gone from the inbox and
 	// the energy is kept after a restart.
 	[Fact]
@@ -217,7 +214,7 @@ public class SocialTests : ServerPlayTest
 	{
 		string b = Befriend().b;
 		Click(FriendsWindow.instance.transform.Find("FriendContainer/SendAllButton").gameObject);
-		Answered();
+		TestGame.RealFrames(60);
 
 		Start(b);
 		TestGame.RunUntilAnswered(() => UserDataStorage.GetRewardsFromServer().Exists(r => r.type == RemoteRewardType.social));
@@ -231,11 +228,11 @@ public class SocialTests : ServerPlayTest
 		TestGame.Frames(30);
 		Assert.Equal(energy + 5, UserDataStorage.Energy);
 		Click(RewardsWindow.instance.transform.Find("CloseButton").gameObject);
-		Answered();
+		TestGame.RealFrames(60);
 		TestGame.AssertNoExceptions();
 
 		Start(b);
-		Answered();
+		TestGame.RealFrames(60);
 		Assert.DoesNotContain(UserDataStorage.GetRewardsFromServer(), r => r.type == RemoteRewardType.social);
 		Assert.Equal(energy + 5, UserDataStorage.Energy);
 		TestGame.AssertNoExceptions();
@@ -283,7 +280,7 @@ public class SocialTests : ServerPlayTest
 	{
 		Type(redeem.transform.Find("Top/InputContainer/Invite_Input").GetComponent<UIInput>(), code);
 		Click(redeem.transform.Find("Top/InviteButton").gameObject);
-		Answered();
+		TestGame.RealFrames(60);
 	}
 
 	// A unique redeem code gives its gems once: sent again, or by another player, it gives nothing; nor does a wrong code.

@@ -138,7 +138,7 @@ static class TestGame
 		Environment.SetEnvironmentVariable("GS_URL", url);
 		Start(true, data);
 		RunUntilAnswered(() => UserDataStorage.User_Loaded);
-		for (int i = 0; i < frames; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(2); }
+		RealFrames(frames);
 	}
 
 	static void Start(bool server, string data)
@@ -204,6 +204,16 @@ static class TestGame
 			}
 			return MapWindow.IsInstantiatedAndShown() && !FieldController.inField;
 		}, 3000);
+	}
+
+	/// <summary>Frames in real time, for the server's answers.</summary>
+	public static void RealFrames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			EngineHost.Step();
+			System.Threading.Thread.Sleep(5);
+		}
 	}
 }
 
