@@ -7,18 +7,12 @@ using Xunit;
 // each a start with its own data folder on the one server, with PvP open (rank 6, level 1-6-1 played).
 // B finds A through the server, wins, and the fight is in both match logs; tournaments and ratings
 // count it.
-public class PvPServerPlayTests : IDisposable
+public class PvPServerPlayTests : ServerPlayTest
 {
-	readonly GameServer.Server server;
-	readonly string url;
 	readonly string a, b, aId, bId; // the players' data folders and accounts
 
 	public PvPServerPlayTests()
 	{
-		int port = TestGame.FreePort();
-		server = new GameServer.Server(port);
-		server.Start();
-		url = "http://127.0.0.1:" + port + "/";
 		try
 		{
 			a = NewPlayer(out aId);
@@ -31,12 +25,10 @@ public class PvPServerPlayTests : IDisposable
 		}
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		GameServer.Server.ClockShift = TimeSpan.Zero;
-		JalviRo.ResetJalviRo();
-		server.Stop();
-		EngineHost.Reset();
+		base.Dispose();
 	}
 
 	static void Click(Transform button)

@@ -232,7 +232,7 @@ public abstract class ServerPlayTest : IDisposable
 		url = "http://127.0.0.1:" + port + "/";
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		JalviRo.ResetJalviRo();
 		GameSettings.Options.use_server = false;
