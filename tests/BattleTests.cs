@@ -44,14 +44,12 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
 		MapLevelDataObscured third = new MapLevelDataObscured("Level_1_1_3", "Sector");
-		foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, third })
-			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(0, Application.persistentDataPath);
+		TestGame.StartReturning(() =>
+		{
+			foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, third })
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
+		}, 0);
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(third);
 

@@ -12,13 +12,11 @@ public class EconomyTests
 	/// <summary>A returning player (the first level won) starts on the map.</summary>
 	static void StartReturning(params MapLevelDataObscured[] completed)
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
-		UserDataStorage.dataobj.levels_completed.AddRange(completed);
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(30, Application.persistentDataPath);
+		TestGame.StartReturning(() =>
+		{
+			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
+			UserDataStorage.dataobj.levels_completed.AddRange(completed);
+		});
 	}
 
 	[Fact]

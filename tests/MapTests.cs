@@ -17,17 +17,15 @@ public class MapTests : IDisposable
 	// starts again on the same data (the game's statics begin anew, as in a new run).
 	static void ReturningPlayer(MapLevelDataObscured through, int rank = 0)
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		for (MapLevelDataObscured level = MapLevelDataObscured.FirstLevel; ; level = MapLevelDataObscured.GetNextLevel(level))
+		TestGame.StartReturning(() =>
 		{
-			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
-			if (level == through) break;
-		}
-		if (rank > 0) UserDataStorage.dataobj.level = rank;
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(60, Application.persistentDataPath);
+			for (MapLevelDataObscured level = MapLevelDataObscured.FirstLevel; ; level = MapLevelDataObscured.GetNextLevel(level))
+			{
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
+				if (level == through) break;
+			}
+			if (rank > 0) UserDataStorage.dataobj.level = rank;
+		}, 60);
 	}
 
 	static MapLocation LevelPoint(int location_id)

@@ -54,13 +54,11 @@ public class MonsterTests : IDisposable
 	/// profile, and opens the army from the map's army button.</summary>
 	static void StartReturningAndOpenArmy(Action had)
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
-		had();
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(30, Application.persistentDataPath);
+		TestGame.StartReturning(() =>
+		{
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+			had();
+		});
 		Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
 		TestGame.Frames(60);
 	}

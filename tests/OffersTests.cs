@@ -12,14 +12,12 @@ public class OffersTests : IDisposable
 	// A returning player who has completed the given levels (saved), started again on that data.
 	static void ReturnWith(Action more, params MapLevelDataObscured[] levels)
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		foreach (MapLevelDataObscured level in levels)
-			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
-		if (more != null) more();
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(60, Application.persistentDataPath);
+		TestGame.StartReturning(() =>
+		{
+			foreach (MapLevelDataObscured level in levels)
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(level));
+			if (more != null) more();
+		}, 60);
 	}
 
 	[Fact]

@@ -10,14 +10,12 @@ public class PvPTests : IDisposable
 	// A returning player whose PvP is open (rank 6, level 1-6-1 played), started again on the map.
 	public PvPTests()
 	{
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
-		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
-		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
-		UserDataStorage.dataobj.level = 6;
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		TestGame.StartOffline(30, Application.persistentDataPath);
+		TestGame.StartReturning(() =>
+		{
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel);
+			UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.PvPUnlockLevel);
+			UserDataStorage.dataobj.level = 6;
+		});
 	}
 
 	public void Dispose() { EngineHost.Reset(); }

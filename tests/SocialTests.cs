@@ -70,13 +70,7 @@ public class SocialTests : ServerPlayTest
 	/// <summary> An offline returning player (level 1 done, saved), started again on the map. </summary>
 	static string ReturningOffline()
 	{
-		TestGame.StartOffline(0);
-		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
-		UserDataStorage.SaveCurrentUserData();
-		PlayerPrefs.Save();
-		string data = Application.persistentDataPath;
-		TestGame.StartOffline(60, data);
-		return data;
+		return TestGame.StartReturning(() => UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel)), 60);
 	}
 
 	// The name button of the army screen (the map's army button) opens the name window; a new name is typed and

@@ -206,6 +206,21 @@ static class TestGame
 		}, 3000);
 	}
 
+	/// <summary>A returning player offline: a new player's profile (its start army in) with what `had` sets (levels
+	/// completed, rank, monsters...), saved, and the game started again on it; then runs the given frames more.
+	/// Returns the player's data folder.</summary>
+	public static string StartReturning(Action had, int frames = 30)
+	{
+		StartOffline(0);
+		RunUntil(() => UserDataStorage.dataobj.army_monsters.Count > 0);
+		had();
+		UserDataStorage.SaveCurrentUserData();
+		PlayerPrefs.Save();
+		string data = Application.persistentDataPath;
+		StartOffline(frames, data);
+		return data;
+	}
+
 	/// <summary>Frames in real time, for the server's answers.</summary>
 	public static void RealFrames(int n)
 	{
