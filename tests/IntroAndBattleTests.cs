@@ -26,7 +26,7 @@ public class IntroAndBattleTests : IDisposable
 	}
 
 	// The monster action listener's own calls for one press and release on obj (there is no pointer).
-	static void Tap(UnityEngine.Object obj)
+	internal static void Tap(UnityEngine.Object obj)
 	{
 		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
 		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", flags);

@@ -17,14 +17,10 @@ public class MonsterTests : IDisposable
 
 	static readonly BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
 
-	/// <summary>A tap on a monster as MonsterActionListener turns one into actions (press, no-delay click, click).</summary>
+	/// <summary>A tap on a monster (IntroAndBattleTests.Tap), and the frames after it.</summary>
 	static void Tap(Monster monster)
 	{
-		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", Static);
-		typeof(MonsterActionListener).GetField("prevDownObject", Static).SetValue(null, down.GetValue(null));
-		down.SetValue(null, monster);
-		foreach (MonsterActionListener.ActionType action in new[] { MonsterActionListener.ActionType.MouseDown, MonsterActionListener.ActionType.NoDelayClick, MonsterActionListener.ActionType.Click })
-			typeof(MonsterActionListener).GetMethod("Fire", Static).Invoke(null, new object[] { action, monster, false });
+		IntroAndBattleTests.Tap(monster);
 		TestGame.Frames(30);
 	}
 
