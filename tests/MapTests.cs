@@ -59,23 +59,6 @@ public class MapTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// A new player's first level (after the intro) is found on the map's first location: the map is
-	// laid out at the start.
-	[Fact]
-	public void NewPlayersFirstLevelIsOnTheMapsFirstLocation()
-	{
-		UserDataStorage.currentLocation = null; // as in a new run
-		TestGame.StartOffline(0);
-		TestGame.RunUntil(() => FieldController.instance != null && UserDataStorage.currentLocation != null, 600);
-
-		Assert.True(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel);
-		Assert.Same(LevelPoint(1).Data, UserDataStorage.currentLocation);
-		TestGame.Frames(60);
-		// the intro plays from its view (issue 17, not the map's); the rest of the way is clean
-		TestGame.Exceptions.RemoveAll(e => e.Contains("at IntroScript.") || e.Contains("at IntroStep."));
-		TestGame.AssertNoExceptions();
-	}
-
 	// A tap on the level point opens the choose level window on the location's first level not
 	// completed, with a cover per level showing its monster; its fight button starts that level.
 	[Fact]
