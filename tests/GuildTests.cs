@@ -197,6 +197,8 @@ public class GuildTests : ServerPlayTest
 		ChatWindow chat = WindowScriptCore<ChatWindow>.instance;
 		Press(chat.GuildBtn);
 		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
+		Assert.Equal("tab_chosen", chat.GuildBtn.transform.Find("Background").GetComponent<UISprite>().spriteName);
+		Assert.Equal("tab_normal", chat.MainBtn.transform.Find("Background").GetComponent<UISprite>().spriteName);
 		Assert.Equal(new[] { "Hello wolves" }, chat.chatController.Messages_Data.ConvertAll(m => m.message));
 		Type(chat.InputField, "Hi Alice");
 		Press(chat.SendBtn.transform);
