@@ -589,10 +589,8 @@ public class FriendsWindow : WindowScriptCore<FriendsWindow>
         }
         else
         {
-            // Offline the fake caches change as JalviRo.AcceptInvite changes them: the list is
-            // drawn from them.
-            JalviRo.cachedInvites.Remove(friendData.invite);
-            JalviRo.cachedFriends.Add(friendData.invite.friendCandidate);
+            // Offline only the cached lists change: the list is drawn from them.
+            JalviRo.AcceptCachedInvite(friendData.invite.InvitationID);
         }
         UserDataStorage.RemoveInvite(friendData.invite.friendCandidate.ID);
         UserDataStorage.AddFriend(friendData.invite.friendCandidate);

@@ -652,7 +652,14 @@ public partial class JalviRo
     {
         JalviRo.Invites.Instance.OnAccept += OnAcceptInvite;
         JalviRo.Invites.Instance.Accept(invite_id);
+        AcceptCachedInvite(invite_id);
+    }
 
+    /// <summary>
+    /// The cached lists as the accepted invite leaves them (offline they are all there is).
+    /// </summary>
+    public static void AcceptCachedInvite(string invite_id)
+    {
         //  Fake Logick
         FriendInvitationRequest invite = cachedInvites.Find(x => x.InvitationID == invite_id);
         if (invite != null && invite.friendCandidate != null)
