@@ -51,9 +51,13 @@ public class MapLocation : MonoBehaviour
 		AvailableLocation = Data.mapLevels.Count > 0 && MapLevelDataObscured.IsLevelUnlocked(Data.mapLevels[0]);
 	}
 
+	/// <summary>
+	/// Open by its levels and rank, or bought for gems since the last daily reset.
+	/// </summary>
 	public bool isUnlocked()
 	{
-		return Data != null && AvailableLocation && !Data.isEvoAndLockedByRank();
+		return Data != null && (AvailableLocation && !Data.isEvoAndLockedByRank()
+			|| UserDataStorage.LocationBoughtCount(Data.sector_id, Data.sector_type, location_id, Data.type) > 0);
 	}
 
 	/// <summary>

@@ -176,4 +176,38 @@ public class EconomyTests
 		Assert.Equal(gold + 20 + 60, UserDataStorage.Gold);
 		TestGame.AssertNoExceptions();
 	}
+
+	// The event location, locked below its rank, is bought for gems from its choose level window: Play comes on
+	// and plays it the same day; once the daily reset has passed the purchase, the location asks to be bought again.
+	[Fact]
+	public void BoughtLocationIsPlayedThatDayAndLockedAfterTheReset()
+	{
+		StartReturning(MapLevelDataObscured.DailyMissionUnlockLevel);
+		UserDataStorage.Gems = Constants.unlock_daily_location_cost;
+		WindowScriptCore<MapWindow>.instance.OnEventButtonClicked();
+		TestGame.Frames(60);
+		MapLocation location = MapManager.instance.Sectors[0].Locations[0];
+		location.FakeClick();
+		TestGame.Frames(30);
+		Transform bottom = WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Bottom");
+		Click(bottom.Find("UnlockButton"));
+		TestGame.Frames(10);
+		Click(UnlockLocationWindow.instance.transform.Find("OkButton"));
+		TestGame.Frames(10);
+
+		Assert.Equal(0, UserDataStorage.Gems);
+		Assert.False(bottom.Find("UnlockButton").gameObject.activeSelf);
+		Click(bottom.Find("PlayButton"));
+		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown(), 300);
+		Assert.Equal("EventSector", (string)UserDataStorage.currentLevel.mapLevel.sector_type);
+		BattleTests.Fight();
+		TestGame.PressBackToMap();
+		BoughtedLocationObscured bought = Assert.Single(UserDataStorage.dataobj.bought_locations);
+		bought.bought_date = bought.bought_date.AddDays(-1);
+		Assert.False(location.isUnlocked());
+		location.FakeClick();
+		TestGame.Frames(30);
+		Assert.True(bottom.Find("UnlockButton").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
 }
