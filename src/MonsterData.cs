@@ -976,7 +976,7 @@ public class MonsterData
 			mon.inbornModificator = save.inbornModificator.Clone();
 			mon.inbornModificator.monster = mon;
 		}
-		if (NUserData._instance != null) mon.ApplyPlayerSkin(); // while the profile itself loads, its monsters keep the default skin
+		if (NUserData._instance != null) mon.ApplyPlayerSkin(); // the profile's own monsters take theirs once it is in (UserDataStorage.RecieveUserLoaded)
 		mon.health = mon.max_health;
 		return mon;
 	}

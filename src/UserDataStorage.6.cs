@@ -23,6 +23,9 @@ public partial class UserDataStorage
 	public static void RecieveUserLoaded()
 	{
 		RecountLevelsAndUnlock();
+		// the monsters loaded with the profile put on their active skins (MonsterData.ApplySaveData)
+		dataobj.army_monsters.ForEach(x => x.ApplyPlayerSkin());
+		dataobj.backpack_monsters.ForEach(x => x.ApplyPlayerSkin());
 		RestoreEnergyAndRage();
 		ClearAllRewardsLists();
 		SaveRecievedDailyRewards();

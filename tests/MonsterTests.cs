@@ -126,7 +126,7 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// The knight's gold skin (family 2) costs 300 gems.
+	// The knight's gold skin (family 2) costs 300 gems; it is worn after a restart.
 	[Fact]
 	public void TappedMonstersInfoShowsAndItsSkinIsBought()
 	{
@@ -153,6 +153,9 @@ public class MonsterTests : IDisposable
 		Assert.Equal(100, (int)UserDataStorage.Gems);
 		Assert.Equal(2, (int)UserDataStorage.GetActualSkin(1).familyId);
 		Assert.Equal("knight_gold", knight.image);
+		TestGame.AssertNoExceptions();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal("knight_gold", UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1).image);
 		TestGame.AssertNoExceptions();
 	}
 
