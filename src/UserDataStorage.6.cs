@@ -643,8 +643,7 @@ public partial class UserDataStorage
 	{
 		if (dataobj.backpack_monsters.Exists(x => x.real_id == monster.real_id))
 			RemoveMonsterFromBackpack(monster, false);
-		else
-			dataobj.army_monsters.RemoveAll(x => x.real_id == monster.real_id);
+		dataobj.army_monsters.RemoveAll(x => x.real_id == monster.real_id);
 	}
 
 	/// <summary>

@@ -102,6 +102,8 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// With the two tapped in the backpack, the wolf chosen in the army view before Sell (as MoveBehaviour's drop
+	// chooses it) is sold: it leaves the army, after a restart too.
 	[Fact]
 	public void TwoTappedMonstersAreSoldForTheirPrice()
 	{
@@ -112,6 +114,7 @@ public class MonsterTests : IDisposable
 			Own(5);
 		});
 		double gold = UserDataStorage.Gold;
+		MoveMonstersController.SetCosenMonster(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2), false);
 
 		Click(Backpack("BottomButtonsPanel/SellButton"));
 		TestGame.Frames(60);
@@ -121,8 +124,12 @@ public class MonsterTests : IDisposable
 		Click(SellWindow.instance.transform.Find("SellButton"));
 		TestGame.Frames(60);
 
-		Assert.Equal(gold + 15 + 15, UserDataStorage.Gold);
+		Assert.Equal(gold + 15 + 15 + 20, UserDataStorage.Gold);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4 || m.monster_id == 5);
+		TestGame.AssertNoExceptions();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal(gold + 15 + 15 + 20, UserDataStorage.Gold);
+		Assert.DoesNotContain(UserDataStorage.GetCurrentArmy().Concat(UserDataStorage.BackPack_Monsters), m => m.monster_id == 2);
 		TestGame.AssertNoExceptions();
 	}
 
