@@ -75,12 +75,14 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// Commits the fields of every reward type applied since the last call, with the given ones,
-	/// and confirms the remote rewards that wait for it.
+	/// Commits the fields of every reward type applied since the last call, with the given ones and
+	/// the vip rewards list (which a vip or redeem reward taken leaves), and confirms the remote
+	/// rewards that wait for it.
 	/// </summary>
 	public static void CheckForAcceptedRewardsAndCommit(List<FieldsForPartialCommit> fields = null)
 	{
 		List<FieldsForPartialCommit> to_commit = UserData.GetFieldsForPartialCommit(AcceptedRewardTypes);
+		to_commit.Add(FieldsForPartialCommit.vip_rewards);
 		if (fields != null)
 		{
 			to_commit.AddRange(fields);

@@ -201,10 +201,10 @@ public class SocialTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
-	// A friend's energy gift lands in the inbox: taken once from the rewards window, it is gone from the inbox and
-	// the energy is kept after a restart.
+	// A friend's energy gift and the monster for the first invite (b invited a) land in the inbox: each taken once
+	// from the rewards window, they are gone from the inbox and kept after a restart.
 	[Fact]
-	public void InboxRewardIsTakenOnceAndKeptAfterARestart()
+	public void InboxRewardsAreTakenOnceAndKeptAfterARestart()
 	{
 		string b = Befriend().b;
 		Click(FriendsWindow.instance.transform.Find("FriendContainer/SendAllButton").gameObject);
@@ -213,22 +213,27 @@ public class SocialTests : ServerPlayTest
 		Start(b);
 		TestGame.RunUntilAnswered(() => UserDataStorage.GetRewardsFromServer().Exists(r => r.type == RemoteRewardType.social));
 		float energy = UserDataStorage.Energy;
+		Func<int> monsters = () => UserDataStorage.GetCurrentArmy().Count + UserDataStorage.BackPack_Monsters.Count;
+		int owned = monsters();
 		MapWindow.instance.onRewardsButtonPressed();
 		TestGame.Frames(5);
-		// the gift's row (the other is the monster b got for inviting a friend)
-		GameObject accept = Array.Find(RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>(), r => r.transform.Find("Reward/RewardCount").GetComponent<UILabel>().text == "5").transform.Find("AcceptButton").gameObject;
-		Click(accept);
-		Click(accept);
-		TestGame.Frames(30);
+		foreach (RemoteRewardItem row in RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>())
+		{
+			Click(row.transform.Find("AcceptButton").gameObject);
+			Click(row.transform.Find("AcceptButton").gameObject);
+			TestGame.Frames(30);
+		}
 		Assert.Equal(energy + 5, UserDataStorage.Energy);
-		Click(RewardsWindow.instance.transform.Find("CloseButton").gameObject);
+		Assert.Equal(owned + 1, monsters());
+		Assert.False(RewardsWindow.instance.isShown);
 		TestGame.RealFrames(60);
 		TestGame.AssertNoExceptions();
 
 		Start(b);
 		TestGame.RealFrames(60);
-		Assert.DoesNotContain(UserDataStorage.GetRewardsFromServer(), r => r.type == RemoteRewardType.social);
+		Assert.Empty(UserDataStorage.GetRewardsFromServer());
 		Assert.Equal(energy + 5, UserDataStorage.Energy);
+		Assert.Equal(owned + 1, monsters());
 		TestGame.AssertNoExceptions();
 	}
 
