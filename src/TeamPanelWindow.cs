@@ -213,7 +213,7 @@ public class TeamPanelWindow : WindowScriptCore<TeamPanelWindow>
         for (var i = 0; i < presetButtons.Count; i++)
         {
             var targetIndex = i;
-            var LockArmyLevel = getLockArmyLevel(targetIndex);
+            var LockArmyLevel = getLockArmyLevel(targetIndex + 1);
 
             // Each button's delegate captures its own copy of the index and lock level. Using the
             // loop variable would give every button the last value.

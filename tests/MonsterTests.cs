@@ -232,6 +232,28 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// Preset 3 opens at rank switch_army_open_rank_3 (10), shown locked and refused a rank below it.
+	[Fact]
+	public void ArmyPresetOpensAtTheRankItShows()
+	{
+		TestGame.StartReturning(() => UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel));
+		for (int rank = Constants.switch_army_open_rank_3 - 1; rank <= Constants.switch_army_open_rank_3; rank++)
+		{
+			UserDataStorage.dataobj.level = rank; // a rank up between two openings of the army
+			Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
+			TestGame.Frames(60);
+			Transform preset = TeamPanelWindow.instance.transform.Find("PresetContainer/Preset_3");
+			Click(preset);
+			TestGame.Frames(30);
+			bool open = rank >= Constants.switch_army_open_rank_3;
+			Assert.Equal(open, preset.Find("Back").GetComponent<UISprite>().color == Color.white);
+			Assert.Equal(open ? 2 : 0, UserDataArmyModule.curPreset);
+			Click(Backpack("Button_Close"));
+			TestGame.Frames(60);
+		}
+		TestGame.AssertNoExceptions();
+	}
+
 	// Set 1 needs the knight and the archer (the start army), set 2 the imp and the brute.
 	[Fact]
 	public void SetsCountOwnedMonstersAndACompletedSetGivesItsBonus()
