@@ -91,7 +91,7 @@ public class PremiumChestData : ChestData
 
 	public int price
 	{
-		get { return PremiumSave.price; }
+		get { return UserDataStorage.Level >= freeLevel ? 0 : PremiumSave.price; }
 		set { PremiumSave.price = value; }
 	}
 

@@ -89,10 +89,11 @@ public class OffersTests : IDisposable
 		TestGame.Frames(60);
 	}
 
-	// Each win on level 1-1-3 finds its premium chest p1 (Sector_1_Level_1.xml: gold 50 at 100%, price 5 gems) and
-	// puts it in the backpack; the first is opened from the chests window, the second destroyed from the backpack.
+	// Each win on level 1-1-3 finds its premium chest p1 (Sector_1_Level_1.xml: gold 50 at 100%, price 5 gems, free
+	// from rank 10) and puts it in the backpack; the first is opened for gems from the chests window, the second
+	// opened free at rank 10, the third destroyed from the backpack.
 	[Fact]
-	public void PremiumChestWonOnLevel3IsOpenedForGemsAndAnotherDestroyedFromTheBackpack()
+	public void PremiumChestWonOnLevel3IsOpenedForGemsThenFreeAndAnotherDestroyedFromTheBackpack()
 	{
 		// the player's army: two level-20 elite direwolves beside the warlord (the level's enemies are level-20 direwolves)
 		ReturnWith(() =>
@@ -120,6 +121,20 @@ public class OffersTests : IDisposable
 		Assert.Equal(gems - 5, UserDataStorage.Gems);
 		Assert.Equal(gold + 50, UserDataStorage.Gold);
 		Assert.Empty(UserDataStorage.BackPackChests);
+		TestGame.Press(PremiumChestUnlockWindow.instance, "OkButton");
+		TestGame.Frames(60);
+		TestGame.PressBackToMap();
+
+		UserDataStorage.dataobj.level = 10; // the chest's free rank (p1_free_level) reached
+		WinThirdLevel();
+		gems = UserDataStorage.Gems;
+		gold = UserDataStorage.Gold;
+		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
+		TestGame.Frames(30);
+		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/OpenButton");
+		TestGame.Frames(60);
+		Assert.Equal(gems, UserDataStorage.Gems);
+		Assert.Equal(gold + 50, UserDataStorage.Gold);
 		TestGame.Press(PremiumChestUnlockWindow.instance, "OkButton");
 		TestGame.Frames(60);
 		TestGame.PressBackToMap();
