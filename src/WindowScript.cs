@@ -107,10 +107,11 @@ public class WindowScript : MonoBehaviourExt
 
     /// <summary>
     /// Leaves the battle from the window named from: the field is closed, the level's captures
-    /// forgotten, every window hidden, and the map shown unless the caller opens another window
-    /// itself.
+    /// forgotten, every window hidden and the map shown, under the window the caller may open next.
+    /// The callers' second argument is read by nothing: the PvP defeat window's four exits pass
+    /// false, and three of them open a window over the map.
     /// </summary>
-    public void GoToMap(string from, bool showMap = true)
+    public void GoToMap(string from, bool unused = true)
     {
         Debug.Log("GoToMap from " + from);
         WindowManager.HideAllWindows();
@@ -118,8 +119,7 @@ public class WindowScript : MonoBehaviourExt
         FieldCreator.instance.ClearField(false);
         FieldController.CloseBattlefield();
         FieldController.inField = false;
-        if (showMap)
-            WindowManager.ShowWindow(MapWindow.NAME);
+        WindowManager.ShowWindow(MapWindow.NAME);
     }
 
     public void GoToMapBeforeReset(string from)

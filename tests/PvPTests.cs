@@ -62,6 +62,7 @@ public class PvPTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// The defeat window's OK leads back to the map.
 	[Fact]
 	public void LostAttackOnARivalFromTheMapSpendsRageAndPaysNothing()
 	{
@@ -74,6 +75,9 @@ public class PvPTests : IDisposable
 		Assert.Equal(rage - 1, UserDataStorage.Rage);
 		Assert.True(PvPDefeatWindow.IsInstantiatedAndShown());
 		Assert.Equal(gold, UserDataStorage.Gold);
+		Click(PvPDefeatWindow.instance.transform.Find("TopRight/OkButton"));
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField, 300);
+		Assert.False(PvPDefeatWindow.IsInstantiatedAndShown());
 		TestGame.AssertNoExceptions();
 	}
 
