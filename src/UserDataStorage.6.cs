@@ -23,6 +23,9 @@ public partial class UserDataStorage
 	public static void RecieveUserLoaded()
 	{
 		RecountLevelsAndUnlock();
+		// the monsters loaded with the profile put on their active skins (MonsterData.ApplySaveData)
+		dataobj.army_monsters.ForEach(x => x.ApplyPlayerSkin());
+		dataobj.backpack_monsters.ForEach(x => x.ApplyPlayerSkin());
 		RestoreEnergyAndRage();
 		ClearAllRewardsLists();
 		SaveRecievedDailyRewards();
@@ -72,12 +75,14 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// Commits the fields of every reward type applied since the last call, with the given ones,
-	/// and confirms the remote rewards that wait for it.
+	/// Commits the fields of every reward type applied since the last call, with the given ones and
+	/// the vip rewards list (which a vip or redeem reward taken leaves), and confirms the remote
+	/// rewards that wait for it.
 	/// </summary>
 	public static void CheckForAcceptedRewardsAndCommit(List<FieldsForPartialCommit> fields = null)
 	{
 		List<FieldsForPartialCommit> to_commit = UserData.GetFieldsForPartialCommit(AcceptedRewardTypes);
+		to_commit.Add(FieldsForPartialCommit.vip_rewards);
 		if (fields != null)
 		{
 			to_commit.AddRange(fields);
@@ -640,8 +645,7 @@ public partial class UserDataStorage
 	{
 		if (dataobj.backpack_monsters.Exists(x => x.real_id == monster.real_id))
 			RemoveMonsterFromBackpack(monster, false);
-		else
-			dataobj.army_monsters.RemoveAll(x => x.real_id == monster.real_id);
+		dataobj.army_monsters.RemoveAll(x => x.real_id == monster.real_id);
 	}
 
 	/// <summary>

@@ -102,6 +102,8 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// With the two tapped in the backpack, the wolf chosen in the army view before Sell (as MoveBehaviour's drop
+	// chooses it) is sold: it leaves the army, after a restart too.
 	[Fact]
 	public void TwoTappedMonstersAreSoldForTheirPrice()
 	{
@@ -112,6 +114,7 @@ public class MonsterTests : IDisposable
 			Own(5);
 		});
 		double gold = UserDataStorage.Gold;
+		MoveMonstersController.SetCosenMonster(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2), false);
 
 		Click(Backpack("BottomButtonsPanel/SellButton"));
 		TestGame.Frames(60);
@@ -121,12 +124,16 @@ public class MonsterTests : IDisposable
 		Click(SellWindow.instance.transform.Find("SellButton"));
 		TestGame.Frames(60);
 
-		Assert.Equal(gold + 15 + 15, UserDataStorage.Gold);
+		Assert.Equal(gold + 15 + 15 + 20, UserDataStorage.Gold);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4 || m.monster_id == 5);
+		TestGame.AssertNoExceptions();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal(gold + 15 + 15 + 20, UserDataStorage.Gold);
+		Assert.DoesNotContain(UserDataStorage.GetCurrentArmy().Concat(UserDataStorage.BackPack_Monsters), m => m.monster_id == 2);
 		TestGame.AssertNoExceptions();
 	}
 
-	// The knight's gold skin (family 2) costs 300 gems.
+	// The knight's gold skin (family 2) costs 300 gems; it is worn after a restart.
 	[Fact]
 	public void TappedMonstersInfoShowsAndItsSkinIsBought()
 	{
@@ -153,6 +160,9 @@ public class MonsterTests : IDisposable
 		Assert.Equal(100, (int)UserDataStorage.Gems);
 		Assert.Equal(2, (int)UserDataStorage.GetActualSkin(1).familyId);
 		Assert.Equal("knight_gold", knight.image);
+		TestGame.AssertNoExceptions();
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal("knight_gold", UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1).image);
 		TestGame.AssertNoExceptions();
 	}
 
@@ -219,6 +229,28 @@ public class MonsterTests : IDisposable
 		Assert.Equal(4, BackPackArmyController.instance.ArmyUnits.Count);
 		Assert.Equal(slots + Constants.ITEMS_IN_COLUMN, UserDataStorage.BackPackMaxCount);
 		Assert.Equal(0, (int)UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+	}
+
+	// Preset 3 opens at rank switch_army_open_rank_3 (10), shown locked and refused a rank below it.
+	[Fact]
+	public void ArmyPresetOpensAtTheRankItShows()
+	{
+		TestGame.StartReturning(() => UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FirstLevel));
+		for (int rank = Constants.switch_army_open_rank_3 - 1; rank <= Constants.switch_army_open_rank_3; rank++)
+		{
+			UserDataStorage.dataobj.level = rank; // a rank up between two openings of the army
+			Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
+			TestGame.Frames(60);
+			Transform preset = TeamPanelWindow.instance.transform.Find("PresetContainer/Preset_3");
+			Click(preset);
+			TestGame.Frames(30);
+			bool open = rank >= Constants.switch_army_open_rank_3;
+			Assert.Equal(open, preset.Find("Back").GetComponent<UISprite>().color == Color.white);
+			Assert.Equal(open ? 2 : 0, UserDataArmyModule.curPreset);
+			Click(Backpack("Button_Close"));
+			TestGame.Frames(60);
+		}
 		TestGame.AssertNoExceptions();
 	}
 
