@@ -201,4 +201,45 @@ public class IntroAndBattleTests : IDisposable
 		Assert.Empty(CaptureInfoWindow.capturedMonsters);
 		TestGame.AssertNoExceptions();
 	}
+	// Once level 1-3-3 is done, a capture after a level counts the player's capture nets (Items.xml row 4): the
+	// caught imp's roll fails, the net's button captures it for one net (the counter shows what is left) and
+	// Next puts it in the backpack.
+	[Fact]
+	public void CaptureNetAfterLevel133TakesAFailedMonsterAndNextKeepsIt()
+	{
+		TestGame.StartReturning(() =>
+		{
+			foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, MapLevelDataObscured.capture_item_buy_unlock_level })
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
+		}, 0);
+		int nets = UserDataStorage.GetUpdatedItem(4).count;
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(MapLevelDataObscured.SecondLevel);
+		BattleTests.Fight();
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+			}
+			return CaptureInfoWindow.IsInstantiatedAndShown();
+		});
+		CaptureInfoWindow window = WindowScriptCore<CaptureInfoWindow>.instance;
+		MonsterCaptured card = window.GetComponentsInChildren<MonsterCaptured>().Single();
+		Tap(card.transform.Find("Monster").GetComponent<Monster>());
+		Tap(card.transform.Find("Monster").GetComponent<Monster>());
+		TestGame.Frames(30);
+		Assert.Equal(MonsterCaptured.State.Failed, card.state);
+		TestGame.Press(window, "BottomLeft/BigItemButton");
+		TestGame.Frames(30);
+
+		Assert.Equal(MonsterCaptured.State.Captured, card.state);
+		Assert.Equal((nets - 1).ToString(), window.transform.Find("BottomLeft/ItemCount/Label").GetComponent<UILabel>().text);
+		TestGame.Press(window, "BottomRight/NextButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown());
+		Assert.Equal(card.monData.monster_id, UserDataStorage.BackPack_Monsters.Single().monster_id);
+		TestGame.AssertNoExceptions();
+	}
 }
