@@ -118,6 +118,32 @@ public class SocialTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
+	// The settings' e-mail button opens the e-mail window: an address typed without "@" leaves Apply off; with
+	// one, Apply is on and sends it, the game-server stand-in takes it and the settings mark it sent.
+	[Fact]
+	public void EmailTypedIsSentOnlyWithAnAt()
+	{
+		Returning(NewPlayer());
+		Click(TopPanel.instance.transform.Find("TopLeft/MoreButton").gameObject);
+		TestGame.Frames(10);
+		Click(MoreWindow.instance.transform.Find("MiddleButtonContainer/EmailContainer/EmailButton").gameObject);
+		TestGame.Frames(10);
+		EmailWindow window = EmailWindow.instance;
+		UIInput input = window.transform.Find("Email_Input").GetComponent<UIInput>();
+		Click(input.gameObject);
+		input.OnInput("player.mail");
+		Assert.False(window.ApplyBtnBoxColider.enabled);
+		input.OnInput("@home");
+		Assert.True(window.ApplyBtnBoxColider.enabled);
+		Click(window.ApplyBtn.gameObject);
+		TestGame.RunUntilAnswered(() => UserDataStorage.EmailSendToServer);
+		TestGame.RealFrames(60);
+
+		Assert.False(EmailWindow.IsInstantiatedAndShown());
+		Assert.True(PictureWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
 	/// <summary> A tap on the input, then the text typed and Enter. </summary>
 	static void Type(UIInput input, string text)
 	{
