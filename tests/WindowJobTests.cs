@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -62,6 +64,30 @@ public class WindowJobTests
 		Assert.Equal(gems - 30, UserDataStorage.GetResourceCount(ResourceType.GEMS));
 		Assert.Equal(monsters + 1, UserDataStorage.BackPack_Monsters.Count);
 		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+	}
+
+	// Nine summons of the gold lot (Summon_Items.xml row 1: elite pity past 5 summons, give or take 2, then past 10):
+	// the first four are ordinary, pity makes one elite (gold inborn modifier) by the ninth, and only one.
+	[Fact]
+	public void SummonsAreOrdinaryUntilThePityIntervalMakesOneElite()
+	{
+		TestGame.StartReturning(() => UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel)));
+		UserDataStorage.Gold = 900;
+
+		ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, 1);
+		TestGame.Frames(60);
+		var elite = new List<bool>();
+		for (int i = 0; i < 9; i++)
+		{
+			Click(SummonWindow.instance.ItemsController.GetTransformOfLotWithId(1).Find("SummonButton"));
+			TestGame.Frames(60);
+			elite.Add(UserDataStorage.BackPack_Monsters.OrderBy(m => m.real_id).Last().HasInbornModifierType(ModifierType.GOLD));
+		}
+
+		Assert.DoesNotContain(true, elite.Take(4));
+		Assert.Single(elite, true);
+		Assert.Equal(0, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
 	}
 
 	[Fact]
