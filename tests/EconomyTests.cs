@@ -89,6 +89,21 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// Each daily (Quests.xml #1, #2) has a category of its own: both are handed out at the start and listed.
+	[Fact]
+	public void BothDailiesAreCurrentAtOnce()
+	{
+		StartReturning(MapLevelDataObscured.daily_quests_unlock_level);
+
+		WindowScriptCore<QuestWindow>.instance.ChangeStateToQuest();
+		TestGame.Frames(30);
+
+		Assert.Equal(new[] { 1, 2 }, UserDataStorage.CurrentQuests.Where(q => q.metatype == QuestData.QuestMetatype.Daily).Select(q => q.id).OrderBy(id => id));
+		Transform dailies = WindowScriptCore<QuestWindow>.instance.transform.Find("QuestAnchor/QuestContainer/DailyQuestContainer");
+		Assert.True(dailies.Find("Quest_1").gameObject.activeSelf && dailies.Find("Quest_2").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	// The castle's gems tower, tapped on the castle sector: announced, rebuilt from its ruins for gold,
 	// sped up for a gem, collected; a second upgrade is taken once the first is done (the player's main
 	// tower is at level 2, the rank the next level asks).
