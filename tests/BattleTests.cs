@@ -35,8 +35,8 @@ public class BattleTests : IDisposable
 		Assert.True(FieldController.JustWon);
 		Assert.Empty(FieldController.instance.FightingEnemies());
 		Assert.True(window.transform.Find("Victory").gameObject.activeSelf);
-		// the last card offers the ticket lot whose level-gold booster would add to the collected gold
-		Assert.Equal(new[] { "GOLD:60", "GOLD:5", "LevelGold:20" }, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>()
+		// level 2's gold and healing potion; the last card offers the ticket lot whose level-gold booster would add to the collected gold
+		Assert.Equal(new[] { "GOLD:60", "ITEM:1", "GOLD:5", "LevelGold:20" }, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>()
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
 	}
 

@@ -10,12 +10,13 @@ public class DataTests : IDisposable
 
 	// A new player wins level 1-1-1 (the game then plays level 1-1-2 at once), takes the victory
 	// window's OK and the windows after it (capturing all in the capture window), and is back on the
-	// map; the completed levels and their gold and experience are in the profile that a second start reads.
+	// map; the completed levels, their gold and experience and level 1-1-2's healing potion (Items.xml row 1) are in
+	// the profile that a second start reads.
 	[Fact]
 	public void FirstLevelIsWonAndItsRewardsSurviveARestart()
 	{
 		TestGame.StartOffline(0);
-		int goldBefore = (int)UserDataStorage.Gold;
+		int goldBefore = (int)UserDataStorage.Gold, potions = UserDataStorage.GetUpdatedItem(1).count;
 		TestGame.RunUntil(() =>
 		{
 			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
@@ -28,6 +29,7 @@ public class DataTests : IDisposable
 		TestGame.PressBackToMap();
 		double gold = UserDataStorage.Gold, exp = UserDataStorage.Exp;
 		Assert.True(gold >= goldBefore + 60);
+		Assert.Equal(potions + 1, UserDataStorage.GetUpdatedItem(1).count);
 		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
 		TestGame.AssertNoExceptions();
 
@@ -35,6 +37,7 @@ public class DataTests : IDisposable
 
 		Assert.Equal(gold, UserDataStorage.Gold);
 		Assert.Equal(exp, UserDataStorage.Exp);
+		Assert.Equal(potions + 1, UserDataStorage.GetUpdatedItem(1).count);
 		Assert.Contains(MapLevelDataObscured.FirstLevel, UserDataStorage.dataobj.levels_completed);
 		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
 		TestGame.AssertNoExceptions();
