@@ -144,6 +144,47 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
+	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
+	[Fact]
+	public void MainTowerIsRebuiltAndASkillTowerResearchStarted()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 8, 1, 1));
+		UserDataStorage.Gold = 200;
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapManager.instance.Sectors[0].getLocationById(2).FakeClick();
+		TestGame.Frames(10);
+		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
+		TestGame.Frames(10);
+		Click(CastleWindow.instance.transform.Find("Center/Research_Container/UpgradeItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
+		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
+		Click(upgrade);
+		TestGame.Frames(10);
+		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+		Click(upgrade);
+		TestGame.Frames(10);
+		Assert.Equal(1, UserDataStorage.getCurrentTowerPart(1));
+		Assert.Equal(gems - 1, UserDataStorage.Gems);
+
+		Click(CastleWindow.instance.transform.Find("Top/TopRight/CloseButton"));
+		TestGame.Frames(60);
+		MapManager.instance.Sectors[0].getLocationById(3).FakeClick();
+		TestGame.Frames(10);
+		Click(CastleWindow.instance.transform.Find("Center/Research_Container/ResearchItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+
+		Assert.Equal(0, UserDataStorage.Gold);
+		Assert.True(UserDataStorage.getCurrentTowerPartProgress(8).ResearchProgress.researchEnd[0] > UserDataStorage.serverNowTime);
+		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
 	// A gems tower built two days ago has mined its day's gems, its mark shows it: a tap on it takes them
 	// (the mark goes), the next tap (nothing mined since) opens the castle window on it.
 	[Fact]
