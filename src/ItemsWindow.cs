@@ -57,7 +57,7 @@ public class ShopItemsController : ElementSlider
     public void Init()
     {
         RemoveAllItems();
-        List<ItemData> all = UserDataStorage.AllUserItems.FindAll(x => x.unlock_level <= UserDataStorage.Level);
+        List<ItemData> all = new List<ItemData>(UserDataStorage.AllUserItems);
         all.Sort((a, b) => a.item_sort_id.CompareTo(b.item_sort_id));
         for (int i = 0; i < all.Count; i++)
         {

@@ -43,6 +43,23 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The full rage potion (Items.xml row 8) unlocks at rank 5: below it the shop shows its card locked, with no buy button.
+	[Fact]
+	public void ItemAboveThePlayersRankIsShownLocked()
+	{
+		StartReturning();
+
+		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
+		TestGame.Frames(30);
+		Transform items = ShopWindow.instance.itemsWindow.transform.Find("Items");
+
+		Assert.True(UserDataStorage.Level < 5);
+		Assert.False(items.Find("item_8/Button").gameObject.activeSelf);
+		Assert.True(items.Find("item_8/LockImage").GetComponent<UISprite>().enabled);
+		Assert.True(items.Find("item_2/Button").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void EnergyIsRefilledFromTheTopPanel()
 	{
