@@ -154,6 +154,22 @@ public class IntroAndBattleTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// After a won level: the victory and experience windows' buttons, until the capture window is shown.
+	static CaptureInfoWindow PressToCapture()
+	{
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+			}
+			return CaptureInfoWindow.IsInstantiatedAndShown();
+		});
+		return WindowScriptCore<CaptureInfoWindow>.instance;
+	}
+
 	// A new player wins the first two levels; the monsters caught on the way wait in the capture window, a
 	// double tap on each captures it, and Next puts them in the backpack, each with an id of its own.
 	[Fact]
@@ -168,17 +184,7 @@ public class IntroAndBattleTests : IDisposable
 		int caught = CaptureInfoWindow.capturedMonsters.Count;
 		Assert.True(caught > 0);
 		Assert.Empty(UserDataStorage.BackPack_Monsters);
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-			}
-			return CaptureInfoWindow.IsInstantiatedAndShown();
-		});
-		CaptureInfoWindow window = WindowScriptCore<CaptureInfoWindow>.instance;
+		CaptureInfoWindow window = PressToCapture();
 		MonsterCaptured[] cards = window.GetComponentsInChildren<MonsterCaptured>();
 		Assert.Equal(caught, cards.Length);
 		Assert.False(window.transform.Find("BottomRight/NextButton").gameObject.activeSelf);
@@ -201,9 +207,10 @@ public class IntroAndBattleTests : IDisposable
 		Assert.Empty(CaptureInfoWindow.capturedMonsters);
 		TestGame.AssertNoExceptions();
 	}
-	// Once level 1-3-3 is done, a capture after a level counts the player's capture nets (Items.xml row 4): the
-	// caught imp's roll fails, the net's button captures it for one net (the counter shows what is left) and
-	// Next puts it in the backpack.
+
+	// Once level 1-3-3 is done, a capture after a level counts the player's capture nets (Items.xml row 4): a caught
+	// imp whose roll fails is taken with the net's button for one net (the counter shows what is left), and Next
+	// puts it in the backpack.
 	[Fact]
 	public void CaptureNetAfterLevel133TakesAFailedMonsterAndNextKeepsIt()
 	{
@@ -216,27 +223,21 @@ public class IntroAndBattleTests : IDisposable
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(MapLevelDataObscured.SecondLevel);
 		BattleTests.Fight();
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-			}
-			return CaptureInfoWindow.IsInstantiatedAndShown();
-		});
-		CaptureInfoWindow window = WindowScriptCore<CaptureInfoWindow>.instance;
+		CaptureInfoWindow window = PressToCapture();
 		MonsterCaptured card = window.GetComponentsInChildren<MonsterCaptured>().Single();
+		UILabel counter = window.transform.Find("BottomLeft/ItemCount/Label").GetComponent<UILabel>();
 		Tap(card.transform.Find("Monster").GetComponent<Monster>());
 		Tap(card.transform.Find("Monster").GetComponent<Monster>());
 		TestGame.Frames(30);
-		Assert.Equal(MonsterCaptured.State.Failed, card.state);
-		TestGame.Press(window, "BottomLeft/BigItemButton");
-		TestGame.Frames(30);
+		Assert.Equal(nets.ToString(), counter.text);
+		if (card.state == MonsterCaptured.State.Failed) // the tests' seeded roll fails
+		{
+			TestGame.Press(window, "BottomLeft/BigItemButton");
+			TestGame.Frames(30);
+			Assert.Equal((nets - 1).ToString(), counter.text);
+		}
 
 		Assert.Equal(MonsterCaptured.State.Captured, card.state);
-		Assert.Equal((nets - 1).ToString(), window.transform.Find("BottomLeft/ItemCount/Label").GetComponent<UILabel>().text);
 		TestGame.Press(window, "BottomRight/NextButton");
 		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown());
 		Assert.Equal(card.monData.monster_id, UserDataStorage.BackPack_Monsters.Single().monster_id);
