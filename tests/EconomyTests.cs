@@ -43,6 +43,23 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The full rage potion (Items.xml row 8) unlocks at rank 5: below it the shop shows its card locked, with no buy button.
+	[Fact]
+	public void ItemAboveThePlayersRankIsShownLocked()
+	{
+		StartReturning();
+
+		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
+		TestGame.Frames(30);
+		Transform items = ShopWindow.instance.itemsWindow.transform.Find("Items");
+
+		Assert.True(UserDataStorage.Level < 5);
+		Assert.False(items.Find("item_8/Button").gameObject.activeSelf);
+		Assert.True(items.Find("item_8/LockImage").GetComponent<UISprite>().enabled);
+		Assert.True(items.Find("item_2/Button").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void EnergyIsRefilledFromTheTopPanel()
 	{
@@ -89,6 +106,21 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// Each daily (Quests.xml #1, #2) has a category of its own: both are handed out at the start and listed.
+	[Fact]
+	public void BothDailiesAreCurrentAtOnce()
+	{
+		StartReturning(MapLevelDataObscured.daily_quests_unlock_level);
+
+		WindowScriptCore<QuestWindow>.instance.ChangeStateToQuest();
+		TestGame.Frames(30);
+
+		Assert.Equal(new[] { 1, 2 }, UserDataStorage.CurrentQuests.Where(q => q.metatype == QuestData.QuestMetatype.Daily).Select(q => q.id).OrderBy(id => id));
+		Transform dailies = WindowScriptCore<QuestWindow>.instance.transform.Find("QuestAnchor/QuestContainer/DailyQuestContainer");
+		Assert.True(dailies.Find("Quest_1").gameObject.activeSelf && dailies.Find("Quest_2").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	// The castle's gems tower, tapped on the castle sector: announced, rebuilt from its ruins for gold,
 	// sped up for a gem, collected; a second upgrade is taken once the first is done (the player's main
 	// tower is at level 2, the rank the next level asks).
@@ -125,6 +157,47 @@ public class EconomyTests
 		Assert.Equal(0, UserDataStorage.Gold);
 		Assert.Equal(0, UserDataStorage.Stones);
 		Assert.Equal(3, TowersListner.getCurrentUpgradedItem());
+		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
+	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
+	[Fact]
+	public void MainTowerIsRebuiltAndASkillTowerResearchStarted()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 8, 1, 1));
+		UserDataStorage.Gold = 200;
+		double gems = UserDataStorage.Gems;
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapManager.instance.Sectors[0].getLocationById(2).FakeClick();
+		TestGame.Frames(10);
+		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
+		TestGame.Frames(10);
+		Click(CastleWindow.instance.transform.Find("Center/Research_Container/UpgradeItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
+		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
+		Click(upgrade);
+		TestGame.Frames(10);
+		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+		Click(upgrade);
+		TestGame.Frames(10);
+		Assert.Equal(1, UserDataStorage.getCurrentTowerPart(1));
+		Assert.Equal(gems - 1, UserDataStorage.Gems);
+
+		Click(CastleWindow.instance.transform.Find("Top/TopRight/CloseButton"));
+		TestGame.Frames(60);
+		MapManager.instance.Sectors[0].getLocationById(3).FakeClick();
+		TestGame.Frames(10);
+		Click(CastleWindow.instance.transform.Find("Center/Research_Container/ResearchItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+
+		Assert.Equal(0, UserDataStorage.Gold);
+		Assert.True(UserDataStorage.getCurrentTowerPartProgress(8).ResearchProgress.researchEnd[0] > UserDataStorage.serverNowTime);
 		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
 		TestGame.AssertNoExceptions();
 	}
