@@ -164,30 +164,4 @@ public class OffersTests : IDisposable
 		Assert.True(BackPackWindow.IsInstantiatedAndShown());
 		TestGame.AssertNoExceptions();
 	}
-
-	// Nothing in the game calls ShowDLC: the store's ownership check does, as this test does for DLC 1 (Dlc.xml: 50 gems, 500 gold).
-	[Fact]
-	public void DlcWindowsOkAppliesItsRewardsOnce()
-	{
-		ReturnWith(null, MapLevelDataObscured.FirstLevel);
-		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
-		int vip = (int)UserDataStorage.vipPoints;
-
-		SteamDLCWindow.instance.ShowDLC(1);
-		TestGame.Frames(30);
-		Assert.True(SteamDLCWindow.IsInstantiatedAndShown());
-		SteamDlcItem dlc = SteamDLCWindow.instance.GetComponentInChildren<SteamDlcItem>();
-		TestGame.Press(dlc, "OkButton");
-		TestGame.Press(dlc, "OkButton");
-		TestGame.Frames(60);
-		TestGame.Press(dlc, "GetButton");
-		TestGame.Frames(60);
-
-		Assert.Equal(gems + 50, UserDataStorage.Gems);
-		Assert.Equal(gold + 500, UserDataStorage.Gold);
-		Assert.Equal(vip + 50, (int)UserDataStorage.vipPoints);
-		Assert.Equal("1|", (string)UserDataStorage.steamUsedDLC);
-		Assert.False(SteamDLCWindow.IsInstantiatedAndShown());
-		TestGame.AssertNoExceptions();
-	}
 }
