@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Special offers, bundles, premium chests and the store DLC window, reached as an offline player
+// Special offers, bundles and premium chests, reached as an offline player
 // reaches them.
 public class OffersTests : IDisposable
 {
