@@ -47,10 +47,16 @@ public class BuyItemWindow : WindowScriptCore<BuyItemWindow>
     void OnBuyClick()
     {
         float price = item != null ? item.price : guildLot.smallPrice;
-        if (price > UserDataStorage.Gems)
+        // a guild lot is paid from the guild's gems unless the player's rank pays with his own (GuildShopWindow.UpdateGemLabel)
+        bool ownGems = item != null || JalviRo.AllGuildInfo.MustBuyForOwnGems();
+        double balance = ownGems ? UserDataStorage.Gems : JalviRo.AllGuildInfo.GetPlayerGuild(false).gems;
+        if (price > balance)
         {
             Close();
-            NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt((float)(price - UserDataStorage.Gems)));
+            if (ownGems)
+                NoMoneyWindow.ShowNoMoneyWindow(ResourceType.GEMS, Mathf.CeilToInt((float)(price - balance)));
+            else
+                NoMoneyWindow.ShowNoGuildResource(Mathf.CeilToInt((float)(price - balance)));
             return;
         }
         if (item != null)

@@ -214,9 +214,16 @@ public class FieldCreator
 		}
 		else if (data.HasBoss)
 		{
-			MonsterData bossData = MonsterDataHelper.GetMonsterDataById(LevelMonsterId(data.BossId));
-			bossData.level = Mathf.Max(1, level.monsters_level);
-			ScaleEnemy(bossData);
+			MonsterData bossData;
+			// a raid level fights the active raid's boss with the raid's health (FieldController sends what it lost)
+			if (UserDataStorage.InGuildRaidBossLevel)
+				bossData = JalviRo.AllGuildInfo.GetActiveBossRaid(false).bossMonster.Clone(true, true);
+			else
+			{
+				bossData = MonsterDataHelper.GetMonsterDataById(LevelMonsterId(data.BossId));
+				bossData.level = Mathf.Max(1, level.monsters_level);
+				ScaleEnemy(bossData);
+			}
 			BossMonster boss = PrefabCreator.CreateBoss(FieldController.instance.MonsterAndObjects, FieldPosition(coords), bossData, coords);
 			boss.ApplyEulerAngles(ENEMY_ANGLE);
 			boss.applyColorTint(level.tempMonsterTint);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -321,21 +322,68 @@ public class GuildTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
-	[Fact]
-	public void GuildMasterStartsABossRaid()
+	/// <summary>From the guild window to the guild's sector, where the building of that type is tapped.</summary>
+	static void TapGuildBuilding(GuildCastleData.guildBuildingType type)
 	{
-		GuildMasterWithInfluence(10);
-
-		GuildBossWindow.ShowGuildBossWindow(); // the raid building's tap while no raid runs
+		if (MapManager.instance.MapNowAtSectorType != SectorTypeEnum.GuildSector)
+		{
+			OpenGuildWindow();
+			Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
+			TestGame.RealFrames(60);
+		}
+		GuildBuildingOnMap building = MapManager.instance.map_colider.guildBuildings.Find(b => b.curType == type);
+		Assert.True(building.Collided(OnScreen(building.transform.position)));
 		TestGame.RealFrames(30);
+	}
+
+	/// <summary>The raid's boss fought from its fight window: the level's boss has the raid's health; until the level's end.</summary>
+	static LevelCompletedWindow FightRaidBoss(int health)
+	{
+		TestGame.RunUntil(() => WindowScriptCore<GuildBossFightWindow>.IsInstantiatedAndShown());
+		TestGame.RealFrames(10);
+		Press(WindowScriptCore<GuildBossFightWindow>.instance.transform, "FightButton");
+		TestGame.RunUntil(() => FieldController.inField && FieldController.instance.EnemyMonsters.Count > 0);
+		Assert.Equal(health, Assert.Single(FieldController.instance.EnemyMonsters.OfType<BossMonster>()).health);
+		return BattleTests.Fight();
+	}
+
+	[Fact]
+	public void GuildRaidIsStartedAndItsBossFoughtUntilItFalls()
+	{
+		var (alice, bob) = WolvesWithAMember();
+		ServerRows("guilds")[0]["influence"] = 10;
+		Restart(alice);
+		TapGuildBuilding(GuildCastleData.guildBuildingType.BOSS_RAID); // no raid runs: the bosses to choose from
 		Press(WindowScriptCore<GuildBossWindow>.instance.transform, "ChooseButton"); // the boss of raid 1
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetActiveBossRaid(false) != null && JalviRo.AllGuildInfo.GetActiveBossRaid(false).raidId > 0);
-		TestGame.RealFrames(30);
-		Assert.True(WindowScriptCore<GuildBossRaidStartWindow>.IsInstantiatedAndShown());
-		Assert.True(JalviRo.AllGuildInfo.HasActiveBossRaid());
-		Assert.Equal(1, JalviRo.AllGuildInfo.GetActiveBossRaid(false).guildRaidInfo.raidDataId);
-		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
+		GuildBossRaidData raid = JalviRo.AllGuildInfo.GetActiveBossRaid(false);
+		Assert.Equal(140, raid.bossHp); // its boss monster's health
+		Assert.Equal(TimeSpan.FromSeconds(3600), raid.endRaidDate - raid.startRaidDate);
 		Assert.Equal(0, (int)ServerRows("guilds")[0]["influence"]);
+
+		// the start window's OK leads the guild master to the raid's boss, fought at once; her army falls first
+		GuildBossRaidStartWindow start = WindowScriptCore<GuildBossRaidStartWindow>.instance;
+		TestGame.RunUntil(() => start.okButton.activeInHierarchy);
+		Press(start.okButton.transform);
+		Assert.False(FightRaidBoss(140).transform.Find("Victory").gameObject.activeSelf);
+		TestGame.RunUntilAnswered(() => (int)ServerRows("raids")[0]["bossHp"] < 140);
+		int left = (int)ServerRows("raids")[0]["bossHp"];
+		Assert.Equal(140 - left, JalviRo.AllGuildInfo.GetActiveBossRaid(false).damage);
+		TestGame.AssertNoExceptions();
+
+		// Bob, whose army has grown to its highest level, fights the boss with the health it has left and kills it
+		Restart(bob);
+		UserDataStorage.dataobj.army_monsters.ForEach(m => m.level = m.max_level);
+		double gold = UserDataStorage.Gold;
+		TapGuildBuilding(GuildCastleData.guildBuildingType.BOSS_RAID);
+		LevelCompletedWindow window = FightRaidBoss(left);
+		Assert.True(FieldController.JustWon);
+		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GetActiveBossRaid(false).IsWon);
+		Assert.Equal(0, (int)ServerRows("raids")[0]["bossHp"]);
+		Assert.Equal(left, JalviRo.AllGuildInfo.GetActiveBossRaid(false).damage);
+		Assert.Contains("BOSS_DAMAGE:" + left, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>().Where(c => c.Data != null).Select(c => c.Data.Type + ":" + c.Data.quantity));
+		TestGame.PressBackToMap();
+		Assert.Equal(gold + 90, UserDataStorage.Gold); // the level's gold rewards
 		TestGame.AssertNoExceptions();
 	}
 

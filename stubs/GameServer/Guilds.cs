@@ -100,7 +100,7 @@ namespace GameServer
 			h["guilds/set_shield"] = c =>
 			{
 				var m = Spend(c, c.I("contribution_amount"));
-				m["shield_end"] = DateTime.UtcNow.AddSeconds(c.I("duration")).ToString("o");
+				m["shield_end"] = UtcNow.AddSeconds(c.I("duration")).ToString("o");
 				return null;
 			};
 			h["guilds/buy_guild_shop_item"] = c =>
@@ -294,7 +294,7 @@ namespace GameServer
 					throw new GsError(138025, "not enough influence");
 				g["influence"] = (int)g["influence"] - (int)now["upgrade_cost"];
 				castle["update_building"] = c.I("level");
-				castle["end_update_datetime"] = DateTime.UtcNow.AddSeconds((int)now["upgrade_time"]).ToString(CastleTime);
+				castle["end_update_datetime"] = UtcNow.AddSeconds((int)now["upgrade_time"]).ToString(CastleTime);
 				return null;
 			};
 			h["guilds/upgrade_building"] = c =>
@@ -318,7 +318,7 @@ namespace GameServer
 					throw new GsError(13380015, "war already exists");
 				if (Wars(enemy).Count(w => (int)w["defend_guild_id"] == (int)enemy["id"]) >= 3)
 					throw new GsError(13380016, "too many wars");
-				db.Add("wars", new JObject { ["attack_guild_id"] = mine["id"], ["defend_guild_id"] = enemy["id"], ["created_on"] = Now, ["expired_on"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss"), ["attack_points"] = 0, ["defence_points"] = 0 });
+				db.Add("wars", new JObject { ["attack_guild_id"] = mine["id"], ["defend_guild_id"] = enemy["id"], ["created_on"] = Now, ["expired_on"] = UtcNow.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss"), ["attack_points"] = 0, ["defence_points"] = 0 });
 				return new JObject { ["created"] = 1 };
 			};
 			h["guilds/get_guild_wars"] = c =>
@@ -365,7 +365,10 @@ namespace GameServer
 				if ((int)g["influence"] < (int)boss["influence_cost"])
 					throw new GsError(138025, "not enough influence");
 				g["influence"] = (int)g["influence"] - (int)boss["influence_cost"];
-				var r = db.Add("raids", new JObject { ["guild_id"] = g["id"], ["raidDataId"] = c.I("raid_data_id"), ["bossHp"] = RaidBossHp, ["start"] = DateTime.UtcNow, ["end"] = DateTime.UtcNow.AddHours(RaidHours), ["damage"] = new JObject() });
+				// the boss's health is its monster's (GuildBossRaidData.bossMonster), the raid lasts its fight_time
+				var start = UtcNow;
+				var monster = ConfigRows("Monsters").First(m => (string)m["monster_id"] == (string)boss["boss_monster_id"]);
+				var r = db.Add("raids", new JObject { ["guild_id"] = g["id"], ["raidDataId"] = c.I("raid_data_id"), ["bossHp"] = (int)monster["health"], ["start"] = start, ["end"] = start.AddSeconds((int)boss["fight_time"]), ["damage"] = new JObject() });
 				return RaidAnswer(c, r);
 			};
 			h["guilds/get_active_raid"] = c => RaidAnswer(c, Need(ActiveRaid(Guild(c)), 13380046));
@@ -376,7 +379,7 @@ namespace GameServer
 				var me = (string)c.Me["account_id"];
 				r["damage"][me] = ((int?)r["damage"][me] ?? 0) + c.I("damage");
 				r["last_" + me] = c.I("damage");
-				r["fought_" + me] = DateTime.UtcNow;
+				r["fought_" + me] = UtcNow;
 				r["bossHp"] = Math.Max(0, (int)r["bossHp"] - c.I("damage"));
 				return RaidAnswer(c, r);
 			};
@@ -397,15 +400,16 @@ namespace GameServer
 		/// <summary> Castle upgrade end times as the client reads them (GuildCastleSaveData.upgradedEnd). </summary>
 		const string CastleTime = "yyyy-MM-dd HH:mm:ss.ffffff";
 
-		/// <summary> The rows of one of the game's configs, Resources/XML/name.xml (found above the program's folder). </summary>
+		/// <summary> The rows of one of the game's configs, Resources/XML/name.xml (found above the current folder or the program's). </summary>
 		static List<JObject> ConfigRows(string name)
 		{
-			for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-			{
-				string file = Path.Combine(d.FullName, "Resources", "XML", name + ".xml");
-				if (File.Exists(file))
-					return XDocument.Load(file).Root.Elements("Row").Select(r => new JObject(r.Elements().Select(e => new JProperty(e.Name.LocalName, e.Value)))).ToList();
-			}
+			foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+				for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+				{
+					string file = Path.Combine(d.FullName, "Resources", "XML", name + ".xml");
+					if (File.Exists(file))
+						return XDocument.Load(file).Root.Elements("Row").Select(r => new JObject(r.Elements().Select(e => new JProperty(e.Name.LocalName, e.Value)))).ToList();
+				}
 			return new List<JObject>();
 		}
 
@@ -496,10 +500,10 @@ namespace GameServer
 			v["create_country"] = p["country"];
 			v["army_strength"] = v["max_army_strength"] = p["army_strength"] ?? 0;
 			v["update_datetime"] = p["updated"];
-			v["has_shield"] = m["shield_end"] != null && DateTime.Parse((string)m["shield_end"]).ToUniversalTime() > DateTime.UtcNow ? 1 : 0;
+			v["has_shield"] = m["shield_end"] != null && DateTime.Parse((string)m["shield_end"]).ToUniversalTime() > UtcNow ? 1 : 0;
 			// beaten in a war still running, a member is not attacked again (GuildMemberElement's defeated)
 			v["can_attack"] = db["matches"].Any(x => (string)x["defence_pvp_player_account_id"] == (string)m["profile_id"] && (int)x["finished"] == 1 && (int)x["current_player_win"] == 1
-				&& db["wars"].Any(w => (int)w["id"] == (int?)x["guildWarId"] && DateTime.Parse((string)w["expired_on"]) > DateTime.UtcNow)) ? 0 : 1;
+				&& db["wars"].Any(w => (int)w["id"] == (int?)x["guildWarId"] && DateTime.Parse((string)w["expired_on"]) > UtcNow)) ? 0 : 1;
 			return v;
 		}
 
@@ -549,7 +553,7 @@ namespace GameServer
 
 		IEnumerable<JObject> Wars(JObject g)
 		{
-			return db["wars"].Where(w => ((int)w["attack_guild_id"] == (int)g["id"] || (int)w["defend_guild_id"] == (int)g["id"]) && DateTime.Parse((string)w["expired_on"]) > DateTime.UtcNow);
+			return db["wars"].Where(w => ((int)w["attack_guild_id"] == (int)g["id"] || (int)w["defend_guild_id"] == (int)g["id"]) && DateTime.Parse((string)w["expired_on"]) > UtcNow);
 		}
 
 		JObject WarView(Ctx c, JObject w, JObject g)
@@ -567,7 +571,7 @@ namespace GameServer
 
 		JObject ActiveRaid(JObject g)
 		{
-			return db.Where("raids", "guild_id", g["id"]).FirstOrDefault(r => (int)r["bossHp"] > 0 && (DateTime)r["end"] > DateTime.UtcNow);
+			return db.Where("raids", "guild_id", g["id"]).FirstOrDefault(r => (int)r["bossHp"] > 0 && (DateTime)r["end"] > UtcNow);
 		}
 
 		/// <summary> A raid as GuildBossRaidData: the raid and the caller's part in it. </summary>
@@ -582,7 +586,7 @@ namespace GameServer
 					["guild_raid"] = new JObject
 					{
 						["guildRaidInfo"] = new JObject { ["raidId"] = r["id"], ["raidDataId"] = r["raidDataId"], ["bossHp"] = r["bossHp"], ["startRaidDate"] = r["start"], ["endRaidDate"] = r["end"], ["endSendDamageTime"] = r["end"] },
-						["guildRaidParticipantInfo"] = new JObject { ["lastFoughtDate"] = r["fought_" + me] ?? r["start"], ["lastDealtDamage"] = r["last_" + me] ?? 0, ["position"] = order.IndexOf(me) + 1, ["damage"] = r["damage"][me] ?? 0 }
+						["guildRaidParticipantInfo"] = new JObject { ["lastFoughtDate"] = r["fought_" + me] ?? DateTime.MinValue, ["lastDealtDamage"] = r["last_" + me] ?? 0, ["position"] = order.IndexOf(me) + 1, ["damage"] = r["damage"][me] ?? 0 }
 					}
 				})
 			};

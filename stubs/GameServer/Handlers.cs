@@ -12,8 +12,8 @@ namespace GameServer
 	{
 		/// <summary> Guild ranks by the numbers the client sends (PlayerGuildRank). </summary>
 		static readonly string[] Ranks = { "None", "MEMBER", "TREASURER", "SERGEANT", "OFFICER", "GM" };
-		/// <summary> Server rules the client does not send: guild sizes, raid boss health and length, levels per league. </summary>
-		const int MaxMembers = 30, MaxOfficers = 5, RaidBossHp = 100000, RaidHours = 24, LeagueLevels = 10;
+		/// <summary> Server rules the client does not send: guild sizes, levels per league. </summary>
+		const int MaxMembers = 30, MaxOfficers = 5, LeagueLevels = 10;
 		/// <summary> validate_action types that spend real money: refused without a paid receipt. </summary>
 		static readonly string[] PaidActions = { "BuyBankItem", "Bundles" };
 
@@ -210,7 +210,7 @@ namespace GameServer
 			return db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => r["accepted"] == null && ((string)r["type"] != "daily" || (string)r["day"] == Today()));
 		}
 
-		static string Today() { return DateTime.UtcNow.ToString("yyyy-MM-dd"); }
+		static string Today() { return UtcNow.ToString("yyyy-MM-dd"); }
 
 		/// <summary>
 		/// The rewards after today's daily one is made (one per server day): count_days goes on from yesterday's
@@ -221,7 +221,7 @@ namespace GameServer
 			var mine = db.Where("rewards", "account_id", c.Me["account_id"]).Where(r => (string)r["type"] == "daily").ToList();
 			if (DayRewards.Count > 0 && !mine.Any(r => (string)r["day"] == Today()))
 			{
-				var last = mine.LastOrDefault(r => r["accepted"] != null && (string)r["day"] == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+				var last = mine.LastOrDefault(r => r["accepted"] != null && (string)r["day"] == UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
 				int day = last == null ? 1 : (int)last["count_days"] % DayRewards.Count + 1;
 				var r = db.Add("rewards", new JObject
 				{

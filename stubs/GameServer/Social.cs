@@ -80,7 +80,7 @@ namespace GameServer
 				["account_id"] = p["account_id"], ["user_id"] = p["name"], ["player_country"] = p["country"], ["level"] = p["level"],
 				["rating"] = p["rating"], ["armyStrength"] = Strength(data), ["maxArmyStrength"] = Strength(data),
 				["gold"] = (int)((double?)data.SelectToken("attributes.gold") ?? 0),
-				["like_count"] = p["likes"] ?? 0, ["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
+				["like_count"] = p["likes"] ?? 0, ["lastLoginDays"] = (int)(UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["pvp_weekly_rank"] = rank, ["pvp_monthly_rank"] = rank
 			};
 		}
@@ -343,13 +343,13 @@ namespace GameServer
 		static void Mark(JObject p, string what, JObject other)
 		{
 			var marks = (JObject)(p["marks"] ?? (p["marks"] = new JObject()));
-			marks[what + ":" + other["id"]] = DateTime.UtcNow.Date.ToString("yyyy-MM-dd");
+			marks[what + ":" + other["id"]] = UtcNow.Date.ToString("yyyy-MM-dd");
 		}
 
 		static bool Today(JObject p, string what, JObject other, bool todayOnly = true)
 		{
 			var v = (string)p.SelectToken("marks['" + what + ":" + other["id"] + "']");
-			return v != null && (!todayOnly || v == DateTime.UtcNow.Date.ToString("yyyy-MM-dd"));
+			return v != null && (!todayOnly || v == UtcNow.Date.ToString("yyyy-MM-dd"));
 		}
 
 		/// <summary> A profile as the client's Friend (a LightFriend with accepted_invites). </summary>
@@ -358,7 +358,7 @@ namespace GameServer
 			return new JObject
 			{
 				["ID"] = SocialId(p), ["accountID"] = p["account_id"], ["name"] = p["name"], ["level"] = p["level"], ["user_country"] = p["country"],
-				["lastLoginDays"] = (int)(DateTime.UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
+				["lastLoginDays"] = (int)(UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
 				["canUseWarlord"] = Today(c.Me, "warlord_used", p) ? 0 : 1, ["canSendEnergy"] = Today(c.Me, "energy_sent", p) ? 0 : 1,
 				["canBeAddedToFriends"] = p != c.Me && !IsFriend(c.Me, p), ["warlordMonster"] = Warlord(Data(p)), ["accepted_invites"] = db.Where("invites", "from", p["account_id"]).Count(i => (int)i["accepted"] == 1)
 			};

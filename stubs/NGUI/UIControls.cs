@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIImageButton, UIInput, UISlider, UICheckbox, UILocalize): they keep their sprites, enabled state, text, value and key; UIInput takes typed text and sends its messages.
+// Stand-in for NGUI's controls (UIImageButton, UIInput, UISlider, UICheckbox, UILocalize): they keep their sprites, enabled state, text, value and key; UIInput takes typed text and sends its messages; UISlider sends its changes.
 using System;
 using UnityEngine;
 
@@ -119,13 +119,29 @@ public class UISlider : MonoBehaviour
 {
 	public Transform foreground;
 	public Vector2 fullSize;
+	public GameObject eventReceiver;
+	public string functionName = "OnSliderChange";
 	float mValue = 1f;
 
-	/// <summary>The value, from 0 to 1.</summary>
+	/// <summary>The value, from 0 to 1; a change sends functionName (with the value) to eventReceiver.</summary>
 	public float sliderValue
 	{
 		get { return mValue; }
-		set { mValue = Mathf.Clamp01(value); }
+		set
+		{
+			float v = Mathf.Clamp01(value);
+			if (v == mValue)
+				return;
+			mValue = v;
+			// As NGUI's eventReceiver.SendMessage(functionName, value, DontRequireReceiver).
+			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+				foreach (MonoBehaviour mb in eventReceiver.GetComponents<MonoBehaviour>())
+				{
+					System.Reflection.MethodInfo m = EngineHost.FindMethod(mb.GetType(), functionName, -1);
+					if (m != null)
+						EngineHost.Send(mb, functionName, m.GetParameters().Length == 1 ? new object[] { mValue } : new object[0]);
+				}
+		}
 	}
 }
 
