@@ -189,6 +189,8 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => !window.overviewTab.WaitingGuildPosts);
 		TestGame.RealFrames(10);
 		Assert.Equal(new[] { "Hello wolves" }, ShownPosts(window));
+		GuildMessageElement post = Array.Find(window.overviewTab.chatController.GetComponentsInChildren<GuildMessageElement>(), e => e.Data != null);
+		Assert.EndsWith(" Alice: Hello wolves", post.Message_TF.text); // its time, sender and text
 		TestGame.AssertNoExceptions();
 
 		// the chat's guild tab: Alice's post, then Bob's own, shown at once and brought back by the
@@ -201,6 +203,9 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal("tab_chosen", chat.GuildBtn.transform.Find("Background").GetComponent<UISprite>().spriteName);
 		Assert.Equal("tab_normal", chat.MainBtn.transform.Find("Background").GetComponent<UISprite>().spriteName);
 		Assert.Equal(new[] { "Hello wolves" }, chat.chatController.Messages_Data.ConvertAll(m => m.message));
+		ChatElement shown = Array.Find(chat.chatController.GetComponentsInChildren<ChatElement>(), e => e.Data != null);
+		Assert.StartsWith("Alice ", shown.Nick_TF.text); // the sender, then the time
+		Assert.Equal("Hello wolves", shown.Message_TF.text);
 		Type(chat.InputField, "Hi Alice");
 		Press(chat.SendBtn.transform);
 		Assert.Single(chat.chatController.ThisPlayerLocalMessages);
@@ -224,8 +229,8 @@ public class GuildTests : ServerPlayTest
 			member["joinedTime"] = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
 	}
 
-	/// <summary>The guild statue's shop: the gold lot bought, the shop closed, its reward arrived.</summary>
-	static LevelReward BuyGoldLotInGuildShop()
+	/// <summary>The guild statue's shop: the gold lot's buy button, and the buy window's.</summary>
+	static GuildShopWindow PressBuyGoldLot()
 	{
 		GuildShopWindow.ShowShop();
 		TestGame.RealFrames(60);
@@ -234,6 +239,13 @@ public class GuildTests : ServerPlayTest
 		GuildShopElement gold = Array.Find(shop.controller.GetComponentsInChildren<GuildShopElement>(), e => e.title.text == Localization.instance.Get("#guild_shop_element_title_1"));
 		Press(gold.buyButton.transform);
 		Press(WindowScriptCore<BuyItemWindow>.instance.transform, "BuyButton");
+		return shop;
+	}
+
+	/// <summary>The gold lot bought in the guild statue's shop, the shop closed, its reward arrived.</summary>
+	static LevelReward BuyGoldLotInGuildShop()
+	{
+		GuildShopWindow shop = PressBuyGoldLot();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
 		Press(shop.backButton.transform);
 		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
@@ -242,7 +254,7 @@ public class GuildTests : ServerPlayTest
 	}
 
 	[Fact]
-	public void GuildMasterDonatesAndBuysInTheGuildShopWithTheGuildsGems()
+	public void GuildMasterDonatesTheAmountChosenWithTheSlider()
 	{
 		string alice = StartGuildPlayer("Alice");
 		CreateGuild(OpenGuildWindow(), "Wolves");
@@ -257,32 +269,70 @@ public class GuildTests : ServerPlayTest
 		GuildWindow window = OpenGuildWindow();
 		Press(window.guildButtonsPanel.transform, "DonateButton");
 		TestGame.RealFrames(30);
-		Press(window.donateTab.donateButton); // the smallest donation
+		window.donateTab.slider.sliderValue = 30.5f / (gems + 1000); // dragged to 30 gems (the slider spans the player's gems and 1000)
+		Assert.Equal(Localization.instance.Get("#guild_donate_button_label").Replace("%val%", "30"), window.donateTab.valLabel.text);
+		Press(window.donateTab.donateButton);
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForDonateAnswer && !UserDataGuildModule.waitingForDonateCheck);
 		TestGame.RealFrames(30);
-		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
-		Assert.Equal(Constants.guild_minimum_donate_value, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems);
-		TestGame.AssertNoExceptions();
-
-		// the guild statue: the guild master pays the guild's gems for the gold lot, which comes as a reward
-		LevelReward lot = BuyGoldLotInGuildShop();
-		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
-		Assert.Equal(500, lot.quantity);
-		Assert.Equal(0, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
-		Assert.Equal(gems - Constants.guild_minimum_donate_value, (int)UserDataStorage.Gems);
+		Assert.Equal(gems - 30, (int)UserDataStorage.Gems);
+		Assert.Equal(30, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems);
 		TestGame.AssertNoExceptions();
 	}
 
-	/// <summary>Alice, master of Wolves, a guild that has earned influence in its wars, back at the game
-	/// with the guild's castle in (the map's guild button asks for it); returns her data folder.</summary>
+	// The guild master has no gems of his own: the guild's gems pay the gold lot, and the next is refused above them.
+	[Fact]
+	public void GuildMasterBuysWithTheGuildsGemsAndIsRefusedALotAboveThem()
+	{
+		string alice = StartGuildPlayer("Alice");
+		CreateGuild(OpenGuildWindow(), "Wolves");
+		ServerRows("guilds")[0]["gems"] = 15; // what the members have donated
+		UserDataStorage.Gems = 0;
+		UserDataStorage.SaveCurrentUserData();
+		TestGame.RealFrames(100);
+		Restart(alice);
+		OpenGuildWindow();
+
+		LevelReward lot = BuyGoldLotInGuildShop();
+		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
+		Assert.Equal(500, lot.quantity);
+		Assert.Equal(5, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
+		Assert.Equal(0, (int)UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+
+		PressBuyGoldLot();
+		Assert.True(WindowScriptCore<NoMoneyWindow>.IsInstantiatedAndShown());
+		TestGame.RealFrames(30);
+		Assert.Single(ServerRows("shop"));
+		Assert.Equal(5, (int)ServerRows("guilds")[0]["gems"]);
+		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary>A building of the guild's sector tapped, the sector reached from the guild window's button (the
+	/// window opened from the map if it is not shown) once the guild's castle is in.</summary>
+	static void TapGuildBuilding(GuildCastleData.guildBuildingType type)
+	{
+		if (MapManager.instance.MapNowAtSectorType != SectorTypeEnum.GuildSector)
+		{
+			if (!WindowScriptCore<GuildWindow>.IsInstantiatedAndShown())
+				OpenGuildWindow();
+			TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
+			Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
+			TestGame.RealFrames(60);
+			Assert.Equal(SectorTypeEnum.GuildSector, MapManager.instance.MapNowAtSectorType);
+		}
+		GuildBuildingOnMap building = MapManager.instance.map_colider.guildBuildings.Find(b => b.curType == type);
+		Assert.True(building.Collided(OnScreen(building.transform.position)));
+		TestGame.RealFrames(30);
+	}
+
+	/// <summary>Alice, master of Wolves, a guild that has earned influence in its wars, back at the game;
+	/// returns her data folder.</summary>
 	string GuildMasterWithInfluence(int influence)
 	{
 		string alice = StartGuildPlayer("Alice");
 		CreateGuild(OpenGuildWindow(), "Wolves");
 		ServerRows("guilds")[0]["influence"] = influence;
 		Restart(alice);
-		OpenGuildWindow();
-		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
 		return alice;
 	}
 
@@ -290,13 +340,7 @@ public class GuildTests : ServerPlayTest
 	public void GuildMasterUpgradesACastleBuilding()
 	{
 		string alice = GuildMasterWithInfluence(100);
-		// from the guild window to the guild's sector, where the hall (the castle building) is tapped
-		Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
-		TestGame.RealFrames(60);
-		Assert.Equal(SectorTypeEnum.GuildSector, MapManager.instance.MapNowAtSectorType);
-		GuildBuildingOnMap hall = Assert.Single(MapManager.instance.map_colider.guildBuildings);
-		Assert.True(hall.Collided(OnScreen(hall.transform.position)));
-		TestGame.RealFrames(30);
+		TapGuildBuilding(GuildCastleData.guildBuildingType.NONE); // the hall, the castle building
 		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
 		GuildCastleBuildingItem boosters = castle.UpgradeItems.curBuildings.Find(b => b.id == 1); // BOOSTERS_ALL, level 0
 		Press(boosters.UpgradeBtn);
@@ -308,8 +352,7 @@ public class GuildTests : ServerPlayTest
 
 		// the upgrade's time (2 s) over, the guild master comes back to the castle and collects it
 		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > JalviRo.AllGuildInfo.GuildCastle.upgradedEnd.AddSeconds(1));
-		GuildCastleWindow.OpenGuildCastelWindow();
-		TestGame.RealFrames(30);
+		TapGuildBuilding(GuildCastleData.guildBuildingType.NONE);
 		Assert.True(castle.EffectsShow.gameObject.activeSelf);
 		Press(castle.EffectsShow.transform, "frame");
 		TestGame.RealFrames(30);
@@ -320,20 +363,6 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(1, JalviRo.AllGuildInfo.GuildCastle.all);
 		Assert.Equal(GuildCastleData.guildBuildingType.NONE, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
 		TestGame.AssertNoExceptions();
-	}
-
-	/// <summary>From the guild window to the guild's sector, where the building of that type is tapped.</summary>
-	static void TapGuildBuilding(GuildCastleData.guildBuildingType type)
-	{
-		if (MapManager.instance.MapNowAtSectorType != SectorTypeEnum.GuildSector)
-		{
-			OpenGuildWindow();
-			Press(WindowScriptCore<GuildWindow>.instance.guildButtonsPanel.transform, "GuildSectorButton");
-			TestGame.RealFrames(60);
-		}
-		GuildBuildingOnMap building = MapManager.instance.map_colider.guildBuildings.Find(b => b.curType == type);
-		Assert.True(building.Collided(OnScreen(building.transform.position)));
-		TestGame.RealFrames(30);
 	}
 
 	/// <summary>The raid's boss fought from its fight window: the level's boss has the raid's health; until the level's end.</summary>
@@ -431,11 +460,8 @@ public class GuildTests : ServerPlayTest
 		ServerRows("castles")[0]["all"] = 1; // the guild has upgraded its boosters building
 		ServerRows("profiles").Find(p => (string)p["name"] == "Alice")["contribution"] = 10; // and Alice earned contribution
 		Restart(alice);
-		OpenGuildWindow();
-		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.GuildCastleInited);
 
-		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL); // the boosters building's tap
-		TestGame.RealFrames(30);
+		TapGuildBuilding(GuildCastleData.guildBuildingType.BOOSTERS_ALL); // the research building of the guild's boosters
 		GuildCastleResearchWindow research = WindowScriptCore<GuildCastleResearchWindow>.instance;
 		Press(research.UpgradeItems.curBuilding.UpgradeBtn);
 		Press(research.UpgradeFullDescr.UpgradeBtn);
@@ -444,8 +470,7 @@ public class GuildTests : ServerPlayTest
 
 		// its time (2 s) over, the research is collected
 		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > UserDataStorage.guildCastleResearch.ResearchStart.AddSeconds(3));
-		GuildCastleResearchWindow.OpenGuildCastelWindow(GuildCastleData.guildBuildingType.BOOSTERS_ALL);
-		TestGame.RealFrames(30);
+		TapGuildBuilding(GuildCastleData.guildBuildingType.BOOSTERS_ALL);
 		Press(research.EffectsShow.transform, "frame");
 		TestGame.RealFrames(100);
 		Assert.Equal(1, GuildCastleDataHelper.GetBuildingResearchLvlByType(GuildCastleData.guildBuildingType.BOOSTERS_ALL));

@@ -26,7 +26,7 @@ public class SocialTests : ServerPlayTest
 	string Returning(string data, int rank = 10)
 	{
 		Start(data, 0);
-		foreach (MapLevelDataObscured level in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.MapWindowFriendButtonLockLevel, MapLevelDataObscured.FriendWarlordUnlockLevel })
+		foreach (MapLevelDataObscured level in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.DAILY_BONUS_UNLOCK_LEVEL, MapLevelDataObscured.MapWindowFriendButtonLockLevel, MapLevelDataObscured.FriendWarlordUnlockLevel })
 			UserDataStorage.dataobj.levels_completed.Add(level);
 		UserDataStorage.dataobj.level = rank;
 		UserDataStorage.SaveCurrentUserData();
@@ -198,6 +198,42 @@ public class SocialTests : ServerPlayTest
 		ChatWindow.showChatWindow();
 		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
 		Assert.Equal(new[] { "Hello there", "Good luck" }, ChatWindow.instance.chatController.Messages_Data.FindAll(m => m.from_profile_id == accountOfA).ConvertAll(m => m.message));
+		TestGame.AssertNoExceptions();
+	}
+
+	public override void Dispose()
+	{
+		GameServer.Server.ClockShift = TimeSpan.Zero;
+		base.Dispose();
+	}
+
+	/// <summary> The daily reward the server has made for the player, taken from its window (as the tournament windows show it). </summary>
+	static int TakeDailyReward()
+	{
+		TestGame.RunUntilAnswered(() => UserDataStorage.HasDailyReward());
+		int day = UserDataStorage.GetCurrentDailyReward().count_days;
+		DailyRewardWindow.instance.ShowDailyReward(false);
+		TestGame.Frames(5);
+		Click(DailyRewardWindow.instance.transform.Find("TakeButton").gameObject);
+		TestGame.RealFrames(60); // the server's answer to its acceptance
+		return day;
+	}
+
+	// Day 1's daily reward taken, the next day on the server's clock brings day 2's.
+	[Fact]
+	public void DailyRewardOfTheNextDayComesOnTheServersNextDay()
+	{
+		string data = NewPlayer();
+		Returning(data);
+		double gold = UserDataStorage.Gold;
+		Assert.Equal(1, TakeDailyReward());
+		Assert.Equal(gold + 100, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+
+		GameServer.Server.ClockShift = TimeSpan.FromDays(1);
+		Start(data);
+		Assert.Equal(2, TakeDailyReward());
+		Assert.Equal(gold + 300, UserDataStorage.Gold);
 		TestGame.AssertNoExceptions();
 	}
 
