@@ -226,7 +226,7 @@ public class GuildTests : ServerPlayTest
 	void MembersJoinedDaysAgo(int days)
 	{
 		foreach (var member in ServerRows("members"))
-			member["joinedTime"] = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
+			member["joinedTime"] = GameServer.Server.UtcNow.AddDays(-days).ToString("yyyy-MM-dd'T'HH:mm:ss");
 	}
 
 	/// <summary>The guild statue's shop: the gold lot's buy button, and the buy window's.</summary>
