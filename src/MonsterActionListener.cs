@@ -52,9 +52,11 @@ public class MonsterActionListener : MonoBehaviour
 		if (listener == null)
 		{
 			listener = new GameObject("MonsterActionListener").AddComponent<MonsterActionListener>();
-			// Taps on field items and on the capture window's monsters: no other code asks for these two.
+			// Taps on field items and on the capture window's monsters: no other code asks for these two; nor
+			// for the target that a tap on an enemy chooses before the army's first strike reads it.
 			_ = MonsterActionBehaviour<FieldItemCollectBehaviour>.instance;
 			_ = MonsterActionBehaviour<CaptureBehaviour>.instance;
+			_ = MonsterActionBehaviour<TargetBehaviour>.instance;
 		}
 	}
 

@@ -55,9 +55,20 @@ public class WindowManager : MonoBehaviour
     UISprite FrontFade { get { return Fade("FrontFade"); } }
     UISprite CinemaFade { get { return Fade("CinemaFade"); } }
 
+    /// <summary>
+    /// True while a window covers the battle or the army view: the army view's own windows (team
+    /// panel, backpack, and the fuse, sell and evolve windows shown with them) count as one.
+    /// </summary>
     public static bool ShouldDisableClicksOnFieldObjects
     {
-        get { return instance.openedCount > 1 || instance.WindowChangeFadeActive; }
+        get
+        {
+            int armyView = 0;
+            foreach (string name in new[] { TeamPanelWindow.NAME, BackPackWindow.NAME, FuseWindow.NAME, SellWindow.NAME, EvolveWindow.NAME })
+                if (instance.windows.TryGetValue(name, out WindowScript w) && w.isShown)
+                    armyView++;
+            return instance.openedCount - Mathf.Max(armyView - 1, 0) > 1 || instance.WindowChangeFadeActive;
+        }
     }
 
     internal static void RegisterLoader(string name, Common.VoidDelegate loader)

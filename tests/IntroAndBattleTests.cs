@@ -25,15 +25,10 @@ public class IntroAndBattleTests : IDisposable
 		return !FieldController.instance.movementModule.isMoving && (!FieldController.IsBattlePhase || FieldController.instance.swipePaused);
 	}
 
-	// The monster action listener's own calls for one press and release on obj (there is no pointer).
+	// A tap by the pointer on a shown monster (or a field item).
 	internal static void Tap(UnityEngine.Object obj)
 	{
-		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", flags);
-		typeof(MonsterActionListener).GetField("prevDownObject", flags).SetValue(null, down.GetValue(null));
-		down.SetValue(null, obj);
-		foreach (MonsterActionListener.ActionType action in new[] { MonsterActionListener.ActionType.MouseDown, MonsterActionListener.ActionType.NoDelayClick, MonsterActionListener.ActionType.Click })
-			typeof(MonsterActionListener).GetMethod("Fire", flags).Invoke(null, new object[] { action, obj, false });
+		TestGame.Touch(Initializer.UI_camera, ((Component)obj).transform.position);
 	}
 
 	[Fact]
@@ -151,6 +146,20 @@ public class IntroAndBattleTests : IDisposable
 		typeof(MonsterActionListener).GetMethod("Fire", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { MonsterActionListener.ActionType.DragStarts, monster, false });
 		Assert.True(MonsterActionBehaviour<MoveBehaviour>.instance.dragging);
 		Assert.Same(monster, MonsterActionBehaviour<MoveBehaviour>.instance.draggingMonster);
+		TestGame.AssertNoExceptions();
+	}
+
+	// A tap on an enemy of the first level makes it the army's target, marked as such.
+	[Fact]
+	public void TappedEnemyBecomesTheTarget()
+	{
+		SkipIntro();
+		EnemyMonster enemy = FieldController.instance.EnemyMonsters[0];
+
+		Tap(enemy);
+
+		Assert.Same(enemy, MonsterActionBehaviour<TargetBehaviour>.instance.monsterToHit);
+		Assert.True(enemy.isTargeted);
 		TestGame.AssertNoExceptions();
 	}
 

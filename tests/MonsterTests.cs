@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,8 +14,6 @@ public class MonsterTests : IDisposable
 		button.GetComponent<ButtonListener>().OnClick();
 	}
 
-	static readonly BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-
 	/// <summary>A tap on a monster (IntroAndBattleTests.Tap), and the frames after it.</summary>
 	static void Tap(Monster monster)
 	{
@@ -24,10 +21,10 @@ public class MonsterTests : IDisposable
 		TestGame.Frames(30);
 	}
 
-	/// <summary>Two taps on a monster after a button was pressed (what the evolve window takes).</summary>
+	/// <summary>Two taps on a monster after a button was pressed (no monster under it; what the evolve window takes).</summary>
 	static void DoubleTap(Monster monster)
 	{
-		typeof(MonsterActionListener).GetField("downObject", Static).SetValue(null, null);
+		TestGame.Touch(Initializer.UI_camera, new Vector3(-600f, -300f, 0f));
 		Tap(monster);
 		Tap(monster);
 	}
@@ -190,8 +187,17 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	/// <summary>A drag by the pointer on the army view, from one world point to another.</summary>
+	static void Drag(Vector3 from, Vector3 to)
+	{
+		TestGame.Touch(Initializer.UI_camera, from, from + new Vector3(0f, 20f, 0f), to);
+		TestGame.Frames(30);
+	}
+
+	// The archer dragged onto the wolf, the imp from the backpack onto a free place: the army that the team panel's
+	// back button saves is read back after a restart.
 	[Fact]
-	public void ArmyIsRearrangedFromTheMapsArmyButtonAndBackpackSlotsAreBought()
+	public void ArmyIsRearrangedByDragsAndBackpackSlotsAreBought()
 	{
 		StartReturningAndOpenArmy(() =>
 		{
@@ -199,24 +205,23 @@ public class MonsterTests : IDisposable
 			Own(4);
 		});
 		Assert.True(TeamPanelWindow.IsInstantiatedAndShown() && BackPackWindow.IsInstantiatedAndShown());
-		MonsterData wolf = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 2), archer = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 3);
-		Vector2 wolfPlace = wolf.ArmyPlace, archerPlace = archer.ArmyPlace;
+		ArmyMonster wolf = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2), archer = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 3);
+		Vector2 wolfPlace = wolf.Data.ArmyPlace, archerPlace = archer.Data.ArmyPlace;
+		Tile free = BackPackArmyController.instance.ArmyTiles.First(t => UserDataStorage.dataobj.available_army_tiles.Exists(p => (Vector2)p == t.Coords) && !UserDataStorage.GetCurrentArmy().Exists(m => m.ArmyPlace == t.Coords));
 		int slots = UserDataStorage.BackPackMaxCount;
 
-		// the archer dropped on the wolf (what MoveBehaviour's drop does), the imp dropped on a free place
-		ArmyMonster archerView = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data == archer);
-		MoveMonstersController.SwapMonsters(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data == wolf), archerView, false, false, false, false);
-		Vector2 free = UserDataStorage.dataobj.available_army_tiles.Select(t => (Vector2)t).First(t => !UserDataStorage.GetCurrentArmy().Exists(m => m.ArmyPlace == t));
-		MoveMonstersController.PlaceMonster(free, InBackpack(4), null, false, false, false, true, true, true);
-		TestGame.Frames(30);
+		Drag(archer.transform.position, wolf.transform.position);
+		Drag(InBackpack(4).transform.position, free.transform.position);
 		Click(BackpackUnitsController.instance.transform.Find("BuySlotRow"));
 		TestGame.Frames(30);
 		Click(BuyBackpackSlotWindow.instance.transform.Find("ButtonsPanel/BuySlotSmall"));
 		TestGame.Frames(30);
+		Click(TeamPanelWindow.instance.transform.Find("BackpackButton"));
+		TestGame.Frames(60);
+		TestGame.AssertNoExceptions();
+		TestGame.StartOffline(30, Application.persistentDataPath);
 
-		Assert.Equal(new[] { archerPlace, wolfPlace }, new[] { wolf.ArmyPlace, archer.ArmyPlace });
-		Assert.Equal(free, UserDataStorage.GetCurrentArmy().Single(m => m.monster_id == 4).ArmyPlace);
-		Assert.Equal(4, BackPackArmyController.instance.ArmyUnits.Count);
+		Assert.Equal(new[] { archerPlace, wolfPlace, free.Coords }, new[] { 2, 3, 4 }.Select(id => UserDataStorage.GetCurrentArmy().Single(m => m.monster_id == id).ArmyPlace));
 		Assert.Equal(slots + Constants.ITEMS_IN_COLUMN, UserDataStorage.BackPackMaxCount);
 		Assert.Equal(0, (int)UserDataStorage.Gems);
 		TestGame.AssertNoExceptions();

@@ -185,6 +185,19 @@ static class TestGame
 		if (t != null && t.gameObject.activeInHierarchy) t.GetComponent<ButtonListener>().OnClick();
 	}
 
+	/// <summary>The pointer as a player moves it over what the camera shows: pressed at the first world point, moved
+	/// through the others and released at the last, a frame each (one point: a tap).</summary>
+	public static void Touch(Camera cam, params Vector3[] path)
+	{
+		Vector3 o = cam.ScreenToWorldPoint(Vector3.zero), e = cam.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 0f));
+		for (int i = 0; i <= path.Length; i++)
+		{
+			Vector3 p = path[Math.Min(i, path.Length - 1)];
+			EngineHost.Pointer((p.x - o.x) / (e.x - o.x) * Screen.width, (p.y - o.y) / (e.y - o.y) * Screen.height, i < path.Length);
+			EngineHost.Step();
+		}
+	}
+
 	/// <summary>After a level's end: takes the result windows' buttons (victory, experience, new rank, rewards,
 	/// collected items, captures) as a player does, until the map is back.</summary>
 	public static void PressBackToMap()

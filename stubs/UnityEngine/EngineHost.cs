@@ -26,11 +26,20 @@ namespace UnityEngine
             PlayerPrefs.Load();
         }
 
-        // One frame: Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate, end-of-frame
+        // The pointer, as the driver (host/, a test) moves it: screen position in pixels from the bottom left, and
+        // whether its button is down. Input reports it from the next Step on: a press or a release for that frame.
+        public static void Pointer(float x, float y, bool down)
+        {
+            Input.position = new Vector3(x, y, 0f);
+            Input.fed = down;
+        }
+
+        // One frame: the pointer's edges, Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate, end-of-frame
         // coroutines, destroys, clock.
         public static void Step()
         {
             phase++;
+            Input.Frame();
             MonoBehaviour[] all = behaviours.ToArray();
             foreach (MonoBehaviour mb in all)
                 if (!mb.destroyed && mb.awoken && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Send(mb, "Start"); }
@@ -67,6 +76,8 @@ namespace UnityEngine
             PlayerPrefs.prefs.Clear();
             Random.rng = new System.Random(0);
             Time.Reset();
+            Pointer(0f, 0f, false);
+            Input.Frame();
             phase = 0;
         }
 

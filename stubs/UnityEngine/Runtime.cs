@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine: Debug (to the console), Time (fixed frame step), Application, Screen,
-// Input (nothing pressed), Physics (no hits), attributes and small helpers.
+// Input (the pointer that EngineHost is fed), Physics (rays against the colliders' bounds), attributes and small helpers.
 using System;
 using System.Diagnostics;
 using System.Reflection;
@@ -75,20 +75,42 @@ namespace UnityEngine
 
     public enum KeyCode { Escape = 27 }
 
-    // Headless: no keys, buttons or touches; the pointer rests at the screen's origin.
+    // No keys or touches; the pointer is the one that the driver feeds (EngineHost.Pointer): its
+    // screen position, and its button's press and release, each reported for one frame, as Unity does.
     public static class Input
     {
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        internal static Vector3 position;
+        internal static bool fed, held, pressed, released;
+        public static Vector3 mousePosition { get { return position; } }
         public static int touchCount { get { return 0; } }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && pressed; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && released; }
+
+        // At a frame's start: the button's edge since the frame before.
+        internal static void Frame()
+        {
+            pressed = fed && !held;
+            released = held && !fed;
+            held = fed;
+        }
     }
 
-    // Nothing is rendered, so no ray hits anything.
+    // A ray hits every active collider whose bounds hold its point (the cameras look along z).
     public static class Physics
     {
-        public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
+        public static RaycastHit[] RaycastAll(Ray ray)
+        {
+            var hits = new System.Collections.Generic.List<RaycastHit>();
+            foreach (GameObject g in EngineHost.objects)
+                foreach (Component c in g.components)
+                    if (c is Collider col && col.enabled && !g.destroyed && g.activeInHierarchy)
+                    {
+                        Bounds b = col.bounds;
+                        if (b.Contains(new Vector3(ray.origin.x, ray.origin.y, b.center.z))) hits.Add(new RaycastHit { transform = g.transform });
+                    }
+            return hits.ToArray();
+        }
     }
 
     public static class StackTraceUtility
