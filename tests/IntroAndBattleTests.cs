@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -131,21 +130,21 @@ public class IntroAndBattleTests : IDisposable
 	}
 
 	// After a move (which picks up the items ahead) the army may be rearranged when its melee pauses: the
-	// picture of boost items does not stay open in the way.
+	// picture of boost items does not stay open in the way, and an army monster dragged onto another swaps with it.
 	[Fact]
 	public void ArmyMonsterCanBeDraggedAfterAMove()
 	{
 		BattlefieldWindow window = SkipIntro();
 		TestGame.Press(window, "BottomRight/MoveButton");
 		TestGame.RunUntil(() => FieldController.IsBattlePhase && FieldController.instance.swipePaused);
-		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0];
+		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0], other = FieldArmyController.instance.ArmyUnits[1];
+		Vector2 place = monster.Coords, otherPlace = other.Coords;
 
 		Assert.False(PictureWindow.IsInstantiatedAndShown());
-		Assert.False(WindowManager.ShouldDisableClicksOnFieldObjects);
-		Tap(monster);
-		typeof(MonsterActionListener).GetMethod("Fire", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { MonsterActionListener.ActionType.DragStarts, monster, false });
-		Assert.True(MonsterActionBehaviour<MoveBehaviour>.instance.dragging);
-		Assert.Same(monster, MonsterActionBehaviour<MoveBehaviour>.instance.draggingMonster);
+		TestGame.Touch(Initializer.UI_camera, monster.transform.position, monster.transform.position + new Vector3(0f, 20f, 0f), other.transform.position);
+		TestGame.Frames(30);
+
+		Assert.Equal(new[] { otherPlace, place }, new[] { monster.Coords, other.Coords });
 		TestGame.AssertNoExceptions();
 	}
 

@@ -33,6 +33,13 @@ public class MapTests : IDisposable
 		return MapManager.instance._Sectors[0].getLocationById(location_id);
 	}
 
+	// A tap by the pointer on a place of the map.
+	static void Tap(Component place)
+	{
+		TestGame.Touch(Initializer.Map_Camera, place.transform.position);
+		TestGame.Frames(30);
+	}
+
 	static bool Shown(string window)
 	{
 		return WindowManager.instance.windows.TryGetValue(window, out WindowScript w) && w.isShown;
@@ -59,15 +66,14 @@ public class MapTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// A tap on the level point opens the choose level window on the location's first level not
+	// A tap by the pointer on the level point opens the choose level window on the location's first level not
 	// completed, with a cover per level showing its monster; its fight button starts that level.
 	[Fact]
 	public void LevelPointOpensItsLevelAndTheFightButtonStartsIt()
 	{
 		ReturningPlayer(Level_1_2_1);
 
-		LevelPoint(2).FakeClick();
-		TestGame.Frames(30);
+		Tap(LevelPoint(2));
 
 		ChooseLevelWindow window = WindowScriptCore<ChooseLevelWindow>.instance;
 		Assert.True(window.isShown);
@@ -80,6 +86,20 @@ public class MapTests : IDisposable
 		TestGame.RunUntil(() => BattlefieldWindow.IsInstantiatedAndShown(), 300);
 
 		Assert.True(UserDataStorage.currentLevel.mapLevel == Level_1_2_2);
+		TestGame.AssertNoExceptions();
+	}
+
+	// A tap on the castle leads into the castle sector; a tap on its tower, not built on yet, announces it.
+	[Fact]
+	public void CastleTapLeadsToItsSectorWhereATowerTapAnnouncesTheTower()
+	{
+		ReturningPlayer(MapLevelDataObscured.castle_unlock_level);
+
+		Tap(MapManager.instance.map_colider.currentCastleOnMap);
+		Assert.Equal(SectorTypeEnum.CastleSector, MapManager.instance.MapNowAtSectorType);
+		Tap(MapManager.instance.Sectors[0].getLocationById(1));
+
+		Assert.True(TowerUnlockedWindow.IsInstantiatedAndShown());
 		TestGame.AssertNoExceptions();
 	}
 
@@ -138,8 +158,7 @@ public class MapTests : IDisposable
 		TestGame.Frames(60);
 		Assert.Equal(SectorTypeEnum.EventSector, MapManager.instance.MapNowAtSectorType);
 		MapLocation eventLocation = Assert.Single(MapManager.instance.Sectors).Locations[0];
-		eventLocation.FakeClick();
-		TestGame.Frames(30);
+		Tap(eventLocation);
 		Assert.True(Shown(ChooseLevelWindow.NAME));
 		WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Bottom/PlayButton").GetComponent<ButtonListener>().OnClick();
 		TestGame.Frames(30);
@@ -156,8 +175,7 @@ public class MapTests : IDisposable
 	{
 		ReturningPlayer(MapLevelDataObscured.AmbushUnlockLevel, Constants.ambush_open_rank);
 
-		LevelPoint(8).FakeClick();
-		TestGame.Frames(30);
+		Tap(LevelPoint(8));
 
 		Assert.True(Shown(AmbushWindow.NAME));
 		Assert.False(Shown(ChooseLevelWindow.NAME));
