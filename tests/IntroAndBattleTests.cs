@@ -27,7 +27,7 @@ public class IntroAndBattleTests : IDisposable
 	// A tap by the pointer on a shown monster (or a field item).
 	internal static void Tap(UnityEngine.Object obj)
 	{
-		TestGame.Touch(Initializer.UI_camera, ((Component)obj).transform.position);
+		TestGame.Pointer(Initializer.UI_camera, ((Component)obj).transform.position);
 	}
 
 	[Fact]
@@ -141,8 +141,7 @@ public class IntroAndBattleTests : IDisposable
 		Vector2 place = monster.Coords, otherPlace = other.Coords;
 
 		Assert.False(PictureWindow.IsInstantiatedAndShown());
-		TestGame.Touch(Initializer.UI_camera, monster.transform.position, monster.transform.position + new Vector3(0f, 20f, 0f), other.transform.position);
-		TestGame.Frames(30);
+		MonsterTests.Drag(monster.transform.position, other.transform.position);
 
 		Assert.Equal(new[] { otherPlace, place }, new[] { monster.Coords, other.Coords });
 		TestGame.AssertNoExceptions();

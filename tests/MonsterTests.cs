@@ -24,7 +24,7 @@ public class MonsterTests : IDisposable
 	/// <summary>Two taps on a monster after a button was pressed (no monster under it; what the evolve window takes).</summary>
 	static void DoubleTap(Monster monster)
 	{
-		TestGame.Touch(Initializer.UI_camera, new Vector3(-600f, -300f, 0f));
+		TestGame.Pointer(Initializer.UI_camera, new Vector3(-600f, -300f, 0f));
 		Tap(monster);
 		Tap(monster);
 	}
@@ -187,10 +187,11 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	/// <summary>A drag by the pointer on the army view, from one world point to another.</summary>
-	static void Drag(Vector3 from, Vector3 to)
+	/// <summary>A drag by the pointer on the army (the army view's or the battle's), from one world point to another:
+	/// up a little first, as a drag out of the backpack starts.</summary>
+	internal static void Drag(Vector3 from, Vector3 to)
 	{
-		TestGame.Touch(Initializer.UI_camera, from, from + new Vector3(0f, 20f, 0f), to);
+		TestGame.Pointer(Initializer.UI_camera, from, from + new Vector3(0f, 20f, 0f), to);
 		TestGame.Frames(30);
 	}
 
@@ -207,7 +208,7 @@ public class MonsterTests : IDisposable
 		Assert.True(TeamPanelWindow.IsInstantiatedAndShown() && BackPackWindow.IsInstantiatedAndShown());
 		ArmyMonster wolf = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2), archer = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 3);
 		Vector2 wolfPlace = wolf.Data.ArmyPlace, archerPlace = archer.Data.ArmyPlace;
-		Tile free = BackPackArmyController.instance.ArmyTiles.First(t => UserDataStorage.dataobj.available_army_tiles.Exists(p => (Vector2)p == t.Coords) && !UserDataStorage.GetCurrentArmy().Exists(m => m.ArmyPlace == t.Coords));
+		Tile free = BackPackArmyController.instance.AvailableAndNoEnemyTiles().First(t => BackPackArmyController.instance.GetUnitOnTile(t) == null);
 		int slots = UserDataStorage.BackPackMaxCount;
 
 		Drag(archer.transform.position, wolf.transform.position);

@@ -187,7 +187,7 @@ static class TestGame
 
 	/// <summary>The pointer as a player moves it over what the camera shows: pressed at the first world point, moved
 	/// through the others and released at the last, a frame each (one point: a tap).</summary>
-	public static void Touch(Camera cam, params Vector3[] path)
+	public static void Pointer(Camera cam, params Vector3[] path)
 	{
 		Vector3 o = cam.ScreenToWorldPoint(Vector3.zero), e = cam.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 0f));
 		for (int i = 0; i <= path.Length; i++)

@@ -34,8 +34,8 @@ namespace UnityEngine
             Input.fed = down;
         }
 
-        // One frame: the pointer's edges, Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate, end-of-frame
-        // coroutines, destroys, clock.
+        // One frame: the pointer's edges, Start, FixedUpdate (one fixed step a frame), Update, coroutines, LateUpdate,
+        // end-of-frame coroutines, destroys, clock.
         public static void Step()
         {
             phase++;

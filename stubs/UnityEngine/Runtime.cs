@@ -104,7 +104,7 @@ namespace UnityEngine
             var hits = new System.Collections.Generic.List<RaycastHit>();
             foreach (GameObject g in EngineHost.objects)
                 foreach (Component c in g.components)
-                    if (c is Collider col && col.enabled && !g.destroyed && g.activeInHierarchy)
+                    if (c is Collider col && col.enabled && g.activeInHierarchy)
                     {
                         Bounds b = col.bounds;
                         if (b.Contains(new Vector3(ray.origin.x, ray.origin.y, b.center.z))) hits.Add(new RaycastHit { transform = g.transform });
