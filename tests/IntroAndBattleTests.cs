@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,15 +24,10 @@ public class IntroAndBattleTests : IDisposable
 		return !FieldController.instance.movementModule.isMoving && (!FieldController.IsBattlePhase || FieldController.instance.swipePaused);
 	}
 
-	// The monster action listener's own calls for one press and release on obj (there is no pointer).
+	// A tap by the pointer on a shown monster (or a field item).
 	internal static void Tap(UnityEngine.Object obj)
 	{
-		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-		FieldInfo down = typeof(MonsterActionListener).GetField("downObject", flags);
-		typeof(MonsterActionListener).GetField("prevDownObject", flags).SetValue(null, down.GetValue(null));
-		down.SetValue(null, obj);
-		foreach (MonsterActionListener.ActionType action in new[] { MonsterActionListener.ActionType.MouseDown, MonsterActionListener.ActionType.NoDelayClick, MonsterActionListener.ActionType.Click })
-			typeof(MonsterActionListener).GetMethod("Fire", flags).Invoke(null, new object[] { action, obj, false });
+		TestGame.Pointer(Initializer.UI_camera, ((Component)obj).transform.position);
 	}
 
 	[Fact]
@@ -136,21 +130,34 @@ public class IntroAndBattleTests : IDisposable
 	}
 
 	// After a move (which picks up the items ahead) the army may be rearranged when its melee pauses: the
-	// picture of boost items does not stay open in the way.
+	// picture of boost items does not stay open in the way, and an army monster dragged onto another swaps with it.
 	[Fact]
 	public void ArmyMonsterCanBeDraggedAfterAMove()
 	{
 		BattlefieldWindow window = SkipIntro();
 		TestGame.Press(window, "BottomRight/MoveButton");
 		TestGame.RunUntil(() => FieldController.IsBattlePhase && FieldController.instance.swipePaused);
-		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0];
+		ArmyMonster monster = FieldArmyController.instance.ArmyUnits[0], other = FieldArmyController.instance.ArmyUnits[1];
+		Vector2 place = monster.Coords, otherPlace = other.Coords;
 
 		Assert.False(PictureWindow.IsInstantiatedAndShown());
-		Assert.False(WindowManager.ShouldDisableClicksOnFieldObjects);
-		Tap(monster);
-		typeof(MonsterActionListener).GetMethod("Fire", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { MonsterActionListener.ActionType.DragStarts, monster, false });
-		Assert.True(MonsterActionBehaviour<MoveBehaviour>.instance.dragging);
-		Assert.Same(monster, MonsterActionBehaviour<MoveBehaviour>.instance.draggingMonster);
+		MonsterTests.Drag(monster.transform.position, other.transform.position);
+
+		Assert.Equal(new[] { otherPlace, place }, new[] { monster.Coords, other.Coords });
+		TestGame.AssertNoExceptions();
+	}
+
+	// A tap on an enemy of the first level makes it the army's target, marked as such.
+	[Fact]
+	public void TappedEnemyBecomesTheTarget()
+	{
+		SkipIntro();
+		EnemyMonster enemy = FieldController.instance.EnemyMonsters[0];
+
+		Tap(enemy);
+
+		Assert.Same(enemy, MonsterActionBehaviour<TargetBehaviour>.instance.monsterToHit);
+		Assert.True(enemy.isTargeted);
 		TestGame.AssertNoExceptions();
 	}
 
