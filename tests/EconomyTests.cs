@@ -136,7 +136,7 @@ public class EconomyTests
 
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
-		MapManager.instance.Sectors[0].getLocationById(1).FakeClick();
+		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(1));
 		TestGame.Frames(10);
 		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
 		TestGame.Frames(10);
@@ -174,7 +174,7 @@ public class EconomyTests
 
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
-		MapManager.instance.Sectors[0].getLocationById(2).FakeClick();
+		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(2));
 		TestGame.Frames(10);
 		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
 		TestGame.Frames(10);
@@ -191,7 +191,7 @@ public class EconomyTests
 
 		Click(CastleWindow.instance.transform.Find("Top/TopRight/CloseButton"));
 		TestGame.Frames(60);
-		MapManager.instance.Sectors[0].getLocationById(3).FakeClick();
+		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(3));
 		TestGame.Frames(10);
 		Click(CastleWindow.instance.transform.Find("Center/Research_Container/ResearchItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
 		TestGame.Frames(10);
@@ -217,9 +217,9 @@ public class EconomyTests
 		TestGame.Frames(30);
 		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(1);
 		Assert.True(tower.transform.Find("Chest").gameObject.activeSelf);
-		tower.FakeClick();
+		MapTests.Tap(tower);
 		Assert.False(tower.transform.Find("Chest").gameObject.activeSelf);
-		tower.FakeClick();
+		MapTests.Tap(tower);
 		TestGame.Frames(10);
 
 		Assert.Equal(gems + 5, UserDataStorage.Gems);
@@ -260,7 +260,7 @@ public class EconomyTests
 		WindowScriptCore<MapWindow>.instance.OnEventButtonClicked();
 		TestGame.Frames(60);
 		MapLocation location = MapManager.instance.Sectors[0].Locations[0];
-		location.FakeClick();
+		MapTests.Tap(location);
 		TestGame.Frames(30);
 		Transform bottom = WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Bottom");
 		Click(bottom.Find("UnlockButton"));
@@ -278,7 +278,7 @@ public class EconomyTests
 		BoughtedLocationObscured bought = Assert.Single(UserDataStorage.dataobj.bought_locations);
 		bought.bought_date = bought.bought_date.AddDays(-1);
 		Assert.False(location.isUnlocked());
-		location.FakeClick();
+		MapTests.Tap(location);
 		TestGame.Frames(30);
 		Assert.True(bottom.Find("UnlockButton").gameObject.activeSelf);
 		TestGame.AssertNoExceptions();

@@ -52,15 +52,6 @@ public class GuildTests : ServerPlayTest
 		input.selected = false;
 	}
 
-	/// <summary>Where a point of the map's world is on the screen (the map camera looks straight ahead).</summary>
-	static Vector2 OnScreen(Vector3 world)
-	{
-		Camera camera = Initializer.Map_Camera;
-		float h = camera.orthographicSize, w = h * Screen.width / Screen.height;
-		Vector3 local = world - camera.transform.position;
-		return new Vector2((local.x / w + 1f) / 2f * Screen.width, (local.y / h + 1f) / 2f * Screen.height);
-	}
-
 	/// <summary>The map's guild button.</summary>
 	static GuildWindow OpenGuildWindow()
 	{
@@ -308,7 +299,8 @@ public class GuildTests : ServerPlayTest
 	}
 
 	/// <summary>A building of the guild's sector tapped, the sector reached from the guild window's button (the
-	/// window opened from the map if it is not shown) once the guild's castle is in.</summary>
+	/// window opened from the map if it is not shown) once the guild's castle is in, and the windows that came
+	/// over the map on the way closed as a player closes them.</summary>
 	static void TapGuildBuilding(GuildCastleData.guildBuildingType type)
 	{
 		if (MapManager.instance.MapNowAtSectorType != SectorTypeEnum.GuildSector)
@@ -321,7 +313,14 @@ public class GuildTests : ServerPlayTest
 			Assert.Equal(SectorTypeEnum.GuildSector, MapManager.instance.MapNowAtSectorType);
 		}
 		GuildBuildingOnMap building = MapManager.instance.map_colider.guildBuildings.Find(b => b.curType == type);
-		Assert.True(building.Collided(OnScreen(building.transform.position)));
+		if (RateGameWindow.IsInstantiatedAndShown()) // server play asks a player of this rank to rate the game
+		{
+			TestGame.Press(WindowScriptCore<RateGameWindow>.instance, "TopRight/CloseBtn");
+			TestGame.RealFrames(30);
+		}
+		if (GuildBossRaidStartWindow.IsInstantiatedAndShown()) // a raid the player has not seen
+			PressRaidStartOk();
+		MapTests.Tap(building);
 		TestGame.RealFrames(30);
 	}
 
@@ -365,6 +364,16 @@ public class GuildTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
+	/// <summary>The OK of the window that shows a new raid (for the guild master it opens the boss's fight window).</summary>
+	static void PressRaidStartOk()
+	{
+		TestGame.RunUntilAnswered(() => GuildBossRaidStartWindow.IsInstantiatedAndShown());
+		GuildBossRaidStartWindow start = WindowScriptCore<GuildBossRaidStartWindow>.instance;
+		TestGame.RunUntil(() => start.okButton.activeInHierarchy);
+		Press(start.okButton.transform);
+		TestGame.RealFrames(60);
+	}
+
 	/// <summary>The raid's boss fought from its fight window: the level's boss has the raid's health; until the level's end.</summary>
 	static LevelCompletedWindow FightRaidBoss(int health)
 	{
@@ -391,16 +400,15 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(0, (int)ServerRows("guilds")[0]["influence"]);
 
 		// the start window's OK leads the guild master to the raid's boss, fought at once; her army falls first
-		GuildBossRaidStartWindow start = WindowScriptCore<GuildBossRaidStartWindow>.instance;
-		TestGame.RunUntil(() => start.okButton.activeInHierarchy);
-		Press(start.okButton.transform);
+		PressRaidStartOk();
 		Assert.False(FightRaidBoss(140).transform.Find("Victory").gameObject.activeSelf);
 		TestGame.RunUntilAnswered(() => (int)ServerRows("raids")[0]["bossHp"] < 140);
 		int left = (int)ServerRows("raids")[0]["bossHp"];
 		Assert.Equal(140 - left, JalviRo.AllGuildInfo.GetActiveBossRaid(false).damage);
 		TestGame.AssertNoExceptions();
 
-		// Bob, whose army has grown to its highest level, fights the boss with the health it has left and kills it
+		// Bob, whose army has grown to its highest level, is shown the raid, goes to the raid's building and fights the
+		// boss with the health it has left and kills it
 		Restart(bob);
 		UserDataStorage.dataobj.army_monsters.ForEach(m => m.level = m.max_level);
 		double gold = UserDataStorage.Gold;

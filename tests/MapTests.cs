@@ -34,7 +34,7 @@ public class MapTests : IDisposable
 	}
 
 	// A tap by the pointer on a place of the map.
-	static void Tap(Component place)
+	internal static void Tap(Component place)
 	{
 		TestGame.Pointer(Initializer.Map_Camera, place.transform.position);
 		TestGame.Frames(30);
