@@ -134,12 +134,7 @@ public class EconomyTests
 		UserDataStorage.Stones = 100;
 		double gems = UserDataStorage.Gems;
 
-		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
-		TestGame.Frames(30);
-		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(1));
-		TestGame.Frames(10);
-		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
-		TestGame.Frames(10);
+		OpenNewTower(1);
 		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
 		Click(upgrade);
 		TestGame.Frames(10);
@@ -161,6 +156,18 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The castle from the map's button, a tower of it tapped: the window that announces the tower, its button to
+	// the castle window on it.
+	static void OpenNewTower(int location)
+	{
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(location));
+		TestGame.Frames(10);
+		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
+		TestGame.Frames(10);
+	}
+
 	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
 	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
 	[Fact]
@@ -172,12 +179,7 @@ public class EconomyTests
 		UserDataStorage.Gold = 200;
 		double gems = UserDataStorage.Gems;
 
-		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
-		TestGame.Frames(30);
-		MapTests.Tap(MapManager.instance.Sectors[0].getLocationById(2));
-		TestGame.Frames(10);
-		Click(TowerUnlockedWindow.instance.transform.Find("Center/GreatButton"));
-		TestGame.Frames(10);
+		OpenNewTower(2);
 		Click(CastleWindow.instance.transform.Find("Center/Research_Container/UpgradeItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
 		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
 		Click(upgrade);

@@ -237,12 +237,10 @@ public class IntroAndBattleTests : IDisposable
 		Tap(card.transform.Find("Monster").GetComponent<Monster>());
 		TestGame.Frames(30);
 		Assert.Equal(nets.ToString(), counter.text);
-		if (card.state == MonsterCaptured.State.Failed) // the tests' seeded roll fails
-		{
-			TestGame.Press(window, "BottomLeft/BigItemButton");
-			TestGame.Frames(30);
-			Assert.Equal((nets - 1).ToString(), counter.text);
-		}
+		Assert.Equal(MonsterCaptured.State.Failed, card.state); // the tests' seeded roll
+		TestGame.Press(window, "BottomLeft/BigItemButton");
+		TestGame.Frames(30);
+		Assert.Equal((nets - 1).ToString(), counter.text);
 
 		Assert.Equal(MonsterCaptured.State.Captured, card.state);
 		TestGame.Press(window, "BottomRight/NextButton");
