@@ -99,8 +99,8 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// With the two tapped in the backpack, the wolf chosen in the army view before Sell (as MoveBehaviour's drop
-	// chooses it) is sold: it leaves the army, after a restart too.
+	// With the two tapped in the backpack, the wolf chosen in the army view before Sell (lifted and put back on its
+	// place) is sold: it leaves the army, after a restart too.
 	[Fact]
 	public void TwoTappedMonstersAreSoldForTheirPrice()
 	{
@@ -111,7 +111,8 @@ public class MonsterTests : IDisposable
 			Own(5);
 		});
 		double gold = UserDataStorage.Gold;
-		MoveMonstersController.SetCosenMonster(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2), false);
+		Vector3 wolf = BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.monster_id == 2).transform.position;
+		Drag(wolf, wolf);
 
 		Click(Backpack("BottomButtonsPanel/SellButton"));
 		TestGame.Frames(60);
