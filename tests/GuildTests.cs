@@ -299,8 +299,8 @@ public class GuildTests : ServerPlayTest
 	}
 
 	/// <summary>A building of the guild's sector tapped, the sector reached from the guild window's button (the
-	/// window opened from the map if it is not shown) once the guild's castle is in, and the windows that came
-	/// over the map on the way closed as a player closes them.</summary>
+	/// window opened from the map if it is not shown) once the guild's castle is in; the rate prompt that server play
+	/// puts over the map is closed first.</summary>
 	static void TapGuildBuilding(GuildCastleData.guildBuildingType type)
 	{
 		if (MapManager.instance.MapNowAtSectorType != SectorTypeEnum.GuildSector)
@@ -318,8 +318,6 @@ public class GuildTests : ServerPlayTest
 			TestGame.Press(WindowScriptCore<RateGameWindow>.instance, "TopRight/CloseBtn");
 			TestGame.RealFrames(30);
 		}
-		if (GuildBossRaidStartWindow.IsInstantiatedAndShown()) // a raid the player has not seen
-			PressRaidStartOk();
 		MapTests.Tap(building);
 		TestGame.RealFrames(30);
 	}
@@ -412,6 +410,8 @@ public class GuildTests : ServerPlayTest
 		Restart(bob);
 		UserDataStorage.dataobj.army_monsters.ForEach(m => m.level = m.max_level);
 		double gold = UserDataStorage.Gold;
+		OpenGuildWindow();
+		PressRaidStartOk(); // the raid he has not seen, shown once the guild is in
 		TapGuildBuilding(GuildCastleData.guildBuildingType.BOSS_RAID);
 		LevelCompletedWindow window = FightRaidBoss(left);
 		Assert.True(FieldController.JustWon);
