@@ -87,7 +87,7 @@ public class UIInput : MonoBehaviour
 		{
 			if (c == '\n' || c == '\r')
 			{
-				Send(functionName);
+				Send(eventReceiver != null ? eventReceiver : gameObject, functionName, mText);
 				return;
 			}
 			string was = mText;
@@ -97,20 +97,20 @@ public class UIInput : MonoBehaviour
 			else if (ch != 0)
 				text = mText + ch;
 			if (mText != was)
-				Send(onInputChangedFunction);
+				Send(eventReceiver != null ? eventReceiver : gameObject, onInputChangedFunction, mText);
 		}
 	}
 
-	// As NGUI's eventReceiver.SendMessage(name, text, DontRequireReceiver).
-	void Send(string function)
+	// As NGUI's receiver.SendMessage(function, value, DontRequireReceiver) (the slider sends its changes the same way).
+	internal static void Send(GameObject receiver, string function, object value)
 	{
 		if (string.IsNullOrEmpty(function))
 			return;
-		foreach (MonoBehaviour mb in (eventReceiver != null ? eventReceiver : gameObject).GetComponents<MonoBehaviour>())
+		foreach (MonoBehaviour mb in receiver.GetComponents<MonoBehaviour>())
 		{
 			System.Reflection.MethodInfo m = EngineHost.FindMethod(mb.GetType(), function, -1);
 			if (m != null)
-				EngineHost.Send(mb, function, m.GetParameters().Length == 1 ? new object[] { mText } : new object[0]);
+				EngineHost.Send(mb, function, m.GetParameters().Length == 1 ? new object[] { value } : new object[0]);
 		}
 	}
 }
@@ -133,14 +133,8 @@ public class UISlider : MonoBehaviour
 			if (v == mValue)
 				return;
 			mValue = v;
-			// As NGUI's eventReceiver.SendMessage(functionName, value, DontRequireReceiver).
-			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
-				foreach (MonoBehaviour mb in eventReceiver.GetComponents<MonoBehaviour>())
-				{
-					System.Reflection.MethodInfo m = EngineHost.FindMethod(mb.GetType(), functionName, -1);
-					if (m != null)
-						EngineHost.Send(mb, functionName, m.GetParameters().Length == 1 ? new object[] { mValue } : new object[0]);
-				}
+			if (eventReceiver != null)
+				UIInput.Send(eventReceiver, functionName, mValue);
 		}
 	}
 }
