@@ -43,20 +43,29 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// The full rage potion (Items.xml row 8) unlocks at rank 5: below it the shop shows its card locked, with no buy button.
+	// The defence potion (Items.xml row 9), sold by the item shop, unlocks at rank 5: below it the shop shows its card locked,
+	// with no buy button; the rage window still sells its full refill (row 8) for gems and uses it.
 	[Fact]
 	public void ItemAboveThePlayersRankIsShownLocked()
 	{
 		StartReturning();
+		UserDataStorage.Rage = 0;
+		UserDataStorage.Gems = 100;
 
+		Click(TopPanel.instance.transform.Find("TopLeft/Rage"));
+		TestGame.Frames(10);
+		Click(EnergyWindow.instance.transform.Find("Bottom/Energy"));
+		TestGame.Frames(10);
 		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
 		TestGame.Frames(30);
 		Transform items = ShopWindow.instance.itemsWindow.transform.Find("Items");
 
 		Assert.True(UserDataStorage.Level < 5);
-		Assert.False(items.Find("item_8/Button").gameObject.activeSelf);
-		Assert.True(items.Find("item_8/LockImage").GetComponent<UISprite>().enabled);
-		Assert.True(items.Find("item_2/Button").gameObject.activeSelf);
+		Assert.Equal(UserDataStorage.MaxRage, UserDataStorage.Rage);
+		Assert.Equal(70, UserDataStorage.Gems);
+		Assert.False(items.Find("item_9/Button").gameObject.activeSelf);
+		Assert.True(items.Find("item_9/LockImage").GetComponent<UISprite>().enabled);
+		Assert.True(items.Find("item_8/Button").gameObject.activeSelf);
 		TestGame.AssertNoExceptions();
 	}
 

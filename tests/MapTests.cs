@@ -134,13 +134,14 @@ public class MapTests : IDisposable
 	{
 		ReturningPlayer(Level_1_2_1);
 		ChestOnMap chest = LevelPoint(2).GetComponentInChildren<ChestOnMap>();
+		GameObject bubble = LevelPoint(2).transform.Find("CantTakeBubble").gameObject;
 		int gems = UserDataStorage.GetResourceCount(ResourceType.GEMS);
 
-		Assert.True(chest.Collided(chest.Picture.transform.position));
-		TestGame.Frames(30);
+		Assert.False(bubble.activeSelf);
+		Tap(chest.Picture);
 
 		Assert.False(chest.canTake);
-		Assert.True(LevelPoint(2).transform.Find("CantTakeBubble").gameObject.activeSelf);
+		Assert.True(bubble.activeSelf);
 		Assert.Equal(gems, UserDataStorage.GetResourceCount(ResourceType.GEMS));
 		Assert.False(UserDataStorage.CheckMapRewardForTaken("ChestOnMap_1_2_l_1"));
 		TestGame.AssertNoExceptions();

@@ -118,8 +118,8 @@ public class SocialTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
-	// The settings' e-mail button opens the e-mail window: an address typed without "@" leaves Apply off; with
-	// one, Apply is on and sends it, the game-server stand-in takes it and the settings mark it sent.
+	// The settings' e-mail button opens the e-mail window: an address typed without "@" leaves Apply's collider off;
+	// with one, it is on and Apply sends it, the game-server stand-in takes it and the settings mark it sent.
 	[Fact]
 	public void EmailTypedIsSentOnlyWithAnAt()
 	{
@@ -130,11 +130,12 @@ public class SocialTests : ServerPlayTest
 		TestGame.Frames(10);
 		EmailWindow window = EmailWindow.instance;
 		UIInput input = window.transform.Find("Email_Input").GetComponent<UIInput>();
+		BoxCollider apply = window.ApplyBtn.GetComponent<BoxCollider>();
 		Click(input.gameObject);
 		input.OnInput("player.mail");
-		Assert.False(window.ApplyBtnBoxColider.enabled);
+		Assert.False(apply.enabled);
 		input.OnInput("@home");
-		Assert.True(window.ApplyBtnBoxColider.enabled);
+		Assert.True(apply.enabled);
 		Click(window.ApplyBtn.gameObject);
 		TestGame.RunUntilAnswered(() => UserDataStorage.EmailSendToServer);
 		TestGame.RealFrames(60);
