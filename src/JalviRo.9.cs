@@ -192,6 +192,9 @@ public partial class JalviRo
 			// A null guild is passed on too, so the player's guild state is cleared when the
 			// server sends no guild data.
 			AllGuildInfo.UpdatePlayerGuild(guild, true);
+			// the guild shop's balance follows a purchase (this refresh comes after the last purchase answer)
+			if (WindowScriptCore<GuildShopWindow>.IsInstantiatedAndShown())
+				WindowScriptCore<GuildShopWindow>.instance.UpdateGemLabel();
 		}
 	}
 
