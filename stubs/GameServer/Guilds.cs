@@ -381,6 +381,8 @@ namespace GameServer
 				r["last_" + me] = c.I("damage");
 				r["fought_" + me] = UtcNow;
 				r["bossHp"] = Math.Max(0, (int)r["bossHp"] - c.I("damage"));
+				if ((int)r["bossHp"] == 0)
+					RaidRewards(r);
 				return RaidAnswer(c, r);
 			};
 			h["guilds/get_raid_rating"] = c =>
@@ -578,7 +580,7 @@ namespace GameServer
 		JObject RaidAnswer(Ctx c, JObject r)
 		{
 			var me = (string)c.Me["account_id"];
-			var order = ((JObject)r["damage"]).Properties().OrderByDescending(p => (int)p.Value).Select(p => p.Name).ToList();
+			var order = ByDamage(r);
 			return new JObject
 			{
 				["guild_raid"] = Pack(new JObject
@@ -586,10 +588,42 @@ namespace GameServer
 					["guild_raid"] = new JObject
 					{
 						["guildRaidInfo"] = new JObject { ["raidId"] = r["id"], ["raidDataId"] = r["raidDataId"], ["bossHp"] = r["bossHp"], ["startRaidDate"] = r["start"], ["endRaidDate"] = r["end"], ["endSendDamageTime"] = r["end"] },
-						["guildRaidParticipantInfo"] = new JObject { ["lastFoughtDate"] = r["fought_" + me] ?? DateTime.MinValue, ["lastDealtDamage"] = r["last_" + me] ?? 0, ["position"] = order.IndexOf(me) + 1, ["damage"] = r["damage"][me] ?? 0 }
+						["guildRaidParticipantInfo"] = new JObject { ["lastFoughtDate"] = r["fought_" + me] ?? DateTime.MinValue, ["lastDealtDamage"] = r["last_" + me] ?? 0, ["position"] = order.IndexOf(me), ["damage"] = r["damage"][me] ?? 0 }
 					}
 				})
 			};
+		}
+
+		/// <summary> A raid's fighters, most damage first (their places count from 0, as GuildBossRaids.xml's contribution_places). </summary>
+		static List<string> ByDamage(JObject r) { return ((JObject)r["damage"]).Properties().OrderByDescending(p => (int)p.Value).Select(p => p.Name).ToList(); }
+
+		/// <summary>
+		/// The boss fallen (once: a raid without health is no longer active): each member who fought it gets the raid's
+		/// completed_reward_* and the contribution of his place in his rewards inbox. A place entry is "a" or "a-b"; a single
+		/// last one runs to the last place (GuildBossRaidDataStatic).
+		/// </summary>
+		void RaidRewards(JObject r)
+		{
+			var raid = ConfigRows("GuildBossRaids").First(b => (int)b["id"] == (int)r["raidDataId"]);
+			string[] types = ((string)raid["completed_reward_types"]).Split(','), values = ((string)raid["completed_reward_values"]).Split(',');
+			string[] places = ((string)raid["contribution_places"]).Split(','), contributions = ((string)raid["contribution_values"]).Split(',');
+			var order = ByDamage(r);
+			for (int place = 0; place < order.Count; place++)
+			{
+				var rewards = types.Select((t, i) => new JObject { ["Type"] = t.Trim().ToUpperInvariant(), ["quantity"] = int.Parse(values[i]) }).ToList();
+				int k = Enumerable.Range(0, places.Length).FirstOrDefault(i =>
+				{
+					var ab = places[i].Split('-');
+					return place >= int.Parse(ab[0]) && (ab.Length == 2 ? place <= int.Parse(ab[1]) : place == int.Parse(ab[0]) || i == places.Length - 1);
+				}, -1);
+				if (k >= 0)
+					rewards.Add(new JObject { ["Type"] = "CONTRIBUTION", ["quantity"] = int.Parse(contributions[k]) });
+				foreach (var reward in rewards)
+				{
+					var row = db.Add("rewards", new JObject { ["account_id"] = order[place], ["type"] = "custom", ["date_appeared"] = Now, ["reward"] = reward });
+					row["id"] = row["id"].ToString();
+				}
+			}
 		}
 
 		static JToken AddTo(JArray a, JToken t) { a.Add(t); return t; }

@@ -80,6 +80,8 @@ namespace GameServer
 					var ids = (c.S("reward_ids") ?? "").Split(',');
 					var taken = Rewards(c).Where(r => ids.Contains((string)r["id"])).ToList();
 					taken.ForEach(r => r["accepted"] = 1);
+					// contribution is kept with the profile (the game loads it from there): a taken one is added to it
+					taken.Where(r => (string)r["reward"]?["Type"] == "CONTRIBUTION").ToList().ForEach(r => c.Me["contribution"] = (int)c.Me["contribution"] + (int)r["reward"]["quantity"]);
 					return new JObject { ["rewards_b64_gzip_xml_data"] = Pack(new JArray(taken.Select(View))) };
 				},
 				["rewards/check_unique_redeem"] = c =>
