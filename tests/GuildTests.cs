@@ -236,8 +236,10 @@ public class GuildTests : ServerPlayTest
 	/// <summary>The gold lot bought in the guild statue's shop, the shop closed, its reward arrived.</summary>
 	static LevelReward BuyGoldLotInGuildShop()
 	{
+		GuildInfoData guild = JalviRo.AllGuildInfo.GetPlayerGuild(false);
 		GuildShopWindow shop = PressBuyGoldLot();
-		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
+		// the purchase answered, then the guild's summary that follows it
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0 && JalviRo.AllGuildInfo.GetPlayerGuild(false) != guild);
 		Press(shop.backButton.transform);
 		TestGame.RunUntilAnswered(() => UserDataStorage.dataobj.custom_rewards.Count > 0);
 		TestGame.RealFrames(30);
@@ -287,6 +289,7 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
 		Assert.Equal(500, lot.quantity);
 		Assert.Equal(5, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems); // the lot's price, 10, from the guild
+		Assert.Equal("5", WindowScriptCore<GuildShopWindow>.instance.gemCountLabel.text); // the shop showed what is left
 		Assert.Equal(0, (int)UserDataStorage.Gems);
 		TestGame.AssertNoExceptions();
 
@@ -422,6 +425,42 @@ public class GuildTests : ServerPlayTest
 		TestGame.PressBackToMap();
 		Assert.Equal(gold + 90, UserDataStorage.Gold); // the level's gold rewards
 		TestGame.AssertNoExceptions();
+
+		// each fighter back at the game is shown his place (most damage first) with its contribution, and takes the
+		// raid's completion rewards from the inbox
+		bool bobFirst = left > 140 - left;
+		TakeRaidEnd(bob, bobFirst ? 1 : 2, bobFirst ? 10 : 5);
+		TakeRaidEnd(alice, bobFirst ? 2 : 1, bobFirst ? 5 : 10);
+	}
+
+	/// <summary>A fighter of the fallen boss starts the game again: the raid's end, shown when the guild window opens,
+	/// gives his place and rewards (GuildBossRaids.xml: 100 gold, 10 gems, the place's contribution); after its OK the
+	/// inbox's rewards are taken (each accept button pressed twice), once.</summary>
+	void TakeRaidEnd(string data, int place, int contribution)
+	{
+		Restart(data);
+		double gold = UserDataStorage.Gold, gems = UserDataStorage.Gems;
+		float owned = UserDataStorage.Contribution;
+		OpenGuildWindow();
+		TestGame.RunUntilAnswered(() => GuildBossEndWindow.IsInstantiatedAndShown());
+		VictoryAnimationContainer victory = WindowScriptCore<GuildBossEndWindow>.instance.transform.Find("victoryContainer").GetComponent<VictoryAnimationContainer>();
+		Assert.Equal(Localization.instance.Get("#boss_raid_victory_place").Replace("%val%", place.ToString()), victory.Place_TF.text);
+		Assert.Equal(new[] { "GOLD:100", "GEMS:10", "CONTRIBUTION:" + contribution }, victory.rewardContainer.GetComponentsInChildren<LevelCompletedReward>().Where(c => c.Data != null).Select(c => c.Data.Type + ":" + c.Data.quantity));
+		Press(victory.okButton.transform);
+		Press(WindowScriptCore<GuildWindow>.instance.CloseButton);
+		MapWindow.instance.onRewardsButtonPressed();
+		TestGame.RealFrames(5);
+		foreach (RemoteRewardItem row in RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>())
+		{
+			row.transform.Find("AcceptButton").GetComponent<ButtonListener>().OnClick();
+			row.transform.Find("AcceptButton").GetComponent<ButtonListener>().OnClick();
+			TestGame.RealFrames(30);
+		}
+		Assert.Equal(gold + 100, UserDataStorage.Gold);
+		Assert.Equal(gems + 10, UserDataStorage.Gems);
+		Assert.Equal(owned + contribution, UserDataStorage.Contribution);
+		TestGame.RunUntilAnswered(() => (int)ServerRows("profiles").Find(p => (string)p["name"] == UserDataStorage.dataobj.user_id)["contribution"] == owned + contribution); // kept with the profile
+		TestGame.AssertNoExceptions();
 	}
 
 	[Fact]
@@ -502,6 +541,7 @@ public class GuildTests : ServerPlayTest
 
 		Assert.Equal(LevelReward.RewardType.GOLD, lot.Type);
 		Assert.Equal(gems - 10, (int)UserDataStorage.Gems);
+		Assert.Equal((gems - 10).ToString(), WindowScriptCore<GuildShopWindow>.instance.gemCountLabel.text); // the shop showed what is left
 		Assert.Equal(0, (int)ServerRows("guilds")[0]["gems"]);
 		TestGame.AssertNoExceptions();
 	}
