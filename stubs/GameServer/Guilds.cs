@@ -479,7 +479,7 @@ namespace GameServer
 			v["current_officers"] = members.Count(m => (string)m["rank"] == "OFFICER");
 			v["have_free_spaces"] = members.Count < MaxMembers ? 1 : 0;
 			v["guild_war_defend_amount"] = Wars(g).Count(w => (int)w["defend_guild_id"] == (int)g["id"]);
-			v["position"] = Rated().ToList().IndexOf(g) + 1;
+			v["position"] = Rated().ToList().IndexOf(g);
 			var mine = Requests(g).Where(r => (string)r["profile_id"] == (string)c.Me["account_id"]).ToList();
 			var invite = mine.FirstOrDefault(r => (int)r["state"] == 2);
 			var request = mine.FirstOrDefault(r => (int)r["state"] == 1);
