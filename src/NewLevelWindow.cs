@@ -304,8 +304,8 @@ public class NewLevelWindow : WindowScriptCore<NewLevelWindow>
 			}
 			else
 			{
-				// During a field session the refill is deferred and handled elsewhere when the
-				// player returns to the map.
+				// During a field session the refill is deferred to the return to the map
+				// (WindowScript.GoToMap).
 				refillEnergyAndRageOnGoToMap = true;
 			}
 			// Only the first new level is animated, and the title text comes from the items

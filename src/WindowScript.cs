@@ -106,8 +106,9 @@ public class WindowScript : MonoBehaviourExt
     }
 
     /// <summary>
-    /// Leaves the battle from the window named from: the field is closed, the level's captures
-    /// forgotten, every window hidden and the map shown, under the window the caller may open next.
+    /// Leaves the battle from the window named from: the army put back and saved as the level's end
+    /// does (the victory's exit, from CaptureInfoWindow, has done so), the field closed, the level's captures
+    /// forgotten, every window hidden, a rank's deferred refill made and the map shown, under the window the caller may open next.
     /// The callers' second argument is read by nothing: the PvP defeat window's four exits pass
     /// false, and three of them open a window over the map.
     /// </summary>
@@ -115,10 +116,23 @@ public class WindowScript : MonoBehaviourExt
     {
         Debug.Log("GoToMap from " + from);
         WindowManager.HideAllWindows();
+        if (from != WindowScriptCore<CaptureInfoWindow>.NAME)
+        {
+            FieldArmyController.instance.CheckForTransformBackAndUnsummonAll();
+            FieldArmyController.instance.ResurrectArmyOnLevelEnd();
+            UserDataStorage.SaveCurrentUserData();
+        }
         CaptureInfoWindow.ForgetCapture();
         FieldCreator.instance.ClearField(false);
         FieldController.CloseBattlefield();
         FieldController.inField = false;
+        if (NewLevelWindow.refillEnergyAndRageOnGoToMap)
+        {
+            // the refill a rank reached in the fight has deferred to here (NewLevelWindow)
+            NewLevelWindow.refillEnergyAndRageOnGoToMap = false;
+            UserDataStorage.Energy = Mathf.Max(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
+            UserDataStorage.Rage = Constants.START_RAGE;
+        }
         WindowManager.ShowWindow(MapWindow.NAME);
     }
 

@@ -16,7 +16,7 @@ public class BattleTests : IDisposable
 		{
 			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
 				BattlefieldWindow.AutoMoveForward();
-			return LevelCompletedWindow.IsInstantiatedAndShown();
+			return LevelCompletedWindow.IsInstantiatedAndShown() || PvPDefeatWindow.IsInstantiatedAndShown();
 		}, 5000);
 		LevelCompletedWindow shown = WindowScriptCore<LevelCompletedWindow>.instance;
 		TestGame.Frames(300);
@@ -40,9 +40,14 @@ public class BattleTests : IDisposable
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
 	}
 
+	/// <summary> The army's monsters and their places. </summary>
+	internal static string Army()
+	{
+		return string.Join(",", UserDataStorage.GetCurrentArmy().Select(m => m.real_id + "@" + m.ArmyPlace).OrderBy(s => s));
+	}
+
 	// A returning player replays level 3, whose level-20 direwolves outlast the army.
-	[Fact]
-	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
+	static void ReplayThirdLevel()
 	{
 		MapLevelDataObscured third = new MapLevelDataObscured("Level_1_1_3", "Sector");
 		TestGame.StartReturning(() =>
@@ -52,6 +57,12 @@ public class BattleTests : IDisposable
 		}, 0);
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(third);
+	}
+
+	[Fact]
+	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
+	{
+		ReplayThirdLevel();
 
 		LevelCompletedWindow window = Fight();
 
@@ -60,5 +71,49 @@ public class BattleTests : IDisposable
 		Assert.Equal(3, FieldController.instance.EnemyMonsters.Count(m => m.health > 0));
 		Assert.True(window.transform.Find("Defeat").gameObject.activeSelf);
 		Assert.False(window.transform.Find("Victory").gameObject.activeSelf);
+	}
+
+	// A fight left from the battle (its menu, the leave confirmed) after a monster fell: the army is back on its
+	// places, also after a restart.
+	[Fact]
+	public void FightLeftAfterAMonsterFellPutsTheArmyBackOnItsPlaces()
+	{
+		ReplayThirdLevel();
+		string army = Army();
+		TestGame.RunUntil(() =>
+		{
+			if (FieldController.instance != null && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return UserDataStorage.GetCurrentArmy().Count < 3;
+		}, 5000);
+
+		TestGame.Press(WindowScriptCore<BattlefieldWindow>.instance, "BottomLeft/MenuButton");
+		TestGame.Frames(5);
+		TestGame.Press(WindowScriptCore<DefeatConfirmationWindow>.instance, "YesButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField, 300);
+		Assert.Equal(army, Army());
+		PlayerPrefs.Save(); // as Unity does when the game quits
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal(army, Army());
+		TestGame.AssertNoExceptions();
+	}
+
+	// A new player one point short of rank 2, energy and rage spent, wins levels 1 and 2: the rank reached in the
+	// fight refills energy and rage when the map is back.
+	[Fact]
+	public void RankReachedInAFightRefillsEnergyAndRageOnTheMap()
+	{
+		TestGame.StartOffline(0);
+		UserDataStorage.Exp = UserDataStorage.expForNextLevel() - 1;
+		UserDataStorage.Energy = 0;
+		UserDataStorage.Rage = 0;
+
+		Fight();
+		TestGame.PressBackToMap();
+
+		Assert.Equal(2, UserDataStorage.Level);
+		Assert.Equal(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
+		Assert.Equal(Constants.START_RAGE, UserDataStorage.Rage);
+		TestGame.AssertNoExceptions();
 	}
 }

@@ -81,6 +81,25 @@ public class PvPTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// A fight lost (the army fallen) and its OK pressed: the army is back on its places, also after a restart.
+	[Fact]
+	public void LostFightsOkPutsTheArmyBackOnItsPlaces()
+	{
+		string army = BattleTests.Army();
+		OpenRivalFromTheMatchLog();
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		BattleTests.Fight();
+		Assert.Empty(UserDataStorage.GetCurrentArmy());
+
+		Click(PvPDefeatWindow.instance.transform.Find("TopRight/OkButton"));
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField, 300);
+		Assert.Equal(army, BattleTests.Army());
+		PlayerPrefs.Save(); // as Unity does when the game quits
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.Equal(army, BattleTests.Army());
+		TestGame.AssertNoExceptions();
+	}
+
 	// Without rage, Fight offers the rage refill instead of a battle.
 	[Fact]
 	public void FightWithoutRageOffersRageInsteadOfABattle()
