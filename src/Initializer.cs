@@ -271,6 +271,7 @@ public class Initializer : MonoBehaviour
             JalviRo.CheckUnlockedAndInitGuilds();
             JalviRo.CacheAllRatings();
             JalviRo.GetFriendsAndInvitesAndRequests();
+            MapWindow.GetRevengeCount();
         }
         if (!UserDataStorage.LevelCompleted(MapLevelDataObscured.FirstLevel))
         {

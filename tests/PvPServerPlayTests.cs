@@ -146,6 +146,19 @@ public class PvPServerPlayTests : ServerPlayTest
 		Assert.All(JalviRo.GetCachedRatingsList(JalviRo.RatingType.PvP, JalviRo.RatingDurationType.Monthly), p => Assert.Equal(0, p.rating));
 	}
 
+	// A player attacked and beaten starts: the map's revenge badge shows the revenge waiting.
+	[Fact]
+	public void AttackedPlayersMapShowsTheRevengesWaiting()
+	{
+		BWinsAgainstA();
+		Start(a);
+		Transform revenge = WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton");
+		TestGame.RunUntilAnswered(() => !MapWindow.WaitingForRevengeCount);
+		Assert.Equal("1", revenge.Find("Pimp_TF").GetComponent<UILabel>().text);
+		Assert.True(revenge.Find("Pimp").GetComponent<UISprite>().enabled);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
