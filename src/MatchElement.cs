@@ -27,7 +27,8 @@ public class MatchElement : MonoBehaviour
         Label("Name_TF").text = opponent.user_id;
         Label("Rating_TF").text = opponent.rating.ToString();
         Label("Strength_TF").text = Mathf.RoundToInt(match.CurrentOpponentStrength).ToString();
-        Label("Result_TF").text = IsOpponent ? string.Empty : Localization.instance.Get(match.current_player_win == 1 ? "#match_won" : "#match_lost");
+        // The log's matches are defences: current_player_win is the attacker's result, so 1 is the player's loss.
+        Label("Result_TF").text = IsOpponent ? string.Empty : Localization.instance.Get(match.current_player_win == 1 ? "#match_lost" : "#match_won");
         transform.Find("AttackButton").gameObject.SetActive(IsOpponent);
         transform.Find("RefreshButton").gameObject.SetActive(IsOpponent);
         transform.Find("RevengeButton").gameObject.SetActive(!IsOpponent && match.Can_Revenge);

@@ -159,6 +159,23 @@ public class PvPServerPlayTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
+	// A's match log after B's two attacks: the defence B won reads as lost, the one B lost as won.
+	[Fact]
+	public void MatchLogRowsReadThePlayersOwnResult()
+	{
+		BWinsAgainstA();
+		Click(Assert.Single(OpenMatchLog(), m => m.IsOpponent).transform.Find("AttackButton"));
+		TestGame.RunUntilAnswered(() => PvPWindow.IsInstantiatedAndShown() && !PvPWindow.WaitingPvPPlayerByAccountId);
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		EndFight(false);
+
+		Start(a);
+		MatchElement[] defences = OpenMatchLog().Where(m => !m.IsOpponent).ToArray();
+		Assert.Equal("Match lost", defences.Single(m => m.Data.Can_Revenge).transform.Find("Result_TF").GetComponent<UILabel>().text);
+		Assert.Equal("Match won", defences.Single(m => !m.Data.Can_Revenge).transform.Find("Result_TF").GetComponent<UILabel>().text);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
