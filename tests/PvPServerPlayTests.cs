@@ -146,6 +146,36 @@ public class PvPServerPlayTests : ServerPlayTest
 		Assert.All(JalviRo.GetCachedRatingsList(JalviRo.RatingType.PvP, JalviRo.RatingDurationType.Monthly), p => Assert.Equal(0, p.rating));
 	}
 
+	// A player attacked and beaten starts: the map's revenge badge shows the revenge waiting.
+	[Fact]
+	public void AttackedPlayersMapShowsTheRevengesWaiting()
+	{
+		BWinsAgainstA();
+		Start(a);
+		Transform revenge = WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton");
+		TestGame.RunUntilAnswered(() => !MapWindow.WaitingForRevengeCount);
+		Assert.Equal("1", revenge.Find("Pimp_TF").GetComponent<UILabel>().text);
+		Assert.True(revenge.Find("Pimp").GetComponent<UISprite>().enabled);
+		TestGame.AssertNoExceptions();
+	}
+
+	// A's match log after B's two attacks: the defence B won reads as lost, the one B lost as won.
+	[Fact]
+	public void MatchLogRowsReadThePlayersOwnResult()
+	{
+		BWinsAgainstA();
+		Click(Assert.Single(OpenMatchLog(), m => m.IsOpponent).transform.Find("AttackButton"));
+		TestGame.RunUntilAnswered(() => PvPWindow.IsInstantiatedAndShown() && !PvPWindow.WaitingPvPPlayerByAccountId);
+		Click(PvPWindow.instance.transform.Find("BottomContainer/PlayButton"));
+		EndFight(false);
+
+		Start(a);
+		MatchElement[] defences = OpenMatchLog().Where(m => !m.IsOpponent).ToArray();
+		Assert.Equal("Match lost", defences.Single(m => m.Data.Can_Revenge).transform.Find("Result_TF").GetComponent<UILabel>().text);
+		Assert.Equal("Match won", defences.Single(m => !m.Data.Can_Revenge).transform.Find("Result_TF").GetComponent<UILabel>().text);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
