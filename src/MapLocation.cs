@@ -92,7 +92,7 @@ public class MapLocation : MonoBehaviour
 		if (chest == null || Data == null) return;
 		bool hasChest = Data.isCastleLocation ? UserDataStorage.hasResourseToCollect(Data.buildingId) || UserDataStorage.hasItemToCollect(Data.buildingId)
 			: Data.levelChest != null && Data.levelChest.Exists(id => !UserDataStorage.CheckMapRewardForTaken(id));
-		chest.gameObject.SetActive(hasChest && AvailableLocation);
+		chest.gameObject.SetActive(hasChest && (Data.isCastleLocation || AvailableLocation));
 	}
 
 	public void SetEnbled(bool enabled)

@@ -204,6 +204,33 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The skill tower (castle location 3) with its research finished since it was started: the tower shows its mark;
+	// a tap opens the castle window on it, whose announcement of the research collects it; its bonus (Boosters.xml
+	// row 2, the evolve grade it unlocks) holds after a restart.
+	[Fact]
+	public void SkillTowerResearchIsMarkedCollectedAndKept()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
+		CastleProgress skill = new CastleProgress(3, 8, 1, 1) { isUpgraded = true };
+		skill.ResearchProgress.researchEnd[0] = UserDataStorage.serverNowTime.AddMinutes(-1);
+		UserDataStorage.addTowerProgress(skill);
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(3);
+		Assert.True(tower.transform.Find("Chest").gameObject.activeSelf);
+		MapTests.Tap(tower);
+		Click(CastleWindow.instance.transform.Find("CollcetEffect/frame"));
+		TestGame.Frames(10);
+		Assert.True(skill.ResearchProgress.isResearched[0]);
+		TestGame.AssertNoExceptions();
+
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.True(UserDataStorage.boosterBonuses.existEvolveUnlockedGrads(10));
+		TestGame.AssertNoExceptions();
+	}
+
 	// A gems tower built two days ago has mined its day's gems, its mark shows it: a tap on it takes them
 	// (the mark goes), the next tap (nothing mined since) opens the castle window on it.
 	[Fact]
