@@ -168,6 +168,23 @@ public class EconomyTests
 		TestGame.Frames(10);
 	}
 
+	// The gems tower (castle location 1), announced: before its build the castle window shows what it costs and how
+	// long it takes (CastleBuildings.xml id 6: 200 gold, 60 seconds), a slot each.
+	[Fact]
+	public void CastleWindowShowsATowersBuildCostAndTime()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+
+		OpenNewTower(1);
+		Transform slots = CastleWindow.instance.upgradeController.transform.Find("Resource_Container/Resources");
+
+		Assert.Equal("200", slots.Find("ResourceContainer1/Label").GetComponent<UILabel>().text);
+		Assert.Equal("clock", slots.Find("ResourceContainer2/icon").GetComponent<UISprite>().spriteName);
+		Assert.Equal(CastleWindow.getTimeString(System.TimeSpan.FromSeconds(60)), slots.Find("ResourceContainer2/Label").GetComponent<UILabel>().text);
+		Assert.False(slots.Find("ResourceContainer3").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
 	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
 	[Fact]
