@@ -12,7 +12,7 @@ public class CastleBuildinsData
 	/// towerCastle is the main tower (MAIN) under the name the building cards use.
 	/// </summary>
 	public enum buildingType { NONE, MAIN, RESOURCE, SKILL, towerCastle = MAIN }
-	public enum buildingSubType { NONE, GEMS_TOWER, EVOLUTION_TOWER }
+	public enum buildingSubType { NONE, GEMS_TOWER, EVOLUTION_TOWER, MAIN_TOWER }
 
 	public int id;
 	public int level;
