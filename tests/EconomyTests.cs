@@ -177,6 +177,23 @@ public class EconomyTests
 		TestGame.Frames(10);
 	}
 
+	// The gems tower (castle location 1), announced: before its build the castle window shows what it costs and how
+	// long it takes (CastleBuildings.xml id 6: 200 gold, 60 seconds), a slot each.
+	[Fact]
+	public void CastleWindowShowsATowersBuildCostAndTime()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+
+		OpenNewTower(1);
+		Transform slots = CastleWindow.instance.upgradeController.transform.Find("Resource_Container/Resources");
+
+		Assert.Equal("200", slots.Find("ResourceContainer1/Label").GetComponent<UILabel>().text);
+		Assert.Equal("clock", slots.Find("ResourceContainer2/icon").GetComponent<UISprite>().spriteName);
+		Assert.Equal(CastleWindow.getTimeString(System.TimeSpan.FromSeconds(60)), slots.Find("ResourceContainer2/Label").GetComponent<UILabel>().text);
+		Assert.False(slots.Find("ResourceContainer3").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
+	}
+
 	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
 	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
 	[Fact]
@@ -210,6 +227,33 @@ public class EconomyTests
 		Assert.Equal(0, UserDataStorage.Gold);
 		Assert.True(UserDataStorage.getCurrentTowerPartProgress(8).ResearchProgress.researchEnd[0] > UserDataStorage.serverNowTime);
 		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		TestGame.AssertNoExceptions();
+	}
+
+	// The skill tower (castle location 3) with its research finished since it was started: the tower shows its mark;
+	// a tap opens the castle window on it, whose announcement of the research collects it; its bonus (Boosters.xml
+	// row 2, the evolve grade it unlocks) holds after a restart.
+	[Fact]
+	public void SkillTowerResearchIsMarkedCollectedAndKept()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
+		CastleProgress skill = new CastleProgress(3, 8, 1, 1) { isUpgraded = true };
+		skill.ResearchProgress.researchEnd[0] = UserDataStorage.serverNowTime.AddMinutes(-1);
+		UserDataStorage.addTowerProgress(skill);
+
+		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
+		TestGame.Frames(30);
+		MapLocation tower = MapManager.instance.Sectors[0].getLocationById(3);
+		Assert.True(tower.transform.Find("Chest").gameObject.activeSelf);
+		MapTests.Tap(tower);
+		Click(CastleWindow.instance.transform.Find("CollcetEffect/frame"));
+		TestGame.Frames(10);
+		Assert.True(skill.ResearchProgress.isResearched[0]);
+		TestGame.AssertNoExceptions();
+
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.True(UserDataStorage.boosterBonuses.existEvolveUnlockedGrads(10));
 		TestGame.AssertNoExceptions();
 	}
 
