@@ -223,6 +223,13 @@ public class NewLevelWindow : WindowScriptCore<NewLevelWindow>
 	private Common.VoidDelegate OnAllLevelsShowed;
 
 	public static bool refillEnergyAndRageOnGoToMap;
+
+	/// <summary> A new rank's refill: energy raised to at least the maximum (energy above the cap is kept), rage to its start. </summary>
+	public static void RefillEnergyAndRage()
+	{
+		UserDataStorage.Energy = Mathf.Max(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
+		UserDataStorage.Rage = Constants.START_RAGE;
+	}
 	
 	/// <summary>
 	/// Calls made before the window is shown merge into one range: prev_level is kept from the
@@ -298,9 +305,7 @@ public class NewLevelWindow : WindowScriptCore<NewLevelWindow>
 			
 			if (!FieldController.inField)
 			{
-				// Energy is raised to at least the maximum, so energy above the cap is kept.
-				UserDataStorage.Energy = Mathf.Max(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
-				UserDataStorage.Rage = Constants.START_RAGE;
+				RefillEnergyAndRage();
 			}
 			else
 			{

@@ -130,8 +130,7 @@ public class WindowScript : MonoBehaviourExt
         {
             // the refill a rank reached in the fight has deferred to here (NewLevelWindow)
             NewLevelWindow.refillEnergyAndRageOnGoToMap = false;
-            UserDataStorage.Energy = Mathf.Max(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
-            UserDataStorage.Rage = Constants.START_RAGE;
+            NewLevelWindow.RefillEnergyAndRage();
         }
         WindowManager.ShowWindow(MapWindow.NAME);
     }
