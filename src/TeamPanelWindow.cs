@@ -619,7 +619,8 @@ public class TeamPanelWindow : WindowScriptCore<TeamPanelWindow>
         {
             if (
                 (
-                    WindowScriptCore<BackPackWindow>.instance.currentState == BackPackWindow.State.NO_BUTTON_BESTIARY
+                    WindowScriptCore<BackPackWindow>.instance.currentState == BackPackWindow.State.BACKPACK
+                    || WindowScriptCore<BackPackWindow>.instance.currentState == BackPackWindow.State.NO_BUTTON_BESTIARY
                     || WindowScriptCore<BackPackWindow>.instance.currentState == BackPackWindow.State.ARMY_VIEW
                 )
                 && !cameFromWindowNeedToBackIn

@@ -261,6 +261,28 @@ public class MonsterTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
+	// An evolve or fuse window leaves the backpack in its BACKPACK state; a second close still goes to the map.
+	[Fact]
+	public void BackpackClosedTwiceAfterEvolveOrFuseShowsTheMap()
+	{
+		TestGame.StartReturning(() => UserDataStorage.dataobj.levels_completed.AddRange(new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.EvolveUnlockLevel, MapLevelDataObscured.FuseUnlockLevel }));
+		foreach (string button in new[] { "EvolveStateButton", "FuseStateButton" })
+		{
+			Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
+			TestGame.Frames(60);
+			Click(Backpack("BottomButtonsPanel/" + button));
+			TestGame.Frames(60);
+			Click(Backpack("Button_Close"));
+			TestGame.Frames(60);
+			Click(Backpack("Button_Close"));
+			TestGame.Frames(60);
+
+			Assert.True(MapWindow.IsInstantiatedAndShown());
+			Assert.False(BackPackWindow.IsInstantiatedAndShown() || ChooseLevelWindow.IsInstantiatedAndShown());
+			TestGame.AssertNoExceptions();
+		}
+	}
+
 	// Set 1 needs the knight and the archer (the start army), set 2 the imp and the brute.
 	[Fact]
 	public void SetsCountOwnedMonstersAndACompletedSetGivesItsBonus()
