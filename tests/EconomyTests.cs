@@ -231,16 +231,34 @@ public class EconomyTests
 	}
 
 	// The skill tower (castle location 3) with its research finished since it was started: the tower shows its mark;
-	// a tap opens the castle window on it, whose announcement of the research collects it; its bonus (Boosters.xml
-	// row 2, the evolve grade it unlocks) holds after a restart.
+	// a tap opens the castle window on it, whose announcement of the research collects it. Its bonus (Boosters.xml
+	// row 2) unlocks the rare grade: the evolve of a direwolf and a brute into the alpha wolf (RARE), locked before,
+	// goes through after it, and the grade stays unlocked after a restart.
 	[Fact]
-	public void SkillTowerResearchIsMarkedCollectedAndKept()
+	public void SkillTowerResearchIsCollectedAndUnlocksTheRareEvolve()
 	{
-		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		TestGame.StartReturning(() =>
+		{
+			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
+			UserDataStorage.dataobj.levels_completed.AddRange(new[] { MapLevelDataObscured.castle_unlock_level, MapLevelDataObscured.EvolveUnlockLevel });
+			UserDataStorage.dataobj.level = 5;
+			UserDataStorage.dataobj.AddRecipe(7);
+			UserDataStorage.Gold = 1500;
+			MonsterTests.Own(6, 100000);
+			MonsterTests.Own(5, 100000);
+		});
 		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
 		CastleProgress skill = new CastleProgress(3, 8, 1, 1) { isUpgraded = true };
 		skill.ResearchProgress.researchEnd[0] = UserDataStorage.serverNowTime.AddMinutes(-1);
 		UserDataStorage.addTowerProgress(skill);
+
+		OpenEvolveOfAlphaWolf();
+		Assert.Equal(Localization.instance.Get("#grade_tower_lock_for_evolve"), EvolveWindow.instance.transform.Find("CenterInfo_TF").GetComponent<UILabel>().text);
+		Assert.False(EvolveWindow.instance.transform.Find("EvolveButton").gameObject.activeSelf);
+		Click(WindowScriptCore<BackPackWindow>.instance.transform.Find("Button_Close"));
+		TestGame.Frames(60);
+		Click(TeamPanelWindow.instance.transform.Find("BackpackButton"));
+		TestGame.Frames(60);
 
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
@@ -250,11 +268,34 @@ public class EconomyTests
 		Click(CastleWindow.instance.transform.Find("CollcetEffect/frame"));
 		TestGame.Frames(10);
 		Assert.True(skill.ResearchProgress.isResearched[0]);
+		Click(CastleWindow.instance.transform.Find("Top/TopRight/CloseButton"));
+		TestGame.Frames(60);
+
+		OpenEvolveOfAlphaWolf();
+		Assert.True(EvolveWindow.instance.transform.Find("EvolveButton").gameObject.activeSelf);
+		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
+		Transform tapToGoOn = EvolveWindow.instance.transform.Find("MegaEvolve/Fade");
+		TestGame.RunUntil(() => tapToGoOn.GetComponent<ButtonListener>() != null && tapToGoOn.GetComponent<ButtonListener>().function != null);
+		Click(tapToGoOn);
+		TestGame.Frames(60);
+		Assert.Equal(0, (int)UserDataStorage.Gold);
+		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 7);
 		TestGame.AssertNoExceptions();
 
 		TestGame.StartOffline(30, Application.persistentDataPath);
-		Assert.True(UserDataStorage.boosterBonuses.existEvolveUnlockedGrads(10));
+		Assert.True(UserDataStorage.boosterBonuses.existEvolveUnlockedGrads((int)MonsterData.Grade.RARE));
 		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary>From the map: the army, its evolve, the direwolf and the brute taken in.</summary>
+	static void OpenEvolveOfAlphaWolf()
+	{
+		Click(WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton"));
+		TestGame.Frames(60);
+		Click(WindowScriptCore<BackPackWindow>.instance.transform.Find("BottomButtonsPanel/EvolveStateButton"));
+		TestGame.Frames(60);
+		MonsterTests.DoubleTap(MonsterTests.InBackpack(6));
+		MonsterTests.DoubleTap(MonsterTests.InBackpack(5));
 	}
 
 	// A gems tower built two days ago has mined its day's gems, its mark shows it: a tap on it takes them

@@ -22,7 +22,7 @@ public class MonsterTests : IDisposable
 	}
 
 	/// <summary>Two taps on a monster after a button was pressed (no monster under it; what the evolve window takes).</summary>
-	static void DoubleTap(Monster monster)
+	internal static void DoubleTap(Monster monster)
 	{
 		TestGame.Pointer(Initializer.UI_camera, new Vector3(-600f, -300f, 0f));
 		Tap(monster);
@@ -30,12 +30,12 @@ public class MonsterTests : IDisposable
 	}
 
 	/// <summary>The backpack's picture of an owned monster of this kind.</summary>
-	static Monster InBackpack(int monsterId)
+	internal static Monster InBackpack(int monsterId)
 	{
 		return BackpackUnitsController.instance.BackPackUnits.Find(p => p.Monster_Pic.gameObject.activeSelf && p.Monster_Pic.Data != null && p.Monster_Pic.Data.monster_id == monsterId).Monster_Pic;
 	}
 
-	static MonsterData Own(int monsterId, int exp = 0)
+	internal static MonsterData Own(int monsterId, int exp = 0)
 	{
 		MonsterData monster = MonsterDataHelper.GetMonsterDataById(monsterId);
 		UserDataStorage.PlaceMonsterToBackpack(monster);
