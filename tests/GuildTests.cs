@@ -463,8 +463,9 @@ public class GuildTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 	}
 
+	// The war's match won, what the result window showed is what the server keeps.
 	[Fact]
-	public void GuildWarAttackReachesItsBattle()
+	public void GuildWarAttackReachesItsBattleAndItsWinIsKept()
 	{
 		StartGuildPlayer("Carol");
 		CreateGuild(OpenGuildWindow(), "Bears");
@@ -494,6 +495,23 @@ public class GuildTests : ServerPlayTest
 		Assert.True(FieldController.isMultiplayer);
 		Assert.Equal(war.id, JalviRo.AllGuildInfo.GetGuildMatch().guildWarId);
 		Assert.Equal(ServerRows("profiles").Find(p => (string)p["name"] == "Carol")["account_id"].ToString(), JalviRo.AllGuildInfo.GetGuildMatch().defencePVPPlayer.account_id);
+		TestGame.AssertNoExceptions();
+
+		FieldController.TryShowLevelEnded(true);
+		TestGame.RunUntilAnswered(() => LevelCompletedWindow.IsInstantiatedAndShown());
+		TestGame.RealFrames(60);
+		Transform shown = WindowScriptCore<LevelCompletedWindow>.instance.transform.Find("Victory");
+		Assert.Equal("+10", shown.Find("GuildResContainer/Contribution/Count_TF").GetComponent<UILabel>().text);
+		Assert.Equal("+10", shown.Find("GuildResContainer/Influence/Count_TF").GetComponent<UILabel>().text);
+		LevelReward points = Assert.Single(shown.Find("Rewards").GetComponentsInChildren<LevelCompletedReward>(), c => c.Data != null).Data;
+		Assert.Equal(LevelReward.RewardType.GUILD_POINTS, points.Type);
+		Assert.Equal(9, points.quantity); // the square root of Carol's army strength (83)
+		TestGame.PressBackToMap();
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		Restart(alice);
+		Assert.Equal(10, UserDataStorage.Contribution);
+		Assert.Equal(10, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
+		Assert.Equal(9, JalviRo.AllGuildInfo.GetPlayerGuild(false).points);
 		TestGame.AssertNoExceptions();
 	}
 
@@ -543,6 +561,14 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(gems - 10, (int)UserDataStorage.Gems);
 		Assert.Equal((gems - 10).ToString(), WindowScriptCore<GuildShopWindow>.instance.gemCountLabel.text); // the shop showed what is left
 		Assert.Equal(0, (int)ServerRows("guilds")[0]["gems"]);
+		TestGame.AssertNoExceptions();
+
+		// the lot's row in the inbox is titled
+		Press(WindowScriptCore<GuildWindow>.instance.CloseButton);
+		MapWindow.instance.onRewardsButtonPressed();
+		TestGame.RealFrames(5);
+		RemoteRewardItem row = Assert.Single(RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>());
+		Assert.Equal("Guild shop purchase", row.transform.Find("Description/Title_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 	}
 }

@@ -119,7 +119,7 @@ namespace GameServer
 				// the lot arrives as a custom reward (the shop asks for rewards when it closes); its type is its name's first word
 				var reward = db.Add("rewards", new JObject
 				{
-					["account_id"] = c.Me["account_id"], ["type"] = "custom", ["date_appeared"] = Now,
+					["account_id"] = c.Me["account_id"], ["type"] = "custom", ["date_appeared"] = Now, ["title"] = "#guild_shop_reward_title",
 					["reward"] = new JObject { ["Type"] = ((string)lot["reward_name"]).Split('_')[0].ToUpperInvariant(), ["quantity"] = (int)lot["reward_small_quantity"], ["reward_id"] = lot["reward_name"] }
 				});
 				reward["id"] = reward["id"].ToString();
@@ -342,15 +342,29 @@ namespace GameServer
 				m["current_player_win"] = c.I("is_win");
 				var w = db.Find("wars", c.I("guild_war_id"));
 				var me = MyMember(c);
-				if (w != null && c.I("is_win") == 1 && me != null)
+				if (me != null)
 				{
-					bool attacker = (int)w["attack_guild_id"] == (int)me["guild_id"];
-					w[attacker ? "attack_points" : "defence_points"] = (int)w[attacker ? "attack_points" : "defence_points"] + 1;
-					me["points"] = (int)me["points"] + 1;
-					me["points_gained"] = (int)me["points_gained"] + 1;
-					me["cur_victories"] = (int)me["cur_victories"] + 1;
+					// what the client counts for the match (JalviRo.FinishGuildPvPMatch, GuildInfoCashed.UpdateGuildPointsAfterPvP):
+					// points by the defender's army strength, negative for a loss; on a win contribution and the guild's influence
+					bool win = c.I("is_win") == 1;
+					float root = (float)Math.Sqrt(Strength(Data(ProfileOf((string)m["defence_pvp_player_account_id"]))));
+					int points = (int)(win ? root * PvpGuildMatchWinCoeff * GuildWarAttackCoef : -root * PvpGuildMatchWinCoeff * PvpGuildMatchLooseCoeff);
 					var g = db.Find("guilds", (int)me["guild_id"]);
-					g["points"] = (int)g["points"] + 1;
+					g["points"] = (int)g["points"] + points;
+					me["points"] = (int)me["points"] + points;
+					me[win ? "points_gained" : "points_lost"] = (int)me[win ? "points_gained" : "points_lost"] + Math.Abs(points);
+					if (win)
+					{
+						me["cur_victories"] = (int)me["cur_victories"] + 1;
+						me["contribution"] = (int)me["contribution"] + GuildContributionWarsRate;
+						c.Me["contribution"] = (int)c.Me["contribution"] + GuildContributionWarsRate; // the player's own, as the profile load sends it
+						g["influence"] = (int)g["influence"] + GuildInfluenceWarsRate;
+						if (w != null)
+						{
+							bool attacker = (int)w["attack_guild_id"] == (int)me["guild_id"];
+							w[attacker ? "attack_points" : "defence_points"] = (int)w[attacker ? "attack_points" : "defence_points"] + points;
+						}
+					}
 				}
 				return new JObject { ["finished"] = 1 };
 			};
@@ -399,6 +413,10 @@ namespace GameServer
 
 		/// <summary> Server rules the client does not send: wins a member may take in each war, influence a donated gem gives. </summary>
 		const int WarVictories = 3, InfluencePerGem = 1;
+		/// <summary> The client's own war rules (src/Constants.cs: PVP_GUILD_MATCH_WIN_COEFF, GUILD_WAR_ATTACK_COEF,
+		/// PVP_GUILD_MATCH_LOOSE_COEFF, guild_contribution_wars_rate, guild_influence_wars_rate), compiled into it, not served. </summary>
+		const float PvpGuildMatchWinCoeff = 1f, GuildWarAttackCoef = 1f, PvpGuildMatchLooseCoeff = 0.5f;
+		const int GuildContributionWarsRate = 10, GuildInfluenceWarsRate = 10;
 		/// <summary> Castle upgrade end times as the client reads them (GuildCastleSaveData.upgradedEnd). </summary>
 		const string CastleTime = "yyyy-MM-dd HH:mm:ss.ffffff";
 
@@ -599,7 +617,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The boss fallen (once: a raid without health is no longer active): each member who fought it gets the raid's
-		/// completed_reward_* and the contribution of his place in his rewards inbox. A place entry is "a" or "a-b"; a single
+		/// completed_reward_* and the contribution of his place in his rewards inbox, titled (the place in extra's position, which
+		/// RemoteRewardItem shows from 1). A place entry is "a" or "a-b"; a single
 		/// last one runs to the last place (GuildBossRaidDataStatic).
 		/// </summary>
 		void RaidRewards(JObject r)
@@ -610,17 +629,24 @@ namespace GameServer
 			var order = ByDamage(r);
 			for (int place = 0; place < order.Count; place++)
 			{
-				var rewards = types.Select((t, i) => new JObject { ["Type"] = t.Trim().ToUpperInvariant(), ["quantity"] = int.Parse(values[i]) }).ToList();
+				var rewards = types.Select((t, i) => new JObject { ["title"] = "#guild_raid_completed_reward_title", ["reward"] = new JObject { ["Type"] = t.Trim().ToUpperInvariant(), ["quantity"] = int.Parse(values[i]) } }).ToList();
 				int k = Enumerable.Range(0, places.Length).FirstOrDefault(i =>
 				{
 					var ab = places[i].Split('-');
 					return place >= int.Parse(ab[0]) && (ab.Length == 2 ? place <= int.Parse(ab[1]) : place == int.Parse(ab[0]) || i == places.Length - 1);
 				}, -1);
 				if (k >= 0)
-					rewards.Add(new JObject { ["Type"] = "CONTRIBUTION", ["quantity"] = int.Parse(contributions[k]) });
-				foreach (var reward in rewards)
+					rewards.Add(new JObject
+					{
+						["title"] = "#guild_raid_place_reward_title", ["extra"] = new JObject { ["position"] = place }.ToString(Newtonsoft.Json.Formatting.None),
+						["reward"] = new JObject { ["Type"] = "CONTRIBUTION", ["quantity"] = int.Parse(contributions[k]) }
+					});
+				foreach (var row in rewards)
 				{
-					var row = db.Add("rewards", new JObject { ["account_id"] = order[place], ["type"] = "custom", ["date_appeared"] = Now, ["reward"] = reward });
+					row["account_id"] = order[place];
+					row["type"] = "custom";
+					row["date_appeared"] = Now;
+					db.Add("rewards", row);
 					row["id"] = row["id"].ToString();
 				}
 			}
