@@ -179,6 +179,9 @@ public class PvPServerPlayTests : ServerPlayTest
 	[Fact]
 	public void TournamentWindowShowsThePlayersLeaguePlaceAndTheDaysRewardIsTakenOnce()
 	{
+		// at noon on the server, away from the day's last hour, when the window shows only the refresh
+		TimeSpan noon = TimeSpan.FromHours(12) - DateTime.UtcNow.TimeOfDay;
+		GameServer.Server.ClockShift = noon;
 		BWinsAgainstA();
 		Start(a);
 		Click(TopPanel.instance.transform.Find("Top/PvP_Tournament"));
@@ -190,7 +193,7 @@ public class PvPServerPlayTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 
 		// the next day: B, first of the league, has the first place's reward (50 gold) waiting
-		GameServer.Server.ClockShift = TimeSpan.FromDays(1);
+		GameServer.Server.ClockShift = noon + TimeSpan.FromDays(1);
 		Start(b);
 		double gold = UserDataStorage.Gold;
 		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
