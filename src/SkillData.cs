@@ -1091,16 +1091,16 @@ public class SkillData
     {
         string chanceDescr = string.Empty;
 
-        chanceDescr = chance < 1 ? Localization.instance.Get("#skill_chance").Replace("%chance%", (chance * 100).ToString()) : string.Empty;
+        chanceDescr = chance < 1 ? Localization.instance.Get("#skill_chance").Replace("%chance%", Mathf.RoundToInt(chance * 100).ToString()) : string.Empty;
 
         if (bossChance >= 0)
         {
-            chanceDescr = chanceDescr + " " + Localization.instance.Get("#skill_boss_chance").Replace("%boss_chance%", (bossChance * 100).ToString());
+            chanceDescr = chanceDescr + " " + Localization.instance.Get("#skill_boss_chance").Replace("%boss_chance%", Mathf.RoundToInt(bossChance * 100).ToString());
         }
 
         if (chance >= 1 && bossChance >= 0)
         {
-            chanceDescr = Localization.instance.Get("#skill_boss_only_chance").Replace("%boss_chance%", (bossChance * 100).ToString());
+            chanceDescr = Localization.instance.Get("#skill_boss_only_chance").Replace("%boss_chance%", Mathf.RoundToInt(bossChance * 100).ToString());
         }
 
         return chanceDescr;
@@ -1110,7 +1110,7 @@ public class SkillData
     {
         string val = affected_string == string.Empty ? Localization.instance.Get("#skill_chance") : affected_string;
         // At chance 1 or more, returns affected_string unchanged, which is empty by default.
-        return chance < 1 ? val.Replace("%chance%", (chance * 100).ToString()) : affected_string;
+        return chance < 1 ? val.Replace("%chance%", Mathf.RoundToInt(chance * 100).ToString()) : affected_string;
     }
 
     /// <summary>
@@ -1134,7 +1134,7 @@ public class SkillData
 
     public string GetOnlyBossDescription()
     {
-        return bossChance < 1 && bossChance >= 0 ? Localization.instance.Get("#skill_boss_only_chance").Replace("%boss_chance%", (bossChance * 100).ToString()) : string.Empty;
+        return bossChance < 1 && bossChance >= 0 ? Localization.instance.Get("#skill_boss_only_chance").Replace("%boss_chance%", Mathf.RoundToInt(bossChance * 100).ToString()) : string.Empty;
     }
     /// <summary>
     /// A negative bossChance means none is set, so it never shows.

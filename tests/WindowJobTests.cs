@@ -17,7 +17,7 @@ public class WindowJobTests
 	{
 		TestGame.StartOffline();
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FuseUnlockLevel);
-		MonsterData target = MonsterDataHelper.GetMonsterDataById(4), fed = MonsterDataHelper.GetMonsterDataById(5);
+		MonsterData target = MonsterDataHelper.GetMonsterDataById(2), fed = MonsterDataHelper.GetMonsterDataById(5);
 		UserDataStorage.PlaceMonsterToBackpack(target);
 		UserDataStorage.PlaceMonsterToBackpack(fed);
 		int expected = target.Exp + fed.GetFuseExp(target.race);
@@ -32,6 +32,8 @@ public class WindowJobTests
 		Assert.Equal(expected, target.Exp);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
 		Assert.NotNull(UserDataStorage.GetMonsterByRealId(UserDataStorage.WarlordRealId));
+		// the wolf's skill chance (Skills.xml: 0.15) in the info shown after the fuse
+		Assert.EndsWith(Localization.instance.Get("#skill_chance").Replace("%chance%", "15") + ")", MonsterInfoWindow.instance.transform.Find("Right/MonserSkill/SkillInfo_TF").GetComponent<UILabel>().text);
 	}
 
 	[Fact]
