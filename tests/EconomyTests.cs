@@ -273,11 +273,7 @@ public class EconomyTests
 
 		OpenEvolveOfAlphaWolf();
 		Assert.True(EvolveWindow.instance.transform.Find("EvolveButton").gameObject.activeSelf);
-		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
-		Transform tapToGoOn = EvolveWindow.instance.transform.Find("MegaEvolve/Fade");
-		TestGame.RunUntil(() => tapToGoOn.GetComponent<ButtonListener>() != null && tapToGoOn.GetComponent<ButtonListener>().function != null);
-		Click(tapToGoOn);
-		TestGame.Frames(60);
+		MonsterTests.PressEvolve();
 		Assert.Equal(0, (int)UserDataStorage.Gold);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 7);
 		TestGame.AssertNoExceptions();

@@ -21,6 +21,16 @@ public class MonsterTests : IDisposable
 		TestGame.Frames(30);
 	}
 
+	/// <summary>The evolve window's Evolve button, then a tap on the result once it takes taps.</summary>
+	internal static void PressEvolve()
+	{
+		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
+		Transform tapToGoOn = EvolveWindow.instance.transform.Find("MegaEvolve/Fade");
+		TestGame.RunUntil(() => tapToGoOn.GetComponent<ButtonListener>() != null && tapToGoOn.GetComponent<ButtonListener>().function != null);
+		Click(tapToGoOn);
+		TestGame.Frames(60);
+	}
+
 	/// <summary>Two taps on a monster after a button was pressed (no monster under it; what the evolve window takes).</summary>
 	internal static void DoubleTap(Monster monster)
 	{
@@ -77,11 +87,7 @@ public class MonsterTests : IDisposable
 		TestGame.Frames(60);
 		DoubleTap(InBackpack(2));
 		DoubleTap(InBackpack(4));
-		Click(EvolveWindow.instance.transform.Find("EvolveButton"));
-		Transform tapToGoOn = EvolveWindow.instance.transform.Find("MegaEvolve/Fade");
-		TestGame.RunUntil(() => tapToGoOn.GetComponent<ButtonListener>() != null && tapToGoOn.GetComponent<ButtonListener>().function != null);
-		Click(tapToGoOn);
-		TestGame.Frames(60);
+		PressEvolve();
 
 		Assert.Equal(500, (int)UserDataStorage.Gold);
 		MonsterData direwolf = UserDataStorage.BackPack_Monsters.Single(m => m.monster_id == 6);
