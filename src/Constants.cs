@@ -302,7 +302,7 @@ public class Constants
 	public const int QuestGap2 = 720;
 	public const int QuestGap3 = 1080;
 	public const int QuestGap4 = 1440;
-	public static readonly TimeSpan DAILY_SEC_AND_SUMMON_REFRESH_TIME_OF_DAY = TimeSpan.Zero;
+	public static readonly TimeSpan DAILY_SEC_AND_SUMMON_REFRESH_TIME_OF_DAY = TimeSpan.FromDays(1); // 24:00: the sector counts down to the next midnight, resetDate takes the last one
 	public const int SECONDS_BEFORE_DAILY_SEC_UPDATE_FOR_NOTIF = 3600;
 	public static readonly DateTime new_sector_time_open_time = new DateTime(2017, 1, 1);
 	public const int castle_gem_equal_seconds = 60;

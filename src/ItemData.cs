@@ -360,7 +360,7 @@ public class ItemData
         if (this.is_procent)
         {
             _val *= 100f;
-            str_val = _val + "%";
+            str_val = Mathf.RoundToInt(_val) + "%";
         } else
             str_val = _val.ToString();
         return str_val;

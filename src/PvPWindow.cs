@@ -791,6 +791,7 @@ public class PvPWindow : WindowScriptCore<PvPWindow>
 
                 enemy.ArmyMonsterSaveData[k] = mon;
             }
+            enemy.armyStrength = MonsterDataHelper.GetListMonstersStrength(enemy.ArmyMonsterSaveData);
             enemies.Add(enemy);
         }
         return enemies;

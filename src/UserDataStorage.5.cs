@@ -958,8 +958,8 @@ public partial class UserDataStorage
 
 	public static TimeSpan GetTimeUntilDailySectorRefresh()
 	{
-		// Uses the device clock. The refresh point is today's date plus the offset, so once that
-		// time has passed the result is negative.
+		// Uses the device clock. The refresh point is today's date plus the offset (a whole day:
+		// the next midnight).
 		TimeSpan timeToRefresh = GetDateWhenDailySectorRefresh() - DateTime.Now;
 		
 		return timeToRefresh;

@@ -29,6 +29,9 @@ public class EconomyTests
 		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
 		TestGame.Frames(30);
 		Transform card = ShopWindow.instance.itemsWindow.transform.Find("Items/item_2");
+		// the health potion's tip (Items.xml row 1, 30%) shows its percent whole
+		string tip = ShopWindow.instance.itemsWindow.transform.Find("Items/item_1/ItemImage").GetComponent<DescriptionShower>().tipString;
+		Assert.Equal("30%", System.Text.RegularExpressions.Regex.Match(tip, @"[\d.]+%").Value);
 		for (int i = 0; i < 2; i++)
 		{
 			Click(card.Find("Button"));

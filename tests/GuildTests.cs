@@ -489,6 +489,9 @@ public class GuildTests : ServerPlayTest
 
 		// in the attack tab, Carol of Bears is attacked: the war's match starts its battle
 		GuildMemberElement carol = Array.Find(window.attackTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Carol");
+		// her row shows the strength the match counts (83) and the points a win gives (9)
+		Assert.Equal("83", carol.Strength_TF.text);
+		Assert.Equal("9", System.Text.RegularExpressions.Regex.Match(carol.Points_TF.text, @"\d+").Value);
 		Press(carol.AttackButton);
 		TestGame.RunUntilAnswered(() => WindowScriptCore<BattlefieldWindow>.IsInstantiatedAndShown());
 		TestGame.RealFrames(30);

@@ -155,6 +155,12 @@ public class MapTests : IDisposable
 	{
 		ReturningPlayer(MapLevelDataObscured.DailyMissionUnlockLevel);
 
+		// the button counts down to the next refresh, at midnight (the shown time, modulo a day, is within seconds of it)
+		string label = WindowScriptCore<MapWindow>.instance.transform.Find("TopRightButtonsPanel/MapButtonController/DailyButton/Label").GetComponent<UILabel>().text;
+		string shown = Assert.Single(System.Text.RegularExpressions.Regex.Matches(label, @"\d\d:\d\d:\d\d")).Value;
+		double late = (TimeSpan.ParseExact(shown, @"hh\:mm\:ss", null) - (DateTime.Today.AddDays(1) - DateTime.Now)).TotalSeconds;
+		Assert.InRange((late + 86400 + 43200) % 86400 - 43200, -2, 5);
+
 		WindowScriptCore<MapWindow>.instance.OnEventButtonClicked();
 		TestGame.Frames(60);
 		Assert.Equal(SectorTypeEnum.EventSector, MapManager.instance.MapNowAtSectorType);

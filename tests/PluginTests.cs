@@ -45,13 +45,19 @@ public class PluginTests
 		Assert.Equal(new Vector2(1f, -2f), (Vector2)loaded.available_army_tiles.Single());
 	}
 
+	static UILabel Label(Component c, string path) { return c.transform.Find(path).GetComponent<UILabel>(); }
+
 	[Fact]
 	public void BankPurchaseEndsUnpaid()
 	{
 		TestGame.StartOffline();
 		double gems = UserDataStorage.Gems;
 		ShopWindow.ShowShop(ShopWindow.State.BANK);
-		BankItem item = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.BankItems[0];
+		var items = WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.BankItems;
+		BankItem item = items[0];
+		// the gem packs (Bank_Items.xml rows 1-3, one day) show their amount; only the 30 days' lot reads as a ticket
+		Assert.Equal(new[] { "100", "550", "1200" }, items.Where(i => Label(i, "ResourceCount_TF").enabled).Select(i => System.Text.RegularExpressions.Regex.Match(Label(i, "ResourceCount_TF").text, @"^\d+").Value));
+		Assert.Equal(new[] { "ticket_1" }, items.Where(i => Label(i, "ResourceTicketCount_TF").enabled).Select(i => i.Data.name));
 		string failed = null;
 		System.Action<PurchasableItem> onFailed = p => failed = p.Id;
 		Unibiller.onPurchaseFailed += onFailed;

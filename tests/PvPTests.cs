@@ -25,8 +25,8 @@ public class PvPTests : IDisposable
 		button.GetComponent<ButtonListener>().OnClick();
 	}
 
-	/// <summary> The map's revenge button, then Attack on the match log's first rival: PvPWindow with that rival. </summary>
-	static void OpenRivalFromTheMatchLog()
+	/// <summary> The map's revenge button, then Attack on the match log's first rival: PvPWindow with that rival; returns the rival's row. </summary>
+	static MatchElement OpenRivalFromTheMatchLog()
 	{
 		Click(WindowScriptCore<MapWindow>.instance.transform.Find("RightButtonContainer/RevengeButton"));
 		TestGame.RunUntil(() => MatchLogWindow.IsInstantiatedAndShown());
@@ -35,6 +35,7 @@ public class PvPTests : IDisposable
 		Click(rival.transform.Find("AttackButton"));
 		TestGame.RunUntil(() => PvPWindow.IsInstantiatedAndShown());
 		TestGame.Frames(5);
+		return rival;
 	}
 
 	static void Fight(bool win)
@@ -52,9 +53,14 @@ public class PvPTests : IDisposable
 		float rage = UserDataStorage.Rage;
 		double gold = UserDataStorage.Gold;
 
-		OpenRivalFromTheMatchLog();
-		Assert.Single(PvPWindow.instance.curEnemies);
+		MatchElement row = OpenRivalFromTheMatchLog();
+		PVPPlayer rival = Assert.Single(PvPWindow.instance.curEnemies);
+		// the rival's strength, reckoned from its army as a revenge's is: in its match log row and the battle's strength bar
+		float strength = MonsterDataHelper.GetListMonstersStrength(rival.ArmyMonsterSaveData);
+		Assert.True(strength > 0);
+		Assert.Equal(Mathf.RoundToInt(strength).ToString(), row.transform.Find("Strength_TF").GetComponent<UILabel>().text);
 		Fight(true);
+		Assert.Equal(((int)strength).ToString(), System.Text.RegularExpressions.Regex.Match(BattlefieldWindow.instance.transform.Find("Top_PvP/OpponentStrength_TF").GetComponent<UILabel>().text, @"\d+").Value);
 
 		Assert.Equal(rage - 1, UserDataStorage.Rage);
 		Assert.True(LevelCompletedWindow.IsInstantiatedAndShown());

@@ -195,7 +195,7 @@ namespace GameServer
 					throw new GsError(15344917, "you are in a guild already");
 				if (Members(g).Count() >= MaxMembers)
 					throw new GsError(13380007, "the guild is full");
-				if ((int?)c.Me["army_strength"] < (int)g["min_army_strength"])
+				if (Strength(Data(c.Me)) < (int)g["min_army_strength"])
 					throw new GsError(13380003, "requirements are not met");
 				if ((int)g["auto_accept"] == 1)
 				{
@@ -518,7 +518,7 @@ namespace GameServer
 			v["player_name"] = p["name"];
 			v["player_level"] = p["level"];
 			v["create_country"] = p["country"];
-			v["army_strength"] = v["max_army_strength"] = p["army_strength"] ?? 0;
+			v["army_strength"] = v["max_army_strength"] = Strength(Data(p));
 			v["update_datetime"] = p["updated"];
 			v["has_shield"] = m["shield_end"] != null && DateTime.Parse((string)m["shield_end"]).ToUniversalTime() > UtcNow ? 1 : 0;
 			// beaten in a war still running, a member is not attacked again (GuildMemberElement's defeated)
@@ -532,7 +532,7 @@ namespace GameServer
 			return new JObject
 			{
 				["id"] = p["id"], ["profile_id"] = p["account_id"], ["player_name"] = p["name"], ["player_level"] = p["level"], ["create_country"] = p["country"],
-				["army_strength"] = p["army_strength"] ?? 0, ["max_army_strength"] = p["army_strength"] ?? 0, ["update_datetime"] = p["updated"]
+				["army_strength"] = Strength(Data(p)), ["max_army_strength"] = Strength(Data(p)), ["update_datetime"] = p["updated"]
 			};
 		}
 
