@@ -471,7 +471,7 @@ public static partial class MyUtil
 	}
 
 	/// <summary>
-	/// "1d 02:03:04", or "02:03:04" under a day.
+	/// "1 d 02:03:04" (the day unit from the texts), or "02:03:04" under a day.
 	/// </summary>
 	public static string GetShortTimeFormat(int seconds)
 	{
@@ -481,26 +481,26 @@ public static partial class MyUtil
 	public static string GetShortTimeFormat(TimeSpan time)
 	{
 		string hms = string.Format("{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, time.Seconds);
-		return time.Days > 0 ? time.Days + "d " + hms : hms;
+		return time.Days > 0 ? Localization.instance.Get("#castle_build_time_days").Replace("%days%", time.Days.ToString()) + " " + hms : hms;
 	}
 
 	public static string GetHoursTimeFormat(TimeSpan time)
 	{
-		return (int)time.TotalHours + "h " + time.Minutes + "m";
+		return Localization.instance.Get("#castle_build_time_hours_minutes").Replace("%hours%", ((int)time.TotalHours).ToString()).Replace("%minutes%", time.Minutes.ToString());
 	}
 
 	public static string GetMinutesTimeFormat(TimeSpan time)
 	{
-		return (int)time.TotalMinutes + "m " + time.Seconds + "s";
+		return Localization.instance.Get("#time_minutes_seconds").Replace("%minutes%", ((int)time.TotalMinutes).ToString()).Replace("%seconds%", time.Seconds.ToString());
 	}
 
 	/// <summary>
-	/// Whole days ("3d") from a number of seconds, or the short time format under a day.
+	/// Whole days ("3 d") from a number of seconds, or the short time format under a day.
 	/// </summary>
 	public static string GetTimeFormatDaysOnly(long seconds)
 	{
 		TimeSpan time = TimeSpan.FromSeconds(seconds);
-		return time.Days > 0 ? time.Days + "d" : GetShortTimeFormat(time);
+		return time.Days > 0 ? Localization.instance.Get("#castle_build_time_days").Replace("%days%", time.Days.ToString()) : GetShortTimeFormat(time);
 	}
 
 	public static string GetDateFromSecondsPassed(int seconds)

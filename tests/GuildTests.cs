@@ -487,6 +487,13 @@ public class GuildTests : ServerPlayTest
 		Assert.True(war.IsAttackWar());
 		Assert.Equal("Bears", war.GetEnemyGuild().name);
 
+		// the war's slot counts its day down with the units of the player's language
+		Localization.instance.currentLanguage = Language.Russian;
+		UILabel time = window.attackTab.transform.Find("Wars/War_1").GetComponent<WarGuildElement>().Time_TF;
+		TestGame.RunUntil(() => time.text.StartsWith("23 ч "));
+		Assert.Matches(@"^23 ч \d+ мин$", time.text);
+		Localization.instance.currentLanguage = Language.English;
+
 		// in the attack tab, Carol of Bears is attacked: the war's match starts its battle
 		GuildMemberElement carol = Array.Find(window.attackTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Carol");
 		Press(carol.AttackButton);
