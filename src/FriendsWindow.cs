@@ -513,7 +513,7 @@ public class FriendsWindow : WindowScriptCore<FriendsWindow>
         // The list counts as empty when the current tab has nothing: friends for the Friends tab,
         // invites for the IncomingInvites tab.
         bool noElements = (FriendController.ElementNum == 0 && curState == State.Friends) || (UserDataStorage.CurInvites_UserId_InvID_Dic.Count < 1 && curState == State.IncomingInvites);
-        CenterInfoTf.text = noElements ? "" : Localization.instance.Get("#you_have_no_friends");
+        CenterInfoTf.text = noElements ? Localization.instance.Get("#you_have_no_friends") : "";
         NoFriendsPref.SetActive(noElements);
         SetNoFriendTopState(noElements);
 
