@@ -66,11 +66,13 @@ public partial class UserDataStorage
 	}
 
 	/// <summary>
-	/// Repeats a commit the checks before it put off (for example an empty army).
+	/// Repeats a commit the checks before it put off (for example an empty army). Offline nothing is
+	/// put off (the saves before wrote the state those checks refuse, such as the army parked in the
+	/// backpack), so what is restored is saved now.
 	/// </summary>
 	public static void CheckForDelayedCommit()
 	{
-		if (JalviRo.HasDelayedCommit)
+		if (JalviRo.HasDelayedCommit || !GameSettings.USE_SERVER)
 			SaveCurrentUserData();
 	}
 

@@ -232,21 +232,32 @@ public class EconomyTests
 
 	// The skill tower (castle location 3) with its research finished since it was started: the tower shows its mark;
 	// a tap opens the castle window on it, whose announcement of the research collects it. Its bonus (Boosters.xml
-	// row 2) unlocks the rare grade: the evolve of a direwolf and a brute into the alpha wolf (RARE), locked before,
-	// goes through after it, and the grade stays unlocked after a restart.
+	// row 2) unlocks the rare grade: the evolve of a direwolf and a brute into the alpha wolf (RARE), met on level 1-5-2
+	// (Sector_1_Level_5.xml; won by the army grown to level 10, past 1-4-1 as the castle's player is, so a new enemy
+	// comes as an icon) and locked before, goes through after it; after the backpack's two closes and a restart the
+	// grade stays unlocked and the army is on its places.
 	[Fact]
 	public void SkillTowerResearchIsCollectedAndUnlocksTheRareEvolve()
 	{
-		TestGame.StartReturning(() =>
+		string data = TestGame.StartReturning(() =>
 		{
 			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel));
-			UserDataStorage.dataobj.levels_completed.AddRange(new[] { MapLevelDataObscured.castle_unlock_level, MapLevelDataObscured.EvolveUnlockLevel });
+			UserDataStorage.dataobj.levels_completed.AddRange(new[] { MapLevelDataObscured.castle_unlock_level, MapLevelDataObscured.EvolveUnlockLevel, MapLevelDataObscured.new_enemy_force_show_level });
 			UserDataStorage.dataobj.level = 5;
-			UserDataStorage.dataobj.AddRecipe(7);
 			UserDataStorage.Gold = 1500;
 			MonsterTests.Own(6, 100000);
 			MonsterTests.Own(5, 100000);
+			foreach (MonsterData m in UserDataStorage.dataobj.army_monsters)
+				m.Exp = MonsterGrowthHelper.GetExpForGrowthAndLevel(m.growth, 10);
 		});
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_5_2", "Sector"));
+		BattleTests.Fight();
+		Assert.True(FieldController.JustWon);
+		Assert.Contains(7, UserDataStorage.KnownMonstersIDs);
+		TestGame.PressBackToMap();
+		string army = BattleTests.Army();
+		double gold = UserDataStorage.Gold;
 		UserDataStorage.addTowerProgress(new CastleProgress(3, 7, 0, 0) { isUpgraded = true });
 		CastleProgress skill = new CastleProgress(3, 8, 1, 1) { isUpgraded = true };
 		skill.ResearchProgress.researchEnd[0] = UserDataStorage.serverNowTime.AddMinutes(-1);
@@ -255,10 +266,7 @@ public class EconomyTests
 		OpenEvolveOfAlphaWolf();
 		Assert.Equal(Localization.instance.Get("#grade_tower_lock_for_evolve"), EvolveWindow.instance.transform.Find("CenterInfo_TF").GetComponent<UILabel>().text);
 		Assert.False(EvolveWindow.instance.transform.Find("EvolveButton").gameObject.activeSelf);
-		Click(WindowScriptCore<BackPackWindow>.instance.transform.Find("Button_Close"));
-		TestGame.Frames(60);
-		Click(TeamPanelWindow.instance.transform.Find("BackpackButton"));
-		TestGame.Frames(60);
+		CloseBackpackTwice();
 
 		WindowScriptCore<MapWindow>.instance.OnCastleButtonClicked();
 		TestGame.Frames(30);
@@ -274,13 +282,25 @@ public class EconomyTests
 		OpenEvolveOfAlphaWolf();
 		Assert.True(EvolveWindow.instance.transform.Find("EvolveButton").gameObject.activeSelf);
 		MonsterTests.PressEvolve();
-		Assert.Equal(0, (int)UserDataStorage.Gold);
+		Assert.Equal(gold - 1500, UserDataStorage.Gold);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 7);
+		CloseBackpackTwice();
 		TestGame.AssertNoExceptions();
 
-		TestGame.StartOffline(30, Application.persistentDataPath);
+		TestGame.StartOffline(30, data);
 		Assert.True(UserDataStorage.boosterBonuses.existEvolveUnlockedGrads((int)MonsterData.Grade.RARE));
+		Assert.Equal(army, BattleTests.Army());
 		TestGame.AssertNoExceptions();
+	}
+
+	/// <summary>The backpack's close: the evolve's, then the backpack's to the map.</summary>
+	static void CloseBackpackTwice()
+	{
+		for (int i = 0; i < 2; i++)
+		{
+			Click(WindowScriptCore<BackPackWindow>.instance.transform.Find("Button_Close"));
+			TestGame.Frames(60);
+		}
 	}
 
 	/// <summary>From the map: the army, its evolve, the direwolf and the brute taken in.</summary>

@@ -199,7 +199,7 @@ static class TestGame
 	}
 
 	/// <summary>After a level's end: takes the result windows' buttons (victory, experience, new rank, rewards,
-	/// collected items, captures) as a player does, until the map is back.</summary>
+	/// collected items with a dropped set taken and its window closed, captures) as a player does, until the map is back.</summary>
 	public static void PressBackToMap()
 	{
 		int n = 0;
@@ -212,6 +212,9 @@ static class TestGame
 				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
 				if (RewardWindow.IsInstantiatedAndShown()) Press(RewardWindow.instance, "Bottom/GetRewardButton");
 				if (CollectInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CollectInfoWindow>.instance, "ContinueButton");
+				if (NewSetWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewSetWindow>.instance, "OkButton");
+				CollectedItem set = CollectInfoWindow.IsInstantiatedAndShown() ? Array.Find(WindowScriptCore<CollectInfoWindow>.instance.GetComponentsInChildren<CollectedItem>(), c => c.ItemType == CollectedItem.Type.SET && !c.collected) : null;
+				if (set != null) set.GetComponent<ButtonListener>().OnClick();
 				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
 				if (CaptureInfoWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<CaptureInfoWindow>.instance, "BottomRight/NextButton");
 			}
