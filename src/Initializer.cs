@@ -146,6 +146,8 @@ public class Initializer : MonoBehaviour
             LoadRoot(sceneObject);
         // the scene's listener that clears finished castle upgrades and researches (nothing looks it up)
         new GameObject("TowersListner").AddComponent<TowersListner>();
+        // the scene's tip listener that runes, tip showers and their OnDestroy call through DescriptionListener.instance
+        LoadRoot("DescriptionListener").AddComponent<DescriptionListener>();
         UI_camera = GUI_Root.transform.Find("Camera").GetComponent<Camera>();
         Map_Camera = Map_UI_Root.transform.Find("Camera").GetComponent<Camera>();
         Battle_Camera = Battle_UI_Root.transform.Find("Camera").GetComponent<Camera>();
