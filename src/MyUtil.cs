@@ -481,7 +481,13 @@ public static partial class MyUtil
 	public static string GetShortTimeFormat(TimeSpan time)
 	{
 		string hms = string.Format("{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, time.Seconds);
-		return time.Days > 0 ? Localization.instance.Get("#castle_build_time_days").Replace("%days%", time.Days.ToString()) + " " + hms : hms;
+		return time.Days > 0 ? DaysText(time) + " " + hms : hms;
+	}
+
+	/// <summary> Whole days with the day unit of the texts ("3 d"). </summary>
+	static string DaysText(TimeSpan time)
+	{
+		return Localization.instance.Get("#castle_build_time_days").Replace("%days%", time.Days.ToString());
 	}
 
 	public static string GetHoursTimeFormat(TimeSpan time)
@@ -500,7 +506,7 @@ public static partial class MyUtil
 	public static string GetTimeFormatDaysOnly(long seconds)
 	{
 		TimeSpan time = TimeSpan.FromSeconds(seconds);
-		return time.Days > 0 ? Localization.instance.Get("#castle_build_time_days").Replace("%days%", time.Days.ToString()) : GetShortTimeFormat(time);
+		return time.Days > 0 ? DaysText(time) : GetShortTimeFormat(time);
 	}
 
 	public static string GetDateFromSecondsPassed(int seconds)

@@ -529,10 +529,11 @@ namespace GameServer
 
 		JObject RequestProfile(JObject p)
 		{
+			float strength = Strength(Data(p));
 			return new JObject
 			{
 				["id"] = p["id"], ["profile_id"] = p["account_id"], ["player_name"] = p["name"], ["player_level"] = p["level"], ["create_country"] = p["country"],
-				["army_strength"] = Strength(Data(p)), ["max_army_strength"] = Strength(Data(p)), ["update_datetime"] = p["updated"]
+				["army_strength"] = strength, ["max_army_strength"] = strength, ["update_datetime"] = p["updated"]
 			};
 		}
 
