@@ -68,6 +68,14 @@ public class GuildTests : ServerPlayTest
 		return Array.FindAll(window.guildsTab.GetComponentsInChildren<GuildElement>(), e => e.Data != null);
 	}
 
+	/// <summary>A member's row in the members tab (its button pressed).</summary>
+	static GuildMemberElement MemberRow(GuildWindow window, string name)
+	{
+		Press(window.guildButtonsPanel.transform, "MembersButton");
+		TestGame.RealFrames(60);
+		return Array.Find(window.guildMembersTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == name);
+	}
+
 	/// <summary>The guild's names in the guilds tab's list.</summary>
 	static string[] ListedGuilds(GuildWindow window)
 	{
@@ -104,6 +112,8 @@ public class GuildTests : ServerPlayTest
 		CreateGuild(window, "Wolves");
 		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
 		Assert.Equal(PlayerGuildRank.GM, JalviRo.AllGuildInfo.GetPlayerGuildRank());
+		Assert.Equal("Members: 1/20", window.overviewTab.guildContainer.Members_TF.text); // Guilds.xml's rank-I row
+		Assert.Equal("Officers: 0/2", window.overviewTab.guildContainer.Officers_TF.text);
 		TestGame.AssertNoExceptions();
 
 		// Bob browses the guilds to join, finds Wolves by name and joins it
@@ -141,6 +151,15 @@ public class GuildTests : ServerPlayTest
 		TestGame.RealFrames(60);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window)); // back among the guilds to join
 		Assert.Equal(1, Rows(window)[0].Data.current_members);
+		TestGame.AssertNoExceptions();
+
+		// meanwhile 19 players have joined Wolves: its 20 places are taken and Bob's join is refused
+		var aliceMember = ServerRows("members")[0];
+		ServerRows("members").AddRange(Enumerable.Range(0, 19).Select(i => (Newtonsoft.Json.Linq.JObject)aliceMember.DeepClone()));
+		Press(Rows(window)[0].JoinButton);
+		TestGame.RealFrames(60);
+		Assert.False(JalviRo.AllGuildInfo.PlayerInGuild());
+		Assert.Equal(20, ServerRows("members").Count);
 		TestGame.AssertNoExceptions();
 	}
 
@@ -269,6 +288,9 @@ public class GuildTests : ServerPlayTest
 		TestGame.RealFrames(30);
 		Assert.Equal(gems - 30, (int)UserDataStorage.Gems);
 		Assert.Equal(30, JalviRo.AllGuildInfo.GetPlayerGuild(false).gems);
+		TestGame.AssertNoExceptions();
+		Restart(alice);
+		Assert.Equal("Influence: 30", MemberRow(OpenGuildWindow(), "Alice").Influence_TF.text); // what her gems brought to the guild's influence
 		TestGame.AssertNoExceptions();
 	}
 
@@ -522,6 +544,7 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(10, UserDataStorage.Contribution);
 		Assert.Equal(10, JalviRo.AllGuildInfo.GetPlayerGuild(false).influence);
 		Assert.Equal(9, JalviRo.AllGuildInfo.GetPlayerGuild(false).points);
+		Assert.Equal("Influence: 10", MemberRow(OpenGuildWindow(), "Alice").Influence_TF.text); // the win's influence, brought by her
 		TestGame.AssertNoExceptions();
 	}
 

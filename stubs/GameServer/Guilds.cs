@@ -25,7 +25,7 @@ namespace GameServer
 				{
 					["name"] = c.S("name"), ["slogan"] = c.S("slogan"), ["gm_message"] = "None", ["badge"] = c.S("badge"), ["level"] = 1,
 					["creator_account_id"] = c.Me["account_id"], ["gems"] = 0, ["points"] = 0, ["influence"] = 0, ["influence_debt"] = 0,
-					["max_members"] = MaxMembers, ["max_officers"] = MaxOfficers, ["auto_accept"] = c.B("auto_accept"),
+					["auto_accept"] = c.B("auto_accept"),
 					["min_army_strength"] = 0, ["min_member_rank"] = 0, ["locked"] = 0, ["guild_war_defend_amount"] = 0
 				});
 				Join(g, c.Me, "GM");
@@ -35,12 +35,12 @@ namespace GameServer
 			h["guilds/search_guilds"] = c =>
 			{
 				var found = db["guilds"].Where(g => (!c.Has("name") || ((string)g["name"]).IndexOf(c.S("name"), StringComparison.OrdinalIgnoreCase) >= 0)
-					&& (!c.Has("id") || (int)g["id"] == c.I("id")) && (c.B("have_free_spaces") == 0 || Members(g).Count() < MaxMembers)).ToList();
+					&& (!c.Has("id") || (int)g["id"] == c.I("id")) && (c.B("have_free_spaces") == 0 || Members(g).Count() < Places(g, "members_max_count"))).ToList();
 				var r = List("guilds", found.Take(c.I("count", 20)).Select(g => GuildView(c, g)), "total", "guilds");
 				r["guilds_total"] = found.Count;
 				return r;
 			};
-			h["guilds/guilds_assortment"] = c => List("guilds", db["guilds"].Where(g => Members(g).Count() < MaxMembers && (int)g["locked"] == 0 && MyMember(c)?["guild_id"]?.Value<int>() != (int)g["id"])
+			h["guilds/guilds_assortment"] = c => List("guilds", db["guilds"].Where(g => Members(g).Count() < Places(g, "members_max_count") && (int)g["locked"] == 0 && MyMember(c)?["guild_id"]?.Value<int>() != (int)g["id"])
 				.Take(c.I("count", 20)).Select(g => GuildView(c, g)), "total", "guilds");
 			h["guilds/guilds_rating"] = c => List("guilds", Rated().Take(c.I("limit", 100)).Select(g => GuildView(c, g)), "total", "guilds");
 			h["guilds/get_player_guild_info"] = c =>
@@ -92,6 +92,7 @@ namespace GameServer
 				g["gems"] = (int)g["gems"] + c.I("ruby");
 				g["influence"] = (int)g["influence"] + c.I("ruby") * InfluencePerGem;
 				m["gems"] = (int)m["gems"] + c.I("ruby");
+				m["influence"] = (int)m["influence"] + c.I("ruby") * InfluencePerGem; // what the member brought to the guild's influence
 				m["contribution"] = (int)m["contribution"] + c.I("ruby");
 				c.Me["contribution"] = (int)c.Me["contribution"] + c.I("ruby"); // the player's own, as the profile load sends it
 				return null;
@@ -162,7 +163,7 @@ namespace GameServer
 					throw new GsError(1338583, "same rank");
 				if (Rank(m) >= Rank(MyMember(c)) || rank >= Rank(MyMember(c)))
 					throw new GsError(13381919, "rank too high");
-				if (Ranks[rank] == "OFFICER" && Members(g).Count(x => (string)x["rank"] == "OFFICER") >= MaxOfficers)
+				if (Ranks[rank] == "OFFICER" && Members(g).Count(x => (string)x["rank"] == "OFFICER") >= Places(g, "officers_max_count"))
 					throw new GsError(1338274, "too many officers");
 				m["rank"] = Ranks[rank];
 				return new JObject { ["member"] = Pack(new JObject { ["member"] = MemberView(m) }) };
@@ -193,7 +194,7 @@ namespace GameServer
 				}
 				if (MyMember(c) != null)
 					throw new GsError(15344917, "you are in a guild already");
-				if (Members(g).Count() >= MaxMembers)
+				if (Members(g).Count() >= Places(g, "members_max_count"))
 					throw new GsError(13380007, "the guild is full");
 				if (Strength(Data(c.Me)) < (int)g["min_army_strength"])
 					throw new GsError(13380003, "requirements are not met");
@@ -235,7 +236,7 @@ namespace GameServer
 				var who = ProfileOf((string)r["profile_id"]);
 				if (db.Where("members", "profile_id", who["account_id"]).Any())
 					throw new GsError(19423472, "the player is in a guild");
-				if (Members(g).Count() >= MaxMembers)
+				if (Members(g).Count() >= Places(g, "members_max_count"))
 					throw new GsError(13380007, "the guild is full");
 				r["is_accepted"] = 1;
 				return new JObject { ["member"] = Pack(new JObject { ["member"] = MemberView(Join(g, who, "MEMBER")) }) };
@@ -359,6 +360,7 @@ namespace GameServer
 						me["contribution"] = (int)me["contribution"] + GuildContributionWarsRate;
 						c.Me["contribution"] = (int)c.Me["contribution"] + GuildContributionWarsRate; // the player's own, as the profile load sends it
 						g["influence"] = (int)g["influence"] + GuildInfluenceWarsRate;
+						me["influence"] = (int)me["influence"] + GuildInfluenceWarsRate;
 						if (w != null)
 						{
 							bool attacker = (int)w["attack_guild_id"] == (int)me["guild_id"];
@@ -433,6 +435,9 @@ namespace GameServer
 			return new List<JObject>();
 		}
 
+		/// <summary> A guild's member or officer places: its level's row of Guilds.xml (members_max_count, officers_max_count), as the client reads them. </summary>
+		static int Places(JObject g, string column) { return (int)ConfigRows("Guilds").First(r => (int)r["guild_level"] == (int)g["level"])[column]; }
+
 		JObject MyMember(Ctx c) { return db.Where("members", "profile_id", c.Me["account_id"]).FirstOrDefault(); }
 
 		IEnumerable<JObject> Members(JObject g) { return db.Where("members", "guild_id", g["id"]); }
@@ -495,7 +500,9 @@ namespace GameServer
 			v["guild_master_id"] = gm == null ? 0 : (int)ProfileOf((string)gm["profile_id"])["id"];
 			v["current_members"] = members.Count;
 			v["current_officers"] = members.Count(m => (string)m["rank"] == "OFFICER");
-			v["have_free_spaces"] = members.Count < MaxMembers ? 1 : 0;
+			v["max_members"] = Places(g, "members_max_count");
+			v["max_officers"] = Places(g, "officers_max_count");
+			v["have_free_spaces"] = members.Count < (int)v["max_members"] ? 1 : 0;
 			v["guild_war_defend_amount"] = Wars(g).Count(w => (int)w["defend_guild_id"] == (int)g["id"]);
 			v["position"] = Rated().ToList().IndexOf(g);
 			var mine = Requests(g).Where(r => (string)r["profile_id"] == (string)c.Me["account_id"]).ToList();

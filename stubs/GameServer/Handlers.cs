@@ -12,8 +12,8 @@ namespace GameServer
 	{
 		/// <summary> Guild ranks by the numbers the client sends (PlayerGuildRank). </summary>
 		static readonly string[] Ranks = { "None", "MEMBER", "TREASURER", "SERGEANT", "OFFICER", "GM" };
-		/// <summary> Server rules the client does not send: guild sizes, levels per league. </summary>
-		const int MaxMembers = 30, MaxOfficers = 5, LeagueLevels = 10;
+		/// <summary> A server rule the client does not send: levels per league. </summary>
+		const int LeagueLevels = 10;
 		/// <summary> validate_action types that spend real money: refused without a paid receipt. </summary>
 		static readonly string[] PaidActions = { "BuyBankItem", "Bundles" };
 
