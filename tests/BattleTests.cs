@@ -99,11 +99,12 @@ public class BattleTests : IDisposable
 	}
 
 	// A new player one point short of rank 2, energy and rage spent, wins levels 1 and 2: the rank reached in the
-	// fight refills energy and rage when the map is back.
+	// fight refills energy and rage when the map is back, and the new-rank window (in Russian) names its army slot.
 	[Fact]
 	public void RankReachedInAFightRefillsEnergyAndRageOnTheMap()
 	{
 		TestGame.StartOffline(0);
+		Localization.instance.currentLanguage = Language.Russian;
 		UserDataStorage.Exp = UserDataStorage.expForNextLevel() - 1;
 		UserDataStorage.Energy = 0;
 		UserDataStorage.Rage = 0;
@@ -112,6 +113,9 @@ public class BattleTests : IDisposable
 		TestGame.PressBackToMap();
 
 		Assert.Equal(2, UserDataStorage.Level);
+		// the new-rank window named the rank's army slot, in Russian
+		NewLevelItem slot = Array.Find(WindowScriptCore<NewLevelWindow>.instance.GetComponentsInChildren<NewLevelItem>(true), i => i.levelNumber == 2);
+		Assert.Equal("Новый слот в армии", slot.transform.Find("ItemDescr_TF").GetComponent<UILabel>().text);
 		Assert.Equal(UserDataStorage.MaxEnergy, UserDataStorage.Energy);
 		Assert.Equal(Constants.START_RAGE, UserDataStorage.Rage);
 		TestGame.AssertNoExceptions();

@@ -351,8 +351,12 @@ public class EconomyTests
 		UserDataStorage.dataobj.level = Constants.trials_unlock_rank;
 		MapLevelDataObscured trialLevel = new MapLevelDataObscured("Level_1_2_1", "Sector");
 
+		Localization.instance.currentLanguage = Language.Russian;
 		WindowScriptCore<MapWindow>.instance.onTrialsPressed();
 		TestGame.Frames(10);
+		// its rule, in Russian, takes the race's word in the case it asks
+		Assert.Equal("Победа без демонов", TrialsWindow.instance.transform.Find("Anchor/Container/Controller/item_1/Center/Rule_descr_TF").GetComponent<UILabel>().text);
+		Localization.instance.currentLanguage = Language.English;
 		Click(TrialsWindow.instance.transform.Find("Anchor/Container/Controller/item_1/Open/FightButton"));
 		BattleTests.Fight();
 		Assert.Equal(trialLevel, UserDataStorage.currentLevel.mapLevel);

@@ -303,9 +303,13 @@ public class MonsterTests : IDisposable
 		MonsterData knight = UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1);
 		float attack = knight.permanentAttackBonus;
 
+		Localization.instance.currentLanguage = Language.Russian;
 		Click(Backpack("BottomButtonsPanel/ReceptButton"));
 		TestGame.Frames(60);
 		SetElement[] rows = SetWindow.instance.GetComponentsInChildren<SetElement>();
+		// its title, in Russian, joins the window's name and the tab's count as one phrase
+		Assert.Equal("Наборы: доступно 2 из " + Constants.max_uncollected_set_num, SetWindow.instance.transform.Find("SetAnchor/SetContainer/Label").GetComponent<UILabel>().text);
+		Localization.instance.currentLanguage = Language.English;
 
 		Assert.Equal(new[] { 2, 1 }, new[] { SetsDataHelper.GetSetById(1).collectedNum(), SetsDataHelper.GetSetById(2).collectedNum() });
 		Assert.Equal(new[] { true, false }, new[] { 1, 2 }.Select(i => rows[1].transform.Find("Elements/Element_" + i + "/Check").GetComponent<UISprite>().enabled));
