@@ -19,7 +19,7 @@ public class MainTowerController : MonoBehaviourExt
     public void setMainTower(List<CastleBuildinsData> unlocks, int level)
     {
         SetLines(unlocks.ConvertAll(x => Localization.instance.Get("#tower_with_level")
-            .Replace("%name%", Localization.instance.Get("#" + x.subType.ToString().ToLower() + "_name")).Replace("%val%", x.level.ToString())), level);
+            .Replace("%name%", Localization.instance.Get("#" + x.subType.ToString().ToLower() + "_name")).Replace("%val%", Localization.instance.Get("#castle_rom_level_" + x.level))), level);
     }
 
     public void setAllLocked()

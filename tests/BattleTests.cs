@@ -98,8 +98,8 @@ public class BattleTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// A new player one point short of rank 2, energy and rage spent, wins levels 1 and 2: the rank reached in the
-	// fight refills energy and rage when the map is back.
+	// A new player one point short of rank 2, energy and rage spent, wins levels 1 and 2: the new rank window shows its
+	// heading, and the rank reached in the fight refills energy and rage when the map is back.
 	[Fact]
 	public void RankReachedInAFightRefillsEnergyAndRageOnTheMap()
 	{
@@ -109,6 +109,18 @@ public class BattleTests : IDisposable
 		UserDataStorage.Rage = 0;
 
 		Fight();
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+			}
+			return NewLevelWindow.IsInstantiatedAndShown();
+		});
+		TestGame.Frames(10);
+		Assert.Equal("New rank reached!", WindowScriptCore<NewLevelWindow>.instance.transform.Find("Title_TF").GetComponent<UILabel>().text);
 		TestGame.PressBackToMap();
 
 		Assert.Equal(2, UserDataStorage.Level);

@@ -43,6 +43,7 @@ public class EconomyTests
 		Assert.Equal(count + 1, UserDataStorage.GetUpdatedItem(2).count);
 		Assert.Equal(2, UserDataStorage.Gems);
 		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
+		Assert.Equal("Not enough gems, need 13 more", NoMoneyWindow.instance.transform.Find("Text_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 	}
 
@@ -209,6 +210,8 @@ public class EconomyTests
 		double gems = UserDataStorage.Gems;
 
 		OpenNewTower(2);
+		UILabel title = CastleWindow.instance.transform.Find("Top/Center/Title/Label").GetComponent<UILabel>();
+		Assert.Equal("Main tower", title.text.TrimEnd()); // a ruin: no numeral
 		Click(CastleWindow.instance.transform.Find("Center/Research_Container/UpgradeItems").GetChild(0).Find("UpgradeContainer/UpgradeButton"));
 		Transform upgrade = CastleWindow.instance.upgradeController.transform.Find("UpgradeButton");
 		Click(upgrade);
@@ -219,6 +222,9 @@ public class EconomyTests
 		TestGame.Frames(10);
 		Assert.Equal(1, UserDataStorage.getCurrentTowerPart(1));
 		Assert.Equal(gems - 1, UserDataStorage.Gems);
+		Assert.Equal("Main tower I", title.text);
+		// what its next level unlocks: the gems tower's level 2 (CastleBuildings.xml id 4)
+		Assert.Equal("Gems tower II", CastleWindow.instance.transform.Find("Center/UpgradePart/MainCastle_Container/Unlock_1").GetComponent<UILabel>().text);
 
 		Click(CastleWindow.instance.transform.Find("Top/TopRight/CloseButton"));
 		TestGame.Frames(60);

@@ -493,6 +493,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntil(() => time.text.StartsWith("23 ч "));
 		Assert.Matches(@"^23 ч \d+ мин$", time.text);
 		Localization.instance.currentLanguage = Language.English;
+		Assert.Equal("Open slot: attack for 50 guild gems", window.attackTab.transform.Find("Wars/War_2").GetComponent<WarGuildElement>().TopInfo_TF.text);
 
 		// in the attack tab, Carol of Bears is attacked: the war's match starts its battle
 		GuildMemberElement carol = Array.Find(window.attackTab.GetComponentsInChildren<GuildMemberElement>(), r => r.Data != null && r.Data.player_name == "Carol");
@@ -500,6 +501,7 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal("83", carol.Strength_TF.text);
 		Assert.Equal("9", System.Text.RegularExpressions.Regex.Match(carol.Points_TF.text, @"\d+").Value);
 		Press(carol.AttackButton);
+		Assert.Equal("Getting your battle ready...", WaitForResultWindow.instance.transform.Find("Bottom/Loading_TF").GetComponent<UILabel>().text);
 		TestGame.RunUntilAnswered(() => WindowScriptCore<BattlefieldWindow>.IsInstantiatedAndShown());
 		TestGame.RealFrames(30);
 		Assert.True(FieldController.isMultiplayer);

@@ -213,6 +213,7 @@ public class SocialTests : ServerPlayTest
 		ChatWindow.showChatWindow();
 		TestGame.RunUntilAnswered(() => !ChatWindow.WaitingForPosts());
 		ChatWindow chat = ChatWindow.instance;
+		Assert.Equal("Write a message...", chat.InputField.defaultText);
 		foreach (string message in new[] { "Hello there", "Good luck", "" })
 		{
 			chat.InputField.selected = true;
