@@ -24,6 +24,7 @@ public class BattleTests : IDisposable
 	}
 
 	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards.
+	// Further on the story (its levels up to 1-5-1 done), the start army wins level 1-5-2, the brute alone.
 	[Fact]
 	public void ArmyKillsTheEnemiesAndTheWindowShowsTheVictoryRewards()
 	{
@@ -38,6 +39,16 @@ public class BattleTests : IDisposable
 		// level 2's gold and healing potion; the last card offers the ticket lot whose level-gold booster would add to the collected gold
 		Assert.Equal(new[] { "GOLD:60", "ITEM:1", "GOLD:5", "LevelGold:20" }, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>()
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
+
+		TestGame.PressBackToMap();
+		foreach (string level in new[] { "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1" })
+			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_5_2", "Sector"));
+		Fight();
+		Assert.True(FieldController.JustWon);
+		Assert.DoesNotContain(7, UserDataStorage.KnownMonstersIDs);
+		TestGame.AssertNoExceptions();
 	}
 
 	/// <summary> The army's monsters and their places. </summary>

@@ -235,10 +235,10 @@ public class EconomyTests
 
 	// The skill tower (castle location 3) with its research finished since it was started: the tower shows its mark;
 	// a tap opens the castle window on it, whose announcement of the research collects it. Its bonus (Boosters.xml
-	// row 2) unlocks the rare grade: the evolve of a direwolf and a brute into the alpha wolf (RARE), met on level 1-5-2
-	// (Sector_1_Level_5.xml; won by the army grown to level 10, past 1-4-1 as the castle's player is, so a new enemy
-	// comes as an icon) and locked before, goes through after it; after the backpack's two closes and a restart the
-	// grade stays unlocked and the army is on its places.
+	// row 2) unlocks the rare grade: the evolve of a direwolf and a brute into the alpha wolf (RARE), met at the reveal
+	// of level 1-8-1's fight (Sector_1_Level_8.xml, the level after the castle's 1-7-1; past 1-4-1 as the castle's
+	// player is, so a new enemy comes as an icon) and locked before, goes through after it; after the backpack's two
+	// closes and a restart the grade stays unlocked and the army is on its places.
 	[Fact]
 	public void SkillTowerResearchIsCollectedAndUnlocksTheRareEvolve()
 	{
@@ -254,9 +254,8 @@ public class EconomyTests
 				m.Exp = MonsterGrowthHelper.GetExpForGrowthAndLevel(m.growth, 10);
 		});
 		UserDataStorage.SaveUserBeforeLevelStart();
-		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_5_2", "Sector"));
+		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_8_1", "Sector"));
 		BattleTests.Fight();
-		Assert.True(FieldController.JustWon);
 		Assert.Contains(7, UserDataStorage.KnownMonstersIDs);
 		TestGame.PressBackToMap();
 		string army = BattleTests.Army();
@@ -365,8 +364,9 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
-	// The event location, locked below its rank, is bought for gems from its choose level window: Play comes on
-	// and plays it the same day; once the daily reset has passed the purchase, the location asks to be bought again.
+	// The event location, locked below its rank, is bought for gems from its choose level window, which names its
+	// availability (open every day: the refresh countdown, in both languages): Play comes on and plays it the same
+	// day; once the daily reset has passed the purchase, the location asks to be bought again.
 	[Fact]
 	public void BoughtLocationIsPlayedThatDayAndLockedAfterTheReset()
 	{
@@ -378,6 +378,12 @@ public class EconomyTests
 		MapTests.Tap(location);
 		TestGame.Frames(30);
 		Transform bottom = WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Bottom");
+		UILabel days = WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Middle/InformLabels/LevelFirstDescr_TF").GetComponent<UILabel>();
+		Assert.Matches(@"^Refreshes in \d\d:\d\d:\d\d$", days.text);
+		Localization.instance.currentLanguage = Language.Russian;
+		TestGame.Frames(1);
+		Assert.Matches(@"^Обновится через \d\d:\d\d:\d\d$", days.text);
+		Localization.instance.currentLanguage = Language.English;
 		Click(bottom.Find("UnlockButton"));
 		TestGame.Frames(10);
 		Click(UnlockLocationWindow.instance.transform.Find("OkButton"));
