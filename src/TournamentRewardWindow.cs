@@ -453,7 +453,7 @@ public class TournamentRewardWindow : WindowScriptCore<TournamentRewardWindow>
                 // Small non-zero percentiles are raised to 0.01 so they never read as zero next to
                 // the first-place text.
                 procent = Math.Max(procent, 0.01f);
-                string procentStr = MyUtil.FloatToStr(procent);
+                string procentStr = MyUtil.FloatToStr(procent * 100f) + "%";
                 upperText = Localization.instance.Get("#player_top_place_procentile").Replace("%val%", procentStr);
             }
         }

@@ -68,7 +68,7 @@ public class MonsterTests : IDisposable
 
 	static Transform Backpack(string path) { return WindowScriptCore<BackPackWindow>.instance.transform.Find(path); }
 
-	// The direwolf's recipe: a wolf and an imp, both from level 5, and 500 gold.
+	// The direwolf's recipe: a wolf (a golden one) and an imp, both from level 5, and 500 gold.
 	[Fact]
 	public void EvolveTakesTheRecipesIngredientsAndPriceAndASecondTryWithoutThemIsRefused()
 	{
@@ -79,7 +79,8 @@ public class MonsterTests : IDisposable
 			UserDataStorage.dataobj.AddRecipe(6);
 			UserDataStorage.Gold = 1000;
 			UserDataStorage.dataobj.army_monsters.Find(m => m.monster_id == 2).Exp = 100000;
-			Own(2, 100000);
+			MonsterData golden = Own(2, 100000);
+			golden.ApplyInbornModifiers(golden.CreateFullMegaEvolveInbornModifier(withEvo: false, withGold: true)); // as an elite summon makes it
 			Own(4, 100000);
 		});
 
@@ -87,6 +88,12 @@ public class MonsterTests : IDisposable
 		TestGame.Frames(60);
 		DoubleTap(InBackpack(2));
 		DoubleTap(InBackpack(4));
+		// the preview over the result: the golden wolf's 20% and the mega evolve's 10% (both at their top level),
+		// under the direwolf's maximum (Monsters.xml: 0.5)
+		Transform inborn = EvolveWindow.instance.transform.Find("EvolveContainer/InbornDescr");
+		Assert.Equal("+30%", inborn.Find("Label").GetComponent<UILabel>().text);
+		Assert.Equal(Localization.instance.Get("#evolve_inborn_origin_main_line").Replace("%val%", "20") + "\n"
+			+ Localization.instance.Get("#evolve_inborn_origin_megaevolve").Replace("%val%", "10") + "\n", inborn.GetComponent<DescriptionShower>().tipString);
 		PressEvolve();
 
 		Assert.Equal(500, (int)UserDataStorage.Gold);

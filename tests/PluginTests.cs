@@ -58,6 +58,12 @@ public class PluginTests
 		// the gem packs (Bank_Items.xml rows 1-3, one day) show their amount; only the 30 days' lot reads as a ticket
 		Assert.Equal(new[] { "100", "550", "1200" }, items.Where(i => Label(i, "ResourceCount_TF").enabled).Select(i => System.Text.RegularExpressions.Regex.Match(Label(i, "ResourceCount_TF").text, @"^\d+").Value));
 		Assert.Equal(new[] { "ticket_1" }, items.Where(i => Label(i, "ResourceTicketCount_TF").enabled).Select(i => i.Data.name));
+		// each gem pack's bonus line, and the item (Items.xml) that it shows and a paid purchase gives
+		// (UserDataBankModule.ApplyBankItem): a health potion, an attack potion, a resurrection
+		var packs = items.Where(i => i.Data.days == 1).ToArray();
+		Assert.All(packs, i => Assert.Equal(Localization.instance.Get("#bank_bonus_item_label"), Label(i, "OneTime_Label").text));
+		Assert.Equal(new[] { "ITEM:1", "ITEM:3", "ITEM:5" }, packs.Select(i => i.Data.bonusShowReward.Type + ":" + i.Data.bonusShowReward.item_reward_id));
+		Assert.Equal(new[] { "ITEM:1", "ITEM:3", "ITEM:5" }, packs.Select(i => i.Data.bonusReward.Type + ":" + i.Data.bonusReward.item_reward_id));
 		string failed = null;
 		System.Action<PurchasableItem> onFailed = p => failed = p.Id;
 		Unibiller.onPurchaseFailed += onFailed;

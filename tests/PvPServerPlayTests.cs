@@ -208,6 +208,36 @@ public class PvPServerPlayTests : ServerPlayTest
 		Assert.False(UserDataStorage.HasTournamentRewards());
 		Assert.Equal(gold + 50, UserDataStorage.Gold);
 		TestGame.AssertNoExceptions();
+
+		// the tournament's last day (Events.xml: 31.12.2037, within the client's 32-bit clock): B takes the day before's
+		// reward and wins again; the day after, A, second of the league, reads the final results: the final
+		// columns' top place (20 gems) and its place as a share of the team of ten (top 10%), in both languages
+		TimeSpan lastDay = new DateTime(2037, 12, 31, 12, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow;
+		GameServer.Server.ClockShift = lastDay;
+		Start(b);
+		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
+		TestGame.RealFrames(5);
+		Click(TournamentRewardWindow.instance.transform.Find("Bottom/OkButton"));
+		TestGame.RealFrames(60);
+		BWinsAgainstA();
+		GameServer.Server.ClockShift = lastDay + TimeSpan.FromDays(1);
+		Start(a);
+		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
+		TestGame.RealFrames(5);
+		Transform final = TournamentRewardWindow.instance.transform;
+		Assert.EndsWith(Localization.instance.Get("#tournament_reward_final").Replace("%val%", "4383"), final.Find("Top/Title_TF").GetComponent<UILabel>().text);
+		Assert.Equal("20", final.Find("Center/RewardContainer/RewardCount_TF").GetComponent<UILabel>().text);
+		Assert.Equal(new LevelReward(20, "gems").GetInterfaceSpriteByType(), final.Find("Center/RewardContainer/Reward_Sprite").GetComponent<UISprite>().spriteName);
+		Assert.Equal("Your place: top 10% of your league", final.Find("Bottom/DescrContainer/League_Result/League_TF").GetComponent<UILabel>().text);
+		TestGame.AssertNoExceptions();
+		// the language chosen (as the More window keeps it) is Russian at A's next start, the rewards still waiting
+		Localization.instance.SetPreferedLanguage(Language.Russian);
+		PlayerPrefs.Save();
+		Start(a);
+		TestGame.RunUntilAnswered(() => TournamentRewardWindow.IsInstantiatedAndShown());
+		TestGame.RealFrames(5);
+		Assert.Equal("Ваше место: лучшие 10% лиги", TournamentRewardWindow.instance.transform.Find("Bottom/DescrContainer/League_Result/League_TF").GetComponent<UILabel>().text);
+		TestGame.AssertNoExceptions();
 	}
 
 	[Fact]

@@ -69,7 +69,7 @@ public class WindowJobTests
 	}
 
 	// Nine summons of the gold lot (Summon_Items.xml row 1: elite pity past 5 summons, give or take 2, then past 10):
-	// the first four are ordinary, pity makes one elite (gold inborn modifier) by the ninth, and only one.
+	// the first four are ordinary, pity makes one elite (gold inborn modifier) by the ninth, and only one; its info shows its gold tip.
 	[Fact]
 	public void SummonsAreOrdinaryUntilThePityIntervalMakesOneElite()
 	{
@@ -79,15 +79,25 @@ public class WindowJobTests
 		ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, 1);
 		TestGame.Frames(60);
 		var elite = new List<bool>();
+		string tip = null; // the golden mark's tip in the info the summon shows, and the elite's rarity
+		MonsterData.Rarity rarity = MonsterData.Rarity.NO;
 		for (int i = 0; i < 9; i++)
 		{
 			Click(SummonWindow.instance.ItemsController.GetTransformOfLotWithId(1).Find("SummonButton"));
 			TestGame.Frames(60);
 			elite.Add(UserDataStorage.BackPack_Monsters.OrderBy(m => m.real_id).Last().HasInbornModifierType(ModifierType.GOLD));
+			if (elite.Last())
+			{
+				tip = MonsterInfoWindow.instance.transform.Find("Left/MonsterContainer/MonsterPlusIndicator").GetComponent<DescriptionShower>().tipString;
+				rarity = UserDataStorage.BackPack_Monsters.OrderBy(m => m.real_id).Last().rarity;
+			}
 		}
 
 		Assert.DoesNotContain(true, elite.Take(4));
 		Assert.Single(elite, true);
+		// the elite reads its gold bonus and the maximum of its Monsters.xml row: common 20% (max 0.4), uncommon 30% (max 0.5)
+		bool common = rarity == MonsterData.Rarity.COMMON;
+		Assert.Equal(Localization.instance.Get("#hint_monster_plus_gold").Replace("%val%", common ? "20" : "30").Replace("%maxVal%", common ? "40" : "50"), tip);
 		Assert.Equal(0, UserDataStorage.Gold);
 		TestGame.AssertNoExceptions();
 	}
