@@ -668,6 +668,18 @@ public partial class UserDataStorage
 			result.ApplyInbornModifiers(ingredient.inbornModificator, true, true, ingredient.next_evolve_step != result.monster_id);
 			RemoveOwnMonster(ingredient);
 		}
+		// as the evolve window reckons it: the mega bonus when every ingredient is at its top level, none for EVO and
+		// Orb, gold from the full mega-evolve value
+		if (ingredients.TrueForAll(x => x.level == x.max_level))
+			result.ApplyInbornModifiers(result.CreateMegaInbornMod(), true, false, false);
+		if (result.HasInbornModifier)
+		{
+			bool none = result.monster_class == MonsterData.Class.EVO || result.monster_class == MonsterData.Class.Orb;
+			if (none)
+				result.inbornModificator.modifier = 0f;
+			result.inbornModificator.modifierType = none ? ModifierType.NONE : Mathf.RoundToInt(result.inbornModificator.modifier * 100)
+				>= Mathf.RoundToInt(result.CreateFullMegaEvolveInbornModifier(false, true, true).modifier * 100) ? ModifierType.GOLD : ModifierType.GREEN;
+		}
 		Gold -= price;
 		PlaceMonsterToBackpack(result, true, true, warlord_evolved, backpack_evolved);
 		QuestHandler.GetSignal(QuestHandler.QuestSignal.MonsterEvolved, result);

@@ -99,6 +99,7 @@ public class MonsterTests : IDisposable
 		Assert.Equal(500, (int)UserDataStorage.Gold);
 		MonsterData direwolf = UserDataStorage.BackPack_Monsters.Single(m => m.monster_id == 6);
 		Assert.True(direwolf.real_id > 0);
+		Assert.Equal(30, Mathf.RoundToInt(direwolf.inbornModificator.modifier * 100)); // as its preview showed
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 2);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4);
 
