@@ -123,6 +123,11 @@ public class FieldCreator
 	{
 		LevelData level = SetCurrentLevel(map_level);
 		ClearField(false);
+		// the field, the army and the skies where the first level of a run has them, not where the last level scrolled to
+		FieldArmyController.ResetArmyPosition();
+		FieldController field = FieldController.instance;
+		field.TilesContainer.localPosition = field.MonsterAndObjects.localPosition = field.EffectContainer.localPosition = Vector3.zero;
+		field._sky_1.transform.localPosition = field._sky_2.transform.localPosition = Vector3.zero;
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
 		guarantMonsters = new List<int>(level.guaranteed_ids);

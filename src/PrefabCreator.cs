@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Makes the game's objects from their prefabs ("Prefabs/&lt;name&gt;" in Resources) under a parent at a local
-/// position, and gives them their data.
+/// position (the drops of a killed monster: a set, a reward, a rune, at the world point they are given), and gives
+/// them their data.
 /// </summary>
 public static class PrefabCreator
 {
@@ -113,25 +114,28 @@ public static class PrefabCreator
 		return chest;
 	}
 
-	public static DroppedSet CreateDroppedSet(Transform parent, Vector3 localPosition, Vector2 coords, SetData data)
+	public static DroppedSet CreateDroppedSet(Transform parent, Vector3 position, Vector2 coords, SetData data)
 	{
-		DroppedSet set = Create<DroppedSet>("DroppedSet", parent, localPosition);
+		DroppedSet set = Create<DroppedSet>("DroppedSet", parent, position);
+		set.transform.position = position;
 		set.collectedSet = data;
 		set.Coords = coords;
 		return set;
 	}
 
-	public static RewardItem CreateRewardItem(Transform parent, Vector3 localPosition, Vector2 coords, LevelReward data)
+	public static RewardItem CreateRewardItem(Transform parent, Vector3 position, Vector2 coords, LevelReward data)
 	{
-		RewardItem item = Create<RewardItem>("RewardItem", parent, localPosition);
+		RewardItem item = Create<RewardItem>("RewardItem", parent, position);
+		item.transform.position = position;
 		item.Data = data;
 		item.Coords = coords;
 		return item;
 	}
 
-	public static Rune CreateRune(Transform parent, Vector3 localPosition, Vector2 coords, RuneData data)
+	public static Rune CreateRune(Transform parent, Vector3 position, Vector2 coords, RuneData data)
 	{
-		Rune rune = Create<Rune>("Rune", parent, localPosition);
+		Rune rune = Create<Rune>("Rune", parent, position);
+		rune.transform.position = position;
 		rune.Data = data;
 		rune.Coords = coords;
 		return rune;

@@ -54,8 +54,8 @@ public class Rune :FieldItem
 
 		transform.localScale = new Vector3 (0.4f, 0.4f, 1f);
 
-		// The "%val%" placeholder is replaced with the value truncated to an int.
-		GetComponent<RuneDescription> ().RuneDescr = Localization.instance.Get ("#rune_hint_"+Data.id+"_descr").Replace ("%val%", (int)Data.val +string.Empty);
+		// The "%val%" placeholder is replaced with the value the battle applies: a percent rune's fraction as a whole percent (0.05 is 5%).
+		GetComponent<RuneDescription> ().RuneDescr = Localization.instance.Get ("#rune_hint_"+Data.id+"_descr").Replace ("%val%", Data.isProcent ? Mathf.RoundToInt(Data.val * 100f) + "%" : (int)Data.val + string.Empty);
 		GetComponent<RuneDescription> ().RuneTitle = Localization.instance.Get ("#rune_hint_"+Data.id+"_title");
 		HOTween.To(Image, ACTIVATION_TIME, new TweenParms().Prop ("alpha", 1));
 		HOTween.To(transform, ACTIVATION_TIME, new TweenParms().Prop ("localScale", new Vector3 (1f, 1f, 1f)));

@@ -23,12 +23,47 @@ public class BattleTests : IDisposable
 		return shown;
 	}
 
-	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards.
+	/// <summary>A point's screen x (pixels from the left of the 1280 wide screen) as the battle's camera shows it.</summary>
+	static float ScreenX(Vector3 point)
+	{
+		float left = Initializer.UI_camera.ScreenToWorldPoint(Vector3.zero).x, right = Initializer.UI_camera.ScreenToWorldPoint(new Vector3(Screen.width, 0f, 0f)).x;
+		return (point.x - left) / (right - left) * Screen.width;
+	}
+
+	/// <summary>At the start of the given level: its enemies stand ahead of the army, on screen right of the army's front
+	/// (541 at a run's first level; a level that kept the last one's scroll drew them at 343-541, or at 46).</summary>
+	static void AssertEnemiesAheadAtTheStartOf(MapLevelDataObscured level)
+	{
+		TestGame.RunUntil(() =>
+		{
+			bool started = UserDataStorage.currentLevel != null && UserDataStorage.currentLevel.mapLevel == level && FieldController.inField;
+			if (!started && BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return started && FieldController.instance.EnemyMonsters.Count > 0;
+		}, 5000);
+		float front = FieldArmyController.instance.ArmyUnits.Max(u => ScreenX(u.transform.position));
+		Assert.Equal(541, front);
+		Assert.All(FieldController.instance.EnemyMonsters, e => Assert.InRange(ScreenX(e.transform.position), front + 1, Screen.width));
+	}
+
+	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards; the
+	// coin bag that a killed enemy drops on level 1 lands on its tile, and each level's enemies stand ahead of the army
+	// at its start, level 2's and the next one's, 1-1-3 from the map, too.
 	[Fact]
 	public void ArmyKillsTheEnemiesAndTheWindowShowsTheVictoryRewards()
 	{
 		TestGame.StartOffline(0);
 
+		RewardItem bag = null;
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return (bag = FieldCreator.instance.FieldItems.OfType<RewardItem>().FirstOrDefault()) != null;
+		}, 5000);
+		TestGame.Frames(15); // its jump
+		Assert.True(FieldCreator.instance.FieldTiles.Single(t => t.Coords == bag.Coords).Collided(bag.transform.position));
+		AssertEnemiesAheadAtTheStartOf(MapLevelDataObscured.SecondLevel);
 		LevelCompletedWindow window = Fight();
 
 		Assert.Equal(MapLevelDataObscured.SecondLevel, UserDataStorage.currentLevel.mapLevel);
@@ -38,6 +73,13 @@ public class BattleTests : IDisposable
 		// level 2's gold and healing potion; the last card offers the ticket lot whose level-gold booster would add to the collected gold
 		Assert.Equal(new[] { "GOLD:60", "ITEM:1", "GOLD:5", "LevelGold:20" }, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>()
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
+
+		TestGame.PressBackToMap();
+		MapLevelDataObscured third = new MapLevelDataObscured("Level_1_1_3", "Sector");
+		UserDataStorage.SaveUserBeforeLevelStart();
+		BattlefieldWindow.ShowBattleWindow(third);
+		AssertEnemiesAheadAtTheStartOf(third);
+		TestGame.AssertNoExceptions();
 	}
 
 	/// <summary> The army's monsters and their places. </summary>
