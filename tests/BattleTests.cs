@@ -23,13 +23,48 @@ public class BattleTests : IDisposable
 		return shown;
 	}
 
-	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards.
-	// Further on the story (its levels up to 1-5-1 done), the start army wins level 1-5-2, the brute alone.
+	/// <summary>A point's screen x (pixels from the left of the 1280 wide screen) as the battle's camera shows it.</summary>
+	static float ScreenX(Vector3 point)
+	{
+		float left = Initializer.UI_camera.ScreenToWorldPoint(Vector3.zero).x, right = Initializer.UI_camera.ScreenToWorldPoint(new Vector3(Screen.width, 0f, 0f)).x;
+		return (point.x - left) / (right - left) * Screen.width;
+	}
+
+	/// <summary>At the start of the given level: its enemies stand ahead of the army, on screen right of the army's front
+	/// (541 at a run's first level; a level that kept the last one's scroll drew them at 343-541, or at 46).</summary>
+	static void AssertEnemiesAheadAtTheStartOf(MapLevelDataObscured level)
+	{
+		TestGame.RunUntil(() =>
+		{
+			bool started = UserDataStorage.currentLevel != null && UserDataStorage.currentLevel.mapLevel == level && FieldController.inField;
+			if (!started && BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return started && FieldController.instance.EnemyMonsters.Count > 0;
+		}, 5000);
+		float front = FieldArmyController.instance.ArmyUnits.Max(u => ScreenX(u.transform.position));
+		Assert.Equal(541, front);
+		Assert.All(FieldController.instance.EnemyMonsters, e => Assert.InRange(ScreenX(e.transform.position), front + 1, Screen.width));
+	}
+
+	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards; the
+	// coin bag that a killed enemy drops on level 1 lands on its tile, and each level's enemies stand ahead of the army
+	// at its start, level 2's and, from the map, 1-5-2's. Further on the story (its levels up to 1-5-1 done), the start
+	// army wins 1-5-2, the brute alone.
 	[Fact]
 	public void ArmyKillsTheEnemiesAndTheWindowShowsTheVictoryRewards()
 	{
 		TestGame.StartOffline(0);
 
+		RewardItem bag = null;
+		TestGame.RunUntil(() =>
+		{
+			if (BattlefieldWindow.IsInstantiatedAndShown() && FieldController.instance != null && !FieldController.LevelEnded && !FieldController.instance.movementModule.isMoving)
+				BattlefieldWindow.AutoMoveForward();
+			return (bag = FieldCreator.instance.FieldItems.OfType<RewardItem>().FirstOrDefault()) != null;
+		}, 5000);
+		TestGame.Frames(15); // its jump
+		Assert.True(FieldCreator.instance.FieldTiles.Single(t => t.Coords == bag.Coords).Collided(bag.transform.position));
+		AssertEnemiesAheadAtTheStartOf(MapLevelDataObscured.SecondLevel);
 		LevelCompletedWindow window = Fight();
 
 		Assert.Equal(MapLevelDataObscured.SecondLevel, UserDataStorage.currentLevel.mapLevel);
@@ -44,7 +79,9 @@ public class BattleTests : IDisposable
 		foreach (string level in new[] { "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1" })
 			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
 		UserDataStorage.SaveUserBeforeLevelStart();
-		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_5_2", "Sector"));
+		MapLevelDataObscured brute = new MapLevelDataObscured("Level_1_5_2", "Sector");
+		BattlefieldWindow.ShowBattleWindow(brute);
+		AssertEnemiesAheadAtTheStartOf(brute);
 		Fight();
 		Assert.True(FieldController.JustWon);
 		Assert.DoesNotContain(7, UserDataStorage.KnownMonstersIDs);
