@@ -123,11 +123,7 @@ public class FieldCreator
 	{
 		LevelData level = SetCurrentLevel(map_level);
 		ClearField(false);
-		// the field, the army and the skies where the first level of a run has them, not where the last level scrolled to
-		FieldArmyController.ResetArmyPosition();
-		FieldController field = FieldController.instance;
-		field.TilesContainer.localPosition = field.MonsterAndObjects.localPosition = field.EffectContainer.localPosition = Vector3.zero;
-		field._sky_1.transform.localPosition = field._sky_2.transform.localPosition = Vector3.zero;
+		ResetFieldPosition();
 		currentDecor = level.decorName;
 		dialogIndicators = new Dictionary<int, int>(level.npcDialogs);
 		guarantMonsters = new List<int>(level.guaranteed_ids);
@@ -412,6 +408,7 @@ public class FieldCreator
 	public void CreateMultiplayerTiles(PVPPlayer enemy)
 	{
 		ClearField(false);
+		ResetFieldPosition();
 		// a fight from the map before any level was played: the field of the player's last level
 		if (Level == null)
 			SetCurrentLevel(new MapLevelDataObscured(UserDataStorage.lastSectorId, UserDataStorage.lastLocationId, UserDataStorage.lastLevelId, "Level", "Sector"));
@@ -431,6 +428,15 @@ public class FieldCreator
 			Vector2 coords = new Vector2(1f - save.ArmyPlace.x, save.ArmyPlace.y);
 			PlaceMonster(monster, FieldPosition(coords), coords, true);
 		}
+	}
+
+	/// <summary> The field, the army and the skies where the first level of a run has them, not where the last fight scrolled to. </summary>
+	static void ResetFieldPosition()
+	{
+		FieldArmyController.ResetArmyPosition();
+		FieldController field = FieldController.instance;
+		field.TilesContainer.localPosition = field.MonsterAndObjects.localPosition = field.EffectContainer.localPosition = Vector3.zero;
+		field._sky_1.transform.localPosition = field._sky_2.transform.localPosition = Vector3.zero;
 	}
 
 	/// <summary>

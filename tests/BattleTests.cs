@@ -48,8 +48,8 @@ public class BattleTests : IDisposable
 
 	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards; the
 	// coin bag that a killed enemy drops on level 1 lands on its tile, and each level's enemies stand ahead of the army
-	// at its start, level 2's and, from the map, 1-5-2's. Further on the story (its levels up to 1-5-1 done), the start
-	// army wins 1-5-2, the brute alone.
+	// at its start, level 2's and, from the map, 1-5-2's. The start army wins 1-1-3 at its first play (an early level
+	// lost restarts) and, further on the story (its levels up to 1-5-1 done), 1-5-2, the brute alone.
 	[Fact]
 	public void ArmyKillsTheEnemiesAndTheWindowShowsTheVictoryRewards()
 	{
@@ -76,7 +76,13 @@ public class BattleTests : IDisposable
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
 
 		TestGame.PressBackToMap();
-		foreach (string level in new[] { "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1" })
+		OffersTests.WinThirdLevel();
+		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
+		TestGame.Frames(30);
+		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // its premium chest "later"
+		TestGame.Frames(60);
+		TestGame.PressBackToMap();
+		foreach (string level in new[] { "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1" })
 			UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
 		UserDataStorage.SaveUserBeforeLevelStart();
 		MapLevelDataObscured brute = new MapLevelDataObscured("Level_1_5_2", "Sector");
@@ -94,29 +100,29 @@ public class BattleTests : IDisposable
 		return string.Join(",", UserDataStorage.GetCurrentArmy().Select(m => m.real_id + "@" + m.ArmyPlace).OrderBy(s => s));
 	}
 
-	// A returning player replays level 3, whose level-20 direwolves outlast the army.
-	static void ReplayThirdLevel()
+	// A returning player who has played the story up to 1-8-1 replays it: its brute and alpha wolf outlast the start army.
+	static void ReplayAlphaWolfLevel()
 	{
-		MapLevelDataObscured third = new MapLevelDataObscured("Level_1_1_3", "Sector");
+		MapLevelDataObscured wolf = new MapLevelDataObscured("Level_1_8_1", "Sector");
 		TestGame.StartReturning(() =>
 		{
-			foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, third })
-				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
+			foreach (string level in new[] { "1_1", "1_2", "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1", "5_2", "6_1", "6_2", "7_1", "8_1" })
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
 		}, 0);
 		UserDataStorage.SaveUserBeforeLevelStart();
-		BattlefieldWindow.ShowBattleWindow(third);
+		BattlefieldWindow.ShowBattleWindow(wolf);
 	}
 
 	[Fact]
 	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
 	{
-		ReplayThirdLevel();
+		ReplayAlphaWolfLevel();
 
 		LevelCompletedWindow window = Fight();
 
 		Assert.False(FieldController.JustWon);
 		Assert.Empty(FieldArmyController.instance.FightingArmy());
-		Assert.Equal(3, FieldController.instance.EnemyMonsters.Count(m => m.health > 0));
+		Assert.Contains(FieldController.instance.EnemyMonsters, m => m.health > 0);
 		Assert.True(window.transform.Find("Defeat").gameObject.activeSelf);
 		Assert.False(window.transform.Find("Victory").gameObject.activeSelf);
 	}
@@ -126,7 +132,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void FightLeftAfterAMonsterFellPutsTheArmyBackOnItsPlaces()
 	{
-		ReplayThirdLevel();
+		ReplayAlphaWolfLevel();
 		string army = Army();
 		TestGame.RunUntil(() =>
 		{

@@ -69,7 +69,7 @@ public class OffersTests : IDisposable
 	}
 
 	// Level 1-1-3 played and won, its result windows pressed up to the collected chests.
-	static void WinThirdLevel()
+	internal static void WinThirdLevel()
 	{
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_1_3", "Sector"));
@@ -95,7 +95,7 @@ public class OffersTests : IDisposable
 	[Fact]
 	public void PremiumChestWonOnLevel3IsOpenedForGemsThenFreeAndAnotherDestroyedFromTheBackpack()
 	{
-		// the player's army: two level-20 elite direwolves beside the warlord (the level's enemies are level-20 direwolves)
+		// the player's army: two level-20 elite direwolves beside the warlord
 		ReturnWith(() =>
 		{
 			var army = UserDataStorage.dataobj.army_monsters;
