@@ -164,16 +164,7 @@ public class BattleTests : IDisposable
 		UserDataStorage.Rage = 0;
 
 		Fight();
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-			}
-			return NewLevelWindow.IsInstantiatedAndShown();
-		});
+		TestGame.PressResultsUntil(NewLevelWindow.IsInstantiatedAndShown);
 		TestGame.Frames(10);
 		Assert.Equal("Получен новый ранг!", WindowScriptCore<NewLevelWindow>.instance.transform.Find("Title_TF").GetComponent<UILabel>().text);
 		TestGame.PressBackToMap();

@@ -161,19 +161,10 @@ public class IntroAndBattleTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// After a won level: the victory and experience windows' buttons, until the capture window is shown.
+	// After a won level: the result windows' buttons, until the capture window is shown.
 	static CaptureInfoWindow PressToCapture()
 	{
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-			}
-			return CaptureInfoWindow.IsInstantiatedAndShown();
-		});
+		TestGame.PressResultsUntil(CaptureInfoWindow.IsInstantiatedAndShown);
 		return WindowScriptCore<CaptureInfoWindow>.instance;
 	}
 

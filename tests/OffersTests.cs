@@ -75,17 +75,7 @@ public class OffersTests : IDisposable
 		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_1_3", "Sector"));
 		BattleTests.Fight();
 		Assert.True(FieldController.JustWon);
-		int n = 0;
-		TestGame.RunUntil(() =>
-		{
-			if (++n % 60 == 0)
-			{
-				if (LevelCompletedWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
-				if (ExperienceUpWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
-				if (NewLevelWindow.IsInstantiatedAndShown()) TestGame.Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
-			}
-			return CollectInfoWindow.IsInstantiatedAndShown();
-		});
+		TestGame.PressResultsUntil(CollectInfoWindow.IsInstantiatedAndShown);
 		TestGame.Frames(60);
 	}
 

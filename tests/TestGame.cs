@@ -198,6 +198,24 @@ static class TestGame
 		}
 	}
 
+	/// <summary>After a won level: the victory, experience and new-rank windows' buttons, as a player presses them, until
+	/// the window that is waited for is shown.</summary>
+	public static void PressResultsUntil(Func<bool> shown)
+	{
+		int n = 0;
+		RunUntil(() =>
+		{
+			if (shown()) return true;
+			if (++n % 60 == 0)
+			{
+				if (LevelCompletedWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<LevelCompletedWindow>.instance, "Victory/OkButton");
+				if (ExperienceUpWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<ExperienceUpWindow>.instance, "ContinueButton");
+				if (NewLevelWindow.IsInstantiatedAndShown()) Press(WindowScriptCore<NewLevelWindow>.instance, "OkButton");
+			}
+			return false;
+		});
+	}
+
 	/// <summary>After a level's end: takes the result windows' buttons (victory, experience, new rank, rewards,
 	/// collected items with a dropped set taken and its window closed, captures) as a player does, until the map is back.</summary>
 	public static void PressBackToMap()
