@@ -1099,7 +1099,8 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
         }
         else
         {
-            ContractHandler.instance.GetSignal("levelEnd");
+            if (!FieldController.isMultiplayer)
+                ContractHandler.instance.GetSignal("levelEnd");
             TopPanel.bankBlocked = true;
             WindowScriptCore<BattlefieldWindow>.instance.isButtonsBlocked = true;
             WindowScriptCore<NewEnemyWindow>.instance.HideNewMonster();

@@ -91,10 +91,11 @@ public class PvPServerPlayTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
 	}
 
-	/// <summary> B attacks the opponent the server found for the match log (A) and wins. </summary>
-	void BWinsAgainstA()
+	/// <summary> B attacks the opponent the server found for the match log (A) and wins; `before`: what B does on the map first. </summary>
+	void BWinsAgainstA(Action before = null)
 	{
 		Start(b);
+		before?.Invoke();
 		MatchElement opponent = Assert.Single(OpenMatchLog(), m => m.IsOpponent);
 		Assert.Equal(aId, opponent.Data.Opponent.account_id);
 		Click(opponent.transform.Find("AttackButton"));
@@ -107,9 +108,20 @@ public class PvPServerPlayTests : ServerPlayTest
 	[Fact]
 	public void FightWithAPlayerTheServerFoundIsRecordedAndAvengedFromTheMatchLog()
 	{
-		BWinsAgainstA();
+		// B, 1-7-1 played, opens 1-8's choose level window and closes it: the win pays and records none of 1-8-1's contracts
+		Start(b);
+		UserDataStorage.dataobj.levels_completed.Add(new MapLevelDataObscured("Level_1_7_1", "Sector"));
+		UserDataStorage.SaveCurrentUserData();
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		BWinsAgainstA(() =>
+		{
+			MapTests.Tap(MapManager.instance._Sectors[0].getLocationById(8));
+			Assert.True(ChooseLevelWindow.IsInstantiatedAndShown());
+			TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "TopRight/CloseBtn");
+		});
 		// 10% of A's gold (500) and the first win's strike reward (PvP_Rewards.xml)
 		Assert.Equal(500 + 50 + 100, UserDataStorage.Gold);
+		Assert.Empty(UserDataStorage.completedContracts);
 		TestGame.AssertNoExceptions();
 
 		Start(a);
