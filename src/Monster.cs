@@ -174,12 +174,12 @@ public class Monster : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the monster fading in (from transparent), or hides it at once when show is false.
+	/// Shows the monster, fading in (from transparent) when fade is true, at once when it is false.
 	/// </summary>
-	public void ShowNewTweened(bool show = true)
+	public void ShowNewTweened(bool fade = true)
 	{
-		gameObject.SetActive(show);
-		if (!show) return;
+		gameObject.SetActive(true);
+		if (!fade) return;
 		Color target = Image.color;
 		Image.color = new Color(target.r, target.g, target.b, 0f);
 		HOTween.To(Image, 0.3f, new TweenParms().Prop("color", target));

@@ -605,16 +605,16 @@ public class MonsterData
 
 	/// <summary>
 	/// The bonus a monster has after mega evolving at every step from its first form: one mega bonus
-	/// per step, with withGold the gold (elite) part, with withRainbow up to the maximum.
+	/// per step, with withGold the gold (elite) part, with capAtMax kept within the row's maximum.
 	/// </summary>
-	public InbornModifierObscured CreateFullMegaEvolveInbornModifier(bool withEvo = true, bool withGold = true, bool withRainbow = false)
+	public InbornModifierObscured CreateFullMegaEvolveInbornModifier(bool withEvo = true, bool withGold = true, bool capAtMax = false)
 	{
 		int steps = Mathf.Max(0, (int)rarity - 1);
 		float value = steps * Constants.MEGA_EVOLVE_INBORN;
 		if (withEvo) value += Constants.MEGA_EVOLVE_INBORN;
 		ModifierType type = ModifierType.GREEN;
 		if (withGold) { value += Constants.INBORN_MAX_STATS_DIFF; type = ModifierType.GOLD; }
-		if (withRainbow && maxInbornModifier > 0) { value = maxInbornModifier; type = ModifierType.RAINBOW; }
+		if (capAtMax && maxInbornModifier > 0) value = Mathf.Min(value, maxInbornModifier);
 		return new InbornModifierObscured { modifier = value, modifierType = type, monster = this };
 	}
 

@@ -100,6 +100,10 @@ public class MonsterTests : IDisposable
 		MonsterData direwolf = UserDataStorage.BackPack_Monsters.Single(m => m.monster_id == 6);
 		Assert.True(direwolf.real_id > 0);
 		Assert.Equal(30, Mathf.RoundToInt(direwolf.inbornModificator.modifier * 100)); // as its preview showed
+		// 30% is its full mega-evolve with gold (10% + 20%): a gold (elite) direwolf, its picture shown in the backpack at once
+		Assert.Equal(ModifierType.GOLD, direwolf.inbornModificator.modifierType);
+		Assert.Equal(Localization.instance.Get("#evolve_elit_help"), EvolveWindow.instance.transform.Find("MegaEvolve/buttonAncher/EvolveDescr_Label").GetComponent<UILabel>().text);
+		Assert.True(BackpackUnitsController.instance.BackPackUnits.Single(p => p.Monster_Pic.Data != null && p.Monster_Pic.Data.real_id == direwolf.real_id).Monster_Pic.gameObject.activeSelf);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 2);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4);
 
