@@ -1181,10 +1181,11 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 		string descrText = ((monster.Skills.Count <= 1 || (monster.Owner == MonsterData.OwnerType.ENEMY && !FieldController.isMultiplayer) || monster.Skills.Find((SkillData x) => x.skill_id == 10000 || x.skill_id == 10001 || x.skill_id == 10002) == null) ? raceDescr : (Localization.instance.Get("#type_" + monster.race.ToString().ToLower()) + ": " + monster.Skills.Find((SkillData x) => x.skill_id == 10000 || x.skill_id == 10001 || x.skill_id == 10002).GetDescription(monster)));
 		string bonusPercent = ((monster.inbornModificator != null && monster.inbornModificator.HasInbornBonus()) ? System.Convert.ToInt32(monster.inbornModificator.modifier * 100f).ToString() : string.Empty);
 		string bonusDescr = ((monster.inbornModificator != null && monster.inbornModificator.HasInbornBonus()) ? monster.inbornModificator.GetInbornTypeDescr().Replace("%val%", bonusPercent) : string.Empty);
-		_MonsterClassTF.text = monster.GetRaceString() + monster.GetGenderString() + ", " + monster.GetClassString() + bonusDescr;
+		string genderDescr = monster.GetGenderString() == string.Empty ? string.Empty : ", " + monster.GetGenderString();
+		_MonsterClassTF.text = monster.GetRaceString() + genderDescr + ", " + monster.GetClassString() + bonusDescr;
 		if (monster.monster_class == MonsterData.Class.Orb)
 		{
-			_MonsterClassTF.text = monster.GetClassString() + monster.GetGenderString();
+			_MonsterClassTF.text = monster.GetClassString() + genderDescr;
 		}
 		_MonsterEvoClassTF.text = monster.GetClassString();
 		_MonsterClassTF.gameObject.SetActive(monster.monster_class != MonsterData.Class.EVO && !monster.IsWall);

@@ -48,7 +48,7 @@ public class EconomyTests
 	}
 
 	// The defence potion (Items.xml row 9), sold by the item shop, unlocks at rank 5: below it the shop shows its card locked,
-	// with no buy button; the rage window still sells its full refill (row 8) for gems and uses it.
+	// with no buy button and the rank it opens at (in Russian); the rage window still sells its full refill (row 8) for gems and uses it.
 	[Fact]
 	public void ItemAboveThePlayersRankIsShownLocked()
 	{
@@ -60,8 +60,10 @@ public class EconomyTests
 		TestGame.Frames(10);
 		Click(EnergyWindow.instance.transform.Find("Bottom/Energy"));
 		TestGame.Frames(10);
+		Localization.instance.currentLanguage = Language.Russian;
 		ShopWindow.ShowShop(ShopWindow.State.ITEMS);
 		TestGame.Frames(30);
+		Localization.instance.currentLanguage = Language.English;
 		Transform items = ShopWindow.instance.itemsWindow.transform.Find("Items");
 
 		Assert.True(UserDataStorage.Level < 5);
@@ -69,6 +71,7 @@ public class EconomyTests
 		Assert.Equal(70, UserDataStorage.Gems);
 		Assert.False(items.Find("item_9/Button").gameObject.activeSelf);
 		Assert.True(items.Find("item_9/LockImage").GetComponent<UISprite>().enabled);
+		Assert.Equal("Откроется на ранге 5", items.Find("item_9/LockDescr_TF").GetComponent<UILabel>().text);
 		Assert.True(items.Find("item_8/Button").gameObject.activeSelf);
 		TestGame.AssertNoExceptions();
 	}

@@ -17,7 +17,8 @@ public class WindowJobTests
 	{
 		TestGame.StartOffline();
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.FuseUnlockLevel);
-		MonsterData target = MonsterDataHelper.GetMonsterDataById(2), fed = MonsterDataHelper.GetMonsterDataById(5);
+		MonsterData target = MonsterDataHelper.GetMonsterDataById(6), fed = MonsterDataHelper.GetMonsterDataById(5);
+		target.ApplyInbornModifiers(target.CreateMegaInbornMod()); // a direwolf as a mega evolve makes it
 		UserDataStorage.PlaceMonsterToBackpack(target);
 		UserDataStorage.PlaceMonsterToBackpack(fed);
 		int expected = target.Exp + fed.GetFuseExp(target.race);
@@ -32,8 +33,11 @@ public class WindowJobTests
 		Assert.Equal(expected, target.Exp);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.real_id == fed.real_id);
 		Assert.NotNull(UserDataStorage.GetMonsterByRealId(UserDataStorage.WarlordRealId));
-		// the wolf's skill chance (Skills.xml: 0.15) in the info shown after the fuse
-		Assert.EndsWith(Localization.instance.Get("#skill_chance").Replace("%chance%", "15") + ")", MonsterInfoWindow.instance.transform.Find("Right/MonserSkill/SkillInfo_TF").GetComponent<UILabel>().text);
+		// the direwolf's skill chance (Skills.xml: 0.25) in the info shown after the fuse; its green mark's tip (its
+		// maximum, Monsters.xml: 0.5) and its line, race and gender apart
+		Assert.EndsWith(Localization.instance.Get("#skill_chance").Replace("%chance%", "25") + ")", MonsterInfoWindow.instance.transform.Find("Right/MonserSkill/SkillInfo_TF").GetComponent<UILabel>().text);
+		Assert.Equal("Green monster: stats +10% (max 50%)", MonsterInfoWindow.instance.transform.Find("Left/MonsterContainer/MonsterPlusIndicator").GetComponent<DescriptionShower>().tipString);
+		Assert.Equal("Beast, Male, Defence, green +10%", MonsterInfoWindow.instance.transform.Find("Right/MonsterClass_TF").GetComponent<UILabel>().text);
 	}
 
 	[Fact]
