@@ -71,7 +71,7 @@ namespace GameServer
 		/// <summary> A profile as the client's PVPPlayer, with the army, warlord and skins of its committed data. </summary>
 		JObject Player(JObject p)
 		{
-			int rank = db["profiles"].Count(o => (int)o["rating"] > (int)p["rating"]) + 1;
+			int rank = db["profiles"].Count(o => (int)o["rating"] > (int)p["rating"]); // zero-based, as ratings/get_ratings
 			var data = Data(p);
 			return new JObject
 			{
@@ -103,7 +103,7 @@ namespace GameServer
 				["currentAttackerStrength"] = c.I("army_strength"), ["currentDefenderStrength"] = c.I("enemy_army_strength"),
 				["current_player_win"] = 0, ["canRevenge"] = 0, ["isRevenge"] = revenged == null ? 0 : 1, ["revengeNum"] = 0,
 				["stake"] = revenged?["stake"] ?? 0, ["guildWarId"] = c.I("guild_war_id"),
-				["freeGuildPvP"] = c.Action.EndsWith("_free"), ["finished"] = 0
+				["freeGuildPvP"] = c.Action.EndsWith("_free"), ["is_free_pvp"] = c.I("is_free_pvp"), ["finished"] = 0
 			});
 			m["matchID"] = m["id"].ToString();
 			if (revenged != null)
@@ -125,7 +125,7 @@ namespace GameServer
 		/// <summary>
 		/// A won fight adds the rating (calc_rating) and the tournament points (calc_tournament) that the client counts
 		/// for it, from the defender's army strength, and keeps the gold taken (stake) for a revenge to win back; the
-		/// defender may take revenge.
+		/// defender may take revenge. A free fight (is_free_pvp, an attack from a rating row) leaves the wins in a row as they were.
 		/// </summary>
 		JToken Finish(Ctx c)
 		{
@@ -145,7 +145,8 @@ namespace GameServer
 				if (c.S("calc_tournament") == "1")
 					AddTournamentPoints(c.Me, "PVP", points);
 			}
-			c.Me["wins"] = win ? (int)c.Me["wins"] + 1 : 0;
+			if ((int)m["is_free_pvp"] == 0)
+				c.Me["wins"] = win ? (int)c.Me["wins"] + 1 : 0;
 			m["canRevenge"] = win ? 1 : 0;
 			return new JObject
 			{
