@@ -619,6 +619,8 @@ public class GuildInfoCashed
 		GuildsAssortmentInited = true;
 		if (!GuildInfoReady)
 			CheckForAllReady();
+		if (GuildWindow.IsInstantiatedAndShown())
+			GuildWindow.instance.RecieveGuildsChanged();
 	}
 
 	public List<GuildInfoData> GetGuildsAssortment(bool update = true)
@@ -654,6 +656,8 @@ public class GuildInfoCashed
 		GuildsRatingInited = true;
 		if (!GuildInfoReady)
 			CheckForAllReady();
+		if (GuildWindow.IsInstantiatedAndShown())
+			GuildWindow.instance.RecieveGuildsChanged();
 	}
 
 	public List<GuildInfoData> GetGuildsRating(bool update = true)

@@ -160,6 +160,11 @@ public class GuildTests : ServerPlayTest
 		TestGame.RealFrames(60);
 		Assert.False(JalviRo.AllGuildInfo.PlayerInGuild());
 		Assert.Equal(20, ServerRows("members").Count);
+		// the window stays open: each tab draws its cache, then the server's answer (a full Wolves is none to join)
+		Press(window.guildButtonsPanel.transform, "GuildsAssortmentButton");
+		TestGame.RunUntilAnswered(() => ListedGuilds(window).Length == 0);
+		Press(window.guildButtonsPanel.transform, "GuildsRatingButton");
+		TestGame.RunUntilAnswered(() => Rows(window).Length == 1 && Rows(window)[0].Data.current_members == 20);
 		TestGame.AssertNoExceptions();
 	}
 
