@@ -46,10 +46,33 @@ public class BattleTests : IDisposable
 		Assert.All(FieldController.instance.EnemyMonsters, e => Assert.InRange(ScreenX(e.transform.position), front + 1, Screen.width));
 	}
 
+	// The battle's items button opens the item shop in the fight: its defence potion (Items.xml row 9) is used there
+	// (its use window confirmed), raising each army monster's defence by its 20%, and the shop is closed.
+	static void UseDefencePotion()
+	{
+		int n = 0;
+		TestGame.RunUntil(() =>
+		{
+			if (++n % 60 == 0) TestGame.Press(WindowScriptCore<BattlefieldWindow>.instance, "BottomLeft/ItemsButton");
+			return ShopWindow.IsInstantiatedAndShown();
+		});
+		TestGame.Frames(30);
+		TestGame.Press(ShopWindow.instance.itemsWindow, "Items/item_9/Button");
+		TestGame.Frames(10);
+		TestGame.Press(ItemUsageWindow.instance, "UseButton");
+		TestGame.Frames(30); // a unit's buff each 0.2 s
+		Assert.Equal(FieldArmyController.instance.ArmyUnits.Select(u => (int)((int)u.Data.defence * 0.2f)), FieldArmyController.instance.ArmyUnits.Select(u => u.Data.defence_buff));
+		TestGame.Press(ShopWindow.instance, "Bottom/BackButton");
+		TestGame.Frames(60);
+	}
+
 	// A new player: level 1 is won and leads straight to level 2, whose victory the window shows with its rewards; the
 	// coin bag that a killed enemy drops on level 1 lands on its tile, and each level's enemies stand ahead of the army
-	// at its start, level 2's and, from the map, 1-5-2's. The start army wins 1-1-3 at its first play (an early level
-	// lost restarts) and, further on the story (its levels up to 1-5-1 done), 1-5-2, the brute alone.
+	// at its start, level 2's and, from the map, 1-5-2's. Past 1-6-1 (HARD_ENEMY_STATS_LEVEL, from level 2 on, as it
+	// changes what level 1 drops), a clean win on a level not yet done adds 0.02 to the enemies' stats share (a floor of
+	// 0.5 made it 0.5 at once, enemies at +100%, and 1-1-3 never ended). The start army wins 1-1-3 at its first play (an
+	// early level lost restarts), at rank 5 with the defence potion used in the fight, and, further on the story (its
+	// levels up to 1-5-1 done), 1-5-2, the brute alone.
 	[Fact]
 	public void ArmyKillsTheEnemiesAndTheWindowShowsTheVictoryRewards()
 	{
@@ -65,7 +88,9 @@ public class BattleTests : IDisposable
 		TestGame.Frames(15); // its jump
 		Assert.True(FieldCreator.instance.FieldTiles.Single(t => t.Coords == bag.Coords).Collided(bag.transform.position));
 		AssertEnemiesAheadAtTheStartOf(MapLevelDataObscured.SecondLevel);
+		UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL));
 		LevelCompletedWindow window = Fight();
+		Assert.Equal(0.02f, UserDataStorage.EnemiesStatsCoeff, 0.001f);
 
 		Assert.Equal(MapLevelDataObscured.SecondLevel, UserDataStorage.currentLevel.mapLevel);
 		Assert.True(FieldController.JustWon);
@@ -76,7 +101,12 @@ public class BattleTests : IDisposable
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
 
 		TestGame.PressBackToMap();
-		OffersTests.WinThirdLevel();
+		UserDataStorage.dataobj.level = 5; // the rank that unlocks the defence potion, one of which is in the bag
+		ItemData potion = UserDataStorage.GetUpdatedItem(9);
+		potion.isUnlocked = true;
+		potion.count = 1;
+		OffersTests.WinThirdLevel(UseDefencePotion);
+		Assert.Equal(0, UserDataStorage.GetUpdatedItem(9).count);
 		TestGame.Press(WindowScriptCore<CollectInfoWindow>.instance, "ContainerAnchor/ItemsContainer/premium_0");
 		TestGame.Frames(30);
 		TestGame.Press(PremiumChestUnlockWindow.instance, "ButtonsPanel/DestroyButton"); // its premium chest "later"

@@ -68,11 +68,13 @@ public class OffersTests : IDisposable
 		TestGame.AssertNoExceptions();
 	}
 
-	// Level 1-1-3 played and won, its result windows pressed up to the collected chests.
-	internal static void WinThirdLevel()
+	// Level 1-1-3 played (with what the player does first in the fight, if given) and won, its result windows pressed
+	// up to the collected chests.
+	internal static void WinThirdLevel(Action first = null)
 	{
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(new MapLevelDataObscured("Level_1_1_3", "Sector"));
+		if (first != null) first();
 		BattleTests.Fight();
 		Assert.True(FieldController.JustWon);
 		TestGame.PressResultsUntil(CollectInfoWindow.IsInstantiatedAndShown);
