@@ -2738,7 +2738,7 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
                 }
                 else
                 {
-                    UserDataStorage.SetLastVictoryTime();
+                    UserDataStorage.SetLastVictoryTime(FieldController.isMultiplayer);
                     RewardWindow.instance.ShowAllLevelRewards(levelRewards, ApplyLevelRewards, !FieldController.isMultiplayer, FieldController.isMultiplayer ? 0 : -1, false);
                 }
 

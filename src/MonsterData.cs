@@ -626,8 +626,8 @@ public class MonsterData
 	public string GetInbornModifiersDescr()
 	{
 		if (!HasInbornModifier) return string.Empty;
-		return Localization.instance.Get("#inborn_modifier_descr").Replace("%val%", Mathf.RoundToInt(inbornModificator.modifier * 100) + string.Empty)
-			+ inbornModificator.GetInbornTypeDescr();
+		return (Localization.instance.Get("#inborn_modifier_descr") + inbornModificator.GetInbornTypeDescr())
+			.Replace("%val%", Mathf.RoundToInt(inbornModificator.modifier * 100) + string.Empty);
 	}
 
 	public InbornType GetMainAttribute()

@@ -981,7 +981,7 @@ public partial class UserDataStorage
 		return next_refresh_notification;
 	}
 
-	public static void SetLastVictoryTime(bool multiplayer = true)
+	public static void SetLastVictoryTime(bool multiplayer)
 	{
 		// Resets the count first if the last win was on an earlier day; this must run before
 		// lastVictoryTime is set to now.
