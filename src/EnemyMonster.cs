@@ -502,6 +502,16 @@ public class EnemyMonster : FieldMonster
 
 			MonsterData monsterData = MonsterDataHelper.GetMonsterDataById(Data.monster_id);
 			monsterData.tryGetInbornModificator(Data);
+			// Where the battle shows the elite and rainbow chance (a story level, not an evo location, once PvP is
+			// open), a monster without a bonus may come out rainbow, else elite.
+			LevelData level = UserDataStorage.currentLevel;
+			if (!monsterData.HasInbornModifier && level.mapLevel.sector_type == "Sector" && !level.isEvoLocation && UserDataStorage.LevelCompleted(MapLevelDataObscured.PvPUnlockLevel))
+			{
+				if (Common.IsChance(level.curRainbowChance))
+					monsterData.inbornModificator = new InbornModifierObscured { modifier = monsterData.maxInbornModifier, modifierType = ModifierType.RAINBOW, monster = monsterData };
+				else if (Common.IsChance(level.curEliteChance))
+					monsterData.inbornModificator = monsterData.CreateFullMegaEvolveInbornModifier(false, true, false);
+			}
 			monsterData.isEasyCapturable = Data.isEasyCapturable;
 			monsterData.isCaptureCollectingAllowed = Data.isCaptureCollectingAllowed;
 			monsterData.isCaptureDraggingAllowed = Data.isCaptureDraggingAllowed;

@@ -208,21 +208,25 @@ public class IntroAndBattleTests : IDisposable
 
 	// Once level 1-3-3 is done, a capture after a level counts the player's capture nets (Items.xml row 4): a caught
 	// imp whose roll fails is taken with the net's button for one net (the counter shows what is left), and Next
-	// puts it in the backpack.
+	// puts it in the backpack. Once PvP is open (1-6-1), the battle's elite chance can make the caught imp golden.
 	[Fact]
 	public void CaptureNetAfterLevel133TakesAFailedMonsterAndNextKeepsIt()
 	{
 		TestGame.StartReturning(() =>
 		{
-			foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, MapLevelDataObscured.capture_item_buy_unlock_level })
+			foreach (MapLevelDataObscured played in new[] { MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, MapLevelDataObscured.capture_item_buy_unlock_level, MapLevelDataObscured.PvPUnlockLevel })
 				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(played));
 		}, 0);
 		int nets = UserDataStorage.GetUpdatedItem(4).count;
 		UserDataStorage.SaveUserBeforeLevelStart();
+		// the engine's dice from a seed where the battle catches one imp, rolled elite (10% at NORMAL), whose capture roll fails
+		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(149));
 		BattlefieldWindow.ShowBattleWindow(MapLevelDataObscured.SecondLevel);
 		BattleTests.Fight();
 		CaptureInfoWindow window = PressToCapture();
 		MonsterCaptured card = window.GetComponentsInChildren<MonsterCaptured>().Single();
+		Assert.Equal("Golden monster", card.transform.Find("InbornLabel").GetComponent<UILabel>().text);
+		Assert.Equal("Inborn bonus +20%, golden +20%", card.transform.Find("Plus").GetComponent<DescriptionShower>().tipString);
 		UILabel counter = window.transform.Find("BottomLeft/ItemCount/Label").GetComponent<UILabel>();
 		Tap(card.transform.Find("Monster").GetComponent<Monster>());
 		Tap(card.transform.Find("Monster").GetComponent<Monster>());
@@ -237,6 +241,7 @@ public class IntroAndBattleTests : IDisposable
 		TestGame.Press(window, "BottomRight/NextButton");
 		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown());
 		Assert.Equal(card.monData.monster_id, UserDataStorage.BackPack_Monsters.Single().monster_id);
+		Assert.Equal(ModifierType.GOLD, UserDataStorage.BackPack_Monsters.Single().inbornModificator.modifierType);
 		TestGame.AssertNoExceptions();
 	}
 }
