@@ -217,7 +217,7 @@ public class Constants
 	public const int LOAD_TIP_ROOF = 10;
 
 	// difficulty of enemies
-	public const float MIN_ENEMY_STATS_COEFF = -0.5f;
+	public const float MIN_ENEMY_STATS_COEFF = -0.2f;
 	public const float MAX_ENEMY_STATS_COEFF = 0.5f;
 	public const float EASY_ENEMY_STATS_MINUS = 0.05f;
 	public const float HARD_ENEMY_STATS_PLUS = 0.05f;

@@ -1227,6 +1227,7 @@ public class FieldMonster : Monster
                 default:
                     break;
             }
+            buff_plus = (int)buff_plus; // the whole figure the stat took, for its text
 
             // Each nonzero change gets its own text after timeDelay seconds; the stats themselves
             // change immediately.

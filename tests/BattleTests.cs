@@ -47,7 +47,8 @@ public class BattleTests : IDisposable
 	}
 
 	// The battle's items button opens the item shop in the fight: its defence potion (Items.xml row 9) is used there
-	// (its use window confirmed), raising each army monster's defence by its 20%, and the shop is closed.
+	// (its use window confirmed), raising each army monster's defence by its 20%, as its text over the monster reads
+	// (+1, not +1.8000001; none where it adds 0), and the shop is closed.
 	static void UseDefencePotion()
 	{
 		int n = 0;
@@ -62,6 +63,7 @@ public class BattleTests : IDisposable
 		TestGame.Press(ItemUsageWindow.instance, "UseButton");
 		TestGame.Frames(30); // a unit's buff each 0.2 s
 		Assert.Equal(FieldArmyController.instance.ArmyUnits.Select(u => (int)((int)u.Data.defence * 0.2f)), FieldArmyController.instance.ArmyUnits.Select(u => u.Data.defence_buff));
+		Assert.Equal(new[] { "", "+1 Defence", "+1 Defence" }, FieldArmyController.instance.ArmyUnits.Select(u => u.transform.Find("BUFF_EffectText").GetComponent<UILabel>().text));
 		TestGame.Press(ShopWindow.instance, "Bottom/BackButton");
 		TestGame.Frames(60);
 	}
@@ -130,23 +132,25 @@ public class BattleTests : IDisposable
 		return string.Join(",", UserDataStorage.GetCurrentArmy().Select(m => m.real_id + "@" + m.ArmyPlace).OrderBy(s => s));
 	}
 
-	// A returning player who has played the story up to 1-8-1 replays it: its brute and alpha wolf outlast the start army.
-	static void ReplayAlphaWolfLevel()
+	// A returning player who has played the story up to 1-8-1 plays it (or replays it): its brute and alpha wolf outlast
+	// the start army.
+	static void PlayAlphaWolfLevel(bool replay)
 	{
 		MapLevelDataObscured wolf = new MapLevelDataObscured("Level_1_8_1", "Sector");
 		TestGame.StartReturning(() =>
 		{
-			foreach (string level in new[] { "1_1", "1_2", "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1", "5_2", "6_1", "6_2", "7_1", "8_1" })
+			foreach (string level in new[] { "1_1", "1_2", "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1", "5_2", "6_1", "6_2", "7_1", "8_1" }.SkipLast(replay ? 0 : 1))
 				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
 		}, 0);
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(wolf);
 	}
 
+	// A first play, its enemies' stats following the army's health share: the fight ends (with a floor of -0.5 it stood still).
 	[Fact]
 	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
 	{
-		ReplayAlphaWolfLevel();
+		PlayAlphaWolfLevel(false);
 
 		LevelCompletedWindow window = Fight();
 
@@ -155,6 +159,7 @@ public class BattleTests : IDisposable
 		Assert.Contains(FieldController.instance.EnemyMonsters, m => m.health > 0);
 		Assert.True(window.transform.Find("Defeat").gameObject.activeSelf);
 		Assert.False(window.transform.Find("Victory").gameObject.activeSelf);
+		TestGame.AssertNoExceptions();
 	}
 
 	// A fight left from the battle (its menu, the leave confirmed) after a monster fell: the army is back on its
@@ -162,7 +167,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void FightLeftAfterAMonsterFellPutsTheArmyBackOnItsPlaces()
 	{
-		ReplayAlphaWolfLevel();
+		PlayAlphaWolfLevel(true);
 		string army = Army();
 		TestGame.RunUntil(() =>
 		{
