@@ -1099,7 +1099,7 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
         }
         else
         {
-            if (!FieldController.isMultiplayer)
+            if (!FieldController.isMultiplayer && !inBossRaid)
                 ContractHandler.instance.GetSignal("levelEnd");
             TopPanel.bankBlocked = true;
             WindowScriptCore<BattlefieldWindow>.instance.isButtonsBlocked = true;
@@ -2716,6 +2716,7 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
                     levelRewards = AllRewards.FindAll(obj => obj.Pvp_Subtype == PVPRemoteRewardSubtype.strike);
                 }
 
+                UserDataStorage.SetLastVictoryTime(FieldController.isMultiplayer);
                 if (!FieldController.isMultiplayer)
                 {
                     LevelInfoData levelInfo = LevelInfoDataHelper.GetLevelInfoData(UserDataStorage.currentLevel.mapLevel);
@@ -2738,7 +2739,6 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
                 }
                 else
                 {
-                    UserDataStorage.SetLastVictoryTime(FieldController.isMultiplayer);
                     RewardWindow.instance.ShowAllLevelRewards(levelRewards, ApplyLevelRewards, !FieldController.isMultiplayer, FieldController.isMultiplayer ? 0 : -1, false);
                 }
 

@@ -435,11 +435,16 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(140 - left, JalviRo.AllGuildInfo.GetActiveBossRaid(false).damage);
 		TestGame.AssertNoExceptions();
 
-		// Bob, whose army has grown to its highest level, is shown the raid, goes to the raid's building and fights the
-		// boss with the health it has left and kills it
+		// Bob, whose army has grown to its highest level, opens 1-8's choose level window and closes it, is shown the
+		// raid, goes to the raid's building and fights the boss with the health it has left and kills it
 		Restart(bob);
 		UserDataStorage.dataobj.army_monsters.ForEach(m => m.level = m.max_level);
 		double gold = UserDataStorage.Gold;
+		TestGame.Press(WindowScriptCore<RateGameWindow>.instance, "TopRight/CloseBtn"); // the rate prompt of his rank
+		TestGame.RealFrames(30);
+		MapTests.Tap(MapManager.instance._Sectors[0].getLocationById(8));
+		Assert.True(ChooseLevelWindow.IsInstantiatedAndShown());
+		TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "TopRight/CloseBtn");
 		OpenGuildWindow();
 		PressRaidStartOk(); // the raid he has not seen, shown once the guild is in
 		TapGuildBuilding(GuildCastleData.guildBuildingType.BOSS_RAID);
@@ -450,7 +455,8 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(left, JalviRo.AllGuildInfo.GetActiveBossRaid(false).damage);
 		Assert.Contains("BOSS_DAMAGE:" + left, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>().Where(c => c.Data != null).Select(c => c.Data.Type + ":" + c.Data.quantity));
 		TestGame.PressBackToMap();
-		Assert.Equal(gold + 90, UserDataStorage.Gold); // the level's gold rewards
+		Assert.Equal(gold + 90, UserDataStorage.Gold); // the level's gold rewards, no level contract's
+		Assert.Empty(UserDataStorage.completedContracts);
 		TestGame.AssertNoExceptions();
 
 		// each fighter back at the game is shown his place (most damage first) with its contribution, and takes the

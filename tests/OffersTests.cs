@@ -101,9 +101,11 @@ public class OffersTests : IDisposable
 				wolf.inbornModificator = wolf.CreateFullMegaEvolveInbornModifier(true, true);
 				army[i] = wolf;
 			}
-		}, MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel);
+		}, MapLevelDataObscured.FirstLevel, MapLevelDataObscured.SecondLevel, MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL);
 
+		Assert.Equal(0, UserDataStorage.GetTodayWinsCount());
 		WinThirdLevel();
+		Assert.Equal(1, UserDataStorage.GetTodayWinsCount()); // a story win, with 1-6-1 played, counts in today's wins
 		Assert.Single(UserDataStorage.BackPackChests);
 		double gems = UserDataStorage.Gems, gold = UserDataStorage.Gold;
 		WindowScriptCore<CollectInfoWindow>.instance.GetComponentsInChildren<CollectedItem>().Single(c => c.ItemType == CollectedItem.Type.PREMIUM_CHEST).GetComponent<ButtonListener>().OnClick();
