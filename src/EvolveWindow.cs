@@ -2037,7 +2037,7 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
 
         TF_text = TF_text.Replace("%stat%", inborn);
         TF_text = TF_text.Replace("%val%", persentage);
-        TF_text = TF_text.Replace("%totalVal%", totalInborn + string.Empty);
+        TF_text = TF_text.Replace("%totalVal%", Mathf.RoundToInt(100 * totalInborn) + "%");
 
 
         levels = levels.Replace("%prevLevel%", max_level_prev.ToString());

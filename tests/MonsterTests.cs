@@ -103,6 +103,7 @@ public class MonsterTests : IDisposable
 		// 30% is its full mega-evolve with gold (10% + 20%): a gold (elite) direwolf, its picture shown in the backpack at once
 		Assert.Equal(ModifierType.GOLD, direwolf.inbornModificator.modifierType);
 		Assert.Equal(Localization.instance.Get("#evolve_elit_help"), EvolveWindow.instance.transform.Find("MegaEvolve/buttonAncher/EvolveDescr_Label").GetComponent<UILabel>().text);
+		Assert.EndsWith("(total 30%)", EvolveWindow.instance.transform.Find("MegaEvolve/MegaEvolve_TF").GetComponent<UILabel>().text);
 		Assert.True(BackpackUnitsController.instance.BackPackUnits.Single(p => p.Monster_Pic.Data != null && p.Monster_Pic.Data.real_id == direwolf.real_id).Monster_Pic.gameObject.activeSelf);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 2);
 		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4);
