@@ -619,7 +619,7 @@ public class GuildInfoCashed
 		GuildsAssortmentInited = true;
 		if (!GuildInfoReady)
 			CheckForAllReady();
-		if (GuildWindow.IsInstantiatedAndShown())
+		if (GuildWindow.IsInstantiatedAndShown() && (playerGuild != null || !PlayerInGuild()))
 			GuildWindow.instance.RecieveGuildsChanged();
 	}
 
@@ -656,7 +656,7 @@ public class GuildInfoCashed
 		GuildsRatingInited = true;
 		if (!GuildInfoReady)
 			CheckForAllReady();
-		if (GuildWindow.IsInstantiatedAndShown())
+		if (GuildWindow.IsInstantiatedAndShown() && (playerGuild != null || !PlayerInGuild()))
 			GuildWindow.instance.RecieveGuildsChanged();
 	}
 

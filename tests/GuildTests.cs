@@ -94,6 +94,12 @@ public class GuildTests : ServerPlayTest
 		TestGame.RealFrames(30);
 	}
 
+	/// <summary>A field of the game-server stand-in.</summary>
+	object Stand(string field)
+	{
+		return typeof(GameServer.Server).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
+	}
+
 	[Fact]
 	public void PlayersBrowseSearchCreateJoinAndLeaveAGuild()
 	{
@@ -126,11 +132,29 @@ public class GuildTests : ServerPlayTest
 		TestGame.RunUntilAnswered(() => !window.guildsTab.WaitingForSearchGuilds);
 		TestGame.RealFrames(10);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
+		// a busy server: it answers Bob's guild summary after the requests behind it, the rating's answer lands first
+		var handlers = (System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers");
+		var summary = handlers["guilds/get_guild_summary"];
+		var rating = handlers["guilds/guilds_rating"];
+		bool rated = false;
+		handlers["guilds/guilds_rating"] = c => { rated = true; return rating(c); };
+		handlers["guilds/get_guild_summary"] = c =>
+		{
+			while (!rated)
+				typeof(GameServer.Server).GetMethod("Answer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(server, new object[] { ((System.Net.HttpListener)Stand("listener")).GetContext() });
+			System.Threading.Thread.Sleep(100); // a few frames later
+			return summary(c);
+		};
 		Press(Rows(window)[0].JoinButton);
 		TestGame.RunUntilAnswered(() => JalviRo.AllGuildInfo.PlayerInGuild() && JalviRo.GuildInfoReady());
 		TestGame.RealFrames(30);
+		handlers["guilds/get_guild_summary"] = summary;
+		handlers["guilds/guilds_rating"] = rating;
 		Assert.Equal("Wolves", JalviRo.AllGuildInfo.GetPlayerGuild(false).name);
 		Assert.Equal(PlayerGuildRank.MEMBER, JalviRo.AllGuildInfo.GetPlayerGuildRank());
+		Press(window.guildButtonsPanel.transform, "GuildsButton"); // the guilds tab, drawn with Bob's guild known
+		TestGame.RealFrames(60);
+		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
 		TestGame.AssertNoExceptions();
 
 		// the guild master makes Bob an officer (a plain member has no leave button); Bob leaves
