@@ -196,7 +196,7 @@ public class SocialTests : ServerPlayTest
 
 		Start(b);
 		FriendsWindow.ShowFriendsWindow();
-		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && FriendsWindow.instance.FriendController.ElementNum > 0);
+		TestGame.RunUntilAnswered(() => !FriendsWindow.WaitingForFriends && !FriendsWindow.WaitingForInvites && FriendsWindow.instance.FriendController.ElementNum > 0);
 		Assert.Equal(codeOfA, JalviRo.cachedFriends[0].ID);
 		Assert.Contains(codeOfA, UserDataStorage.CurFriends_IDs_List);
 		Assert.Equal("", FriendsWindow.instance.transform.Find("Center_Info_TF").GetComponent<UILabel>().text);
