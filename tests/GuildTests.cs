@@ -466,9 +466,7 @@ public class GuildTests : ServerPlayTest
 		double gold = UserDataStorage.Gold;
 		TestGame.Press(WindowScriptCore<RateGameWindow>.instance, "TopRight/CloseBtn"); // the rate prompt of his rank
 		TestGame.RealFrames(30);
-		MapTests.Tap(MapManager.instance._Sectors[0].getLocationById(8));
-		Assert.True(ChooseLevelWindow.IsInstantiatedAndShown());
-		TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "TopRight/CloseBtn");
+		MapTests.OpenAndCloseChooser(8);
 		OpenGuildWindow();
 		PressRaidStartOk(); // the raid he has not seen, shown once the guild is in
 		TapGuildBuilding(GuildCastleData.guildBuildingType.BOSS_RAID);

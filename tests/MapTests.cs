@@ -40,6 +40,14 @@ public class MapTests : IDisposable
 		TestGame.Frames(30);
 	}
 
+	// A location's choose level window, opened by a tap on its point and closed by its close button.
+	internal static void OpenAndCloseChooser(int location_id)
+	{
+		Tap(LevelPoint(location_id));
+		Assert.True(ChooseLevelWindow.IsInstantiatedAndShown());
+		TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "TopRight/CloseBtn");
+	}
+
 	static bool Shown(string window)
 	{
 		return WindowManager.instance.windows.TryGetValue(window, out WindowScript w) && w.isShown;

@@ -113,12 +113,7 @@ public class PvPServerPlayTests : ServerPlayTest
 		UserDataStorage.dataobj.levels_completed.Add(new MapLevelDataObscured("Level_1_7_1", "Sector"));
 		UserDataStorage.SaveCurrentUserData();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
-		BWinsAgainstA(() =>
-		{
-			MapTests.Tap(MapManager.instance._Sectors[0].getLocationById(8));
-			Assert.True(ChooseLevelWindow.IsInstantiatedAndShown());
-			TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "TopRight/CloseBtn");
-		});
+		BWinsAgainstA(() => MapTests.OpenAndCloseChooser(8));
 		// 10% of A's gold (500) and the first win's strike reward (PvP_Rewards.xml)
 		Assert.Equal(500 + 50 + 100, UserDataStorage.Gold);
 		Assert.Empty(UserDataStorage.completedContracts);
