@@ -1722,6 +1722,7 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
 
             GoToMap(WindowScriptCore<DefeatConfirmationWindow>.NAME);
         }
+        MoveMonstersController.SetMoveEnabled(true);
 
         if (FieldController.isMultiplayer)
         {

@@ -141,12 +141,14 @@ public class BattleTests : IDisposable
 		{
 			foreach (string level in new[] { "1_1", "1_2", "1_3", "2_1", "2_2", "2_3", "3_1", "3_2", "3_3", "4_1", "4_2", "5_1", "5_2", "6_1", "6_2", "7_1", "8_1" }.SkipLast(replay ? 0 : 1))
 				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured("Level_1_" + level, "Sector")));
+			MonsterTests.Own(4);
 		}, 0);
 		UserDataStorage.SaveUserBeforeLevelStart();
 		BattlefieldWindow.ShowBattleWindow(wolf);
 	}
 
 	// A first play, its enemies' stats following the army's health share: the fight ends (with a floor of -0.5 it stood still).
+	// Back on the map the army is rearranged by drags, as after a win (the defeat had left moves off).
 	[Fact]
 	public void StrongEnemiesKillTheArmyAndTheWindowShowsDefeat()
 	{
@@ -159,6 +161,17 @@ public class BattleTests : IDisposable
 		Assert.Contains(FieldController.instance.EnemyMonsters, m => m.health > 0);
 		Assert.True(window.transform.Find("Defeat").gameObject.activeSelf);
 		Assert.False(window.transform.Find("Victory").gameObject.activeSelf);
+
+		// back on the map through the defeat panel's button, the imp is dragged from the backpack onto a free army place
+		TestGame.RunUntil(() => window.transform.Find("Defeat/TopRight/OkButton").gameObject.activeInHierarchy);
+		TestGame.Press(window, "Defeat/TopRight/OkButton");
+		TestGame.RunUntil(() => MapWindow.IsInstantiatedAndShown() && !FieldController.inField, 300);
+		TestGame.Frames(30);
+		TestGame.Press(WindowScriptCore<MapWindow>.instance, "ButtonsPanel/ArmyButton");
+		TestGame.Frames(60);
+		Tile free = BackPackArmyController.instance.AvailableAndNoEnemyTiles().First(t => BackPackArmyController.instance.GetUnitOnTile(t) == null);
+		MonsterTests.Drag(MonsterTests.InBackpack(4).transform.position, free.transform.position);
+		Assert.Contains(UserDataStorage.GetCurrentArmy(), m => m.monster_id == 4 && m.ArmyPlace == free.Coords);
 		TestGame.AssertNoExceptions();
 	}
 
