@@ -196,7 +196,10 @@ public partial class UserDataStorage
 	public static int pvpStrikes
 	{
 		get { return dataobj.pvpStrikes; }
-		set { dataobj.pvpStrikes = value; }
+		set {
+			dataobj.pvpStrikes = value;
+			achievements.TheLongestStrike = Math.Max(value, achievements.TheLongestStrike);
+		}
 	}
 
 	/// <summary>

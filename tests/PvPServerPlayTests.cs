@@ -251,18 +251,21 @@ public class PvPServerPlayTests : ServerPlayTest
 	public void RatingsListShowsThePlayersOwnPlace()
 	{
 		BWinsAgainstA();
-		Assert.Equal(1, UserDataStorage.pvpStrikes); // a paid win adds one to the wins in a row
+		BWinsAgainstA();
+		Assert.Equal(2, UserDataStorage.pvpStrikes); // a paid win adds one to the wins in a row
 		Start(a);
 		RatingElement[] rows = OpenRatings();
 		RatingElement mine = rows.Single(r => r.Data.accountId == aId), winner = rows.Single(r => r.Data.accountId == bId);
 		Assert.Equal("2", mine.Place_TF.text);
 		Assert.Equal("1", winner.Place_TF.text);
-		Assert.Equal(9, winner.Data.rating); // the square root of A's army strength (83)
+		Assert.Equal(2 * 9, winner.Data.rating); // for each win the square root of A's army strength (83)
 		// B's info from his row: nobody outranks him, first in the week's and the month's PvP places
 		Click(winner.Info_Sprite.transform);
 		TestGame.RunUntilAnswered(() => PlayerInfoWindow.IsInstantiatedAndShown() && !PlayerInfoWindow.WaitingPvPPlayerByAccountId && !PlayerInfoWindow.WaitingPlayerAchievByAccountId);
 		Assert.Equal("1", PlayerInfoWindow.instance.transform.Find("TopContainer/PvP_Info/PvP_tf").GetComponent<UILabel>().text);
 		Assert.Equal("1", PlayerInfoWindow.instance.transform.Find("TopContainer/PvE_Info/PvE_tf").GetComponent<UILabel>().text);
+		PlayerInfoWindowItem streak = PlayerInfoWindow.instance.GetComponentsInChildren<PlayerInfoWindowItem>().Single(i => i.curType == ArchievementsType.LONGESTSTRIKE);
+		Assert.Equal("Longest win streak: 2", streak.transform.Find("Achievement_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 
 		// B attacks A from A's row: a free fight, won, leaves B's wins in a row as they were
@@ -270,7 +273,7 @@ public class PvPServerPlayTests : ServerPlayTest
 		Click(OpenRatings().Single(r => r.Data.accountId == aId).AttackButton.transform);
 		EndFight(true);
 		BackToTheMap();
-		Assert.Equal(1, UserDataStorage.pvpStrikes);
+		Assert.Equal(2, UserDataStorage.pvpStrikes);
 		TestGame.AssertNoExceptions();
 	}
 
