@@ -68,7 +68,8 @@ public class MonsterTests : IDisposable
 
 	static Transform Backpack(string path) { return WindowScriptCore<BackPackWindow>.instance.transform.Find(path); }
 
-	// The direwolf's recipe: a wolf (a golden one) and an imp, both from level 5, and 500 gold.
+	// The direwolf's recipe: a wolf and an imp, both from level 5, and 500 gold. Both wolves (the army's and one owned)
+	// and one of the two imps are golden; all are at their top level.
 	[Fact]
 	public void EvolveTakesTheRecipesIngredientsAndPriceAndASecondTryWithoutThemIsRefused()
 	{
@@ -78,16 +79,18 @@ public class MonsterTests : IDisposable
 			UserDataStorage.dataobj.level = 3;
 			UserDataStorage.dataobj.AddRecipe(6);
 			UserDataStorage.Gold = 1000;
-			UserDataStorage.dataobj.army_monsters.Find(m => m.monster_id == 2).Exp = 100000;
-			MonsterData golden = Own(2, 100000);
-			golden.ApplyInbornModifiers(golden.CreateFullMegaEvolveInbornModifier(withEvo: false, withGold: true)); // as an elite summon makes it
 			Own(4, 100000);
+			foreach (MonsterData golden in new[] { UserDataStorage.dataobj.army_monsters.Find(m => m.monster_id == 2), Own(2), Own(4) })
+			{
+				golden.Exp = 100000;
+				golden.ApplyInbornModifiers(golden.CreateFullMegaEvolveInbornModifier(withEvo: false, withGold: true)); // as an elite summon makes it
+			}
 		});
 
 		Click(Backpack("BottomButtonsPanel/EvolveStateButton"));
 		TestGame.Frames(60);
 		DoubleTap(InBackpack(2));
-		DoubleTap(InBackpack(4));
+		DoubleTap(BackpackUnitsController.instance.BackPackUnits.Find(p => p.Monster_Pic.Data != null && p.Monster_Pic.Data.monster_id == 4 && !p.Monster_Pic.Data.HasInbornModifier).Monster_Pic); // the plain imp
 		// the preview over the result: the golden wolf's 20% and the mega evolve's 10% (both at their top level),
 		// under the direwolf's maximum (Monsters.xml: 0.5)
 		Transform inborn = EvolveWindow.instance.transform.Find("EvolveContainer/InbornDescr");
@@ -106,7 +109,7 @@ public class MonsterTests : IDisposable
 		Assert.EndsWith("(total 30%)", EvolveWindow.instance.transform.Find("MegaEvolve/MegaEvolve_TF").GetComponent<UILabel>().text);
 		Assert.True(BackpackUnitsController.instance.BackPackUnits.Single(p => p.Monster_Pic.Data != null && p.Monster_Pic.Data.real_id == direwolf.real_id).Monster_Pic.gameObject.activeSelf);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 2);
-		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4);
+		Assert.DoesNotContain(UserDataStorage.BackPack_Monsters, m => m.monster_id == 4 && !m.HasInbornModifier);
 
 		// the wolf left has no imp beside it
 		DoubleTap(InBackpack(2));
@@ -115,6 +118,19 @@ public class MonsterTests : IDisposable
 
 		Assert.Equal(500, (int)UserDataStorage.Gold);
 		Assert.Single(UserDataStorage.BackPack_Monsters, m => m.monster_id == 6);
+
+		// the golden imp beside it: 20% + 20% + 10% reach the direwolf's maximum, previewed and made rainbow
+		DoubleTap(InBackpack(4));
+		Assert.Equal("+50%", inborn.Find("Label").GetComponent<UILabel>().text);
+		Assert.Equal("Main line: +20%\nSide line: +20%\nMega evolve: +10%\n", inborn.GetComponent<DescriptionShower>().tipString);
+		PressEvolve();
+		MonsterData rainbow = UserDataStorage.BackPack_Monsters.Single(m => m.monster_id == 6 && m.real_id != direwolf.real_id);
+		Assert.Equal((0.5f, ModifierType.RAINBOW), ((float)rainbow.inbornModificator.modifier, rainbow.inbornModificator.modifierType));
+		MonsterInfoWindow.ShowInfo(rainbow, null, true); // the info a monster got shows (SummonWindow)
+		TestGame.Frames(60);
+		Assert.Equal("Rainbow monster: stats +50% (max 50%)", MonsterInfoWindow.instance.transform.Find("Left/MonsterContainer/MonsterPlusIndicator").GetComponent<DescriptionShower>().tipString);
+		Assert.Equal("Beast, Male, Defence, rainbow +50%", MonsterInfoWindow.instance.transform.Find("Right/MonsterClass_TF").GetComponent<UILabel>().text);
+		Assert.Equal((2, 2), (UserDataStorage.achievements.UnitsEvolved, UserDataStorage.achievements.MegaEvolvedCount));
 		TestGame.AssertNoExceptions();
 	}
 
