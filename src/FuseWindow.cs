@@ -252,6 +252,7 @@ public class FuseWindow : WindowScriptCore<FuseWindow>
         par.Add("target_real_id", target.real_id.ToString());
         par.Add("real_ids", string.Join(",", fed.ConvertAll(x => x.real_id.ToString()).ToArray()));
         JalviRo.ValidateAction(ActionType.Fuse, UserDataStorage.dataobj.user_data, par);
+        UserDataStorage.achievements.UnitsFused++;
         UserDataStorage.SaveCurrentUserData();
         UserDataStorage.RemoveMonsterFromBackpack(target, false);
         Target_Monster.Data = target;

@@ -1030,6 +1030,10 @@ public partial class UserDataStorage
 			monster.real_id = dataobj.AssignNewId(false,exeptRealIDs);
 			monster.initAdditionalBonuses();
 			newMonsterID.Add(monster.real_id);
+			if (monster.HasInbornModifierType(ModifierType.GOLD) || monster.HasInbornModifierType(ModifierType.RAINBOW))
+				achievements.EliteUnitsGot++;
+			if (monster.monster_class == MonsterData.Class.Orb)
+				achievements.OrbUnitsGot++;
 		}
 		if (setWarlordRealId)
 		{

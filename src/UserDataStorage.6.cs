@@ -478,6 +478,9 @@ public partial class UserDataStorage
 			case LevelData.HardType.GOD: saved.god_completed_times = saved.god_completed_times + 1; break;
 			default: saved.normal_completed_times = saved.normal_completed_times + 1; break;
 		}
+		// a trial is won by the win that brings its level's normal completions to its times (as the trials window counts them)
+		if (saved.currentHard == LevelData.HardType.NORMAL && TrialeDataHelper.triale.Exists(x => MapLevelDataObscured.GetFirstLevelOfLocation(x.level) == saved && x.times == saved.normal_completed_times))
+			achievements.TrialsCompleted++;
 		saved.completeTime = serverNowTime;
 		lastSectorId = map_level.sector_id;
 		lastLocationId = map_level.location_id;
@@ -527,6 +530,8 @@ public partial class UserDataStorage
 			PlaceMonsterToBackpack(monster, false);
 			QuestHandler.GetSignal(QuestHandler.QuestSignal.MonsterCaptured, monster);
 		}
+		achievements.UnitsCatched += captured.Count;
+		achievements.EvoCatched += captured.FindAll(x => x.monster_class == MonsterData.Class.EVO).Count;
 		JalviRo.CheckLostAndClonnedMonsters(captured.Count);
 		SortMonstersInBackpack();
 		SaveUserMonstersToSaveData();
@@ -718,6 +723,7 @@ public partial class UserDataStorage
 	{
 		if (!IsSetActual(set.id))
 			dataobj.owned_sets.Add(set.id);
+		achievements.SetsCompleted = dataobj.owned_sets.Count;
 		QuestHandler.GetSignal(QuestHandler.QuestSignal.SetCollected, set);
 		SaveCurrentUserData(new List<FieldsForPartialCommit> { FieldsForPartialCommit.attributes, FieldsForPartialCommit.owned_sets, FieldsForPartialCommit.known_sets });
 	}

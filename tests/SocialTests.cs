@@ -303,7 +303,8 @@ public class SocialTests : ServerPlayTest
 	}
 
 	// A friend's warlord borrowed for a level: chosen in the warlord window at the level's start, it fights, the pal
-	// points for using it are paid once the server has taken the use, and it leaves the army back on the map.
+	// points for using it are paid once the server has taken the use, and it leaves the army back on the map. The imp
+	// the level leaves to catch is taken in the capture window, and the player's own info counts it.
 	[Fact]
 	public void FriendsWarlordIsBorrowedWithThePalPointsPaid()
 	{
@@ -325,6 +326,11 @@ public class SocialTests : ServerPlayTest
 
 		Assert.Equal(pal + Constants.PAL_POINTS_PER_USE_FROM, UserDataStorage.PallPoints);
 		Assert.False(UserDataStorage.HasFriendWarlord);
+		TestGame.RealFrames(60); // the capture's validation, then its commit
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		PlayerInfoWindow.initPlayerInfoWindow(JalviRo.GetAccountId(), true); // the team window's info button
+		TestGame.RunUntilAnswered(() => !PlayerInfoWindow.WaitingPvPPlayerByAccountId && !PlayerInfoWindow.WaitingPlayerAchievByAccountId);
+		Assert.Equal("Monsters captured: 1", PlayerInfoWindow.instance.transform.Find("Achievements/AchievementsListController/achieve_MONSTERSCATCH/Achievement_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 	}
 
