@@ -176,7 +176,7 @@ public class SetData
 	
 	/// <summary>
 	/// If the monster has no skill, hasSkill is cleared for good, so later calls return null. The
-	/// cached skill is flagged as coming from a set on every read.
+	/// cached skill, a copy of the row's own, is flagged as coming from a set on every read.
 	/// </summary>
 	public SkillData addedSkill
 	{
@@ -188,7 +188,7 @@ public class SetData
 				hasSkill = false;
 				return null;
 			}
-			if (_addedSkill == null) _addedSkill = MonsterDataHelper.GetMonsterSkill(skillMonsterId);
+			if (_addedSkill == null) _addedSkill = MonsterDataHelper.GetMonsterSkill(skillMonsterId).Clone();
 			_addedSkill.isFromSet = true;
 			return _addedSkill;
 		}

@@ -431,6 +431,14 @@ public class SkillData
     }
 
     /// <summary>
+    /// Shallow copy: the value lists are shared with the original.
+    /// </summary>
+    public SkillData Clone()
+    {
+        return (SkillData)MemberwiseClone();
+    }
+
+    /// <summary>
     /// Unpacks the skill granted by an ADD_SKILL. Values layout: [0] chance of the granted skill,
     /// [1] its ';'-separated values, [2] its modifier, optionally followed by ';' and a target, [3]
     /// either a trigger spec or its parameter. Returns null for any other type.

@@ -348,6 +348,9 @@ public class MonsterTests : IDisposable
 		Assert.True(UserDataStorage.IsSetActual(1));
 		Assert.False(UserDataStorage.IsSetActual(2));
 		Assert.True(knight.permanentAttackBonus > attack);
+		MonsterInfoWindow.ShowInfo(knight, null, true); // its info pages its own skill, which set 1 lends (SummonWindow's call)
+		TestGame.Frames(60);
+		Assert.Equal("Critical hit", MonsterInfoWindow.instance.transform.Find("Right/MonserSkill/SkillName_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 	}
 }
