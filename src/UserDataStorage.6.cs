@@ -729,7 +729,7 @@ public partial class UserDataStorage
 			dataobj.owned_sets.Add(set.id);
 		achievements.SetsCompleted = dataobj.owned_sets.Count;
 		QuestHandler.GetSignal(QuestHandler.QuestSignal.SetCollected, set);
-		SaveCurrentUserData(new List<FieldsForPartialCommit> { FieldsForPartialCommit.attributes, FieldsForPartialCommit.owned_sets, FieldsForPartialCommit.known_sets });
+		SaveCurrentUserData(new List<FieldsForPartialCommit> { FieldsForPartialCommit.attributes, FieldsForPartialCommit.achievements, FieldsForPartialCommit.owned_sets, FieldsForPartialCommit.known_sets });
 	}
 
 	public static void ForgetSet(int set_id)
