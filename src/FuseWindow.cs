@@ -245,6 +245,7 @@ public class FuseWindow : WindowScriptCore<FuseWindow>
         }
         foreach (Monster place in Places)
             Empty(place, false);
+        JalviRo.CheckLostAndClonnedMonsters(-fed.Count);
 
         // the target is in the backpack while the profile is saved, then back in its place
         UserDataStorage.PlaceMonsterToBackpack(target);

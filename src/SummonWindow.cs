@@ -67,6 +67,7 @@ public class SummonWindow : MonoBehaviourExt
         List<MonsterData> monsters = data.GetSummonedMonsters();
         foreach (MonsterData monster in monsters)
             UserDataStorage.PlaceMonsterToBackpack(monster);
+        JalviRo.CheckLostAndClonnedMonsters(monsters.Count);
         UserDataStorage.achievements.UnitsSummoned += monsters.Count;
         UserDataStorage.GetSummonSaveData(data.lot_id).bought_count += 1;
         Dictionary<string, object> par = new Dictionary<string, object>();

@@ -645,6 +645,7 @@ public partial class UserDataStorage
 		JalviRo.ValidateAction(ActionType.SellMonsters, dataobj.user_data, par);
 		foreach (MonsterData monster in monsters)
 			RemoveOwnMonster(monster);
+		JalviRo.CheckLostAndClonnedMonsters(-monsters.Count);
 		Gold += price;
 		SortMonstersInBackpack();
 		SaveUserMonstersToSaveData();
@@ -691,6 +692,7 @@ public partial class UserDataStorage
 		}
 		Gold -= price;
 		PlaceMonsterToBackpack(result, true, true, warlord_evolved, backpack_evolved);
+		JalviRo.CheckLostAndClonnedMonsters(1 - ingredients.Count);
 		QuestHandler.GetSignal(QuestHandler.QuestSignal.MonsterEvolved, result);
 		CommitValidated();
 	}
