@@ -248,15 +248,14 @@ public class FuseWindow : WindowScriptCore<FuseWindow>
         JalviRo.CheckLostAndClonnedMonsters(-fed.Count);
 
         // the target is in the backpack while the profile is saved, then back in its place
-        UserDataStorage.PlaceMonsterToBackpack(target);
+        Empty(Target_Monster, true);
         Dictionary<string, object> par = new Dictionary<string, object>();
         par.Add("target_real_id", target.real_id.ToString());
         par.Add("real_ids", string.Join(",", fed.ConvertAll(x => x.real_id.ToString()).ToArray()));
         JalviRo.ValidateAction(ActionType.Fuse, UserDataStorage.dataobj.user_data, par);
         UserDataStorage.achievements.UnitsFused++;
         UserDataStorage.SaveCurrentUserData();
-        UserDataStorage.RemoveMonsterFromBackpack(target, false);
-        Target_Monster.Data = target;
+        Put(Target_Monster, target);
 
         DisableSlide = true;
         SoundManager.Play("int_fuse");

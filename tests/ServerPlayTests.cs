@@ -83,8 +83,11 @@ public class ServerPlayMonsterTests : ServerPlayTest
 		MonsterData target = MonsterTests.InBackpack(5).Data;
 		for (int i = 0; i < 3; i++)
 			IntroAndBattleTests.Tap(MonsterTests.InBackpack(5));
+		int revision = JalviRo.Account.Instance.Revision;
 		Click(FuseWindow.instance.transform.Find("FuseButton"));
 		TestGame.RealFrames(60);
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
+		Assert.True(JalviRo.Account.Instance.Revision > revision); // the fuse's own save was taken
 		Click(Backpack("Button_Close"));
 		TestGame.RealFrames(60);
 		Click(Backpack("BottomButtonsPanel/EvolveStateButton"));
