@@ -2328,6 +2328,7 @@ public class LevelCompletedWindow : WindowScriptCore<LevelCompletedWindow>
                     if (UserDataStorage.currentLevel.mapLevel.sector_type == "GuildSector" && UserDataStorage.currentLevel.mapLevel.type == "Level")
                     {
                         QuestHandler.GetSignal(QuestHandler.QuestSignal.RaidAttack);
+                        JalviRo.AllGuildInfo.SetGuildLevelCompleted(UserDataStorage.currentLevel.mapLevel);
                     }
                     UserDataStorage.ApplyAllLevelRewards();
 

@@ -486,6 +486,7 @@ public class GuildTests : ServerPlayTest
 		bool bobFirst = left > 140 - left;
 		TakeRaidEnd(bob, bobFirst ? 1 : 2, bobFirst ? 10 : 5);
 		TakeRaidEnd(alice, bobFirst ? 2 : 1, bobFirst ? 5 : 10);
+		Assert.Equal("Raids: 1", MemberRow(OpenGuildWindow(), "Bob").LevelsCompleted_TF.text); // his won raid, as Alice's members tab shows it
 	}
 
 	/// <summary>A fighter of the fallen boss starts the game again: the raid's end, shown when the guild window opens,
