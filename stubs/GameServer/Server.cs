@@ -189,7 +189,7 @@ namespace GameServer
 			return db.Where("profiles", "account_id", account).FirstOrDefault() ?? db.Add("profiles", new JObject
 			{
 				["account_id"] = account, ["name"] = account, ["country"] = "", ["level"] = 1, ["revision"] = 0, ["new_revision"] = 0,
-				["rating"] = 0, ["wins"] = 0, ["likes"] = 0, ["contribution"] = 0, ["friends"] = new JArray(), ["updated"] = Now
+				["rating"] = 0, ["wins"] = 0, ["likes"] = 0, ["contribution"] = 0, ["friends"] = new JArray(), ["updated"] = Now, ["created"] = Now
 			});
 		}
 

@@ -81,6 +81,7 @@ namespace GameServer
 				["rating"] = p["rating"], ["armyStrength"] = Strength(data), ["maxArmyStrength"] = Strength(data),
 				["gold"] = (int)((double?)data.SelectToken("attributes.gold") ?? 0),
 				["like_count"] = p["likes"] ?? 0, ["lastLoginDays"] = (int)(UtcNow - DateTime.Parse((string)p["updated"])).TotalDays,
+				["totalPlayDays"] = (UtcNow.Date - DateTime.Parse((string)p["created"]).Date).Days,
 				["pvp_weekly_rank"] = rank, ["pvp_monthly_rank"] = rank
 			};
 		}
