@@ -37,10 +37,11 @@ public class LevelCompletedReward : MonoBehaviour
 			picture.spriteName = booster.boosterSprite;
 			label.text = data != null ? data.GetName() : string.Empty;
 		}
-		float boost = boosterValue > 0 ? boosterValue : booster != null ? booster.boostCount : 0f;
+		float boost = booster != null ? booster.boostCount : 0f;
 		boostLabel.enabled = boost > 0f || timeBoosterVal > 0f || hasTicket;
+		// The ticket card after the rewards gets the gold picked up as boosterValue: it shows the gold its booster would add to it.
 		if (boostLabel.enabled)
-			boostLabel.text = "+" + Mathf.RoundToInt(boost + timeBoosterVal * 100f) + "%";
+			boostLabel.text = "+" + (boosterValue > 0 ? Mathf.RoundToInt(boosterValue * boost / 100f) + "" : Mathf.RoundToInt(boost + timeBoosterVal * 100f) + "%");
 		return card;
 	}
 }

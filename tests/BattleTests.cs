@@ -101,6 +101,7 @@ public class BattleTests : IDisposable
 		// level 2's gold and healing potion; the last card offers the ticket lot whose level-gold booster would add to the collected gold
 		Assert.Equal(new[] { "GOLD:60", "ITEM:1", "GOLD:5", "LevelGold:20" }, window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>()
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
+		Assert.Equal("+1", window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>().Last().transform.Find("BoostLabel").GetComponent<UILabel>().text); // 20% of 5
 
 		TestGame.PressBackToMap();
 		UserDataStorage.dataobj.level = 5; // the rank that unlocks the defence potion, one of which is in the bag
