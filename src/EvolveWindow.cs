@@ -1389,22 +1389,7 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
 
         else if (resultData.monster_id != 0 && resultData.HasInbornModifier)
         {
-            // The tier is compared in whole percent so float noise does not flip it. At or above
-            // the maximum, the value is clamped to the maximum and shown as rainbow. At or above
-            // the full mega-evolve value it is gold. Below that it is green.
-            if (Mathf.RoundToInt((resultData.inbornModificator.modifier) * 100) >= Mathf.RoundToInt((resultData.maxInbornModifier) * 100))
-            {
-                resultData.inbornModificator.modifier = resultData.maxInbornModifier;
-                resultData.inbornModificator.modifierType = ModifierType.RAINBOW;
-            }
-            else if (Mathf.RoundToInt((resultData.inbornModificator.modifier) * 100) >= Mathf.RoundToInt((resultData.CreateFullMegaEvolveInbornModifier(false, true, true).modifier) * 100))
-            {
-                resultData.inbornModificator.modifierType = ModifierType.GOLD;
-            }
-            else
-            {
-                resultData.inbornModificator.modifierType = ModifierType.GREEN;
-            }
+            resultData.ApplyInbornTier();
         }
 
         // EVO and Orb results never carry an inborn, whatever the ingredients were.

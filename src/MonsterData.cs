@@ -618,6 +618,23 @@ public class MonsterData
 		return new InbornModifierObscured { modifier = value, modifierType = type, monster = this };
 	}
 
+	/// <summary>
+	/// The inborn's tier, compared in whole percent so float noise does not flip it. At or above the maximum, the value
+	/// is clamped to the maximum and it is rainbow. At or above the full mega-evolve value it is gold. Below that, green.
+	/// </summary>
+	public void ApplyInbornTier()
+	{
+		if (Mathf.RoundToInt(inbornModificator.modifier * 100) >= Mathf.RoundToInt(maxInbornModifier * 100))
+		{
+			inbornModificator.modifier = maxInbornModifier;
+			inbornModificator.modifierType = ModifierType.RAINBOW;
+		}
+		else if (Mathf.RoundToInt(inbornModificator.modifier * 100) >= Mathf.RoundToInt(CreateFullMegaEvolveInbornModifier(false, true, true).modifier * 100))
+			inbornModificator.modifierType = ModifierType.GOLD;
+		else
+			inbornModificator.modifierType = ModifierType.GREEN;
+	}
+
 	public InbornModifierObscured CreateFullMegaEvolveInbornModifier(bool includeMegaMods, bool includeEliteMods)
 	{
 		return CreateFullMegaEvolveInbornModifier(includeMegaMods, includeEliteMods, false);

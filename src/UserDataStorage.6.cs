@@ -677,18 +677,18 @@ public partial class UserDataStorage
 			result.ApplyInbornModifiers(ingredient.inbornModificator, true, true, ingredient.next_evolve_step != result.monster_id);
 			RemoveOwnMonster(ingredient);
 		}
-		// as the evolve window reckons it: the mega bonus when every ingredient is at its top level, none for EVO and
-		// Orb, rainbow (at the maximum) from the row's maximum, gold from the full mega-evolve value
+		// as the evolve window reckons it: the mega bonus when every ingredient is at its top level, the inborn's tier,
+		// none for EVO and Orb
 		if (ingredients.TrueForAll(x => x.level == x.max_level))
 			result.ApplyInbornModifiers(result.CreateMegaInbornMod(), true, false, false);
 		if (result.HasInbornModifier)
 		{
-			bool none = result.monster_class == MonsterData.Class.EVO || result.monster_class == MonsterData.Class.Orb;
-			bool rainbow = !none && Mathf.RoundToInt(result.inbornModificator.modifier * 100) >= Mathf.RoundToInt(result.maxInbornModifier * 100);
-			if (none || rainbow)
-				result.inbornModificator.modifier = none ? 0f : result.maxInbornModifier;
-			result.inbornModificator.modifierType = none ? ModifierType.NONE : rainbow ? ModifierType.RAINBOW : Mathf.RoundToInt(result.inbornModificator.modifier * 100)
-				>= Mathf.RoundToInt(result.CreateFullMegaEvolveInbornModifier(false, true, true).modifier * 100) ? ModifierType.GOLD : ModifierType.GREEN;
+			result.ApplyInbornTier();
+			if (result.monster_class == MonsterData.Class.EVO || result.monster_class == MonsterData.Class.Orb)
+			{
+				result.inbornModificator.modifier = 0f;
+				result.inbornModificator.modifierType = ModifierType.NONE;
+			}
 		}
 		Gold -= price;
 		PlaceMonsterToBackpack(result, true, true, warlord_evolved, backpack_evolved);
