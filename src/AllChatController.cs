@@ -97,6 +97,7 @@ public class AllChatController : ElementSlider
 		globalTopBorder = globalTop;
 		globalBottomBorder = globalBottom;
 		
+		Messages_Data = new List<CommonMessage>();
 		RemoveAllItems();
 		Messages_Data = messages;
 		// The starting local position is captured once, so later rebuilds reset the scroll
@@ -168,9 +169,12 @@ public class AllChatController : ElementSlider
 		ThisPlayerLocalMessages = new List<ChatElement>();
 		
 		FillItems(new_messages);
-		// Throws if both the list and the new batch are empty.
-		var lastItem = Message_Items[Message_Items.Count-1];
-		SetElementOnBottom(lastItem);
+		// Nothing to align when both the list and the new batch are empty.
+		if (Message_Items.Count > 0)
+		{
+			var lastItem = Message_Items[Message_Items.Count-1];
+			SetElementOnBottom(lastItem);
+		}
 		
 		CheckEnableSlide();
 	}
