@@ -97,12 +97,12 @@ public class AppearEffect {
 			if (onCompleted != null) { onCompleted(); }
 		};
 
-		// Each of the five tweens has the same callback, so onCompleted runs five times.
-		Holoville.HOTween.HOTween.To(monster.GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1).OnComplete(onComplete));
-		Holoville.HOTween.HOTween.To(monster.Image.GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1).OnComplete(onComplete));
+		// Only the last of the five tweens has the callback, so onCompleted runs once.
+		Holoville.HOTween.HOTween.To(monster.GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1));
+		Holoville.HOTween.HOTween.To(monster.Image.GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1));
 		
-		Holoville.HOTween.HOTween.To(monster.transform.Find("InfoIcon").GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1).OnComplete(onComplete));
-		Holoville.HOTween.HOTween.To(monster.transform.Find("Shadow").GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1).OnComplete(onComplete));
+		Holoville.HOTween.HOTween.To(monster.transform.Find("InfoIcon").GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1));
+		Holoville.HOTween.HOTween.To(monster.transform.Find("Shadow").GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1));
 		Holoville.HOTween.HOTween.To(monster.transform.Find("Aura").GetComponent<UIPanel>(), FieldMonster.MOVE_TIME, new Holoville.HOTween.TweenParms().Prop("alpha", 1).OnComplete(onComplete));
 	}
 
