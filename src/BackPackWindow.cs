@@ -768,7 +768,7 @@ public class BackPackWindow :WindowScriptCore<BackPackWindow>
             chooseFilters.Add(currentFilter);
         }        
         foreach (BackPackFilterController.FilterType currentFilter in chooseFilters) {
-            BackpackUnitsController.instance.ShowMonsters(currentFilter, allMonsters, slideToBeginning, showEvoMonsters);
+            BackpackUnitsController.instance.ShowMonsters(currentFilter, allMonsters, slideToBeginning, this.showEvoMonsters);
             BackPackFilterController.ChooseCurrentButton(currentFilter);
         }
     }
@@ -807,7 +807,7 @@ public class BackPackWindow :WindowScriptCore<BackPackWindow>
                 monstersToShowCache = monstersToShow;
             }
         }
-        BackpackUnitsController.instance.ShowMonsters(_curFilter, allMonsters, slideToBeginning, showEvoMonsters);
+        BackpackUnitsController.instance.ShowMonsters(_curFilter, allMonsters, slideToBeginning, this.showEvoMonsters);
         BackPackFilterController.ChooseCurrentButton(_curFilter);
     }
     
@@ -848,8 +848,10 @@ public class BackPackWindow :WindowScriptCore<BackPackWindow>
         if (instance != null && IsInstantiatedAndShown()) {
             instance.AdjustCanEvolveNowCount(was_in_backpack);
         }
-        List<BackPackFilterController.FilterType> currentCurFilter = BackpackUnitsController.instance.curFilters;
-        instance.ShowByFilter(currentCurFilter, slideToBeginning: false);
+        if (instance != null) {
+            List<BackPackFilterController.FilterType> currentCurFilter = BackpackUnitsController.instance.curFilters;
+            instance.ShowByFilter(currentCurFilter, slideToBeginning: false);
+        }
     }
 
     /// <summary>
