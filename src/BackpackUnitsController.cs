@@ -122,7 +122,7 @@ public class BackpackUnitsController : MonoBehaviourExt {
     }
 
     public void reInitMonsterPlaces() {
-        int essCount = showEssence ? (essenceCount.Count + essenceBlueCount.Count + essenceGoldCount.Count + essenceGreenCount.Count + essenceRedCount.Count + luckyGemCount) : 0;
+        int essCount = showEssence ? (essenceCount.Count + essenceBlueCount.Count + essenceGoldCount.Count + essenceGreenCount.Count + essenceRedCount.Count + luckyGemCount + (UserDataStorage.holidayResource > 0 ? 1 : 0)) : 0;
         // This rounds up to whole rows. With 4 items per column and 9 items, 9/4 = 2 with a
         // remainder, so there are 3 rows.
         int _rowCount = (curMonsters.Count + curChests.Count + essCount) / Constants.ITEMS_IN_COLUMN;
@@ -392,7 +392,7 @@ public class BackpackUnitsController : MonoBehaviourExt {
         _BackPackUnits[arrayInd].tintColor = Color.white;
         int h = UserDataStorage.holidayResource > 0 ? 1 : 0;
         // The h term counts the holiday heap, so the monster offset includes it here. The row
-        // counts in reInitMonsterPlaces and InitMonstersPlaces leave it out of essCount.
+        // counts in reInitMonsterPlaces and InitMonstersPlaces include it in essCount too.
         int essCount = showEssence ? (essenceCount.Count + essenceBlueCount.Count + essenceGoldCount.Count + essenceGreenCount.Count + essenceRedCount.Count + luckyGemCount + h) : 0;
         // The data order within the backpack is fixed: first chests, then the holiday resource
         // heap if any, then plain, blue, gold, green and red essence heaps, then one place per
@@ -696,7 +696,7 @@ public class BackpackUnitsController : MonoBehaviourExt {
         // UserDataStorage.LuckyGems.
         luckyGemCount = UserDataStorage.GetResourceCount(ResourceType.LUCKY_GEMS);
 
-        int essCount = showEssence ? (essenceCount.Count + essenceBlueCount.Count + essenceGoldCount.Count + essenceGreenCount.Count + essenceRedCount.Count + luckyGemCount) : 0;
+        int essCount = showEssence ? (essenceCount.Count + essenceBlueCount.Count + essenceGoldCount.Count + essenceGreenCount.Count + essenceRedCount.Count + luckyGemCount + (UserDataStorage.holidayResource > 0 ? 1 : 0)) : 0;
 
         MonstersInBackPackCount = _monsters.Count + _chests.Count + essCount;
 
