@@ -343,8 +343,7 @@ public class BankItem : MonoBehaviourExt {
 	}
 	/// <summary>
 	/// The countdown is redrawn every frame only after Init has turned updateLabelRequired on.
-	/// Nothing shown here turns it off again, so the tile keeps ticking once a timer has been
-	/// started.
+	/// Init turns it off for a tile without a timer, and it is turned off once the timer ends.
 	/// </summary>
 	private void Update() {
 		if (this.updateLabelRequired) {
@@ -407,6 +406,7 @@ public class BankItem : MonoBehaviourExt {
 	public void Init(BankItemData itemData) {
 		ButtonEventListener.RemoveFunctionFromButton(this.buyButton);
 		this.Data = itemData;
+		this.updateLabelRequired = false;
 		this.buyReplaceLabel.text = string.Empty;
 		this.buyButton.SetActive(true);
 		// The remaining days start at days - 1, so a 1-day item starts at 0.
@@ -485,7 +485,7 @@ public class BankItem : MonoBehaviourExt {
 		}
 		else if (luckyGem) {
 			prevCount_resource_i = this.Data.count * this.Data.days;
-			sale_resource_i = string.Empty + (int)Mathf.Floor((float)(count * this.Data.days - this.Data.prevCount) / (float)this.Data.prevCount * 100f);
+			sale_resource_i = string.Empty + (int)Mathf.Floor((float)(count * this.Data.days - prevCount_resource_i) / (float)prevCount_resource_i * 100f);
 		}
 		else if (this.Data.hasPrevPrice) {
 			// The percent comes from the price drop. For example, prevPrice 15 and price 10 gives
@@ -645,6 +645,7 @@ public class BankItem : MonoBehaviourExt {
 		}
 		this.oneTimeLabel.text = Localization.instance.Get(langKey).Replace("%hrs%", hourStr).Replace("%mns%", minutesStr).Replace("%scs%", secondsStr).Replace("%days%", daysStr);
 		if (countToDate <= UserDataStorage.serverNowTime) {
+			this.updateLabelRequired = false;
 			WindowScriptCore<ShopWindow>.instance.bankWindow.itemsController.Init();
 		}
 	}
