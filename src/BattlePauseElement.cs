@@ -97,6 +97,8 @@ public class BattlePauseElement : MonoBehaviour {
 		
 		bool shouldAnime = gameObject.activeSelf;	
 			
+        HOTween.Kill(transform);
+
         // If the panel is already active and within 1 unit of its resting spot, the text is
         // refreshed but the slide-in is not replayed.
         if (Vector3.Magnitude(POSITION - transform.localPosition) < 1f && shouldAnime) {
