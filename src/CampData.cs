@@ -94,6 +94,8 @@ public class BundleData
         minPayment = Single.MinValue;
         maxPayment = Single.MaxValue;
         forceShowOnLevel = null;
+        summonLock = new List<int>();
+        bankLock = new List<int>();
 
         for (int i = 0; i < row.ItemArray.Length; ++i)
         {
