@@ -61,6 +61,7 @@ public class CampItemButton : MonoBehaviourExt
 	}
 
 	CampItem campItem;
+	private static bool itemChosen;
 
 	void Start ()
 	{
@@ -70,6 +71,7 @@ public class CampItemButton : MonoBehaviourExt
 	public void Init (CampItem camp_item)
 	{
 		campItem = camp_item;
+		itemChosen = false;
 
 		Text_TF.text = campItem.GetTitle();
 		ItemDescr_TF.text = campItem.GetDescription();
@@ -83,6 +85,10 @@ public class CampItemButton : MonoBehaviourExt
 
 	private void OnButtonClick ()
 	{
+		if (itemChosen) {
+			return;
+		}
+		itemChosen = true;
 		campItem.UseCampItem();
 
 		CampWindow.OnCampItemChosen();
