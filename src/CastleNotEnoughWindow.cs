@@ -109,7 +109,7 @@ public class CastleNotEnoughWindow : WindowScriptCore<CastleNotEnoughWindow>
     {
         CastleProgress progress = UserDataStorage.getCurrentTowerPartProgress(curTower.id);
         // Same rounding as the other popup: 125 s left at 60 s per gem costs 2 gems.
-        float gems = (float)System.Math.Round((progress.upgradeEnd - UserDataStorage.serverNowTime).TotalSeconds / Constants.castle_gem_equal_seconds);
+        float gems = Mathf.Max(0f, (float)System.Math.Round((progress.upgradeEnd - UserDataStorage.serverNowTime).TotalSeconds / Constants.castle_gem_equal_seconds));
         if (gems <= UserDataStorage.Gems)
         {
             UserDataStorage.Gems = UserDataStorage.Gems - gems;
