@@ -154,6 +154,7 @@ public class ChangeNameWindow : WindowScriptCore<ChangeNameWindow>
 	private void OnNameInputed(string input_text)
 	{
 		InputTextField.text = NameInput.text;
+		OnInputChanged();
 	} 
 	
 	/// <summary>
