@@ -29,7 +29,7 @@ public class ChatSlider : ElementSlider
 		LeftMessagePosition = transform.InverseTransformPoint (globalLeftMesagePos);
 		RightMessagePosition = transform.InverseTransformPoint (globalRightMessagePos);
 		RemoveAllItems ();
-		Messages_Data = messages;
+		Messages_Data = new List<MessageData>(messages);
 		// The first local position is kept as the scroll origin; a zero vector counts as "not yet
 		// stored".
 		if (initPosition == Vector3.zero) {
