@@ -141,7 +141,7 @@ public class DescriptionListener : MonoBehaviourExt {
 	}
 	
 	void Update () {
-		if (descriptionBody.activeSelf) {
+		if (descriptionBody.activeSelf && descrDelegate != null) {
 			descriptionText.text = descrDelegate();
 		}
 		
@@ -203,6 +203,7 @@ public class DescriptionListener : MonoBehaviourExt {
 		monsterFrame.transform.localPosition = BG.localPosition + new Vector3(-4f, 4f, 0f);
 		
 		descriptionText.text = string.Empty;
+		descrDelegate = null;
 		
 		monsterTitle.text = (topStr == string.Empty)? Localization.instance.Get("#map_new_recipes") : Localization.instance.Get(topStr);
 		
