@@ -52,7 +52,7 @@ public class ElementMonsterMover : MonoBehaviourExt {
 				var j = 0;
 				// alternateTiles are tried in order while the current tile holds an army unit or
 				// an enemy. If all are taken, the last one tried is kept.
-				while ((FieldArmyController.instance.GetUnitOnTile(tl)!=null || FieldController.instance.EnemyMonsters.Find(x => x.occupiedTiles.Contains(tl.Coords))!=null) && j < alternateTiles.Count) {
+				while (tl != null && (FieldArmyController.instance.GetUnitOnTile(tl)!=null || FieldController.instance.EnemyMonsters.Find(x => x.occupiedTiles.Contains(tl.Coords))!=null) && j < alternateTiles.Count) {
 					tl = FieldCreator.instance.FieldTiles.Find(obj => obj.Coords == (alternateTiles[j] + (armyCoords ? new UnityEngine.Vector2(FieldController.instance.completedRows, 0) : UnityEngine.Vector2.zero)));
 					j++;
 				}
