@@ -117,7 +117,7 @@ public class EnemyMonster : FieldMonster
 		// The scan keeps the first unit with a strictly smaller tile count, so ties keep the
 		// earlier list entry.
 		ArmyMonster closer = FieldArmyController.instance.ArmyUnits[0];
-		int closerDist = FieldUtils.DistanceForVisible(this, closer);
+		int closerDist = FieldUtils.TilesBetweenMonsters(this, closer);
 		foreach(ArmyMonster army_unit in FieldArmyController.instance.ArmyUnits)
 		{
 			closerTiles = FieldUtils.TilesBetweenMonsters(this, army_unit);
