@@ -435,8 +435,8 @@ public class EnergyWindow : WindowScriptCore<EnergyWindow>
             {
                 // This item alone did not cover the need, so the window is opened again for the
                 // remainder. Example: required 10, Value 4 reopens with required 6, and the
-                // original callback is not passed on.
-                ShowEnergyWindow((int)(_required - _curItem.Value));
+                // original callback is passed on.
+                ShowEnergyWindow((int)(_required - _curItem.Value), OnItemFilled);
             }
         }
         else
@@ -457,7 +457,7 @@ public class EnergyWindow : WindowScriptCore<EnergyWindow>
                 {
                     // Same remainder rule as for an owned item: the window reopens asking only for
                     // required minus Value.
-                    ShowEnergyWindow((int)(_required - _curItem.Value));
+                    ShowEnergyWindow((int)(_required - _curItem.Value), OnItemFilled);
                 }
             }
             else
