@@ -825,7 +825,7 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
             SetMonsterOrMaterial(material, TargetMonsterState.Ingredient);
             ShowEvolveMonsterVariants(evolveInd, curFromId);
         }
-        if (_evolveMonster != null)
+        else if (_evolveMonster != null)
         {
             MonsterData evolve = _evolveMonster;
             EmptyAll();
@@ -1854,8 +1854,11 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
                 WindowScriptCore<BackPackWindow>.instance.SetButonsPanels(WindowScriptCore<BackPackWindow>.instance.curButtonState);
             }
         };
+        bool fastExited = false;
         Common.VoidDelegate MegaEvolveShown = () =>
         {
+            if (fastExited)
+                return;
             ShowMegaEvolve(_evolveMonster.GetMainAttribute(), OnMegaEvolveShown, prevRarityMonster.max_level, _evolveMonster.max_level, mega_evolve,
                 isReborn, isElite, totalInborn, (int)result.rarity, (int)result.max_rarity);
         };
@@ -1876,6 +1879,7 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
         megaEvolveShowing = true;
         megaEvolveFastExit = () =>
         {
+            fastExited = true;
             megaEvolveShowing = false;
             MonsterChangeWindow.TweenHideSecondMonster();
             OnMegaEvolveShown();
