@@ -123,7 +123,7 @@ public class ExperienceUpWindow : WindowScriptCore<ExperienceUpWindow>
     {
         get
         {
-            return _bonusExpDescrShower ?? (_bonusExpDescrShower = expIcon.GetComponent<DescriptionShower>());
+            return _bonusExpDescrShower ?? (_bonusExpDescrShower = bonusExpIcon.GetComponent<DescriptionShower>());
         }
     }
 
