@@ -229,11 +229,11 @@ public class FieldArmyController : ArmyController
     {
         List<Tile> _tiles = FieldCreator.instance.FieldTiles;
         int _tileShift = FieldController.instance.completedRows;
-        // Here occupancy is checked against stored army data and enemy Coords in real space. The
-        // other two methods check field positions.
+        // Here occupancy is checked against stored army data in real space and enemy Coords in
+        // field space. The other two methods check field positions.
         List<Tile> _availableTiles = _tiles.FindAll(tile => { Vector2 coords = new Vector2(tile.row - _tileShift, tile.column); return (UnlockTilesDataHelper.AllTiles.Contains(coords)
                                                             && UserDataStorage.HasArmyMonster(coords) == false
-                                                           && FieldController.instance.EnemyMonsters.Find(obj => obj.Coords == coords) == null); });
+                                                           && FieldController.instance.EnemyMonsters.Find(obj => obj.Coords == tile.Coords) == null); });
         return _availableTiles;
     }
 
