@@ -1530,7 +1530,7 @@ public class FieldController : MonoBehaviourExt
                             DialogData dialog_data = DialogDataHelper.getDialogById(dialog);
                             FieldMonster dialogMonster = null;
 
-                            if (dialog_data.withYourUnit)
+                            if (!dialog_data.withYourUnit)
                             {
                                 for (int i = npcMonsters.Count - 1; i > -1; i--)
                                 {
@@ -2754,6 +2754,7 @@ public class FieldController : MonoBehaviourExt
             }
 
             TurnCompleted();
+            return;
         }
 
         if (strikeMonster != null)
