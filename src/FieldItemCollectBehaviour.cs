@@ -31,6 +31,10 @@ public class FieldItemCollectBehaviour : MonsterActionBehaviour<FieldItemCollect
         {
             return true;
         }
+        if (action == MonsterActionListener.ActionType.MouseDown)
+        {
+            cachedItem = null;
+        }
         if (obj == null)
         {
             return false;
