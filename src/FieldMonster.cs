@@ -2361,6 +2361,7 @@ public class FieldMonster : Monster
                     break;
                 }
             }
+            lastPushedTile = target.Coords - target.centerShift + realPushBackVector;
             target.ShowEffect(SkillEffect.EffectType.PUSH_BACK);
             if (target.Data.Owner == MonsterData.OwnerType.ENEMY)
             {
