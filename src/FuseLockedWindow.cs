@@ -68,8 +68,9 @@ public class FuseLockedWindow : WindowScriptCore<FuseLockedWindow>
     }
     private void Start()
     {
-        // Only the OK button gets a handler here.
+        // The OK and close buttons both get a handler here.
         ButtonEventListener.AddFunctionToButton(OkButton, onCloseButtonClick);
+        ButtonEventListener.AddFunctionToButton(CloseButton, onCloseButtonClick);
     }
     public static void ShowFuseLocked()
     {
