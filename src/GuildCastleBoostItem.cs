@@ -141,11 +141,12 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 		{
 			return;
 		}
-		if (this.curCost > UserDataStorage.Contribution)
+		int cost = this.curCost * (this.IsShieldItem ? this.getShieldMult() : 1);
+		if (cost > UserDataStorage.Contribution)
 		{
 			// The no-contribution window receives only the missing amount, e.g. cost 500 with 320
 			// held gives 180.
-			int num = this.curCost - (int)UserDataStorage.Contribution;
+			int num = cost - (int)UserDataStorage.Contribution;
 			NoMoneyWindow.ShowNoContribution(num);
 		}
 		else
@@ -154,16 +155,16 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 			// server calls wait for that click.
 			Common.VoidDelegate onApplied = () => {
 				GuildBoostSaveDataHelper.boughtGuildCastleItem(this.curBoost);
-				// Local contribution is lowered by the base cost, not by the shield multiplier
-				// shown on the button.
-				UserDataStorage.Contribution -= this.curCost;
+				// Local contribution is lowered by the price shown on the button, including the
+				// shield multiplier.
+				UserDataStorage.Contribution -= cost;
 				if (!this.IsShieldItem)
 				{
-					JalviRo.SpendContributionCastle(this.curCost);
+					JalviRo.SpendContributionCastle(cost);
 				}
 				else
 				{
-					JalviRo.SetGvgShield(this.curCost, this.curBoost.workTime);
+					JalviRo.SetGvgShield(cost, this.curBoost.workTime);
 					UserDataStorage.thisWeekShieldBought++;
 					UserDataStorage.lastGuildShieldBought = UserDataStorage.serverNowTime;
 				}
