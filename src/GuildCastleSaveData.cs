@@ -42,9 +42,9 @@ public class GuildCastleSaveData
         }
         set
         {
-            // Writing uses the current culture while reading uses the invariant culture, so the
-            // string must stay parseable under both.
-            end_update_datetime = value.ToString("yyyy-MM-dd HH:mm:ss.ffffff");
+            // Writing and reading both use the invariant culture, so the string matches the
+            // exact pattern on every device.
+            end_update_datetime = value.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture);
         }
     }
     /// <summary>
