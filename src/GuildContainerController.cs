@@ -189,10 +189,10 @@ public class GuildContainerController : MonoBehaviourExt {
 			int timeInt = 0;
 			// Picks the largest unit that is nonzero: 1.5 days shows "1" days, 5 hours shows "5"
 			// hours, else minutes (0 or less once due).
-			if (timeToUntill.TotalDays > 0) {
+			if (timeToUntill.TotalDays >= 1) {
 				timeFormat = "#influence_cost_timer_days";
 				timeInt = (int)timeToUntill.TotalDays;
-			} else if (timeToUntill.TotalHours > 0) {
+			} else if (timeToUntill.TotalHours >= 1) {
 				timeFormat = "#influence_cost_timer_hours";
 				timeInt = (int)timeToUntill.TotalHours;
 			} else {
