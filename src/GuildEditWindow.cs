@@ -117,8 +117,8 @@ public class GuildEditWindow : WindowScriptCore<GuildEditWindow>
 		GuildName_Input.useLabelTextAtStart = false;
 		GuildSlogan_Input.useLabelTextAtStart = false;
 		// This tween disables CreateGuildButton, and its completion calls CheckCanCreateButton.
-		// That callback re-enables the button unconditionally, overriding the rank check set
-		// below.
+		// That callback re-enables the button only when the player's rank allows creation,
+		// matching the rank check set below.
 		TweenGuildName(GREEN_NAME_COLOR);
 
 		// A new guild is always created with auto-accept on, and the checkbox cannot be changed.
@@ -222,8 +222,8 @@ public class GuildEditWindow : WindowScriptCore<GuildEditWindow>
 	}
 
 	/// <summary>
-	/// Only swaps the sprite and stars to signal validity. The button itself is left enabled, so
-	/// OnCreateButtonClick performs the real checks.
+	/// Only swaps the sprite and stars to signal validity. The button itself stays enabled whenever
+	/// the player's rank allows creation, so OnCreateButtonClick performs the remaining checks.
 	/// </summary>
 	private void CheckCanCreateButton()
 	{
@@ -231,7 +231,7 @@ public class GuildEditWindow : WindowScriptCore<GuildEditWindow>
 		UIButtonType type = canCreate ? UIButtonType.CustomCommon : UIButtonType.CustomNo;
 		MyUtil.SetUIButtonSprite(type, CreateGuildButton, CreateGuild_TF);
 		CreateStars.SetActive(canCreate);
-		CreateGuildButton.isEnabled = true;
+		CreateGuildButton.isEnabled = UserDataStorage.Level >= GuildsDataHelper.RankForCreate();
 
 	}
 	private void CheckCanUpgradeButton()
