@@ -89,9 +89,11 @@ public class GuildElementsController : ElementSlider {
 					GuildItems[i].Data = GuildItemsData[i];
 					GuildItems[i].Init(elementState);
 				} else {
-					RemoveItem(GuildItems[i]);
-					// RemoveItem also removes item.Data from GuildItemsData, which shifts that
-					// list as well.
+					// Only the element is removed here; GuildItemsData already holds the new list.
+					GuildElement surplus = GuildItems[i];
+					GuildItems.RemoveAt(i);
+					Destroy(surplus.gameObject);
+					TotalHeight -= RealElementRectangle.y + OffsetBetweenElements;
 					--i;
 				}
 			}
