@@ -182,6 +182,7 @@ public class GuildMemberElementsController : ElementSlider
                     // RemoveItem shrinks MemberItems, so the index is stepped back to revisit the
                     // element that moved into slot i.
                     RemoveItem(MemberItems[i]);
+                    TotalHeight = TotalHeight - RealElementRectangle.y - OffsetBetweenElements;
                     i--;
                 }
             }
