@@ -229,9 +229,9 @@ public class GuildPvPStartWindow : WindowScriptCore<GuildPvPStartWindow>
         // The countdown is recomputed every frame against server time, not local time. If the end
         // date has passed, the components go negative.
         TimeSpan leftTime = _endDate - UserDataStorage.serverNowTime;
-        // The "days" text is used only when more than one whole day is left. It shows Days + 1, so
+        // The "days" text is used when at least one whole day is left. It shows Days + 1, so
         // 2 days and 5 hours reads as 3 days.
-        string timeRes = Localization.instance.Get(leftTime.Days > 1 ? "#guild_start_pvp_timer_days" : "#guild_start_pvp_timer_hours");
+        string timeRes = Localization.instance.Get(leftTime.Days >= 1 ? "#guild_start_pvp_timer_days" : "#guild_start_pvp_timer_hours");
         timeRes = timeRes.Replace("%days%", (leftTime.Days + 1) + string.Empty);
         timeRes = timeRes.Replace("%hrs%", leftTime.Hours + string.Empty);
         timeRes = timeRes.Replace("%mnts%", leftTime.Minutes + string.Empty);
