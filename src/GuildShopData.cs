@@ -41,12 +41,11 @@ public class GuildShopData
 				bigCount = intValue;
 				break;
 			case "price_small":
-				// Prices are read as whole numbers even though stored as float; a value like "1.5"
-				// fails the int parse and becomes 0.
-				smallPrice = intValue;
+				// Prices are read as float, so a value like "1.5" keeps its fraction.
+				smallPrice = floatValue;
 				break;
 			case "price_big":
-				bigPrice = intValue;
+				bigPrice = floatValue;
 				break;
 			case "mode":
 				mode = GetModeByString(stringValue);
