@@ -39,8 +39,10 @@ public class HCloner
         {
 
             object toret = Activator.CreateInstance(obj.GetType());
-            FieldInfo[] fields = type.GetFields(BindingFlags.Public |
-                        BindingFlags.NonPublic | BindingFlags.Instance);
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+            FieldInfo[] fields = t.GetFields(BindingFlags.Public |
+                        BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
             // Null fields are skipped, so the copy keeps whatever the constructor assigned to
             // them.
             foreach (FieldInfo field in fields)
@@ -51,6 +53,7 @@ public class HCloner
                 // Each reference is copied once for every path that reaches it, so the graph must
                 // contain no cycles.
                 field.SetValue(toret, Process(fieldValue));
+            }
             }
             return toret;
         }
