@@ -273,8 +273,15 @@ public class HasEssenceWindow : WindowScriptCore<HasEssenceWindow>
 			{
 				int lotId = SummonDataHelper.GetFirstLotIdByResourceType(curResource);
 				SummonData summonData = SummonDataHelper.GetSummonDataByID(lotId);
-				// summonData is dereferenced before lotId is checked against -1.
-				ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, summonData.summon_window_type);
+				// Without a lot the summon shop opens with its default window type.
+				if (summonData != null)
+				{
+					ShopWindow.ShowShop(ShopWindow.State.SUMMON, null, summonData.summon_window_type);
+				}
+				else
+				{
+					ShopWindow.ShowShop(ShopWindow.State.SUMMON);
+				}
 				if (lotId != -1)
 				{
 					ShopWindow.instance.summonWindow.ItemsController.MoveToSummonItem(lotId);
