@@ -270,7 +270,7 @@ public class HelpWindow : WindowScriptCore<HelpWindow>
 		{
 			return;
 		}
-		if(NextElement == null)
+		if(NextElement == null || (CurrentType == "vip" && CurrentID >= UserDataStorage.vip + 10))
 		{
 			return;
 		}
@@ -334,7 +334,7 @@ public class HelpWindow : WindowScriptCore<HelpWindow>
 		{
 			return;
 		}
-		if(PrevElement == null)
+		if(PrevElement == null || (CurrentType == "vip" && CurrentID == 1))
 		{
 			return;
 		}
