@@ -154,6 +154,7 @@ using System;
 						_paramMultipliers.Add(item, holiday.paramMultiplier);
 					}
 
+					if (holiday.eventMonsters != null)
 					foreach (int item in holiday.eventMonsters)
 					{ 
 						_eventMonsters.Add(item, holiday.paramMultiplier);
