@@ -89,7 +89,7 @@ public class InviteFBWindow : WindowScriptCore<InviteFBWindow>
     private void ShowNextPart()
     {
         // With no friends maxPart is 0, so the guard lets page 0 show with every slot hidden.
-        if (ShowPart >= maxPart - 1 && maxPart!=0) 
+        if (ShowPart >= maxPart - 1 && (maxPart!=0 || ShowPart >= 0)) 
         {
             return;
         }
