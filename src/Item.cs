@@ -364,7 +364,7 @@ public class Item : MonoBehaviourExt {
 			switch (_State) {
 				case ItemState.CAN_BUY :
 					// Item UI element
-					if(PriceContainer != null) PriceContainer.gameObject.SetActive(false);
+					if(PriceContainer != null) PriceContainer.gameObject.SetActive(true);
 					if(Price_Label != null) Price_Label.text = Localization.instance.Get(buyKey);
 					break;
 				case ItemState.CAN_USE :
