@@ -809,7 +809,7 @@ public partial class JalviRo
                         {
                             case RemoteRewardType.custom:
                             case RemoteRewardType.social:
-                                notHiddenRewardRecieved = notHiddenRewardRecieved || UserDataStorage.AddRewardFromServer(reward);
+                                notHiddenRewardRecieved = UserDataStorage.AddRewardFromServer(reward) || notHiddenRewardRecieved;
                                 break;
                             case RemoteRewardType.daily:
                                 UserDataStorage.AddDailyRewardFromServer(reward);
