@@ -409,6 +409,11 @@ public partial class JalviRo {
         // This is stored before the null check on currentPvPMatch because
         // CheckForPvP_OpponetsRecieved reads it when replaying a deferred finish.
         Won_PvP_Match = win;
+        if (currentPvPMatch == null && WaitingForAttackResponse) {
+            WaitingForAttackResponseToFinishMatch = true;
+            UnityEngine.Debug.LogWarning("WaitingForAttackResponse");
+            return;
+        }
         if (win) {
             if (!IsFreePvP()) {
                 // A win advances the streak only in non-free matches. Free matches leave
