@@ -208,8 +208,9 @@ namespace AMTPList
 					strValue = System.Text.Encoding.ASCII.GetString(asciiBytes);
 				}
 				writer.Write((byte)Plist.FormatString);
-				writer.Write(strValue.Length);
-				writer.Write(strValue.ToCharArray());
+				byte[] strBytes = System.Text.Encoding.ASCII.GetBytes(strValue);
+				writer.Write(strBytes.Length);
+				writer.Write(strBytes);
 				break;
 			case Plist.TypeArray: /* format: count_itf + elems<IPListElement> */
 				PListArray arrEle = (elem as PListArray);
