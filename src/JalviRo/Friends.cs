@@ -742,7 +742,10 @@ public partial class JalviRo {
 				// are invoked directly. The lambda reads the field when it runs, not when it is
 				// queued.
 				Common.VoidDelegate d = () => { 
-					_onMessageToSupportSend(errorDescription);
+					SendMessageToSupportCallback invokerCopy = _onMessageToSupportSend;
+					if (invokerCopy != null) {
+						invokerCopy(errorDescription);
+					}
 				};
 				MainThreadInvocator.InvokeInMainThread(d);
 			}
@@ -770,7 +773,10 @@ public partial class JalviRo {
 			// Raised whether or not the response was an error; subscribers must check the error
 			// description.
 			Common.VoidDelegate d = () => { 
-				_onMessageToSupportSend(errorDescription);
+				SendMessageToSupportCallback invokerCopy = _onMessageToSupportSend;
+				if (invokerCopy != null) {
+					invokerCopy(errorDescription);
+				}
 			};
 			MainThreadInvocator.InvokeInMainThread (d);
 		}
@@ -799,7 +805,10 @@ public partial class JalviRo {
 					UnityEngine.Debug.LogWarning(errorDescription.ErrorCode);
 					Common.VoidDelegate d = () => { 
 						// A send-time failure passes an empty social id.
-						_onGetSocialByFbInvite(errorDescription, string.Empty);
+						GetSocialByFbInviteCallback invokerCopy = _onGetSocialByFbInvite;
+						if (invokerCopy != null) {
+							invokerCopy(errorDescription, string.Empty);
+						}
 					};
 					MainThreadInvocator.InvokeInMainThread(d);
 				}
@@ -829,7 +838,10 @@ public partial class JalviRo {
 			// Raised on the main thread in every case, with the error description deciding whether
 			// social_id is meaningful.
 			Common.VoidDelegate d = () => { 
-				_onGetSocialByFbInvite(errorDescription, social_id);
+				GetSocialByFbInviteCallback invokerCopy = _onGetSocialByFbInvite;
+				if (invokerCopy != null) {
+					invokerCopy(errorDescription, social_id);
+				}
 			};
 			MainThreadInvocator.InvokeInMainThread(d);
 		}
