@@ -43,7 +43,7 @@ public partial class JalviRo
 			Message = exc.ToString();
 			ErrorCode = GetErrorCode(exc);
 			Exception = exc;
-			if (ErrorCode == ErrorCodes.NoError)
+			if (ErrorCode == ErrorCodes.Unknown)
 				ErrorCode = errorCode;
 		}
 		
