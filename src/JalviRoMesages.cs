@@ -98,8 +98,6 @@ public partial class JalviRo
     }
     private static void OnGetLastFriendMessages(JalviRo.GSErrorDescription operationResult, byte[] last_messages_xml_bytes)
     {
-        // This local shadows the shared field, so the parsed messages are discarded after logging.
-        MessageData[] recievedMessages;
         JalviRo.Messages.Instance.OnGetLastFriendMessages -= OnGetLastFriendMessages;
         bool stop = CheckForErrorRecieved(operationResult, "OnGetLastFriendMessages", dont_add_to_queue: true);
         if (stop) return;
@@ -113,5 +111,7 @@ public partial class JalviRo
             Debug.LogError("OnGetLastFriendMessages ErrorCode: " + operationResult.ErrorCode + ", Message: " + operationResult.Message);
             recievedMessages = new MessageData[0];
         }
+
+        HasMessagesRecieved = true;
     }
 }
