@@ -1087,7 +1087,7 @@ public class LevelData {
 				if (Rows[i].tiles[j].HasMonster && !Rows[i].tiles[j].OneTimeMonster) {
 					int curMonster = Rows[i].tiles[j].MonsterId;
 
-					if (monsterShift.ContainsKey(curMonster) && monsterRandomization[curMonster].Count < 2) {
+					if (monsterShift.ContainsKey(curMonster) && (!monsterRandomization.ContainsKey(curMonster) || monsterRandomization[curMonster].Count < 2)) {
 						if (!_allLevelMonsters.Contains(monsterShift[curMonster])) {
 							_allLevelMonsters.Add(monsterShift[curMonster]);
 						}
