@@ -179,9 +179,19 @@ public class LevelInfoDataHelper : XMLHandler
                 string config_name = CONFIG_NAME_PREFIX + (i + 1).ToString();
                 _initPaths("no_xls_path", @"XML/" + config_name, false);
                 // Deleting first makes AppendAllText rewrite the file instead of appending to old
-                // content. Numbered files beyond files_count are left as they were.
+                // content. Numbered files beyond files_count are removed after this loop.
                 File.Delete(_fullXmlPath);
                 File.AppendAllText(_fullXmlPath, s);
+            }
+
+            for (int extra = files_count + 1; ; extra++)
+            {
+                _initPaths("no_xls_path", @"XML/" + CONFIG_NAME_PREFIX + extra.ToString(), false);
+                if (!File.Exists(_fullXmlPath))
+                {
+                    break;
+                }
+                File.Delete(_fullXmlPath);
             }
 
 			// Queues are cleared only after every file is written; an exception midway leaves them
