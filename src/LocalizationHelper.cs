@@ -90,6 +90,7 @@ public class LocalizationHelper : XMLHandler
             _initPaths("XLS/Localization/Localization.xlsx", "XML/Localization_" + curColumd, true);
             WriteDataTableToXml(newTable, _fullXmlPath);
         }
+        _initPaths("XLS/Localization/Localization.xlsx", "XML/Localization", false);
     }
 
     /// <summary>
