@@ -61,9 +61,9 @@ public class LocationRowsHelper : XMLHandler
 			dataTable.LoadDataRow(itemsToInsert);
 		}
 		
-		// The cached _LocationRows is not refreshed here, so GetLocationRows keeps returning the
-		// old counts until the table is read again.
+		// The cached location rows are updated here, so GetLocationRows returns the saved count.
 		instance.WriteDataTableToXml(dataTable, instance._fullXmlPath);
+		LocationRows[locationStr] = locationRows;
 	}
 
 	public override void SaveToXML()
