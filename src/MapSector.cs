@@ -573,7 +573,10 @@ public class MapSector : MonoBehaviourExt
                 OKButton.SetActive(!state);
                 RBKButton.SetActive(!state);
 
-                transform.Find("Location_locked_descr").gameObject.SetActive(!state);
+                if (Location_locked_descr != null)
+                {
+                    Location_locked_descr.gameObject.SetActive(!state);
+                }
                 transform.Find("Location_locked").gameObject.SetActive(!state);
             }
         }
