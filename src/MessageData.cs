@@ -119,9 +119,14 @@ public class MessageData
 		string text2 = "[localize";
 		while (text.Contains(text2) && text.Contains("]"))
 		{
-			// Spans from the first tag start to the first "]" in the whole text; a "]" placed
-			// before the tag gives a negative length and Substring throws.
-			string text3 = text.Substring(text.IndexOf(text2), text.IndexOf("]") - text.IndexOf(text2) + 1);
+			// Spans from the first tag start to the first "]" that follows it.
+			int num3 = text.IndexOf(text2);
+			int num4 = text.IndexOf("]", num3);
+			if (num4 == -1)
+			{
+				break;
+			}
+			string text3 = text.Substring(num3, num4 - num3 + 1);
 			string empty = string.Empty;
 			int num = text3.IndexOf("=") + 1;
 			int num2 = text3.IndexOf(";");
