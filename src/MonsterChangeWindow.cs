@@ -61,8 +61,10 @@ public class MonsterChangeWindow : WindowScriptCore<MonsterChangeWindow>
     {
         // Finishes any running evolve tweens first, so the fade starts from their final state and
         // no earlier OnComplete fires later.
-        HOTween.Complete(instance.SecondMonster.Image);
+        HOTween.Complete(instance.FirstMonster.transform);
         HOTween.Complete(instance.FirstMonster.Image);
+        HOTween.Complete(instance.SecondMonster.transform);
+        HOTween.Complete(instance.SecondMonster.Image);
 
         TweenDelegate.TweenCallback onComplete =
             () =>
