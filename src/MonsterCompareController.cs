@@ -290,8 +290,13 @@ public class MonsterCompareController : MonoBehaviourExt {
 			places = new List<UnitPlace>();
 		//move units for themselfs
 		requiredColumns = Mathf.CeilToInt((float)monsters.Count / (float)Constants.ITEMS_IN_COLUMN);
-		// Move back to the start before new limits are set; columnShift is not reset here.
+		// Move back to the start before new limits are set; columnShift and the column positions
+		// are reset here too.
 		Slider.Move_ByX(0f);
+		columnShift = 0;
+		for (int i = 0; i < places.Count; i += Constants.ITEMS_IN_COLUMN) {
+			places[i].transform.parent.localPosition = new Vector3(ITEM_WIDTH * (i / Constants.ITEMS_IN_COLUMN), 0f, 0f);
+		}
 		// Fewer monsters than fit on screen: drag is locked and the grid is padded with empty
 		// places.
 		if (requiredColumns < MinColumnsNum) {
