@@ -338,6 +338,13 @@ public class NewLevelDataHelper : XMLHandler
 
         return levelsDataList;
     }
+
+    private static bool IsFloatSetting(string name)
+    {
+        return name == "difficulty_coeff" || name == "catch_chance" || name == "replay_catch_chance" ||
+            name == "capture_chance" || name == "elite_catch_chance" || name == "exp_for_kill" ||
+            name.Contains("catch_chance_monster_coef_");
+    }
     /// создление объекта LevelData 
     /// индентификатор уровня передается в качестве аргумента
     private LevelData GetLevelDataFromTable(MyDataTable level_table, MapLevelDataObscured map_level, int size)
@@ -442,12 +449,13 @@ public class NewLevelDataHelper : XMLHandler
             MyDataRow row = level_table.Rows[i];
             string name = row.ItemArray[0].ToString();
             string value = row.ItemArray[1].ToString();
-            // Rows whose value parses as an integer take the first branch. Every other row,
-            // including chest and door rows with text values, takes the string branch below.
+            // Rows whose value parses as an integer take the first branch, except float settings.
+            // Every other row, including chest and door rows with text values, takes the string
+            // branch below.
             if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(value))
             {
                 int intValue = 0;
-                bool isintValue = Int32.TryParse(value, out intValue);
+                bool isintValue = Int32.TryParse(value, out intValue) && !IsFloatSetting(name);
                 if (isintValue)
                 {
                     int monsterId;
@@ -659,6 +667,10 @@ public class NewLevelDataHelper : XMLHandler
                             // integer.
                             recipe_price = int.Parse(value);
                         }
+                        else if (name.StartsWith("n") && int.TryParse(name.Substring(1), out monsterId))
+                        {
+                            monstersLevelIndents.Add(monsterId, intValue);
+                        }
                     }
                 }
                 else
@@ -737,7 +749,7 @@ public class NewLevelDataHelper : XMLHandler
                             hasCompleteTimeModulation = true;
                             int hours = Convert.ToInt32(value.Substring(0, value.IndexOf(":")));
                             int minutes = Convert.ToInt32(value.Substring(value.IndexOf(":")).Replace(":", string.Empty));
-                            completeTimeModulation = new TimeSpan(hours, minutes, 0, 0);
+                            completeTimeModulation = new TimeSpan(hours, minutes, 0);
                         }
                         else {
                             hasCompleteDayModulation = true;
