@@ -277,6 +277,7 @@ public class PlayerInfoWindow : WindowScriptCore<PlayerInfoWindow>
         isFriend = AlreadyFriend;
         WindowManager.ShowWindow(NAME);
         instance.loadingState(true);
+        instance.EmptyEnemyTilesAndMonsters();
         instance.InviteButton.SetActive(false);
         instance.LikeButton.SetActive(false);
         instance.ChatButton.SetActive(false);
@@ -317,9 +318,9 @@ public class PlayerInfoWindow : WindowScriptCore<PlayerInfoWindow>
         // The flag is cleared even when the reply is null, so a failed lookup still lets the
         // loading overlay close.
         WaitingPlayerAchievByAccountId = false;
+        curAchiev = curAch;
         if (curAch != null)
         {
-            curAchiev = curAch;
             instance.updateInfo();
         }
         instance.checkForAllLoadCompleted();
@@ -486,6 +487,10 @@ public class PlayerInfoWindow : WindowScriptCore<PlayerInfoWindow>
 
         // Tile references are rebuilt on every Resize, and updateArmy matches monsters only
         // against this latest list.
+        for (int i = enemyTileContainer.childCount - 1; i > -1; i--)
+        {
+            Destroy(enemyTileContainer.GetChild(i).gameObject);
+        }
         tiles = new List<BackpackTile>();
         if (UserDataStorage.currentLevel != null)
         {
