@@ -17,8 +17,8 @@ public class PotionItem : MonoBehaviourExt {
 	public void Init() {
 		// A chance of 0.25 is shown as "25%".
 		Chance_TF.text = (chance * 100f) + "%";
-		// The chance label is visible only when the chance is exactly 1.
-		Chance_TF.gameObject.SetActive(chance == 1f);
+		// The chance label is hidden when the chance is exactly 1.
+		Chance_TF.gameObject.SetActive(chance != 1f);
 		Count_TF.text = "x"+count;
 		Name_TF.text = Localization.instance.Get("#capture_potion_" + potion_id);
 	}
