@@ -153,10 +153,11 @@ public class PvPRewardsDataHelper : XMLHandler
     {
         int next_win_count = wins + 1;
         int max_strike = GetLastStrike();
-        // Past the last streak this returns the remainder, so with a last streak of 10, 10 wins
-        // gives 1.
+        // Past the last streak this returns the remainder, or the last streak when the remainder is 0,
+        // so with a last streak of 10, 10 wins gives 1.
         if (next_win_count <= max_strike) return next_win_count;
         int reward_number = next_win_count % max_strike;
+        if (reward_number == 0) reward_number = max_strike;
         return reward_number;
 
     }
