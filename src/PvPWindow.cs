@@ -1008,6 +1008,7 @@ public class PvPWindow : WindowScriptCore<PvPWindow>
         string lastLoginText = Localization.instance.Get("#last_visit") + " " + MyUtil.GetDateFormat(lastLoginTime);
 
         PlayDays_TF.text = lastLoginText;
+        PlayDays_TF.enabled = true;
 
         SetOpponentName(enemy.user_id);
         Flag_Sprite.spriteName = enemy.GetSpriteByCountry();
