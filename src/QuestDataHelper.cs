@@ -83,6 +83,7 @@ public class QuestDataHelper : XMLHandler
         try
         {
             // A missing id throws here and is turned into a null result.
+            var loaded = quests;
             result = questCache[id];
         }
         catch (Exception e)
@@ -111,7 +112,8 @@ public class QuestDataHelper : XMLHandler
 
         // The delegate picks an id from the candidates; an id not in the list gives null.
         int id = choosing(variants.ConvertAll(x => x.id));
-        return variants.Find(x => x.id == id);
+        var found = variants.Find(x => x.id == id);
+        return found != null ? found.clone : null;
     }
 
     public static bool QuestHasFollower(int id)
