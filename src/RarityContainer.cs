@@ -28,15 +28,17 @@ public class RarityContainer : MonoBehaviourExt
     }
 	
 	MonsterData.Grade curGrade;
+	bool hasGrade;
 	public void SetMonsterData(MonsterData mon) 
 	{
-		// Skips the update when the grade has not changed. curGrade starts at the enum default, so
-		// a monster of that grade never sets the label on a fresh container.
-		if (curGrade == mon.grade) {
+		// Skips the update when the grade has not changed. A fresh container always sets the label
+		// on its first call.
+		if (hasGrade && curGrade == mon.grade) {
 			return;
 		}
         Rarity_Label.text = mon.GetRarityShortName();
         Rarity_BG.color = mon.GetSpriteColorByRarity();
         curGrade = mon.grade;
+        hasGrade = true;
 	}
 }
