@@ -86,8 +86,7 @@ public class RatingElement : MonoBehaviourExt
     public void Init(bool show_dots_separator)
     {
         int total_players = RatingInfo.GetTotalPlayers(RatingWindow.instance.CurRatingType, RatingWindow.instance.CurDurationType);
-        // cur_echelon may be null; then the reward container stays in whatever state
-        // SetEchelonReward would not touch, which is shown.
+        // cur_echelon may be null; then the reward container is hidden.
         EchelonData cur_echelon = EchelonsDataHelper.GetEchelonByPosition(RatingWindow.instance.CurRatingType, RatingWindow.instance.CurDurationType, total_players, Data.position);
 
         // Data.position is zero-based; place 0 displays as "1".
@@ -120,9 +119,9 @@ public class RatingElement : MonoBehaviourExt
 
         Dots_Separator.SetActive(show_dots_separator);
 
-        // Shown first so the reward children can be configured; SetEchelonReward hides it again
-        // when the echelon has no reward.
-        RewardContainer.gameObject.SetActive(true);
+        // Shown first when there is an echelon so the reward children can be configured;
+        // SetEchelonReward hides it again when the echelon has no reward.
+        RewardContainer.gameObject.SetActive(cur_echelon != null);
         if (cur_echelon != null)
             SetEchelonReward(cur_echelon);
 
