@@ -66,6 +66,7 @@ public class RatingElementsController : ElementSlider
 
         // Clearing before assigning the new list matters: RemoveItem also strips each row's data
         // from RatingItemsData, which would otherwise eat into the incoming list.
+        if (ReferenceEquals(RatingItemsData, items_data)) { RatingItemsData = new List<EnvRatingPlayer>(); }
         RemoveAllItems();
         RatingItemsData = items_data;
         ResetElementSlider();
