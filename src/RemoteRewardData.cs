@@ -115,7 +115,7 @@ public class RemoteRewardData {
     #endregion
 
     public override string ToString() {
-        string str = "type " + type + ", subtype " + subtype + ", reward: " + reward.ToString() + ", friend name: " + friend_name;
+        string str = "type " + type + ", subtype " + subtype + ", reward: " + (reward != null ? reward.ToString() : "null") + ", friend name: " + friend_name;
         return str;
     }
     
