@@ -427,18 +427,18 @@ public class RewardWindow : WindowScriptCore<RewardWindow>
         {
             // Reorders the queue so gems come first, experience comes last, and everything else
             // keeps its order in between.
-            LevelReward rewardGem = RewardsToShow.Find(rew => rew.Type == LevelReward.RewardType.GEMS);
-            LevelReward rewardExp = RewardsToShow.Find(rew => rew.Type == LevelReward.RewardType.EXP);
+            List<LevelReward> rewardGem = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.GEMS);
+            List<LevelReward> rewardExp = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.EXP);
             List<LevelReward> otherRewards = RewardsToShow.FindAll(rew => rew.Type != LevelReward.RewardType.EXP && rew.Type != LevelReward.RewardType.GEMS);
             RewardsToShow.Clear();
             if (rewardGem != null)
             {
-                RewardsToShow.Add(rewardGem);
+                RewardsToShow.AddRange(rewardGem);
             }
             RewardsToShow.AddRange(otherRewards);
             if (rewardExp != null)
             {
-                RewardsToShow.Add(rewardExp);
+                RewardsToShow.AddRange(rewardExp);
             }
 
             rewardTitle = Localization.instance.Get("#level_reward");
