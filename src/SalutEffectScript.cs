@@ -16,13 +16,17 @@ public class SalutEffectScript : MonoBehaviour
 		}
 	}
 		
+	private int saluteChainId;
+	
 	void OnEnable(){
+		saluteChainId++;
 		makeSalute();
 	}
 	
 	private void makeSalute(){
+		int chainId = saluteChainId;
 		Common.VoidDelegate act = () => {
-			if (gameObject.activeInHierarchy)
+			if (gameObject.activeInHierarchy && chainId == saluteChainId)
 			{
 				makeSalute();
 			}
@@ -35,8 +39,8 @@ public class SalutEffectScript : MonoBehaviour
 		salute_fx.transform.position = new Vector3(random_coords.x, random_coords.y, transform.position.z - 5);		
 		
 		// The next burst is scheduled 0.2 s before this one's particles end, so bursts overlap.
-		// The chain stops on the first check after the object is deactivated, and OnEnable starts
-		// a new one.
+		// The chain stops on the first check after the object is deactivated or re-enabled, and
+		// OnEnable starts a new one.
 		float delay = salute_fx.GetComponent<ParticleSystem>().startLifetime - 0.2f;
 		Initializer.WaitForProcedure(delay, act);
 	}
