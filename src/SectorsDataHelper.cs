@@ -85,6 +85,8 @@ public class SectorsDataHelper : XMLHandler
 
 	public static void SaveChangedSectors_From_XLS_To_XML(List<string> changed_levels)
 	{
+		XmlHelpersInitializer.InitHandlersInstances ();
+
 		string[] Sector_Folder_Levels = Directory.GetDirectories(Full_XLS_Path);
 		if(changed_levels.Count > 0)
 		{
