@@ -139,7 +139,7 @@ public class SerializeChestsDataHelper {
 			List<int> counts = new List<int>();
 			// Type and count alternate from column 1 and stop at the first null or empty type
 			// column.
-			for(int i = 1; row.ItemArray[i] != null && !string.IsNullOrEmpty(row.ItemArray[i].ToString()); i += 2){
+			for(int i = 1; i < row.ItemArray.Length && row.ItemArray[i] != null && !string.IsNullOrEmpty(row.ItemArray[i].ToString()); i += 2){
 				string type = row.ItemArray[i].ToString();
 				types.Add(type);
 				counts.Add(Convert.ToInt32(row.ItemArray[i+1].ToString()));
