@@ -217,7 +217,7 @@ public class SetCollectedElement : MonoBehaviour {
 				} else {
 					group.modifiedValue += data.modifierVal;
 				}
-			} else if( data.hasSkill == true ) {
+			} else if( data.hasSkill == true && data.addedSkill != null ) {
 				// Skills are never merged, so each skill set takes its own slot.
 				groups.Add( new SelectionGroup( data.addedSkill, data.icon ) );
 			}
