@@ -556,8 +556,9 @@ public class ShopWindow : WindowScriptCore<ShopWindow>
 			ShowState(prevState);
 			prevState = State.NO_STATE;
 			if (onBackClick != null){
-				onBackClick();
+				VoidDelegate backDel = onBackClick;
 				onBackClick = null;
+				backDel();
 			}
 		} else {
 			VoidDelegate TmpFunc = () => {
