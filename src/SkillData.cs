@@ -626,7 +626,7 @@ public class SkillData
 
             if (complete)
             {
-                bonus = IsChanceSkill ? bossChance : FloatValues[0]; 
+                bonus = IsChanceSkill ? (bossChance >= 0 ? bossChance : chance) : FloatValues[0]; 
                 if (skill_type == SkillType.DEBUFF)
                     bonus = -bonus;
             }
