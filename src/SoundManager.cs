@@ -258,6 +258,8 @@ public class SoundManager : MonoBehaviourExt {
         // Volume 0 here makes the new track start silent, so the fade in the callback is what
         // makes it audible.
         Play(sound_name, true, 1000, true, 0, false, new_music_start);
+        // The fade ends at the full unscaled volume, so that is what resumeMusic should restore.
+        if (curMusic == sound_name) cur_music_volume = 1f;
     }
 
 
