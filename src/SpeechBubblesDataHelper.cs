@@ -196,7 +196,7 @@ public class SpeechBubblesDataHelper : XMLHandler {
 					if(int.TryParse(parce, out res)) {
 						newTarget.targetIDs.Add(res);
 					}
-					tmp = tmp.Replace(parce+",", string.Empty).Replace(parce, string.Empty);
+					tmp = tmp.Length > parce.Length ? tmp.Substring(parce.Length + 1) : string.Empty;
 				}
 			}
 		}
