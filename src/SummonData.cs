@@ -403,13 +403,13 @@ public class SummonData
 	/// <summary>
 	/// Picks monsters from coverMonsters at random with no repeats inside one pass over the list,
 	/// starting a new pass when it runs out. Example: with 3 cover ids and count 5 the result holds
-	/// 3 distinct ids, then 2 more from a fresh shuffle. An empty coverMonsters makes the outer
-	/// loop never advance.
+	/// 3 distinct ids, then 2 more from a fresh shuffle. An empty coverMonsters gives an empty
+	/// result.
 	/// </summary>
 	public List<MonsterData> GetCoverMonsters(int count)
 	{
 		var res = new List<MonsterData> ();
-		for (int i = 0; i < count;)
+		for (int i = 0; i < count && coverMonsters.Count > 0;)
 		{
 			var tempList = new List<int> (coverMonsters.ToArray ());
 			int j = 0;
@@ -469,6 +469,7 @@ public class SummonData
 		int iter = 0;
 
 		int min_rar_sum = (int)rarityPairs[0].cur_rarity + (int)rarityPairs[0].max_rarity;
+		List<RarityPair> emptyRarityPairs = new List<RarityPair> ();
 		//Summon cycle
 		for (int i = 0; i < count; i++)
 		{
@@ -477,6 +478,12 @@ public class SummonData
 			// one of them. A short result is handled after the loop.
 			if (iter > 15)
 				break;
+
+			var prevWeakSummoned = saveData.weak_summoned_for_lot;
+			var prevNotEliteSummoned = saveData.not_elite_summoned_for_lot;
+			var prevIncreaseInterval = saveData.increase_interval;
+			var prevEliteIncreaseInterval = saveData.elite_increase_interval;
+			var prevDateLastSummon = saveData.date_last_summon;
 
 			// Time since the last summon lowers the pity intervals by one step per
 			// increase_time_modifier seconds, then the clamp keeps them inside the configured
@@ -557,7 +564,7 @@ public class SummonData
 			float sum = 0f;
 			foreach (RarityPair pair in rarityPairs)
 			{
-				if (RarityValues [pair] > 0f)
+				if (RarityValues [pair] > 0f && !emptyRarityPairs.Contains (pair))
 				{
 					// Each entry stores the running total, so a roll in [0, sum) picks the first
 					// entry whose total is above it. Example: weights 70, 25 and 5 give bounds 70,
@@ -566,6 +573,9 @@ public class SummonData
 					sum += RarityValues [pair];
 				}
 			}
+
+			if (rarityValuesList.Count == 0)
+				break;
 
 			float randomRar = MyUtil.RandomFloat (rand, 0f, sum);
 			RarityPair bingoRarity = rarityValuesList [0].Key;
@@ -628,16 +638,21 @@ public class SummonData
 				Debug.LogError (warn);
 
 				sum = 0f;
-				// This rebuilds the cumulative list without the empty rarity, but the next pass
-				// rebuilds rarityValuesList from scratch, so the retry can roll the same rarity
-				// again and only the 15-pass cap ends it.
-				rarityValuesList = rarityValuesList.FindAll (x => x.Key.max_rarity != bingoRarity.max_rarity && x.Key.cur_rarity != bingoRarity.cur_rarity);
+				// This rebuilds the cumulative list without the empty rarity, and the rarity is
+				// kept out of later passes of this call.
+				emptyRarityPairs.Add (bingoRarity);
+				rarityValuesList = rarityValuesList.FindAll (x => !(x.Key.max_rarity == bingoRarity.max_rarity && x.Key.cur_rarity == bingoRarity.cur_rarity));
 				for (int j = 0; j < rarityValuesList.Count; j++)
 				{
 					rarityValuesList [j] = new KeyValuePair<RarityPair, float> (rarityValuesList [j].Key, sum + RarityValues [rarityValuesList [j].Key]);
 					sum += RarityValues [rarityValuesList [j].Key];
 				}
 
+				saveData.weak_summoned_for_lot = prevWeakSummoned;
+				saveData.not_elite_summoned_for_lot = prevNotEliteSummoned;
+				saveData.increase_interval = prevIncreaseInterval;
+				saveData.elite_increase_interval = prevEliteIncreaseInterval;
+				saveData.date_last_summon = prevDateLastSummon;
 				i--;
 				continue;
 			}
@@ -698,6 +713,11 @@ public class SummonData
 							rarityValuesList [j] = new KeyValuePair<RarityPair, float> (rarityValuesList [j].Key, sum + RarityValues [rarityValuesList [j].Key]);
 							sum += RarityValues [rarityValuesList [j].Key];
 						}
+						saveData.weak_summoned_for_lot = prevWeakSummoned;
+						saveData.not_elite_summoned_for_lot = prevNotEliteSummoned;
+						saveData.increase_interval = prevIncreaseInterval;
+						saveData.elite_increase_interval = prevEliteIncreaseInterval;
+						saveData.date_last_summon = prevDateLastSummon;
 						i--;
 						continue;
 					}
@@ -1143,6 +1163,7 @@ public class SummonData
 		// check.
 		bool availableByClass = modulateClassList.Count == 0 && MonsterDataHelper.availableClasses.Contains (mon.monster_class) || modulateClassList.Contains (mon.monster_class);
 		bool availableByRace = modulateRaceList.Count == 0 || modulateRaceList.Contains (mon.race);
+		bool availableByGender = modulateGenderList.Count == 0 || modulateGenderList.Contains (mon.gender);
 
 		foreach (int forbidden_id in forceForbiddenMonsters)
 		{
@@ -1153,7 +1174,7 @@ public class SummonData
 		foreach (var pair in RarityValues)
 		{
 			bool byRarity = ((pair.Key.cur_rarity == mon.rarity) && (pair.Key.max_rarity == mon.max_rarity));
-			bool mustBeInLootbox = byRarity && pair.Value > 0 && availableByRace && availableByClass;
+			bool mustBeInLootbox = byRarity && pair.Value > 0 && availableByRace && availableByGender && availableByClass;
 
 			if (mustBeInLootbox)
 				return true;
