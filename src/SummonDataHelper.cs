@@ -195,7 +195,8 @@ public class SummonDataHelper : XMLHandler {
 		}
 		if(MonsterLots.ContainsKey(mon.monster_id)) {
 			// A cached lot that is no longer actual is dropped, and a new lot is searched for.
-			if(!GetSummonDataByID( MonsterLots[mon.monster_id] ).IsActual()) {
+			SummonData cachedLot = GetSummonDataByID( MonsterLots[mon.monster_id] );
+			if(cachedLot == null || !cachedLot.IsActual()) {
 				MonsterLots.Remove(mon.monster_id);
 			} else {
 				return MonsterLots[mon.monster_id];
