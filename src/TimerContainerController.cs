@@ -69,12 +69,13 @@ public class TimerContainerController : MonoBehaviourExt
             // end time itself.
             if (timeRemains.TotalSeconds < 1)
             {
-                if(action!=null)
-                {
-                    action();
-                    action=null;//so we don't call twice
-                }
+                Common.VoidDelegate act = action;
+                action=null;//so we don't call twice
                 setClear();
+                if(act!=null)
+                {
+                    act();
+                }
             }
         }
     }
