@@ -88,8 +88,8 @@ public class TipsDataHelper : XMLHandler
 		
 		Dictionary<TipType, List<Tip>> items_data = new Dictionary<TipType, List<Tip>> ();
 
-		// Only these three types get a list. A row whose type resolves to NO has no list, so the
-		// Add for that row would throw KeyNotFoundException.
+		// Only these three types get a list. A row whose type resolves to NO has no list, so that
+		// row is skipped.
 		items_data.Add (TipType.CAPTURE, new List<Tip> ());
 		items_data.Add (TipType.LEVEL, new List<Tip> ());
 		items_data.Add (TipType.PREMIUM_CHEST, new List<Tip>());
@@ -127,7 +127,9 @@ public class TipsDataHelper : XMLHandler
 						break;
 					} 
 				}
-				items_data [key].Add (shots);
+				if (items_data.ContainsKey (key)) {
+					items_data [key].Add (shots);
+				}
 			}
 
 		}		
@@ -151,7 +153,7 @@ public class TipsDataHelper : XMLHandler
 					if(int.TryParse(parce, out res)) {
 						_tip.targetIDs.Add(res);
 					}
-					tmp = tmp.Replace(parce+",", string.Empty).Replace(parce, string.Empty);
+					tmp = tmp.IndexOf(",") >= 0 ? tmp.Substring(tmp.IndexOf(",") + 1) : string.Empty;
 				}
 			}
 		}
@@ -205,7 +207,7 @@ public class TipsDataHelper : XMLHandler
 			return -1;
 		}
 		List<Tip> all = instance.tips [type].FindAll (delegate(Tip obj) {
-			return (obj.startLevel == -1 || UserDataStorage.Level >= obj.startLevel) && (obj.endLevel == -1 || UserDataStorage.Level <= obj.endLevel) && obj.targetIDs.Count == 0 && (obj.targetClass == MonsterData.Class.NO || obj.showed) && (obj.targetRace == MonsterData.Race.NO || obj.showed) && (obj.targetRarity == MonsterData.Rarity.NO || obj.showed);
+			return (obj.startLevel == -1 || UserDataStorage.Level >= obj.startLevel) && (obj.endLevel == -1 || UserDataStorage.Level <= obj.endLevel) && obj.targetIDs.Count == 0 && (obj.targetClass == MonsterData.Class.NO || obj.showed) && (obj.targetRace == MonsterData.Race.NO || obj.showed) && (obj.targetRarity == MonsterData.Rarity.NO || obj.showed) && (type != TipType.LEVEL || string.IsNullOrEmpty (obj.targetString));
 		});
 		
 		if (all.Count < 1) {
