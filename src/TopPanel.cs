@@ -601,6 +601,8 @@ public class TopPanel : MonoBehaviourExt
         {
             HOTween.To(GetComponent<UIAnchor>(), time,
                 new TweenParms().Prop("relativeOffset", startPosition).Ease(EaseType.Linear));
+            HOTween.To(transform.Find("Top").GetComponent<UIAnchor>(), time,
+                new TweenParms().Prop("relativeOffset", startPosition).Ease(EaseType.Linear));
             HOTween.To(transform.Find("TopLeft").GetComponent<UIAnchor>(), time,
                 new TweenParms().Prop("relativeOffset", startPosition).Ease(EaseType.Linear));
             HOTween.To(transform.Find("TopRight").GetComponent<UIAnchor>(), time,
@@ -745,6 +747,7 @@ public class TopPanel : MonoBehaviourExt
             }
             else if (_curAction != null)
             {
+                _action.gameObject.SetActive(true);
                 _actionTimer.text = _curAction.GetShortTimeString();
             }
         }
