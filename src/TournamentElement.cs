@@ -302,7 +302,10 @@ public class TournamentElement : MonoBehaviourExt
 			{
 				data = MonsterDataHelper.GetMonsterDataById(reward.GetMonsterId(), true);
 				// Only monster rewards show a grade; recipe rewards leave the label as it was.
-				MonsterGrade_TF.text = "[grade_" + ((int)data.grade).ToString() + "]";
+				if (data != null)
+				{
+					MonsterGrade_TF.text = "[grade_" + ((int)data.grade).ToString() + "]";
+				}
 			}
 			else
 			{
