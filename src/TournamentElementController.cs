@@ -132,6 +132,7 @@ public class TournamentElementController : ElementSlider
     {
         TournamentItemsData.Remove(item.Data);
         TournamentItems.Remove(item);
+        item.gameObject.SetActive(false);
         Destroy(item.gameObject);
     }
     private TournamentElement AddItem(LeaguePlayerRating _item)
