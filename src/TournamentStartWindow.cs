@@ -237,10 +237,11 @@ public class TournamentStartWindow : WindowScriptCore<TournamentStartWindow>
         if(resObj != null)
         {
             GameObject go = (GameObject)Instantiate(resObj);
-            // Setting parent directly keeps the world position, so the local position is reset to
-            // centre the element afterwards.
+            // Setting parent directly keeps the world position and scale, so the local position and
+            // scale are reset to centre the element at its own size.
             go.transform.parent = TournamentContainer;
             go.transform.localPosition = Vector3.zero;
+            go.transform.localScale = Vector3.one;
         }
         else
         {
