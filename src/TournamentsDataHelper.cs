@@ -89,7 +89,7 @@ public class TournamentsDataHelper : XMLHandler
                 // int.Parse throws on a non-numeric event_id, which aborts the whole load.
                 int id = int.Parse(id_str);
 
-                // The first row seen for an id only creates an empty list and is not itself added.
+                // The first row seen for an id creates a list holding that row.
                 // Later rows with the same id are appended.
                 if (dict.ContainsKey(id))
                 {
@@ -101,7 +101,7 @@ public class TournamentsDataHelper : XMLHandler
                 }
                 else
                 {
-                    dict.Add(id, new List<MyDataRow>());
+                    dict.Add(id, new List<MyDataRow> { row });
                 }
 
                 // Only the first row of an event sets its release flag, and only the exact text
