@@ -74,6 +74,11 @@ public class TowersListner : MonoBehaviourExt
             delUpgradeItem(UpgradesToDel[i]);
         }
 
+        for (var j = 0;j < BoostersToDel.Count; ++j)
+        {
+            delResearchItem(BoostersToDel[j]);
+        }
+
         if (BoostersToDel.Count != 0)
         {
             BoostersToDel.Clear();
