@@ -91,12 +91,12 @@ public class TutorialDataHelper : XMLHandler
                     switch (column_name)
                     {
                         case "id":
-                            // An empty id or step becomes 0 through Convert.ToInt32. Text that is
+                            // An empty id or step becomes 0. Text that is
                             // not a number throws.
-                            tdata.id = System.Convert.ToInt32(item_value);
+                            tdata.id = item_value == string.Empty ? 0 : System.Convert.ToInt32(item_value);
                             break;
                         case "step":
-                            tdata.stepNum = System.Convert.ToInt32(item_value);
+                            tdata.stepNum = item_value == string.Empty ? 0 : System.Convert.ToInt32(item_value);
                             break;
                         case "start_triggers":
                             tdata.startTriggers = TutorialListener.GetTriggersByString(item_value);
