@@ -128,6 +128,7 @@ public class UnitPlace : MonoBehaviourExt
 
 		Monster_Pic.applyColorTintWithAlpha(colorTint);
 		chestPic.data = null;
+		essencePic.count = 0;
 		// Depth grows with index so later slots draw above earlier ones.
 		Monster_Pic.Image.depth = 14 + index;
 		initDecor(index);
@@ -146,6 +147,7 @@ public class UnitPlace : MonoBehaviourExt
 		chestPic.data = chest;
 		chestPic.init();
 		Monster_Pic.Data = null;
+		essencePic.count = 0;
 		initDecor(index);
 	}
 
@@ -173,6 +175,7 @@ public class UnitPlace : MonoBehaviourExt
 		essencePic.gameObject.SetActive(false);
 		Monster_Pic.Data = null;
 		chestPic.data = null;
+		essencePic.count = 0;
 		tintColor = UnityEngine.Color.white;
 		initDecor(index);
 	}
