@@ -463,9 +463,9 @@ public class UserData {
                     result.army_presets = army_presets;
                     break;
 
-                // This entry copies boosterBonuses, not currentCastleBonuses.
+                // This entry copies currentCastleBonuses.
                 case FieldsForPartialCommit.currentCastleBonuses:
-                    result.boosterBonuses = boosterBonuses;
+                    result.currentCastleBonuses = currentCastleBonuses;
                     break;
 
                 case FieldsForPartialCommit.boosterBonuses:
@@ -1261,13 +1261,12 @@ public class UserData {
 
     /// <summary>
     /// Deep copy made by round-tripping through the string form. Only what survives serialization
-    /// is copied. The reader uses the client's configured format while the writer always uses JSON,
-    /// so the copy parses only when that format is Json.
+    /// is copied. The writer always uses JSON, and the reader parses it as JSON.
     /// </summary>
     public UserData Clone()
     {
         string sUserData = UserData.UserDataToString(this);
-        UserData result = UserData.StringToUserData(sUserData, JalviRo.GetDataFormat());
+        UserData result = UserData.StringToUserData(sUserData, JalviRo.DataFormat.Json);
 
         return result;
     }
