@@ -393,12 +393,11 @@ public partial class UserDataStorage {
             if (value < 0)
                 Debug.LogError("Negative number of EssenceGreen " + value);
             int count = (int)(dataobj.essence_green - before);
-            // This setter reports its changes to quests under ESSENCE_RED, the same type that
-            // EssenceRed uses.
+            // This setter reports its changes to quests under ESSENCE_GREEN.
             if (count > 0)
-                QuestHandler.GetSignal(QuestHandler.QuestSignal.ResourceEarned, ResourceType.ESSENCE_RED, count);
+                QuestHandler.GetSignal(QuestHandler.QuestSignal.ResourceEarned, ResourceType.ESSENCE_GREEN, count);
             if (count < 0)
-                QuestHandler.GetSignal(QuestHandler.QuestSignal.ResourceSpend, ResourceType.ESSENCE_RED, -count);
+                QuestHandler.GetSignal(QuestHandler.QuestSignal.ResourceSpend, ResourceType.ESSENCE_GREEN, -count);
             BroadcastResourcesChange();
         }
     }
