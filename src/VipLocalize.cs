@@ -36,8 +36,11 @@ public class VipLocalize : MonoBehaviourExt
 			return;
 		}
 		// Shows at most the first three bank-multiplier or coming-soon perks. If the level has
-		// perks but none of these kinds, vipGems[0] throws.
+		// perks but none of these kinds, the label is left as is.
 		var vipGems = VipDataHelper.GetVipPreferencesForVip(vipNum).FindAll(x => x.effect == VipData.EffectType.BankMultiplier || x.effect == VipData.EffectType.ComingSoon);
+		if (vipGems.Count == 0) {
+			return;
+		}
 		var text = vipGems[0].GetDescription();
 		for (int i = 1; i < vipGems.Count && i < 3; i++)
 		{
