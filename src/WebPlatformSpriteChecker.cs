@@ -11,12 +11,12 @@ public class WebPlatformSpriteChecker : MonoBehaviour {
 	public bool ShowInStandalone;
 
 	/// <summary>
-	/// Every time it is enabled, it turns the object off when NotShowInMobilePlatforms is set. The
+	/// Every time it is enabled, it turns the object off on a mobile platform when NotShowInMobilePlatforms is set. The
 	/// other fields are not read here.
 	/// </summary>
 	void OnEnable()
 	{
-		gameObject.SetActive(!NotShowInMobilePlatforms);
+		gameObject.SetActive(!(NotShowInMobilePlatforms && Application.isMobilePlatform));
 	}
 
 }

@@ -47,6 +47,7 @@ namespace UnityEngine
         {
             get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
         }
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static bool isPlaying { get { return true; } }
         // The player settings of the program that runs the game (its entry assembly).
         public static string version { get { return (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0)).ToString(2); } }
