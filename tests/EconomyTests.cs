@@ -201,6 +201,26 @@ public class EconomyTests
 		TestGame.AssertNoExceptions();
 	}
 
+	// The gems tower built for gold, its speed-up window left open past the build's end: the speed-up then gives no gems.
+	[Fact]
+	public void SpeedUpAfterTheBuildEndedGivesNoGems()
+	{
+		StartReturning(MapLevelDataObscured.castle_unlock_level);
+		UserDataStorage.Gold = 200;
+		double gems = UserDataStorage.Gems;
+
+		OpenNewTower(1);
+		Click(CastleWindow.instance.upgradeController.transform.Find("UpgradeButton"));
+		TestGame.Frames(10);
+		Assert.True(CastleNotEnoughWindow.IsInstantiatedAndShown());
+		UserDataStorage.setUpgradeTimeToTower(6, -120); // the build ended two minutes ago
+		Click(CastleNotEnoughWindow.instance.transform.Find("Upgrade/UpgradeContainer/UpgradeButton"));
+		TestGame.Frames(10);
+
+		Assert.Equal(gems, UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+	}
+
 	// The castle's main tower (castle location 2), announced, is rebuilt from its ruins for gold from its card, sped
 	// up for a gem and collected; on the skill tower the player has built (location 3) a research is started for gold.
 	[Fact]
