@@ -216,6 +216,8 @@ public class BattleTests : IDisposable
 		TestGame.PressResultsUntil(NewLevelWindow.IsInstantiatedAndShown);
 		TestGame.Frames(10);
 		Assert.Equal("Получен новый ранг!", WindowScriptCore<NewLevelWindow>.instance.transform.Find("Title_TF").GetComponent<UILabel>().text);
+		// the experience window gave the ticket bonus tip to its bonus icon, not to the experience icon
+		Assert.Equal(Localization.instance.Get("#descr_ticket_bonus_xp"), WindowScriptCore<ExperienceUpWindow>.instance.transform.Find("Top/ExpBonus/Exp_Icon").GetComponent<DescriptionShower>().tipString);
 		TestGame.PressBackToMap();
 
 		Assert.Equal(2, UserDataStorage.Level);
