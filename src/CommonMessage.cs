@@ -43,7 +43,7 @@ public class CommonMessage
         {
             // Stored in the same pattern the chat fields use, e.g. 2020-05-01T13:45:00, with no
             // time zone.
-            publish_time = value.ToString("yyyy-MM-dd'T'HH:mm:ss");
+            publish_time = value.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
     }
     public string extra;
