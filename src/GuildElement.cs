@@ -500,8 +500,8 @@ public class GuildElement : MonoBehaviourExt
                 war.attack_guild = JalviRo.AllGuildInfo.GetPlayerGuild(true);
                 war.defend_guild = Data;
                 war.cur_guild_id = war.attack_guild.id;
-                war.created_on = UserDataStorage.serverNowTime.ToString("yyyy-MM-dd'T'HH:mm:ss");
-                war.expired_on = UserDataStorage.serverNowTime.AddDays(1.0).ToString("yyyy-MM-dd'T'HH:mm:ss");
+                war.created_on = UserDataStorage.serverNowTime.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                war.expired_on = UserDataStorage.serverNowTime.AddDays(1.0).ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 war.id = -1;
 
                 GuildWarData _war = war;
