@@ -34,7 +34,7 @@ public class GuildMessageData
 		data.guild_id = JalviRo.AllGuildInfo.GetPlayerGuild(false).id;
 		data.profile_id = JalviRo.GetAccountId();
 		data.type_message = string.Empty;
-		data.created_on = UserDataStorage.serverNowTime.ToString("yyyy-MM-dd'T'HH:mm:ss");
+		data.created_on = UserDataStorage.serverNowTime.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		data.message = _message;
 		data.rank = JalviRo.AllGuildInfo.GetPlayerGuildRank();
 		data.player_name = UserDataStorage.UserName;
