@@ -49,6 +49,12 @@ public class WindowJobTests
 
 		Assert.True(WindowScriptCore<FuseLockedWindow>.IsInstantiatedAndShown());
 		Assert.False(WindowScriptCore<FuseWindow>.IsInstantiatedAndShown());
+
+		// its close button closes the notice
+		TestGame.Frames(10);
+		Click(WindowScriptCore<FuseLockedWindow>.instance.transform.Find("CloseButton"));
+		TestGame.Frames(10);
+		Assert.False(WindowScriptCore<FuseLockedWindow>.IsInstantiatedAndShown());
 	}
 
 	// The gems lot (30 of the new player's 50 gems): once summoned, then short of its price.
