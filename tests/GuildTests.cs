@@ -394,6 +394,8 @@ public class GuildTests : ServerPlayTest
 		TapGuildBuilding(GuildCastleData.guildBuildingType.NONE); // the hall, the castle building
 		GuildCastleWindow castle = WindowScriptCore<GuildCastleWindow>.instance;
 		GuildCastleBuildingItem boosters = castle.UpgradeItems.curBuildings.Find(b => b.id == 1); // BOOSTERS_ALL, level 0
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI"); // a device whose clock reads 13.45.00
 		Press(boosters.UpgradeBtn);
 		Press(castle.UpgradeFullDescr.UpgradeBtn);
 		TestGame.RealFrames(30);
@@ -403,6 +405,7 @@ public class GuildTests : ServerPlayTest
 
 		// the upgrade's time (2 s) over, the guild master comes back to the castle and collects it
 		TestGame.RunUntilAnswered(() => UserDataStorage.serverNowTime > JalviRo.AllGuildInfo.GuildCastle.upgradedEnd.AddSeconds(1));
+		System.Globalization.CultureInfo.CurrentCulture = culture;
 		TapGuildBuilding(GuildCastleData.guildBuildingType.NONE);
 		Assert.True(castle.EffectsShow.gameObject.activeSelf);
 		Press(castle.EffectsShow.transform, "frame");
