@@ -200,6 +200,13 @@ public class SocialTests : ServerPlayTest
 		Assert.Equal(codeOfA, JalviRo.cachedFriends[0].ID);
 		Assert.Contains(codeOfA, UserDataStorage.CurFriends_IDs_List);
 		Assert.Equal("", FriendsWindow.instance.transform.Find("Center_Info_TF").GetComponent<UILabel>().text);
+
+		// no social friends: the invite window's arrows leave its friends page at the first
+		Click(FriendsWindow.instance.transform.Find("LeftContainer/InviteButton").gameObject);
+		TestGame.Frames(40);
+		Click(InviteFBWindow.instance.RightArrow);
+		Click(InviteFBWindow.instance.LeftArrow);
+		Assert.Equal(0, InviteFBWindow.instance.ShowPart);
 		TestGame.AssertNoExceptions();
 	}
 
