@@ -32,6 +32,7 @@ public class EconomyTests
 		// the health potion's tip (Items.xml row 1, 30%) shows its percent whole
 		string tip = ShopWindow.instance.itemsWindow.transform.Find("Items/item_1/ItemImage").GetComponent<DescriptionShower>().tipString;
 		Assert.Equal("30%", System.Text.RegularExpressions.Regex.Match(tip, @"[\d.]+%").Value);
+		Assert.True(card.Find("PriceContainer").gameObject.activeSelf); // a card to buy shows its price
 		for (int i = 0; i < 2; i++)
 		{
 			Click(card.Find("Button"));
