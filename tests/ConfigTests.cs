@@ -40,6 +40,22 @@ public class ConfigTests
 	}
 
 	[Fact]
+	public void LevelSettingsWithWholeNumbersAndTimesAreRead()
+	{
+		TestGame.InitEngine();
+		string level = File.ReadAllText(Path.Combine(TestGame.Repo, "Resources", "XML", "Sector_1_Level_1.xml"));
+		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "XML")).FullName, "Sector_1_Level_1.xml"),
+			level.Replace("<name>recipe_allowed</name><value>0</value>", "<name>catch_chance</name><value>0</value>")
+				.Replace("<Row><name>level_id</name><value>2</value>", "<Row><name>time_modulation</name><value>2:30</value></Row><Row><name>level_id</name><value>2</value>"));
+		TestGame.StartOffline(30, Application.persistentDataPath);
+
+		LevelData first = NewLevelDataHelper.GetLevelData(MapLevelDataObscured.FirstLevel);
+
+		Assert.Equal(0f, first.catch_coef);
+		Assert.Equal(new System.TimeSpan(2, 30, 0), first.completeTimeModulation);
+	}
+
+	[Fact]
 	public void PatchInPersistentDataOverlaysConfigRows()
 	{
 		TestGame.InitEngine();
