@@ -19,6 +19,23 @@ public class EconomyTests
 		});
 	}
 
+	// A level's end can queue two gem rewards (the level's and its difficulty's): both are shown and paid.
+	[Fact]
+	public void EveryGemRewardInTheQueueIsPaid()
+	{
+		StartReturning();
+		UserDataStorage.Gems = 0;
+		RewardWindow.instance.ShowAllLevelRewards(new System.Collections.Generic.List<LevelReward> { new LevelReward(LevelReward.RewardType.GEMS, 5), new LevelReward(LevelReward.RewardType.GEMS, 7) }, null, false, -1, false);
+		for (int i = 0; i < 5 && RewardWindow.IsInstantiatedAndShown(); i++)
+		{
+			TestGame.Frames(30);
+			TestGame.Press(RewardWindow.instance, "Bottom/GetRewardButton");
+		}
+		Assert.False(RewardWindow.IsInstantiatedAndShown());
+		Assert.Equal(12, UserDataStorage.Gems);
+		TestGame.AssertNoExceptions();
+	}
+
 	[Fact]
 	public void ShopItemIsBoughtForGemsAndRefusedWithoutThem()
 	{
