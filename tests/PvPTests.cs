@@ -55,6 +55,7 @@ public class PvPTests : IDisposable
 
 		MatchElement row = OpenRivalFromTheMatchLog();
 		PVPPlayer rival = Assert.Single(PvPWindow.instance.curEnemies);
+		Assert.True(PvPWindow.instance.transform.Find("TopContainer/PlayDays_TF").GetComponent<UILabel>().enabled); // the rival's last visit
 		// the rival's strength, reckoned from its army as a revenge's is: in its match log row and the battle's strength bar
 		float strength = MonsterDataHelper.GetListMonstersStrength(rival.ArmyMonsterSaveData);
 		Assert.True(strength > 0);
