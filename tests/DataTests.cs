@@ -31,6 +31,16 @@ public class DataTests : IDisposable
 		Assert.True(gold >= goldBefore + 60);
 		Assert.Equal(potions + 1, UserDataStorage.GetUpdatedItem(1).count);
 		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
+		// the level's music (faded in) is heard again after the settings switch it off and on
+		TestGame.Press(TopPanel.instance, "TopLeft/MoreButton");
+		TestGame.Frames(10);
+		for (int i = 0; i < 2; i++)
+		{
+			TestGame.Press(MoreWindow.instance, "Settings/Music");
+			TestGame.Frames(10);
+		}
+		Assert.True(UserDataStorage.Music);
+		Assert.True(GameObject.Find("SOUND_music_wood").GetComponent<AudioSource>().volume > 0);
 		TestGame.AssertNoExceptions();
 
 		TestGame.StartOffline(0, Application.persistentDataPath);
