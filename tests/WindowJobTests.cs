@@ -78,6 +78,25 @@ public class WindowJobTests
 		Assert.True(NoMoneyWindow.IsInstantiatedAndShown());
 	}
 
+	// The summon shop opened with a back step (as the backpack, evolve and PvP windows open it): the bank tab and
+	// back to summon, then back closes the shop and takes the step, once.
+	[Fact]
+	public void ShopClosedAfterTheBankTabTakesItsBackStep()
+	{
+		TestGame.StartOffline();
+		int backs = 0;
+		ShopWindow.ShowShop(ShopWindow.State.SUMMON, () => backs++, 1);
+		TestGame.Frames(60);
+		foreach (string button in new[] { "Bottom/CenterButtonGrid/BankButton", "Bottom/BackButton", "Bottom/BackButton" })
+		{
+			Click(ShopWindow.instance.transform.Find(button));
+			TestGame.Frames(60);
+		}
+		Assert.False(ShopWindow.IsInstantiatedAndShown());
+		Assert.Equal(1, backs);
+		TestGame.AssertNoExceptions();
+	}
+
 	// Nine summons of the gold lot (Summon_Items.xml row 1: elite pity past 5 summons, give or take 2, then past 10):
 	// the first four are ordinary, pity makes one elite (gold inborn modifier) by the ninth, and only one; its info shows its gold tip.
 	[Fact]
