@@ -243,7 +243,7 @@ public class SetElement : MonoBehaviourExt {
 	public void InitSet( SetData setData ) {
 		curSet = setData;
 		string descr = string.Empty;
-		if( curSet.hasSkill == true ) {
+		if( curSet.hasSkill == true && curSet.addedSkill != null ) {
 			string triggerTip = curSet.addedSkill.GetTriggerText() == string.Empty ? string.Empty : curSet.addedSkill.GetTriggerText() + "\n";
 			descr = triggerTip + curSet.addedSkill.GetDescription();
 		} else {
