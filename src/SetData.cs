@@ -260,14 +260,10 @@ public class SetData
 		return str;
 	}
 	
-	/// <summary>
-	/// Unlike the descriptions, this does not check addedSkill for null, so a set whose skill
-	/// monster has no skill throws here while hasSkill is still true.
-	/// </summary>
 	public string GetName()
 	{
 		string str = Localization.instance.Get("#set_name_" + id);
-		if (hasSkill)
+		if (hasSkill && addedSkill != null)
 		{
 			str = str.Replace("%sName%", addedSkill.GetName());
 		}
