@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: configs read through their helpers, patch overlays and a missing config.
+// Configs read through their helpers, patch overlays and a missing config.
 public class ConfigTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 18: the data rows the jobs read, checked through the start as a new player plays.
+// The data rows the jobs read, checked through the start as a new player plays.
 public class DataTests : IDisposable
 {
 	public void Dispose() { EngineHost.Reset(); }

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 7: the game's framework pieces: click wiring, tutorial triggers, the offline profile.
+// The game's framework pieces: click wiring, tutorial triggers, the offline profile.
 public class FrameworkTests
 {
 	[Fact]

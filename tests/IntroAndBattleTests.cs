@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issues 17, 19, 20: a new player's start through the intro into the first level, its tutorial, the battle's
+// A new player's start through the intro into the first level, its tutorial, the battle's
 // item slots and drags, and a capture after a level, as the player plays them.
 public class IntroAndBattleTests : IDisposable
 {

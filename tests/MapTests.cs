@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issues 17-19: a returning player's map (its sectors and level points), the choose level window a
+// A returning player's map (its sectors and level points), the choose level window a
 // level point opens, the map chests and the event sector.
 public class MapTests : IDisposable
 {

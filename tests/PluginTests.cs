@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the plug-ins the jobs rest on, reached through the game's own code.
+// The plug-ins the jobs rest on, reached through the game's own code.
 public class PluginTests
 {
 	[Fact]

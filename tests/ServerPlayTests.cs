@@ -44,7 +44,7 @@ public class ServerPlayTests : IDisposable
 	}
 }
 
-// The monster jobs of a returning player in server play against the game-server stand-in (issue 69): each
+// The monster jobs of a returning player in server play against the game-server stand-in: each
 // tells the monster count check its change, so the saves after it are taken and kept.
 public class ServerPlayMonsterTests : ServerPlayTest
 {
