@@ -68,7 +68,7 @@ public class ServerPlayMonsterTests : ServerPlayTest
 		MonsterTests.Own(4, 100000);
 		for (int i = 0; i < 5; i++)
 			MonsterTests.Own(5);
-		JalviRo.CheckLostAndClonnedMonsters(6); // as a reward's monsters tell the check (UserDataStorage.4.cs)
+		JalviRo.CheckLostAndClonnedMonsters(6); // as a reward's monsters tell the check (UserDataStorage.RewardsAndFriends.cs)
 		UserDataStorage.SaveCurrentUserData();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForCommitAnswer);
 		PlayerPrefs.Save();

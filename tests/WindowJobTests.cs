@@ -136,7 +136,7 @@ public class WindowJobTests
 	{
 		TestGame.StartOffline();
 		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.DAILY_BONUS_UNLOCK_LEVEL);
-		// as the server's rewards answer is taken in (JalviRo.4.cs)
+		// as the server's rewards answer is taken in (JalviRo.ChatAndRewards.cs)
 		UserDataStorage.CleatRewardListsByTypes(new System.Collections.Generic.List<RemoteRewardType> { RemoteRewardType.daily });
 		UserDataStorage.AddDailyRewardFromServer(new RemoteRewardData { id = "1", type = RemoteRewardType.daily, count_days = 1 });
 		int gold = UserDataStorage.GetResourceCount(ResourceType.COINS);
