@@ -295,10 +295,10 @@ public partial class UserDataStorage
 			List<PremiumChestData> backpack_premium_chests = new List<PremiumChestData>();
 			for (int i=0; i<dataobj.backpack_premium_chests.Count; i++)
 			{
-				if (dataobj.backpack_premium_chests[(int)i].premiumRewards != null)
+				if (dataobj.backpack_premium_chests[i].premiumRewards != null)
 				{
 					PremiumChestData pd = 	new PremiumChestData();
-					pd.ApplySaveData(dataobj.backpack_premium_chests[(int)i] as ChestSaveData);
+					pd.ApplySaveData(dataobj.backpack_premium_chests[i] as ChestSaveData);
 					
 					backpack_premium_chests.Add(pd);
 				}
@@ -310,9 +310,9 @@ public partial class UserDataStorage
 			List<PremiumChestSaveData> backpack_premium_chests = new List<PremiumChestSaveData>();
 			for (int i=0; i<value.Count; i++)
 			{
-				if ((value[(int)i].GetSaveData() as PremiumChestSaveData).premiumRewards != null)
+				if ((value[i].GetSaveData() as PremiumChestSaveData).premiumRewards != null)
 				{
-					backpack_premium_chests.Add(value[(int)i].GetSaveData() as PremiumChestSaveData);
+					backpack_premium_chests.Add(value[i].GetSaveData() as PremiumChestSaveData);
 				}
 			}
 			dataobj.backpack_premium_chests = backpack_premium_chests;
