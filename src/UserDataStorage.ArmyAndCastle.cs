@@ -173,7 +173,7 @@ public partial class UserDataStorage
 		{
 			// Points grow with the square root of enemy strength, so 400 strength gives 20 ×
 			// PVP_RATING_COEF. The int cast truncates toward zero.
-			float strength =  (float)Math.Sqrt((double)max_enemy_strength);
+			float strength =  (float)Math.Sqrt(max_enemy_strength);
 			points = strength * Constants.PVP_RATING_COEF;
 			// A strike is every third win count (3, 6, 9, and also 0). It adds a bonus fraction of
 			// the base points.
@@ -197,7 +197,7 @@ public partial class UserDataStorage
 		
 		if (win)
 		{
-			float strength =  (float)Math.Sqrt((double)max_enemy_strength);
+			float strength =  (float)Math.Sqrt(max_enemy_strength);
 			points = strength * Constants.PVP_RATING_COEF;	
 		}
 		else
