@@ -31,8 +31,7 @@ public partial class UserDataStorage
 	/// </returns>
 	public static float GetUserArmyStrength()
 	{
-		float listMonstersStrength = MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy());
-		return listMonstersStrength;
+		return MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy());
 	}
 
 	public static int GetEssenceCount()
@@ -85,14 +84,12 @@ public partial class UserDataStorage
 	
 	public static float GetPvP_RatingModifier(MonsterData.OwnerType owner)
 	{
-		float modifier = 0;
-		return modifier;
+		return 0;
 	}
 	
 	public static float GetPvE_RatingModifier()
 	{
-		float modifier = 0;
-		return modifier;
+		return 0;
 	}
 
 	public static int GetCachedPlayerPositionInRating(JalviRo.RatingType rating_type, JalviRo.RatingDurationType duration_type)
@@ -697,8 +694,7 @@ public partial class UserDataStorage
 
 	public static MonsterData GetArmyMonsterByPlace(Vector2 place)
 	{
-		MonsterData result = dataobj.GetArmyMonsterByPlace(place);
-		return result;
+		return dataobj.GetArmyMonsterByPlace(place);
 	}
 	
 	public static bool HasArmyMonster(Vector2 place)
