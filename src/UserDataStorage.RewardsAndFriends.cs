@@ -57,8 +57,7 @@ public partial class UserDataStorage
             return false;
         
 		float armyHealth = GetArmyHPProcent();
-        bool should_count_level_as_lost = armyHealth <= Constants.ARMY_HEALTH_FOR_LOST;
-        return should_count_level_as_lost;
+        return armyHealth <= Constants.ARMY_HEALTH_FOR_LOST;
     }
 
     /// <summary>
@@ -87,8 +86,7 @@ public partial class UserDataStorage
         }
         // An empty ArmyInBeginLevel makes this 0 / 0. Float division then gives NaN and does not
         // throw, and any comparison with NaN is false.
-        float hpProcent = armyHPInSessionEnd / armyHP;
-        return hpProcent;
+        return armyHPInSessionEnd / armyHP;
     }
 
     /// <summary>
@@ -775,8 +773,7 @@ public partial class UserDataStorage
     }
     public static LevelReward GetRewardForUseFriensWarlord()
     {
-        LevelReward reward = new LevelReward(LevelReward.RewardType.PALPOINTS, Constants.PAL_POINTS_PER_USE_FROM);        
-        return reward;
+        return new LevelReward(LevelReward.RewardType.PALPOINTS, Constants.PAL_POINTS_PER_USE_FROM);
     }
 
     /// <summary>
@@ -808,8 +805,7 @@ public partial class UserDataStorage
     public static List<LevelReward> PvP_Rewards_From_Local()
     {
         List<RemoteRewardData> remoteRewards = PvP_Remote_Rewards_From_Local();
-        List<LevelReward> rewards = remoteRewards.ConvertAll(r_r => r_r.reward);
-        return rewards;
+        return remoteRewards.ConvertAll(r_r => r_r.reward);
     }
 
     public static List<RemoteRewardData> PvP_Remote_Rewards_From_Local()
@@ -934,8 +930,7 @@ public partial class UserDataStorage
     private static List<RemoteRewardData> FakeDefencePvPRewards()
     {
         RemoteRewardData remote_data = RemoteRewardData.FakeDefencePvPReward();
-        List<RemoteRewardData> remote_data_list = new List<RemoteRewardData> { remote_data };
-        return remote_data_list;
+        return new List<RemoteRewardData> { remote_data };
     }
 
     #endregion
@@ -967,8 +962,7 @@ public partial class UserDataStorage
 
     public static bool IsNewFriend(LightFriend friend)
     {
-        bool IsNewFriend = dataobj.friends_ids.FindAll(x => x == (ObscuredString)friend.ID).Count < 1;
-        return IsNewFriend;
+        return dataobj.friends_ids.FindAll(x => x == (ObscuredString)friend.ID).Count < 1;
     }
 
     public static void AddFriend(LightFriend friend)
