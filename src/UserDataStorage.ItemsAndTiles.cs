@@ -456,21 +456,18 @@ public partial class UserDataStorage
 	//Updated user item for specific ItemData (probably new or old)
 	public static ItemData GetUpdatedItem(int item_id)
 	{
-		ItemData item = AllUserItems.Find(it => it.item_id==item_id);
-		return item;
+		return AllUserItems.Find(it => it.item_id==item_id);
 	}
 	
 	public static ItemData GetUpdatedItem(string item_id)
 	{
-		ItemData item = AllUserItems.Find(it => it.item_name_id==item_id);
-		return item;
+		return AllUserItems.Find(it => it.item_name_id==item_id);
 	}
 	
 	public static ItemData GetItemForAutoComplete()
 	{
 		
-		ItemData item = AllUserItems.Find(obj => obj.Type == ItemData.ItemType.CAPTURE && obj.getClearVal() <1);
-		return item;
+		return AllUserItems.Find(obj => obj.Type == ItemData.ItemType.CAPTURE && obj.getClearVal() <1);
 	}
 	
 	public static void AddItemCount(int item_id, int add_count, bool validate = false, bool sendQuest = false)
@@ -969,16 +966,14 @@ public partial class UserDataStorage
 	{
 		DateTime resetday = System.DateTime.Today;
 		TimeSpan resetOffset = Constants.DAILY_SEC_AND_SUMMON_REFRESH_TIME_OF_DAY;
-		DateTime resetDay = resetday + resetOffset;
-		return resetDay;
+		return resetday + resetOffset;
 	}
 
 	public static DateTime GetDateForDailySectorRefreshNotif()
 	{
 		DateTime next_refresh = GetDateWhenDailySectorRefresh();
 		// With N seconds configured, the notification fires N-1 seconds before the refresh.
-		DateTime next_refresh_notification = next_refresh.AddSeconds(-Constants.SECONDS_BEFORE_DAILY_SEC_UPDATE_FOR_NOTIF+1);
-		return next_refresh_notification;
+		return next_refresh.AddSeconds(-Constants.SECONDS_BEFORE_DAILY_SEC_UPDATE_FOR_NOTIF+1);
 	}
 
 	public static void SetLastVictoryTime(bool multiplayer)
