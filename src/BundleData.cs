@@ -255,8 +255,7 @@ public class BundleData
 
     public BundleSaveData GetSaveData()
     {
-        BundleSaveData data = null;
-        return data;
+        return null;
     }
 
     public int GetGemsForBundle()
