@@ -933,8 +933,7 @@ public partial class JalviRo
 	{
 		DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		TimeSpan diff = UserDataStorage.serverNowTime - unixEpoch;
-		int timestamp = (int)diff.TotalSeconds;
-		return timestamp;
+		return (int)diff.TotalSeconds;
 	}
 
 	private static void GetOnlyDefenceMatchLog()
