@@ -390,8 +390,7 @@ public partial class JalviRo
 		if (EncryptedPlayerPrefs.HasKey(GVG_MATCH_ID_KEY))
 		{
 			string saved = EncryptedPlayerPrefs.GetString(GVG_MATCH_ID_KEY);
-        	GvGMatchInfo info = MyUtil.JsonStringToObject<GvGMatchInfo>(saved);
-        	return info;
+        	return MyUtil.JsonStringToObject<GvGMatchInfo>(saved);
 		}
 		else
 		{
