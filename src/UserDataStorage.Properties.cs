@@ -38,7 +38,7 @@ public partial class UserDataStorage {
             // A negative value is logged and stored as zero instead of throwing.
             if (value < 0)
             {
-                // silent fail to prevent output of the stack trace to japanese players (CI-311)
+                // silent fail to prevent output of the stack trace to japanese players
                 UnityEngine.Debug.LogError("Setting Wood to negative value: " + value);
             }
             dataobj.wood = Math.Max(0, value);
@@ -57,7 +57,7 @@ public partial class UserDataStorage {
 		set {
 
             if (value < 0) {
-                // silent fail to prevent output of the stack trace to japanese players (CI-311)
+                // silent fail to prevent output of the stack trace to japanese players
                 UnityEngine.Debug.LogError("Setting Stones to negative value: " + value);
             }
             dataobj.stones = Math.Max(0, value);
@@ -95,7 +95,7 @@ public partial class UserDataStorage {
 		}
 		set {
 			if (value < 0) {
-                // silent fail to prevent output of the stack trace to japanese players (CI-311)
+                // silent fail to prevent output of the stack trace to japanese players
                 UnityEngine.Debug.LogError("Setting Glory to negative value: " + value);
             }
 			
@@ -615,7 +615,7 @@ public partial class UserDataStorage {
 				return false;
 
 			if (currentLevel.mapLevel == null) {
-				Debug.LogError("IsGuildRaidBossLevel currentLevel.mapLevel == null"); // CI-421
+				Debug.LogError("IsGuildRaidBossLevel currentLevel.mapLevel == null");
 				return false;
 			}
 
