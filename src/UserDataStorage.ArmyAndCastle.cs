@@ -31,8 +31,7 @@ public partial class UserDataStorage
 	/// </returns>
 	public static float GetUserArmyStrength()
 	{
-		float listMonstersStrength = MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy());
-		return listMonstersStrength;
+		return MonsterDataHelper.GetListMonstersStrength(UserDataStorage.GetCurrentArmy());
 	}
 
 	public static int GetEssenceCount()
@@ -85,14 +84,12 @@ public partial class UserDataStorage
 	
 	public static float GetPvP_RatingModifier(MonsterData.OwnerType owner)
 	{
-		float modifier = 0;
-		return modifier;
+		return 0;
 	}
 	
 	public static float GetPvE_RatingModifier()
 	{
-		float modifier = 0;
-		return modifier;
+		return 0;
 	}
 
 	public static int GetCachedPlayerPositionInRating(JalviRo.RatingType rating_type, JalviRo.RatingDurationType duration_type)
@@ -173,7 +170,7 @@ public partial class UserDataStorage
 		{
 			// Points grow with the square root of enemy strength, so 400 strength gives 20 ×
 			// PVP_RATING_COEF. The int cast truncates toward zero.
-			float strength =  (float)Math.Sqrt((double)max_enemy_strength);
+			float strength =  (float)Math.Sqrt(max_enemy_strength);
 			points = strength * Constants.PVP_RATING_COEF;
 			// A strike is every third win count (3, 6, 9, and also 0). It adds a bonus fraction of
 			// the base points.
@@ -197,7 +194,7 @@ public partial class UserDataStorage
 		
 		if (win)
 		{
-			float strength =  (float)Math.Sqrt((double)max_enemy_strength);
+			float strength =  (float)Math.Sqrt(max_enemy_strength);
 			points = strength * Constants.PVP_RATING_COEF;	
 		}
 		else
@@ -697,8 +694,7 @@ public partial class UserDataStorage
 
 	public static MonsterData GetArmyMonsterByPlace(Vector2 place)
 	{
-		MonsterData result = dataobj.GetArmyMonsterByPlace(place);
-		return result;
+		return dataobj.GetArmyMonsterByPlace(place);
 	}
 	
 	public static bool HasArmyMonster(Vector2 place)
