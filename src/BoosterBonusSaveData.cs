@@ -1,2 +1,2 @@
-// BoosterBonusSaveData is the saved form of the booster bonuses: the first commit's CastleBonusSaveData.
+// BoosterBonusSaveData is the saved form of the booster bonuses: another name for CastleBonusSaveData.
 global using BoosterBonusSaveData = CastleBonusSaveData;
