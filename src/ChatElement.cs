@@ -35,9 +35,9 @@ public class ChatElement : MonoBehaviourExt
 	public bool CollidedWithNick(Vector3 globalPos)
 	{
 		Vector3 vector = this.Nick_TF.transform.position;
-		bool flag = globalPos.x >= vector.x && globalPos.x <= vector.x + this.NickRectangle.x;
-		bool flag2 = globalPos.y >= vector.y && globalPos.y <= vector.y + this.NickRectangle.y;
-		return flag && flag2;
+		bool insideX = globalPos.x >= vector.x && globalPos.x <= vector.x + this.NickRectangle.x;
+		bool insideY = globalPos.y >= vector.y && globalPos.y <= vector.y + this.NickRectangle.y;
+		return insideX && insideY;
 	}
 
 	public void RecieveOnNickClick()
@@ -112,11 +112,11 @@ public class ChatElement : MonoBehaviourExt
 	private void setStringText()
 	{
 		// Stays empty when there is no publish time, so %time% is replaced with nothing.
-		string text = string.Empty;
+		string timeText = string.Empty;
 		if (!string.IsNullOrEmpty(this.Data.publish_time))
 		{
 			DateTime dateTime = UserDataStorage.ServerTimeToLocal(this.Data.publishDateTime);
-			text = string.Format("{0:D2}:{1:D2}", dateTime.Hour, dateTime.Minute);
+			timeText = string.Format("{0:D2}:{1:D2}", dateTime.Hour, dateTime.Minute);
 		}
 		// Writes the resolved type back into Data, so later checks in Init see MY or OPPONENT.
 		if (this.Data.type == CommonMessage.MESSAGETYPE.NO)
@@ -130,50 +130,50 @@ public class ChatElement : MonoBehaviourExt
 				this.Data.type = CommonMessage.MESSAGETYPE.OPPONENT;
 			}
 		}
-		string text2 = string.Empty;
-		string text3 = string.Empty;
+		string nickText = string.Empty;
+		string bodyText = string.Empty;
 		switch (this.Data.type)
 		{
 		case CommonMessage.MESSAGETYPE.GM:
-			text2 = Localization.instance.Get("#chat_element_nick_gm");
-			text3 = Localization.instance.Get("#chat_element_body_gm");
+			nickText = Localization.instance.Get("#chat_element_nick_gm");
+			bodyText = Localization.instance.Get("#chat_element_body_gm");
 			break;
 		case CommonMessage.MESSAGETYPE.MY:
-			text2 = Localization.instance.Get("#chat_element_nick_my");
-			text3 = Localization.instance.Get("#chat_element_body_my");
+			nickText = Localization.instance.Get("#chat_element_nick_my");
+			bodyText = Localization.instance.Get("#chat_element_body_my");
 			break;
 		case CommonMessage.MESSAGETYPE.OPPONENT:
-			text2 = Localization.instance.Get("#chat_element_nick_opponent");
-			text3 = Localization.instance.Get("#chat_element_body_opponent");
+			nickText = Localization.instance.Get("#chat_element_nick_opponent");
+			bodyText = Localization.instance.Get("#chat_element_body_opponent");
 			break;
 		case CommonMessage.MESSAGETYPE.OFFICER:
-			text2 = Localization.instance.Get("#chat_element_nick_officer");
-			text3 = Localization.instance.Get("#chat_element_body_officer");
+			nickText = Localization.instance.Get("#chat_element_nick_officer");
+			bodyText = Localization.instance.Get("#chat_element_body_officer");
 			break;
 		case CommonMessage.MESSAGETYPE.AUTO:
-			text2 = string.Empty;
-			text3 = Localization.instance.Get("#chat_element_body_auto");
+			nickText = string.Empty;
+			bodyText = Localization.instance.Get("#chat_element_body_auto");
 			this.Message_TF.pivot = UIWidget.Pivot.Top;
 			this.Message_TF.transform.localPosition = new Vector3(this.Message_TF.transform.localPosition.x + (float)(this.Message_TF.lineWidth / 2), this.Message_TF.transform.localPosition.y, this.Message_TF.transform.localPosition.z);
 			break;
 		}
 		if (this.Data.type == CommonMessage.MESSAGETYPE.AUTOGUILD)
 		{
-			text2 = Localization.instance.Get("#guild_system_message");
+			nickText = Localization.instance.Get("#guild_system_message");
 			// The message field holds a localization key here, not raw text.
-			text2 = text2.Replace("%message%", Localization.instance.Get(this.Data.message));
-			text2 = text2.Replace("%time%", text);
+			nickText = nickText.Replace("%message%", Localization.instance.Get(this.Data.message));
+			nickText = nickText.Replace("%time%", timeText);
 			// Every extra key fills a %key% placeholder in the notice text.
 			Dictionary<string, object> dictionary = (Dictionary<string, object>)MiniJSON.jsonDecode(this.Data.extra);
 			foreach (KeyValuePair<string, object> keyValuePair in dictionary)
 			{
-				text2 = text2.Replace("%" + keyValuePair.Key + "%", keyValuePair.Value.ToString());
+				nickText = nickText.Replace("%" + keyValuePair.Key + "%", keyValuePair.Value.ToString());
 			}
 			if (dictionary.ContainsKey("raid_data_id"))
 			{
 				int id = int.Parse(dictionary["raid_data_id"].ToString());
 				string name = GuildBossRaidsDataHelper.GetAllBossRaidById(id).bossMonster.GetName();
-				text2 = text2.Replace("%boss_id%", name);
+				nickText = nickText.Replace("%boss_id%", name);
 			}
 		}
 		else
@@ -185,16 +185,16 @@ public class ChatElement : MonoBehaviourExt
 				{
 					to_nickname = string.Empty;
 				}
-				text2 = text2.Replace("%name%", string.Format(">>", new object[0]) + to_nickname);
+				nickText = nickText.Replace("%name%", string.Format(">>", new object[0]) + to_nickname);
 			}
 			else
 			{
-				text2 = text2.Replace("%name%", this.Data.nickname);
+				nickText = nickText.Replace("%name%", this.Data.nickname);
 			}
-			text2 = text2.Replace("%time%", text);
-			text3 = text3.Replace("%val%", this.Data.message);
+			nickText = nickText.Replace("%time%", timeText);
+			bodyText = bodyText.Replace("%val%", this.Data.message);
 		}
-		this.Nick_TF.text = text2;
-		this.Message_TF.text = text3;
+		this.Nick_TF.text = nickText;
+		this.Message_TF.text = bodyText;
 	}
 }
