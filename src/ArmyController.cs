@@ -549,30 +549,30 @@ public class ArmyController : MonoBehaviourExt
 
 	/// <summary>
 	/// Returns army members with no unit on the field that have the modifier (or any, for NO) and
-	/// were not summoned this level. Outside FieldArmyController flag2 stays false, so the list is
+	/// were not summoned this level. Outside FieldArmyController notReserved stays false, so the list is
 	/// always empty there.
 	/// </summary>
 	public List<MonsterData> GetDeadArmyUnitsWithModifier(SkillData.ModifierType modif)
 	{
 		List<MonsterData> list = UserDataStorage.ArmyShallowCopy.ConvertAll((MonsterData a_unit) => a_unit);
-		List<MonsterData> list2 = new List<MonsterData>();
+		List<MonsterData> deadUnits = new List<MonsterData>();
 		foreach (MonsterData item in list)
 		{
 			MonsterData copyMon = item;
-			bool flag = ArmyUnits.Find((ArmyMonster mon) => mon.Data.real_id == copyMon.real_id) == null;
-			bool flag2 = false;
+			bool notOnField = ArmyUnits.Find((ArmyMonster mon) => mon.Data.real_id == copyMon.real_id) == null;
+			bool notReserved = false;
 			if (this is FieldArmyController)
 			{
-				flag2 = !(this as FieldArmyController).reservedRealIds.Contains(copyMon.real_id);
+				notReserved = !(this as FieldArmyController).reservedRealIds.Contains(copyMon.real_id);
 			}
-			bool flag3 = copyMon.HasModifier(modif) || modif == SkillData.ModifierType.NO;
+			bool hasModifier = copyMon.HasModifier(modif) || modif == SkillData.ModifierType.NO;
 			bool summoned_on_level = copyMon.summoned_on_level;
-			if (flag && flag3 && !summoned_on_level && flag2)
+			if (notOnField && hasModifier && !summoned_on_level && notReserved)
 			{
-				list2.Add(copyMon);
+				deadUnits.Add(copyMon);
 			}
 		}
-		return list2;
+		return deadUnits;
 	}
 
 	/// <summary>
