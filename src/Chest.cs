@@ -75,9 +75,9 @@ public class Chest : FieldItem
             // Wood and stone small chests are shown at 80% of their pixel-perfect size.
             if (Data.reward.Type == LevelReward.RewardType.WOOD || Data.reward.Type == LevelReward.RewardType.STONE)
             {
-                float num = 0.8f;
+                float scale = 0.8f;
                 Picture.MakePixelPerfect();
-                Picture.transform.localScale = new Vector3(Picture.transform.localScale.x * num, Picture.transform.localScale.y * num, Picture.transform.localScale.z);
+                Picture.transform.localScale = new Vector3(Picture.transform.localScale.x * scale, Picture.transform.localScale.y * scale, Picture.transform.localScale.z);
             }
         }
         // A small gold chest at a gold mine swaps to the coin bank sprite at 70% size, nudged down
@@ -86,9 +86,9 @@ public class Chest : FieldItem
         {
             Picture.atlas = AtlasHandler.GetAtlasByString("Interface_2_Atlas");
             Picture.spriteName = "coins_bank";
-            float num2 = 0.7f;
+            float scale = 0.7f;
             Picture.MakePixelPerfect();
-            Picture.transform.localScale = new Vector3(Picture.transform.localScale.x * num2, Picture.transform.localScale.y * num2, Picture.transform.localScale.z);
+            Picture.transform.localScale = new Vector3(Picture.transform.localScale.x * scale, Picture.transform.localScale.y * scale, Picture.transform.localScale.z);
             Picture.transform.localPosition += new Vector3(0f, -5f, 0f);
         }
         Picture.color = UserDataStorage.currentLevel.colorTintChest;
