@@ -166,20 +166,20 @@ public class ArmyController : MonoBehaviourExt
 	public virtual void CreateArmyTiles()
 	{
 		ArmyUnits = new List<ArmyMonster>();
-		List<RowData> list = new List<RowData>();
+		List<RowData> rows = new List<RowData>();
 		ArmyTiles = new List<Tile>();
 		for (int i = 1; i <= ARMY_ROWS; i++)
 		{
-			List<TileData> list2 = new List<TileData>();
+			List<TileData> rowTiles = new List<TileData>();
 			for (int j = 1; j <= ARMY_COLUMNS; j++)
 			{
-				list2.Add(new TileData("army_tile"));
+				rowTiles.Add(new TileData("army_tile"));
 			}
-			list.Add(new RowData(i + ARMY_ROW_SHIFT, list2));
+			rows.Add(new RowData(i + ARMY_ROW_SHIFT, rowTiles));
 		}
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < rows.Count; k++)
 		{
-			CreateRow(list[k]);
+			CreateRow(rows[k]);
 		}
 	}
 
@@ -189,23 +189,23 @@ public class ArmyController : MonoBehaviourExt
 	/// </summary>
 	public virtual void TeleportArmy(int oldRow, int newRow, bool showExitDoor = false, string decorName = "", bool isComeBackable = false)
 	{
-		List<RowData> list = new List<RowData>();
+		List<RowData> rows = new List<RowData>();
 		ArmyTiles = new List<Tile>();
 		for (int i = 1; i <= ARMY_ROWS; i++)
 		{
-			List<TileData> list2 = new List<TileData>();
+			List<TileData> rowTiles = new List<TileData>();
 			for (int j = 1; j <= ARMY_COLUMNS; j++)
 			{
-				list2.Add(new TileData("army_tile"));
+				rowTiles.Add(new TileData("army_tile"));
 			}
-			list.Add(new RowData(i + newRow + ARMY_ROW_SHIFT, list2));
+			rows.Add(new RowData(i + newRow + ARMY_ROW_SHIFT, rowTiles));
 		}
 		bool showDoor = false;
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < rows.Count; k++)
 		{
 			// Only the middle row (k == 1) may get the exit door.
 			showDoor = (k == 1 && showExitDoor);
-			CreateRow(list[k], true, showDoor, decorName, oldRow, newRow, isComeBackable);
+			CreateRow(rows[k], true, showDoor, decorName, oldRow, newRow, isComeBackable);
 		}
 		foreach (ArmyMonster armyUnit in ArmyUnits)
 		{
