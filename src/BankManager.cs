@@ -450,14 +450,12 @@ public class BankManager {
 
 	private static BankItemData GetBankItemDataBySku(string sku)
 	{
-		BankItemData res = BankDataHelper.GetBankItemByName(sku);
-		return res;
+		return BankDataHelper.GetBankItemByName(sku);
 	}
 
 	private static BundleData GetBundleDataBySku(string sku)
 	{
-		BundleData res = BundleDataHelper.GetBundleDataBySku(sku);
-		return res;
+		return BundleDataHelper.GetBundleDataBySku(sku);
 	}
 	
 	public static PurchasableItem GetPurchasableItemById(string item_id)
