@@ -454,8 +454,7 @@ public class BoosterBonusData
 
     public Boolean existEvolveUnlockedGrads(int grade_id)
     {
-        Boolean res = evolveUnlockedGrads.Contains(grade_id);
-        return res;
+        return evolveUnlockedGrads.Contains(grade_id);
     }
 
 
