@@ -94,8 +94,7 @@ public class BackPackArmyController : ArmyController
 		var result = ArmyTiles.FindAll((tile)=>
 		{
 			var pos = new Vector2(tile.row, tile.column);
-			var check = UserDataStorage.ArmyTiles.Contains(pos);
-			return check;
+			return UserDataStorage.ArmyTiles.Contains(pos);
 		});
 		return result;
 	}
