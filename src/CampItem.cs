@@ -67,8 +67,7 @@ public class CampItem
 
     public string GetTitle()
     {
-        string title = Localization.instance.Get("#camp_item_title_" + id);
-        return title;
+        return Localization.instance.Get("#camp_item_title_" + id);
     }
 
     public string GetDescription()
