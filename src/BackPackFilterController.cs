@@ -154,8 +154,7 @@ public class BackPackFilterController : MonoBehaviourExt
 	{
 		// Localization key is built from the enum name in lower case, so renaming an enum member
 		// changes the key it looks up.
-		string curName = Localization.instance.Get("#backpack_filter_" + curType.ToString().ToLower());
-		return curName;
+		return Localization.instance.Get("#backpack_filter_" + curType.ToString().ToLower());
 	}
 	
 	public static void ChooseCurrentButton(FilterType curType)
