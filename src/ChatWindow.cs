@@ -607,7 +607,7 @@ public class ChatWindow : WindowScriptCore<ChatWindow>
     /// </summary>
     private IEnumerator WaitForUpdatePosts()
     {
-        yield return new WaitForSeconds((float)Constants.GUILD_POSTS_UPDATE_INTERVAL);
+        yield return new WaitForSeconds(Constants.GUILD_POSTS_UPDATE_INTERVAL);
         WaitingNewPosts = true;
         switch (curState)
         {
@@ -839,7 +839,7 @@ public class ChatWindow : WindowScriptCore<ChatWindow>
 	
 	private IEnumerator waiteForLastMessage()
 	{
-		yield return new WaitForSeconds((float)Constants.NEW_POST_WAITE_TIME_INTERVAL);
+		yield return new WaitForSeconds(Constants.NEW_POST_WAITE_TIME_INTERVAL);
 		setChatState(true);
         Debug.Log("can chat again");
 	}
