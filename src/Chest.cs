@@ -243,8 +243,8 @@ public class Chest : FieldItem
         };
         float value = 0.9f;
         Initializer.WaitForProcedure(value, act);
-        Holoville.HOTween.HOTween.To(Shadow, 0.5f, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Delay(FADE_DELAY));
-        Holoville.HOTween.HOTween.To(Picture, 0.5f, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).OnComplete(onComplete).Delay(FADE_DELAY));
+        Holoville.HOTween.HOTween.To(Shadow, FADE_TIME, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Delay(FADE_DELAY));
+        Holoville.HOTween.HOTween.To(Picture, FADE_TIME, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).OnComplete(onComplete).Delay(FADE_DELAY));
     }
 
     private void AddChestToEndLevelRewards()
