@@ -241,8 +241,7 @@ public class Chest : FieldItem
                 }
             }
         };
-        float value = 0.9f;
-        Initializer.WaitForProcedure(value, act);
+        Initializer.WaitForProcedure(0.9f, act);
         Holoville.HOTween.HOTween.To(Shadow, FADE_TIME, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Delay(FADE_DELAY));
         Holoville.HOTween.HOTween.To(Picture, FADE_TIME, new Holoville.HOTween.TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).OnComplete(onComplete).Delay(FADE_DELAY));
     }
