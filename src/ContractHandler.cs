@@ -152,7 +152,7 @@ public class ContractHandler
 	/// <summary>
 	/// A trial has one contract: the first of its level.
 	/// </summary>
-	public ContractVO initTriralsaFenContracts(LevelInfoData info)
+	public ContractVO initTrialContracts(LevelInfoData info)
 	{
 		Load(info);
 		return contracts.Count > 0 ? contracts[0] : null;

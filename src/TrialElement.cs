@@ -255,7 +255,7 @@ public class TrialElement : MonoBehaviourExt
                 curLevInfo = LevelInfoDataHelper.GetLevelInfoData(firstMapLevel);
 				// The contract decides which of the fight and army buttons is shown, and it also
 				// decides the rule text colour below.
-				curContract = ContractHandler.instance.initTriralsaFenContracts(curLevInfo);
+				curContract = ContractHandler.instance.initTrialContracts(curLevInfo);
 				
 				string timesString = Localization.instance.Get("#trial_item_times").Replace("%val1%", times_repeat+string.Empty);
 				// A required count of 999 is shown as unlimited instead of "x of 999".
@@ -344,7 +344,7 @@ public class TrialElement : MonoBehaviourExt
 			WindowManager.ShowWindow (TeamPanelWindow.NAME, null, false, false, false, "");
 			// The contract is rebuilt here because it may have changed since the card was set up.
 			if (!BackPackWindow.IsInstantiatedAndShown()) {
-				curContract = ContractHandler.instance.initTriralsaFenContracts(curLevInfo);
+				curContract = ContractHandler.instance.initTrialContracts(curLevInfo);
 				TeamPanelWindow.instance.CurrentContract.InitTeamPanelContract(curContract, ContractDescription.ContractDificulty.BRONSE);
 				TeamPanelWindow.instance.SwitchToArmy(true, null, TeamPanelWindow.CameFrom.TRIALS);
 				BackPackWindow.instance.currentState = BackPackWindow.State.ARMY_VIEW;
@@ -363,7 +363,7 @@ public class TrialElement : MonoBehaviourExt
 		}else{
 			BattlefieldWindow.instance.SetEliteChance(false);
 			BattlefieldWindow.instance.SetRainbowChance(false);
-			curContract = ContractHandler.instance.initTriralsaFenContracts(curLevInfo);
+			curContract = ContractHandler.instance.initTrialContracts(curLevInfo);
 						
 			// Negative costs are clamped so energy is never increased by starting a fight.
 			if(energy_cost < 0){
