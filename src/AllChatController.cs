@@ -251,8 +251,7 @@ public class AllChatController : ElementSlider
 		// Distance that moves the element's bottom plus the bottom margin onto the global bottom
 		// border.
 		var shift = (globalBottomBorder.y - curElementPos.y) + curElementRect.y + BottomOffset.localScale.y;
-		var resVector = new Vector3(0,shift,0);
-		return resVector;
+		return new Vector3(0,shift,0);
 	}
 	
 	private void CheckEnableSlide()
