@@ -166,20 +166,20 @@ public class ArmyController : MonoBehaviourExt
 	public virtual void CreateArmyTiles()
 	{
 		ArmyUnits = new List<ArmyMonster>();
-		List<RowData> list = new List<RowData>();
+		List<RowData> rows = new List<RowData>();
 		ArmyTiles = new List<Tile>();
 		for (int i = 1; i <= ARMY_ROWS; i++)
 		{
-			List<TileData> list2 = new List<TileData>();
+			List<TileData> rowTiles = new List<TileData>();
 			for (int j = 1; j <= ARMY_COLUMNS; j++)
 			{
-				list2.Add(new TileData("army_tile"));
+				rowTiles.Add(new TileData("army_tile"));
 			}
-			list.Add(new RowData(i + ARMY_ROW_SHIFT, list2));
+			rows.Add(new RowData(i + ARMY_ROW_SHIFT, rowTiles));
 		}
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < rows.Count; k++)
 		{
-			CreateRow(list[k]);
+			CreateRow(rows[k]);
 		}
 	}
 
@@ -189,23 +189,23 @@ public class ArmyController : MonoBehaviourExt
 	/// </summary>
 	public virtual void TeleportArmy(int oldRow, int newRow, bool showExitDoor = false, string decorName = "", bool isComeBackable = false)
 	{
-		List<RowData> list = new List<RowData>();
+		List<RowData> rows = new List<RowData>();
 		ArmyTiles = new List<Tile>();
 		for (int i = 1; i <= ARMY_ROWS; i++)
 		{
-			List<TileData> list2 = new List<TileData>();
+			List<TileData> rowTiles = new List<TileData>();
 			for (int j = 1; j <= ARMY_COLUMNS; j++)
 			{
-				list2.Add(new TileData("army_tile"));
+				rowTiles.Add(new TileData("army_tile"));
 			}
-			list.Add(new RowData(i + newRow + ARMY_ROW_SHIFT, list2));
+			rows.Add(new RowData(i + newRow + ARMY_ROW_SHIFT, rowTiles));
 		}
 		bool showDoor = false;
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < rows.Count; k++)
 		{
 			// Only the middle row (k == 1) may get the exit door.
 			showDoor = (k == 1 && showExitDoor);
-			CreateRow(list[k], true, showDoor, decorName, oldRow, newRow, isComeBackable);
+			CreateRow(rows[k], true, showDoor, decorName, oldRow, newRow, isComeBackable);
 		}
 		foreach (ArmyMonster armyUnit in ArmyUnits)
 		{
@@ -549,30 +549,30 @@ public class ArmyController : MonoBehaviourExt
 
 	/// <summary>
 	/// Returns army members with no unit on the field that have the modifier (or any, for NO) and
-	/// were not summoned this level. Outside FieldArmyController flag2 stays false, so the list is
+	/// were not summoned this level. Outside FieldArmyController notReserved stays false, so the list is
 	/// always empty there.
 	/// </summary>
 	public List<MonsterData> GetDeadArmyUnitsWithModifier(SkillData.ModifierType modif)
 	{
 		List<MonsterData> list = UserDataStorage.ArmyShallowCopy.ConvertAll((MonsterData a_unit) => a_unit);
-		List<MonsterData> list2 = new List<MonsterData>();
+		List<MonsterData> deadUnits = new List<MonsterData>();
 		foreach (MonsterData item in list)
 		{
 			MonsterData copyMon = item;
-			bool flag = ArmyUnits.Find((ArmyMonster mon) => mon.Data.real_id == copyMon.real_id) == null;
-			bool flag2 = false;
+			bool notOnField = ArmyUnits.Find((ArmyMonster mon) => mon.Data.real_id == copyMon.real_id) == null;
+			bool notReserved = false;
 			if (this is FieldArmyController)
 			{
-				flag2 = !(this as FieldArmyController).reservedRealIds.Contains(copyMon.real_id);
+				notReserved = !(this as FieldArmyController).reservedRealIds.Contains(copyMon.real_id);
 			}
-			bool flag3 = copyMon.HasModifier(modif) || modif == SkillData.ModifierType.NO;
+			bool hasModifier = copyMon.HasModifier(modif) || modif == SkillData.ModifierType.NO;
 			bool summoned_on_level = copyMon.summoned_on_level;
-			if (flag && flag3 && !summoned_on_level && flag2)
+			if (notOnField && hasModifier && !summoned_on_level && notReserved)
 			{
-				list2.Add(copyMon);
+				deadUnits.Add(copyMon);
 			}
 		}
-		return list2;
+		return deadUnits;
 	}
 
 	/// <summary>
