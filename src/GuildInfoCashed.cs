@@ -1316,9 +1316,9 @@ public class GuildInfoCashed
 	/// <summary>
 	/// The attacker may be at most GuildAttackLevelDiff levels above the defender.
 	/// </summary>
-	public static bool CanAttackGuildLevelDiff(GuildInfoData attackGuild, GuildInfoData defenceGuild)
+	public static bool CanAttackGuildLevelDiff(GuildInfoData defenceGuild, GuildInfoData attackGuild)
 	{
-		return attackGuild.level <= (defenceGuild.level + Constants.GuildAttackLevelDiff);
+		return defenceGuild.level <= (attackGuild.level + Constants.GuildAttackLevelDiff);
 	}
 
 	/// <summary>
