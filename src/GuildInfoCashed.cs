@@ -1314,7 +1314,8 @@ public class GuildInfoCashed
 	}
 
 	/// <summary>
-	/// The attacker may be at most GuildAttackLevelDiff levels above the defender.
+	/// The defender may be at most GuildAttackLevelDiff levels above the attacker: a guild may not
+	/// attack a much stronger guild.
 	/// </summary>
 	public static bool CanAttackGuildLevelDiff(GuildInfoData defenceGuild, GuildInfoData attackGuild)
 	{
