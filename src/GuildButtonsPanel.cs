@@ -57,17 +57,17 @@ public class GuildButtonsPanel : MonoBehaviourExt
 		{
 			// MapButton is the only tab checked for null, so it can be left unassigned in a
 			// layout; every other tab button must be set or Start throws.
-			ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.MapButton).gameObject, new Common.VoidDelegate(this.OnMapButtonClick));
+			ButtonEventListener.AddFunctionToButton(this.MapButton.gameObject, new Common.VoidDelegate(this.OnMapButtonClick));
 		}
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.GuildsButton).gameObject, new Common.VoidDelegate(this.OnGuildsButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.GuildsAssortmentButton).gameObject, new Common.VoidDelegate(this.OnGuildAssortmentButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.GuildsRatingButton).gameObject, new Common.VoidDelegate(this.OnGuildRatingButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.MembersButton).gameObject, new Common.VoidDelegate(this.OnMembersButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.OverviewButton).gameObject, new Common.VoidDelegate(this.OnOverviewButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.AttackButton).gameObject, new Common.VoidDelegate(this.OnAttackButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.CreateGuildButton).gameObject, new Common.VoidDelegate(this.OnCreateGuildButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.DonateButton).gameObject, new Common.VoidDelegate(this.OnDonateButtonClick));
-		ButtonEventListener.AddFunctionToButton(((UnityEngine.Component)this.GuildSectorButton).gameObject, new Common.VoidDelegate(this.OnGuildSectorButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.GuildsButton.gameObject, new Common.VoidDelegate(this.OnGuildsButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.GuildsAssortmentButton.gameObject, new Common.VoidDelegate(this.OnGuildAssortmentButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.GuildsRatingButton.gameObject, new Common.VoidDelegate(this.OnGuildRatingButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.MembersButton.gameObject, new Common.VoidDelegate(this.OnMembersButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.OverviewButton.gameObject, new Common.VoidDelegate(this.OnOverviewButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.AttackButton.gameObject, new Common.VoidDelegate(this.OnAttackButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.CreateGuildButton.gameObject, new Common.VoidDelegate(this.OnCreateGuildButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.DonateButton.gameObject, new Common.VoidDelegate(this.OnDonateButtonClick));
+		ButtonEventListener.AddFunctionToButton(this.GuildSectorButton.gameObject, new Common.VoidDelegate(this.OnGuildSectorButtonClick));
 	}
 
 	public void ShowState(GuildWindow.GuildWindowState _state)
@@ -75,15 +75,15 @@ public class GuildButtonsPanel : MonoBehaviourExt
 		// Member tabs and non-member tabs are exclusive: exactly one of the two groups is active
 		// for a given membership.
 		bool bl = JalviRo.AllGuildInfo.PlayerInGuild();
-		((UnityEngine.Component)this.GuildsButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.MembersButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.OverviewButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.AttackButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.DonateButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.GuildSectorButton).gameObject.SetActive(bl);
-		((UnityEngine.Component)this.CreateGuildButton).gameObject.SetActive(!bl);
-		((UnityEngine.Component)this.GuildsRatingButton).gameObject.SetActive(!bl);
-		((UnityEngine.Component)this.GuildsAssortmentButton).gameObject.SetActive(!bl);
+		this.GuildsButton.gameObject.SetActive(bl);
+		this.MembersButton.gameObject.SetActive(bl);
+		this.OverviewButton.gameObject.SetActive(bl);
+		this.AttackButton.gameObject.SetActive(bl);
+		this.DonateButton.gameObject.SetActive(bl);
+		this.GuildSectorButton.gameObject.SetActive(bl);
+		this.CreateGuildButton.gameObject.SetActive(!bl);
+		this.GuildsRatingButton.gameObject.SetActive(!bl);
+		this.GuildsAssortmentButton.gameObject.SetActive(!bl);
 		// Map and create-guild tabs have no chosen state; they open other screens or windows
 		// instead of a guild window state.
 		this.GuildsButton.SetChosen((_state == GuildWindow.GuildWindowState.Guilds ? true : false));
@@ -174,7 +174,7 @@ public class GuildButtonsPanel : MonoBehaviourExt
 		else
 		{
 			string text = Localization.instance.Get("#create_guild_lock_rank").Replace("%val%", num.ToString());
-			TextField.MakeFlyingText(((UnityEngine.Component)this.CreateGuildButton).transform, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SHIFT, text, UnityEngine.Color.white, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SCALE, "Badaboom", 0);
+			TextField.MakeFlyingText(this.CreateGuildButton.transform, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SHIFT, text, UnityEngine.Color.white, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SCALE, "Badaboom", 0);
 		}
 	}
 
@@ -202,7 +202,7 @@ public class GuildButtonsPanel : MonoBehaviourExt
 	{
 		foreach (Transform child in base.transform)
 		{
-			UnityEngine.BoxCollider component = ((UnityEngine.Component)child).GetComponent<UnityEngine.BoxCollider>();
+			UnityEngine.BoxCollider component = child.GetComponent<UnityEngine.BoxCollider>();
 			if (component != null)
 			{
 				UnityEngine.Camera uI_camera = Initializer.UI_camera;
