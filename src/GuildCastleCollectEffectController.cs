@@ -58,7 +58,7 @@ public class GuildCastleCollectEffectController : MonoBehaviourExt
 			// every access.
 			if (this._loadPicture == null && !this._loadPictureInited)
 			{
-				this._loadPicture = ((UnityEngine.Component)this.Building_Sprite).GetComponent<LoadFromAtlasChangeable>();
+				this._loadPicture = this.Building_Sprite.GetComponent<LoadFromAtlasChangeable>();
 				this._loadPictureInited = true;
 			}
 			return this._loadPicture;
