@@ -340,7 +340,7 @@ public class FieldArmyController : ArmyController
         }
         // Experience is split evenly with integer division. For example, 10 experience over 3
         // units gives each 3, and the remainder is lost.
-        int _expPerMon = (int)(_exp / _monsters.Count);
+        int _expPerMon = _exp / _monsters.Count;
         if(FieldController.isMultiplayer)
         {
             _expPerMon = (int)(_expPerMon / Constants.PVP_EXP_REDUSING);
