@@ -354,7 +354,7 @@ public class FieldController : MonoBehaviourExt
             startParams.RightName = enemy.user_id;
             startParams.LeftName = UserDataStorage.UserName;
             startParams.LeftRank = (int)UserDataStorage.Level;
-            startParams.RightRank = (int)enemy.level;
+            startParams.RightRank = enemy.level;
             startParams.MatchBank = string.Empty;
 
             List<int> monsterSkinFamilies = SkinDataHelper.GetMonsterSkinFamilies(enemy.warlord_monster_id);
