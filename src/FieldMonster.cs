@@ -343,9 +343,9 @@ public class FieldMonster : Monster
         get
         {
             if (FieldController.inField)
-                return FieldController.ModulateRange((int)Data.range);
+                return FieldController.ModulateRange(Data.range);
             else
-                return (int)Data.range;
+                return Data.range;
         }
     }
 
@@ -3495,7 +3495,7 @@ public class FieldMonster : Monster
             }
 
             int return_damage = (int)target.Data.GetActiveBonus(_damage, SkillData.SkillType.RETURN_DAMAGE, SkillData.TriggerType.UNDER_ATTACK, target_modifiers, this_immunities, i_am_boss);
-            return_damage = (int)Math.Min(return_damage, target.health);
+            return_damage = Math.Min(return_damage, target.health);
             if (!mainTarget)
             {
                 return_damage = 0;
@@ -3717,7 +3717,7 @@ public class FieldMonster : Monster
         // Return damage cannot exceed the target's current health. Only the main target of a mass
         // attack returns damage.
         int return_damage = (int)target.Data.GetActiveBonus(_damage, SkillData.SkillType.RETURN_DAMAGE, SkillData.TriggerType.UNDER_ATTACK, target_modifiers, my_immunities, isMonsterAttacked);
-        return_damage = (int)Math.Min(return_damage, target.health);
+        return_damage = Math.Min(return_damage, target.health);
         if (!mainTarget)
         {
             return_damage = 0;
@@ -4636,7 +4636,7 @@ public class FieldMonster : Monster
         Tile tileGlobPos = MoveMonstersController.curArmyController.GetTile(globalPos);
         if (tileGlobPos != null)
         {
-            Vector2 gblTileCoords = (Vector2)tileGlobPos.Coords;
+            Vector2 gblTileCoords = tileGlobPos.Coords;
             foreach (Vector2 myOccupiedTile in occupiedTiles)
             {
                 if (gblTileCoords == myOccupiedTile)
