@@ -41,7 +41,7 @@ public class GuildDonateTab : MonoBehaviourExt
         // The slider spans current gems plus 1000, so it can go past what the player owns and lead
         // to the no-money window; e.g. 500 gems at 0.5 gives 750. The result is never below the
         // minimum donation.
-        donateValue = (int)Mathf.Max((int)(((double)UserDataStorage.Gems + 1000) * val), (int)Constants.guild_minimum_donate_value);
+        donateValue = Mathf.Max((int)(((double)UserDataStorage.Gems + 1000) * val), Constants.guild_minimum_donate_value);
         valLabel.text = Localization.instance.Get("#guild_donate_button_label").Replace("%val%", donateValue + string.Empty);
 
         bool canDonate = UserCanDonate();
