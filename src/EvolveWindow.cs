@@ -682,8 +682,7 @@ public class EvolveWindow : WindowScriptCore<EvolveWindow>
     {
         get
         {
-            bool res = UserDataStorage.LevelCompleted(MapLevelDataObscured.ShowMegaEvolveInfoLevel);
-            return res;
+            return UserDataStorage.LevelCompleted(MapLevelDataObscured.ShowMegaEvolveInfoLevel);
         }
     }
 
