@@ -115,8 +115,7 @@ public class GuildCastleSaveData
 
     public static GuildCastleSaveData GetFakeGuildCastleSaveData()
     {
-        GuildCastleSaveData result = new GuildCastleSaveData();
-        return result;
+        return new GuildCastleSaveData();
     }
 
     /// <summary>
