@@ -538,14 +538,12 @@ public class GuildInfoCashed
 
 	public string getPlayerGuildName()
 	{
-		string result = playerGuild.name;
-		return result;
+		return playerGuild.name;
 	}
 
 	public string getPlayerGuildLvl()
 	{
-		string result = playerGuild.level == 0 ? string.Empty : "[grade_" + playerGuild.level + "]";
-		return result;
+		return playerGuild.level == 0 ? string.Empty : "[grade_" + playerGuild.level + "]";
 	}
 
 	/// <summary>
