@@ -74,16 +74,16 @@ public class GuildButtonsPanel : MonoBehaviourExt
 	{
 		// Member tabs and non-member tabs are exclusive: exactly one of the two groups is active
 		// for a given membership.
-		bool bl = JalviRo.AllGuildInfo.PlayerInGuild();
-		this.GuildsButton.gameObject.SetActive(bl);
-		this.MembersButton.gameObject.SetActive(bl);
-		this.OverviewButton.gameObject.SetActive(bl);
-		this.AttackButton.gameObject.SetActive(bl);
-		this.DonateButton.gameObject.SetActive(bl);
-		this.GuildSectorButton.gameObject.SetActive(bl);
-		this.CreateGuildButton.gameObject.SetActive(!bl);
-		this.GuildsRatingButton.gameObject.SetActive(!bl);
-		this.GuildsAssortmentButton.gameObject.SetActive(!bl);
+		bool inGuild = JalviRo.AllGuildInfo.PlayerInGuild();
+		this.GuildsButton.gameObject.SetActive(inGuild);
+		this.MembersButton.gameObject.SetActive(inGuild);
+		this.OverviewButton.gameObject.SetActive(inGuild);
+		this.AttackButton.gameObject.SetActive(inGuild);
+		this.DonateButton.gameObject.SetActive(inGuild);
+		this.GuildSectorButton.gameObject.SetActive(inGuild);
+		this.CreateGuildButton.gameObject.SetActive(!inGuild);
+		this.GuildsRatingButton.gameObject.SetActive(!inGuild);
+		this.GuildsAssortmentButton.gameObject.SetActive(!inGuild);
 		// Map and create-guild tabs have no chosen state; they open other screens or windows
 		// instead of a guild window state.
 		this.GuildsButton.SetChosen((_state == GuildWindow.GuildWindowState.Guilds ? true : false));
@@ -164,16 +164,16 @@ public class GuildButtonsPanel : MonoBehaviourExt
 
 	private void OnCreateGuildButtonClick()
 	{
-		int num = GuildsDataHelper.RankForCreate();
+		int requiredRank = GuildsDataHelper.RankForCreate();
 		// Creating a guild needs the player level to reach the rank from GuildsDataHelper; below
 		// it a flying text names the required value.
-		if (UserDataStorage.Level >= num)
+		if (UserDataStorage.Level >= requiredRank)
 		{
 			GuildEditWindow.ShowGuildEditWindow();
 		}
 		else
 		{
-			string text = Localization.instance.Get("#create_guild_lock_rank").Replace("%val%", num.ToString());
+			string text = Localization.instance.Get("#create_guild_lock_rank").Replace("%val%", requiredRank.ToString());
 			TextField.MakeFlyingText(this.CreateGuildButton.transform, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SHIFT, text, UnityEngine.Color.white, GuildButtonsPanel.CREATE_GUILD_FLY_TEXT_SCALE, "Badaboom", 0);
 		}
 	}
