@@ -68,7 +68,7 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 	public void InitGuildCastleItem(int boostId, int cost)
 	{
 		GuildBoostSaveData boostById = GuildBoostSaveDataHelper.getBoostById(boostId);
-		bool flag = !(boostById == null);
+		bool boostActive = !(boostById == null);
 		this.curBoost = BoostersDataHelper.GetBoosterById(boostId);
 		if (this.curBoost == null)
 		{
@@ -86,15 +86,15 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 		{
 			this.setIcon(this.curBoost.boosterSprite);
 		}
-		int num = 1;
+		int priceMult = 1;
 		if (this.IsShieldItem)
 		{
 			// A shield's shown price grows with the number bought this week: the third purchase in
 			// one week shows 3 × cost. Other boosts always show cost × 1.
-			num = this.getShieldMult();
+			priceMult = this.getShieldMult();
 		}
-		this.UpgradeBtnTF.text = Localization.instance.Get("#guild_boost_apply_btn").Replace("%val%", string.Concat(cost * num, string.Empty));
-		if (!flag)
+		this.UpgradeBtnTF.text = Localization.instance.Get("#guild_boost_apply_btn").Replace("%val%", string.Concat(cost * priceMult, string.Empty));
+		if (!boostActive)
 		{
 			this.TimeLabel.text = Localization.instance.Get("#guild_boost_not_active");
 			this.ApplyBtnDescr.text = (!this.IsShieldItem ? Localization.instance.Get("#guild_boost_new_time") : Localization.instance.Get("#guild_boost_shield_work_time").Replace("%val%", string.Concat(TimeSpan.FromSeconds((double)this.curBoost.workTime).Days, string.Empty)));
@@ -122,8 +122,8 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 		// Week numbers come from the device's current culture, so the weekly reset depends on its
 		// calendar rule and first day of week.
 		int weekOfYear = currentCulture.Calendar.GetWeekOfYear(UserDataStorage.lastGuildShieldBought, currentCulture.DateTimeFormat.CalendarWeekRule, currentCulture.DateTimeFormat.FirstDayOfWeek);
-		int calendarWeekRule = currentCulture.Calendar.GetWeekOfYear(UserDataStorage.serverNowTime, currentCulture.DateTimeFormat.CalendarWeekRule, currentCulture.DateTimeFormat.FirstDayOfWeek);
-		if (weekOfYear != calendarWeekRule)
+		int currentWeekOfYear = currentCulture.Calendar.GetWeekOfYear(UserDataStorage.serverNowTime, currentCulture.DateTimeFormat.CalendarWeekRule, currentCulture.DateTimeFormat.FirstDayOfWeek);
+		if (weekOfYear != currentWeekOfYear)
 		{
 			// A new week resets the counter and yields a multiplier of 1.
 			UserDataStorage.thisWeekShieldBought = 0;
@@ -146,8 +146,8 @@ public class GuildCastleBoostItem : MonoBehaviourExt
 		{
 			// The no-contribution window receives only the missing amount, e.g. cost 500 with 320
 			// held gives 180.
-			int num = cost - (int)UserDataStorage.Contribution;
-			NoMoneyWindow.ShowNoContribution(num);
+			int missingContribution = cost - (int)UserDataStorage.Contribution;
+			NoMoneyWindow.ShowNoContribution(missingContribution);
 		}
 		else
 		{
