@@ -47,16 +47,16 @@ public class GuildCastleBuildingItem : MonoBehaviourExt
 		this.is_counted = false;
 		// The price and duration are filled only when a next level exists; otherwise the upgrade
 		// button is hidden.
-		bool flag = GuildCastleDataHelper.HasNextBuildingLevel(curData.type, curData.level);
-		if (flag)
+		bool hasNextLevel = GuildCastleDataHelper.HasNextBuildingLevel(curData.type, curData.level);
+		if (hasNextLevel)
 		{
 			TimeSpan timeSpan = new TimeSpan(0, 0, curData.upgradeTime);
 			this.TimeLabel.text = CastleWindow.getTimeString(timeSpan);
 			this.UpgradeBtnTF.text = Localization.instance.Get("#guild_building_upgrade_btn").Replace("%val%", string.Concat(curData.upgradeCostCount, string.Empty));
 		}
-		this.UpgradeBtn.gameObject.SetActive(WindowScriptCore<GuildCastleWindow>.instance.windowState == GuildCastleWindow.GuildCastleStates.WATCHING && flag);
-		bool flag1 = false;
-		bool type = curData.type == JalviRo.AllGuildInfo.GuildCastle.upgradedType;
+		this.UpgradeBtn.gameObject.SetActive(WindowScriptCore<GuildCastleWindow>.instance.windowState == GuildCastleWindow.GuildCastleStates.WATCHING && hasNextLevel);
+		bool locked = false;
+		bool isUpgradedType = curData.type == JalviRo.AllGuildInfo.GuildCastle.upgradedType;
 		DateTime upgradedEnd = JalviRo.AllGuildInfo.GuildCastle.upgradedEnd;
 		// One second is added to the upgrade end here and in the countdown, so a building counts
 		// as ticking until a second after the server end.
@@ -64,9 +64,9 @@ public class GuildCastleBuildingItem : MonoBehaviourExt
 		this.curState = GuildCastleWindow.GuildCastleStates.WATCHING;
 		this.BuildingSprite.spriteName = curData.sprite;
 		this.loadPicture.setPictureName(curData.sprite);
-		this.TimeContainer.gameObject.SetActive(flag && !type);
-		this.TimerContainer.gameObject.SetActive(type);
-		if (type)
+		this.TimeContainer.gameObject.SetActive(hasNextLevel && !isUpgradedType);
+		this.TimerContainer.gameObject.SetActive(isUpgradedType);
+		if (isUpgradedType)
 		{
 			if (!ticks)
 			{
@@ -94,7 +94,7 @@ public class GuildCastleBuildingItem : MonoBehaviourExt
 			// In collecting state the timer is cleared even for the upgrading building.
 			this.TimerContainer.setClear();
 		}
-		this.LockSprite.gameObject.SetActive(flag1);
+		this.LockSprite.gameObject.SetActive(locked);
 		string str = string.Empty;
 		// Only levels 1 to 16 get a grade tag in the title, e.g. level 3 adds "[grade_3]".
 		if (curData.level > 0 && curData.level < 17)
