@@ -316,7 +316,7 @@ public class GuildContainerController : MonoBehaviourExt {
 
 	string GetInfluenceInfoTip() {
 		string str = string.Empty;
-		string value1 = string.Empty;
+		string tip = string.Empty;
 		GuildInfoData playerGuildData = JalviRo.AllGuildInfo.GetPlayerGuild(false);
 		bool isPlayerInThisGuild = playerGuildData != null && playerGuildData.id == guildData.id;
 		if (isPlayerInThisGuild) {
@@ -336,13 +336,13 @@ public class GuildContainerController : MonoBehaviourExt {
 				str = "#influence_cost_not_enough";
 			}
 			// All four placeholders are filled whatever key was chosen; %cost% is base plus debt.
-			value1 = Localization.instance.Get(str).Replace("%cur%", playerGuildData.influence.ToString());
-			value1 = value1.Replace("%cost%", (baseInfluenceCost + deptInfluenceCost).ToString());
-			value1 = value1.Replace("%val1%", deptInfluenceCost.ToString());
-			value1 = value1.Replace("%val2%", baseInfluenceCost.ToString());
+			tip = Localization.instance.Get(str).Replace("%cur%", playerGuildData.influence.ToString());
+			tip = tip.Replace("%cost%", (baseInfluenceCost + deptInfluenceCost).ToString());
+			tip = tip.Replace("%val1%", deptInfluenceCost.ToString());
+			tip = tip.Replace("%val2%", baseInfluenceCost.ToString());
 		}
 		// Returns an empty string when the shown guild is not the player's.
-		return value1;
+		return tip;
 	}
 
 	void LeaveGuild() {
