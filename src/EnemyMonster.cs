@@ -328,10 +328,10 @@ public class EnemyMonster : FieldMonster
 
 		// Experience is granted only outside a free guild match and only for a real kill, not when
 		// a summon expires (turns_before_unsummon < 0).
-		var flag = !JalviRo.AllGuildInfo.InFreeGuildMatch() && 
+		var grantsExp = !JalviRo.AllGuildInfo.InFreeGuildMatch() && 
 			!on_summon_ended && turns_before_unsummon < 0;
 		
-		if (flag) 
+		if (grantsExp) 
 		{
 			int exp =  Data.kill_exp;
 			
