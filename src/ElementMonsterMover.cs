@@ -32,7 +32,7 @@ public class ElementMonsterMover : MonoBehaviourExt {
 	void OnEnable() {
 		// Does nothing outside the field.
 		if (!FieldController.inField) return;
-		Common.VoidDelegate toco = () => {
+		Common.VoidDelegate startMove = () => {
 			InitCurMonster();
 			recountStartPostion();
 			stopRequired = false;		
@@ -41,7 +41,7 @@ public class ElementMonsterMover : MonoBehaviourExt {
 				MoveIn();
 			}
 		};
-		Initializer.WaitForProcedure(0.05f, toco);
+		Initializer.WaitForProcedure(0.05f, startMove);
 	}
 	void InitCurMonster() {
 		if (UseToPos) {
