@@ -538,14 +538,12 @@ public class GuildInfoCashed
 
 	public string getPlayerGuildName()
 	{
-		string result = playerGuild.name;
-		return result;
+		return playerGuild.name;
 	}
 
 	public string getPlayerGuildLvl()
 	{
-		string result = playerGuild.level == 0 ? string.Empty : "[grade_" + playerGuild.level + "]";
-		return result;
+		return playerGuild.level == 0 ? string.Empty : "[grade_" + playerGuild.level + "]";
 	}
 
 	/// <summary>
@@ -1314,11 +1312,12 @@ public class GuildInfoCashed
 	}
 
 	/// <summary>
-	/// The attacker may be at most GuildAttackLevelDiff levels above the defender.
+	/// The defender may be at most GuildAttackLevelDiff levels above the attacker: a guild may not
+	/// attack a much stronger guild.
 	/// </summary>
-	public static bool CanAttackGuildLevelDiff(GuildInfoData attackGuild, GuildInfoData defenceGuild)
+	public static bool CanAttackGuildLevelDiff(GuildInfoData defenceGuild, GuildInfoData attackGuild)
 	{
-		return attackGuild.level <= (defenceGuild.level + Constants.GuildAttackLevelDiff);
+		return defenceGuild.level <= (attackGuild.level + Constants.GuildAttackLevelDiff);
 	}
 
 	/// <summary>
