@@ -174,24 +174,24 @@ namespace AMTPList
 			{
 			case Plist.TypeBoolean: /* format: bool_itf */
 				PListBool boolEle = (elem as PListBool);
-				writer.Write((byte)Plist.FormatBoolean);
+				writer.Write(Plist.FormatBoolean);
 				writer.Write(boolEle.Value);
 				break;
 			case Plist.TypeInteger: /* format: int_itf */
 				PListInteger intEle = (elem as PListInteger);
-				writer.Write((byte)Plist.FormatInteger);
+				writer.Write(Plist.FormatInteger);
 				// Integers and reals are narrowed to 4-byte int and float, so wider values lose
 				// range or precision on save.
 				writer.Write((int)intEle.Value);
 				break;
 			case Plist.TypeReal: /* format: float_itf */ 
 				PListReal realEle = (elem as PListReal);
-				writer.Write((byte)Plist.FormatReal);
+				writer.Write(Plist.FormatReal);
 				writer.Write((float)realEle.Value);
 				break;
 			case Plist.TypeData: /* format: dataBytesSize_itf + data */
 				PListData dataEle = (elem as PListData);
-				writer.Write((byte)Plist.FormatData);
+				writer.Write(Plist.FormatData);
 				writer.Write(dataEle.Value.Length);
 				writer.Write(dataEle.Value);
 				break;
@@ -207,14 +207,14 @@ namespace AMTPList
 																	 System.Text.Encoding.ASCII, utf8Bytes);
 					strValue = System.Text.Encoding.ASCII.GetString(asciiBytes);
 				}
-				writer.Write((byte)Plist.FormatString);
+				writer.Write(Plist.FormatString);
 				byte[] strBytes = System.Text.Encoding.ASCII.GetBytes(strValue);
 				writer.Write(strBytes.Length);
 				writer.Write(strBytes);
 				break;
 			case Plist.TypeArray: /* format: count_itf + elems<IPListElement> */
 				PListArray arrEle = (elem as PListArray);
-				writer.Write((byte)Plist.FormatArray);
+				writer.Write(Plist.FormatArray);
 				writer.Write(arrEle.Count);
 				foreach (IPListElement ele in arrEle) {
 					Plist.WriteElem(writer, ele);
@@ -225,7 +225,7 @@ namespace AMTPList
 				// order, so the same dict always produces the same bytes regardless of insertion
 				// order.
 				SortedDictionary<string, IPListElement> dictEleAlpha = new SortedDictionary<string, IPListElement>(elem as PListDict);
-				writer.Write((byte)Plist.FormatDict);
+				writer.Write(Plist.FormatDict);
 				writer.Write(dictEleAlpha.Count);
 				foreach (var item in dictEleAlpha)
 				{
