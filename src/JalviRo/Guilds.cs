@@ -143,16 +143,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSearchGuildsReceivedInvoker = (SearchGuildsCallback) Delegate.Combine(this._onSearchGuildsReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSearchGuildsReceivedInvoker = (SearchGuildsCallback) Delegate.Remove(this._onSearchGuildsReceivedInvoker, value);
                 }
@@ -163,16 +161,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAcceptMemberRequestReceivedInvoker = (AcceptMemberRequestCallback) Delegate.Combine(this._onAcceptMemberRequestReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAcceptMemberRequestReceivedInvoker = (AcceptMemberRequestCallback) Delegate.Remove(this._onAcceptMemberRequestReceivedInvoker, value);
                 }
@@ -183,16 +179,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAddGuildPostReceivedInvoker = (AddGuildPostCallback) Delegate.Combine(this._onAddGuildPostReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAddGuildPostReceivedInvoker = (AddGuildPostCallback) Delegate.Remove(this._onAddGuildPostReceivedInvoker, value);
                 }
@@ -203,16 +197,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildReceivedInvoker = (AttackGuildCallback) Delegate.Combine(this._onAttackGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildReceivedInvoker = (AttackGuildCallback) Delegate.Remove(this._onAttackGuildReceivedInvoker, value);
                 }
@@ -223,16 +215,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildMemberFreeReceivedInvoker = (AttackGuildMemberCallback) Delegate.Combine(this._onAttackGuildMemberFreeReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildMemberFreeReceivedInvoker = (AttackGuildMemberCallback) Delegate.Remove(this._onAttackGuildMemberFreeReceivedInvoker, value);
                 }
@@ -243,16 +233,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildMemberReceivedInvoker = (AttackGuildMemberCallback) Delegate.Combine(this._onAttackGuildMemberReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onAttackGuildMemberReceivedInvoker = (AttackGuildMemberCallback) Delegate.Remove(this._onAttackGuildMemberReceivedInvoker, value);
                 }
@@ -263,16 +251,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCheckGuildNameCallbackReceivedInvoker = (CheckGuildNameCallback) Delegate.Combine(this._onCheckGuildNameCallbackReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCheckGuildNameCallbackReceivedInvoker = (CheckGuildNameCallback) Delegate.Remove(this._onCheckGuildNameCallbackReceivedInvoker, value);
                 }
@@ -283,16 +269,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCheckInGuildReceivedInvoker = (NetworkOperationCallback) Delegate.Combine(this._onCheckInGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCheckInGuildReceivedInvoker = (NetworkOperationCallback) Delegate.Remove(this._onCheckInGuildReceivedInvoker, value);
                 }
@@ -307,16 +291,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._donateCallback = (NetworkOperationCallback) Delegate.Combine(this._donateCallback, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._donateCallback = (NetworkOperationCallback) Delegate.Remove(this._donateCallback, value);
                 }
@@ -327,16 +309,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onDropGuildReceivedInvoker = (DropGuildCallback) Delegate.Combine(this._onDropGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onDropGuildReceivedInvoker = (DropGuildCallback) Delegate.Remove(this._onDropGuildReceivedInvoker, value);
                 }
@@ -347,16 +327,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onExcludeFromGuildReceivedInvoker = (ExcludeFromGuildCallback) Delegate.Combine(this._onExcludeFromGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onExcludeFromGuildReceivedInvoker = (ExcludeFromGuildCallback) Delegate.Remove(this._onExcludeFromGuildReceivedInvoker, value);
                 }
@@ -367,16 +345,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onFinishGuildPvPMatchReceivedInvoker = (FinishGuildPvPMatchCallback) Delegate.Combine(this._onFinishGuildPvPMatchReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onFinishGuildPvPMatchReceivedInvoker = (FinishGuildPvPMatchCallback) Delegate.Remove(this._onFinishGuildPvPMatchReceivedInvoker, value);
                 }
@@ -387,16 +363,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCreateGuildReceivedInvoker = (CreateGuildCallback) Delegate.Combine(this._onCreateGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onCreateGuildReceivedInvoker = (CreateGuildCallback) Delegate.Remove(this._onCreateGuildReceivedInvoker, value);
                 }
@@ -407,16 +381,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onEditGuildReceivedInvoker = (EditGuildCallback) Delegate.Combine(this._onEditGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onEditGuildReceivedInvoker = (EditGuildCallback) Delegate.Remove(this._onEditGuildReceivedInvoker, value);
                 }
@@ -427,16 +399,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onEndGuildCastleUpgradeReceivedInvoker = (EndGuildCastleUpgradeCallback) Delegate.Combine(this._onEndGuildCastleUpgradeReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onEndGuildCastleUpgradeReceivedInvoker = (EndGuildCastleUpgradeCallback) Delegate.Remove(this._onEndGuildCastleUpgradeReceivedInvoker, value);
                 }
@@ -447,16 +417,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetEnemyGuildMembersReceivedInvoker = (GetGuildMembersCallback) Delegate.Combine(this._onGetEnemyGuildMembersReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetEnemyGuildMembersReceivedInvoker = (GetGuildMembersCallback) Delegate.Remove(this._onGetEnemyGuildMembersReceivedInvoker, value);
                 }
@@ -467,16 +435,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildLevelsCompletedReceivedInvoker = (GetGuildLevelsCompletedCallback) Delegate.Combine(this._onGetGuildLevelsCompletedReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildLevelsCompletedReceivedInvoker = (GetGuildLevelsCompletedCallback) Delegate.Remove(this._onGetGuildLevelsCompletedReceivedInvoker, value);
                 }
@@ -487,16 +453,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildMembersReceivedInvoker = (GetGuildMembersCallback) Delegate.Combine(this._onGetGuildMembersReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildMembersReceivedInvoker = (GetGuildMembersCallback) Delegate.Remove(this._onGetGuildMembersReceivedInvoker, value);
                 }
@@ -507,16 +471,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildPostsReceivedInvoker = (GetGuildPostsCallback) Delegate.Combine(this._onGetGuildPostsReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildPostsReceivedInvoker = (GetGuildPostsCallback) Delegate.Remove(this._onGetGuildPostsReceivedInvoker, value);
                 }
@@ -527,16 +489,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildSummaryReceivedInvoker = (GetGuildSummaryCallback) Delegate.Combine(this._onGetGuildSummaryReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildSummaryReceivedInvoker = (GetGuildSummaryCallback) Delegate.Remove(this._onGetGuildSummaryReceivedInvoker, value);
                 }
@@ -547,16 +507,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildsAssortmentReceivedInvoker = (GetGuildsAssortmentCallback) Delegate.Combine(this._onGetGuildsAssortmentReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildsAssortmentReceivedInvoker = (GetGuildsAssortmentCallback) Delegate.Remove(this._onGetGuildsAssortmentReceivedInvoker, value);
                 }
@@ -567,16 +525,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildsRatingReceivedInvoker = (GetGuildsRatingCallback) Delegate.Combine(this._onGetGuildsRatingReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetGuildsRatingReceivedInvoker = (GetGuildsRatingCallback) Delegate.Remove(this._onGetGuildsRatingReceivedInvoker, value);
                 }
@@ -587,8 +543,7 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     // Add assigns instead of combining, so each subscription replaces the previous
                     // handler. At most one handler, the most recent one, receives guild war
@@ -598,8 +553,7 @@ public partial class JalviRo
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     // Remove ignores which handler is passed and always installs a stub that only
                     // logs an error. After any remove the field is non-null, so a later reply or
@@ -616,16 +570,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetMemberRequestListReceivedInvoker = (GetMemberRequestListCallback) Delegate.Combine(this._onGetMemberRequestListReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetMemberRequestListReceivedInvoker = (GetMemberRequestListCallback) Delegate.Remove(this._onGetMemberRequestListReceivedInvoker, value);
                 }
@@ -636,8 +588,7 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     // Add assigns instead of combining, so only the latest subscriber receives
                     // replies for GetOtherGuildWars.
@@ -646,8 +597,7 @@ public partial class JalviRo
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     // Like OnGetGuildWarsReceived, remove ignores its argument and leaves a stub
                     // that logs an error. The field stays non-null after any remove.
@@ -662,16 +612,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetPlayerGuildCastleReceivedInvoker = (GetPlayerGuildCastleCallback) Delegate.Combine(this._onGetPlayerGuildCastleReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetPlayerGuildCastleReceivedInvoker = (GetPlayerGuildCastleCallback) Delegate.Remove(this._onGetPlayerGuildCastleReceivedInvoker, value);
                 }
@@ -682,16 +630,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetPlayerGuildInfoReceivedInvoker = (GetPlayerGuildInfoCallback) Delegate.Combine(this._onGetPlayerGuildInfoReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetPlayerGuildInfoReceivedInvoker = (GetPlayerGuildInfoCallback) Delegate.Remove(this._onGetPlayerGuildInfoReceivedInvoker, value);
                 }
@@ -702,16 +648,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRecruitsListtReceivedInvoker = (GetRecruitsListCallback) Delegate.Combine(this._onGetRecruitsListtReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRecruitsListtReceivedInvoker = (GetRecruitsListCallback) Delegate.Remove(this._onGetRecruitsListtReceivedInvoker, value);
                 }
@@ -722,16 +666,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRequestListReceivedInvoker = (GetRequestListCallback) Delegate.Combine(this._onGetRequestListReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRequestListReceivedInvoker = (GetRequestListCallback) Delegate.Remove(this._onGetRequestListReceivedInvoker, value);
                 }
@@ -742,16 +684,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGuildEntryReceivedInvoker = (GuildEntryCallback) Delegate.Combine(this._onGuildEntryReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGuildEntryReceivedInvoker = (GuildEntryCallback) Delegate.Remove(this._onGuildEntryReceivedInvoker, value);
                 }
@@ -762,16 +702,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onLeaveGuildReceivedInvoker = (LeaveGuildCallback) Delegate.Combine(this._onLeaveGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onLeaveGuildReceivedInvoker = (LeaveGuildCallback) Delegate.Remove(this._onLeaveGuildReceivedInvoker, value);
                 }
@@ -785,16 +723,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendBuy = (GSResponceDelegate) Delegate.Combine(this._onSendBuy, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendBuy = (GSResponceDelegate) Delegate.Remove(this._onSendBuy, value);
                 }
@@ -805,16 +741,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendGuildLevelCompletedReceivedInvoker = (SendGuildLevelCompletedCallback) Delegate.Combine(this._onSendGuildLevelCompletedReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendGuildLevelCompletedReceivedInvoker = (SendGuildLevelCompletedCallback) Delegate.Remove(this._onSendGuildLevelCompletedReceivedInvoker, value);
                 }
@@ -825,16 +759,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSetShieldToUserReceivedInvoker = (SetShieldToUserCallback) Delegate.Combine(this._onSetShieldToUserReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSetShieldToUserReceivedInvoker = (SetShieldToUserCallback) Delegate.Remove(this._onSetShieldToUserReceivedInvoker, value);
                 }
@@ -845,16 +777,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSpendContributionReceivedInvoker = (SpendContributionCallback) Delegate.Combine(this._onSpendContributionReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSpendContributionReceivedInvoker = (SpendContributionCallback) Delegate.Remove(this._onSpendContributionReceivedInvoker, value);
                 }
@@ -865,16 +795,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onStartGuildCastleUpgradeReceivedInvoker = (StartGuildCastleUpgradeCallback) Delegate.Combine(this._onStartGuildCastleUpgradeReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onStartGuildCastleUpgradeReceivedInvoker = (StartGuildCastleUpgradeCallback) Delegate.Remove(this._onStartGuildCastleUpgradeReceivedInvoker, value);
                 }
@@ -885,16 +813,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSwapGuildMasterReceivedInvoker = (SwapGuildMasterCallback) Delegate.Combine(this._onSwapGuildMasterReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSwapGuildMasterReceivedInvoker = (SwapGuildMasterCallback) Delegate.Remove(this._onSwapGuildMasterReceivedInvoker, value);
                 }
@@ -905,16 +831,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onChangeMemberRankReceivedInvoker = (ChangeMemberRankCallback) Delegate.Combine(this._onChangeMemberRankReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onChangeMemberRankReceivedInvoker = (ChangeMemberRankCallback) Delegate.Remove(this._onChangeMemberRankReceivedInvoker, value);
                 }
@@ -925,16 +849,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onUpgradeGuildReceivedInvoker = (UpgradeGuildCallback) Delegate.Combine(this._onUpgradeGuildReceivedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onUpgradeGuildReceivedInvoker = (UpgradeGuildCallback) Delegate.Remove(this._onUpgradeGuildReceivedInvoker, value);
                 }
@@ -945,16 +867,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetActiveRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Combine(this._onGetActiveRaidRecievedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetActiveRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Remove(this._onGetActiveRaidRecievedInvoker, value);
                 }
@@ -965,16 +885,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetLastCompletedRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Combine(this._onGetLastCompletedRaidRecievedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetLastCompletedRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Remove(this._onGetLastCompletedRaidRecievedInvoker, value);
                 }
@@ -985,16 +903,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRaidRatingRecievedInvoker = (GetBossRaidCallback) Delegate.Combine(this._onGetRaidRatingRecievedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onGetRaidRatingRecievedInvoker = (GetBossRaidCallback) Delegate.Remove(this._onGetRaidRatingRecievedInvoker, value);
                 }
@@ -1005,16 +921,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendRaidBossDamageRecievedInvoker = (GetBossRaidCallback) Delegate.Combine(this._onSendRaidBossDamageRecievedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onSendRaidBossDamageRecievedInvoker = (GetBossRaidCallback) Delegate.Remove(this._onSendRaidBossDamageRecievedInvoker, value);
                 }
@@ -1025,16 +939,14 @@ public partial class JalviRo
         {
             add
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onStartRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Combine(this._onStartRaidRecievedInvoker, value);
                 }
             }
             remove
             {
-                object obj2 = this._lock;
-                lock (obj2)
+                lock (this._lock)
                 {
                     this._onStartRaidRecievedInvoker = (GetBossRaidCallback) Delegate.Remove(this._onStartRaidRecievedInvoker, value);
                 }
