@@ -23,15 +23,13 @@ public class GuildMessageElement : MonoBehaviourExt
         messageDateTime = UserDataStorage.ServerTimeToLocal(messageDateTime);
         string msgTime = string.Format("{0:D2}:{1:D2}", messageDateTime.Hour, messageDateTime.Minute);
         string key = string.Empty;
-        bool flag = this.Data.profile_id == JalviRo.GetAccountId();
-        if (flag)
+        if (this.Data.profile_id == JalviRo.GetAccountId())
         {
             key = "#guild_my_message";
         }
         else
         {
-            bool flag2 = this.Data.rank == PlayerGuildRank.GM;
-            if (flag2)
+            if (this.Data.rank == PlayerGuildRank.GM)
             {
                 key = "#guild_master_message";
             }
@@ -39,8 +37,7 @@ public class GuildMessageElement : MonoBehaviourExt
             {
                 // Alternating keys by row index give member messages a striped look; own and
                 // master messages ignore the index.
-                bool flag3 = index % 2 == 0;
-                if (flag3)
+                if (index % 2 == 0)
                 {
                     key = "#guild_member_message";
                 }
@@ -52,9 +49,8 @@ public class GuildMessageElement : MonoBehaviourExt
         }
         // System notices localize the message text itself as a key and fill placeholders from the
         // JSON in extra, not from the player name.
-        bool flag4 = this.Data.type_message == "AUTO_MESSAGE";
         string msg;
-        if (flag4)
+        if (this.Data.type_message == "AUTO_MESSAGE")
         {
             msg = Localization.instance.Get("#guild_system_message");
             msg = msg.Replace("%message%", Localization.instance.Get(this.Data.message));
@@ -73,8 +69,7 @@ public class GuildMessageElement : MonoBehaviourExt
             }
             // A raid id placeholder would show a number, so %boss_id% is replaced with the boss
             // monster's name instead.
-            bool flag5 = dictionary.ContainsKey("raid_data_id");
-            if (flag5)
+            if (dictionary.ContainsKey("raid_data_id"))
             {
                 int raidId = int.Parse(dictionary["raid_data_id"].ToString());
                 GuildBossRaidsData data = GuildBossRaidsDataHelper.GetAllBossRaidById(raidId);
