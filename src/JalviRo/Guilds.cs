@@ -1320,8 +1320,8 @@ public partial class JalviRo
                 if (errorDescription.ErrorCode == ErrorCodes.NoError)
                 {
                     // Only exactly 1 counts as existing. 0, 2 or any other value is read as false.
-                    int pListInt = Tools.GetPListInt(dict, "exists");
-                    doesExist = pListInt == 1;
+                    int exists = Tools.GetPListInt(dict, "exists");
+                    doesExist = exists == 1;
                 }
             }
             catch (Exception exception)
@@ -2548,8 +2548,8 @@ public partial class JalviRo
                 {
                     // The default of -1 makes a missing key count as not created. Only exactly 1
                     // gives true.
-                    int pListInt = Tools.GetPListInt(dict, "created", -1);
-                    arg = pListInt == 1;
+                    int created = Tools.GetPListInt(dict, "created", -1);
+                    arg = created == 1;
                 }
             }
             catch (Exception exception)
@@ -2748,8 +2748,8 @@ public partial class JalviRo
                 errorDescription = Tools.ReadPListTypeResultFromNetworkBytes<PListContainer.PListDict>(errorDescription, data, out dict);
                 if (errorDescription.ErrorCode == ErrorCodes.NoError)
                 {
-                    int pListInt = Tools.GetPListInt(dict, "finished");
-                    arg = pListInt == 1;
+                    int finished = Tools.GetPListInt(dict, "finished");
+                    arg = finished == 1;
                 }
             }
             catch (Exception exception)
@@ -3256,12 +3256,12 @@ public partial class JalviRo
                 {
                     // These reads pass no default, so what a missing key yields is up to
                     // GetPListInt.
-                    int pListInt = Tools.GetPListInt(dict, "entered_guild");
-                    int num4 = Tools.GetPListInt(dict, "member_request_created");
-                    int num5 = Tools.GetPListInt(dict, "auto_accept");
-                    entered = pListInt == 1;
-                    memberReq = num4 == 1;
-                    acceptStatus = num5 == 1;
+                    int enteredGuild = Tools.GetPListInt(dict, "entered_guild");
+                    int memberRequestCreated = Tools.GetPListInt(dict, "member_request_created");
+                    int autoAccept = Tools.GetPListInt(dict, "auto_accept");
+                    entered = enteredGuild == 1;
+                    memberReq = memberRequestCreated == 1;
+                    acceptStatus = autoAccept == 1;
                 }
             }
             catch (Exception exception)
