@@ -2769,7 +2769,7 @@ public partial class JalviRo
         /// </summary>
         private void OnGetEnemyGuildMembersReceivedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            int num = 0;
+            int totalCount = 0;
             byte[] membersData = null;
             try
             {
@@ -2779,10 +2779,10 @@ public partial class JalviRo
                 {
                     // "total" defaults to 0 when absent, which is read as an empty list and not as
                     // an error.
-                    num = Tools.GetPListInt(dict, "total", 0);
+                    totalCount = Tools.GetPListInt(dict, "total", 0);
                     // The payload is only read when the count is positive. An empty list never
                     // touches "results", so the server may leave that key out.
-                    if (num > 0)
+                    if (totalCount > 0)
                     {
                         membersData = Tools.UnpackNetworkData(Tools.GetPListString(dict, "results"));
                         if (membersData == null)
@@ -2805,9 +2805,9 @@ public partial class JalviRo
                 // arrives as an error with 0 and null.
                 if (membersData == null)
                 {
-                    num = 0;
+                    totalCount = 0;
                 }
-                callback(errorDescription, num, membersData);
+                callback(errorDescription, totalCount, membersData);
             }
         }
 
@@ -2840,7 +2840,7 @@ public partial class JalviRo
 
         private void OnGetGuildLevelsCompletedRecievedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            int num = 0;
+            int totalCount = 0;
             byte[] resultsData = null;
             try
             {
@@ -2849,8 +2849,8 @@ public partial class JalviRo
                 if (errorDescription.ErrorCode == ErrorCodes.NoError)
                 {
                     // A missing "total" defaults to 0 and is treated as an empty result.
-                    num = Tools.GetPListInt(dict, "total", 0);
-                    if (num > 0)
+                    totalCount = Tools.GetPListInt(dict, "total", 0);
+                    if (totalCount > 0)
                     {
                         resultsData = Tools.UnpackNetworkData(Tools.GetPListString(dict, "results"));
                         if (resultsData == null)
@@ -2869,15 +2869,15 @@ public partial class JalviRo
             {
                 if (resultsData == null)
                 {
-                    num = 0;
+                    totalCount = 0;
                 }
-                callback(errorDescription, num, resultsData);
+                callback(errorDescription, totalCount, resultsData);
             }
         }
 
         private void OnGetGuildMembersReceivedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            int num = 0;
+            int totalCount = 0;
             byte[] membersData = null;
             try
             {
@@ -2887,8 +2887,8 @@ public partial class JalviRo
                 {
                     // A missing "total" is treated as an empty member list. A positive total
                     // requires "results" data.
-                    num = Tools.GetPListInt(dict, "total", 0);
-                    if (num > 0)
+                    totalCount = Tools.GetPListInt(dict, "total", 0);
+                    if (totalCount > 0)
                     {
                         membersData = Tools.UnpackNetworkData(Tools.GetPListString(dict, "results"));
                         if (membersData == null)
@@ -2907,15 +2907,15 @@ public partial class JalviRo
             {
                 if (membersData == null)
                 {
-                    num = 0;
+                    totalCount = 0;
                 }
-                callback(errorDescription, num, membersData);
+                callback(errorDescription, totalCount, membersData);
             }
         }
 
         private void OnGetGuildPostsRecievedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            int num = 0;
+            int totalCount = 0;
             byte[] postsData = null;
             try
             {
@@ -2925,8 +2925,8 @@ public partial class JalviRo
                 {
                     // Same list rules: the posts payload is required only when "total" is
                     // positive.
-                    num = Tools.GetPListInt(dict, "total", 0);
-                    if (num > 0)
+                    totalCount = Tools.GetPListInt(dict, "total", 0);
+                    if (totalCount > 0)
                     {
                         postsData = Tools.UnpackNetworkData(Tools.GetPListString(dict, "results"));
                         if (postsData == null)
@@ -2945,9 +2945,9 @@ public partial class JalviRo
             {
                 if (postsData == null)
                 {
-                    num = 0;
+                    totalCount = 0;
                 }
-                callback(errorDescription, num, postsData);
+                callback(errorDescription, totalCount, postsData);
             }
         }
 
@@ -3160,7 +3160,7 @@ public partial class JalviRo
 
         private void OnGetRecruitListReceivedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            int num = 0;
+            int totalCount = 0;
             byte[] profilesData = null;
             try
             {
@@ -3170,8 +3170,8 @@ public partial class JalviRo
                 {
                     // The recruit list reply uses "count" for its size and "profiles" for its
                     // data, not "total" and "results". A missing "count" means an empty list.
-                    num = Tools.GetPListInt(dict, "count", 0);
-                    if (num > 0)
+                    totalCount = Tools.GetPListInt(dict, "count", 0);
+                    if (totalCount > 0)
                     {
                         // Unpacked only when the count is positive. A positive count without
                         // profile data becomes an error.
@@ -3192,9 +3192,9 @@ public partial class JalviRo
             {
                 if (profilesData == null)
                 {
-                    num = 0;
+                    totalCount = 0;
                 }
-                callback(errorDescription, num, profilesData);
+                callback(errorDescription, totalCount, profilesData);
             }
         }
 
