@@ -516,7 +516,7 @@ public partial class JalviRo
 			return false;
 		}
 
-		static Converter<GuildRequestState, int> ast = s => (int)s;
+		static Converter<GuildRequestState, int> stateToInt = s => (int)s;
 
 		public bool HasStatesParam()
 		{
@@ -525,8 +525,8 @@ public partial class JalviRo
 		
 		public string GetIntStatesString()
 		{
-			var converter = states.ConvertAll(ast);
-			var zz = MyUtil.IntListToString(converter);
+			var stateInts = states.ConvertAll(stateToInt);
+			var zz = MyUtil.IntListToString(stateInts);
 			return zz;
 		}
 	}
