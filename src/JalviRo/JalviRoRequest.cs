@@ -526,8 +526,7 @@ public partial class JalviRo
 		public string GetIntStatesString()
 		{
 			var stateInts = states.ConvertAll(stateToInt);
-			var zz = MyUtil.IntListToString(stateInts);
-			return zz;
+			return MyUtil.IntListToString(stateInts);
 		}
 	}
 }
