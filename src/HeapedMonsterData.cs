@@ -22,17 +22,17 @@ public class HeapedMonsterData
 			{
 				// Modifier ×100 rounded, so 0.254 and 0.249 both give 25 and land in the same
 				// group.
-				int num = Mathf.RoundToInt((current.HasInbornModifier ? current.inbornModificator.modifier : 0f) * 100f);
-				string text = (!current.HasInbornModifier) ? "no_modifier" : (string.Empty + current.inbornModificator.modifierType);
+				int modifierPercent = Mathf.RoundToInt((current.HasInbornModifier ? current.inbornModificator.modifier : 0f) * 100f);
+				string modifierType = (!current.HasInbornModifier) ? "no_modifier" : (string.Empty + current.inbornModificator.modifierType);
 				string key = string.Concat(new object[]
 				{
 					current.monster_id,
 					"-_-",
 					current.Exp,
 					"-_-",
-					text,
+					modifierType,
 					"-_-",
-					num
+					modifierPercent
 				});
 				HeapedMonsterData heapedMonsterData = null;
 				if (dictionary.ContainsKey(key))
