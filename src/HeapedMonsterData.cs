@@ -58,10 +58,10 @@ public class HeapedMonsterData
 			}
 			else
 			{
-				HeapedMonsterData heapedMonsterData2 = new HeapedMonsterData();
-				heapedMonsterData2.data = current;
-				heapedMonsterData2.realIds.Add(current.real_id);
-				list.Add(heapedMonsterData2);
+				HeapedMonsterData ownEntry = new HeapedMonsterData();
+				ownEntry.data = current;
+				ownEntry.realIds.Add(current.real_id);
+				list.Add(ownEntry);
 			}
 		}
 		return list;
