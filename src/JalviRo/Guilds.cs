@@ -2538,7 +2538,7 @@ public partial class JalviRo
 
         private void OnAttackGuildRecievedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            bool arg = false;
+            bool isCreated = false;
             try
             {
                 PListContainer.PListDict dict;
@@ -2549,7 +2549,7 @@ public partial class JalviRo
                     // The default of -1 makes a missing key count as not created. Only exactly 1
                     // gives true.
                     int created = Tools.GetPListInt(dict, "created", -1);
-                    arg = created == 1;
+                    isCreated = created == 1;
                 }
             }
             catch (Exception exception)
@@ -2559,7 +2559,7 @@ public partial class JalviRo
             AttackGuildCallback callback = this._onAttackGuildReceivedInvoker;
             if (callback != null)
             {
-                callback(errorDescription, arg);
+                callback(errorDescription, isCreated);
             }
         }
 
@@ -2741,7 +2741,7 @@ public partial class JalviRo
         /// </summary>
         private void OnFinishGuildPvPMatchRecievedCallback(string requesturl, GSErrorDescription errorDescription, byte[] data)
         {
-            bool arg = false;
+            bool isFinished = false;
             try
             {
                 PListContainer.PListDict dict;
@@ -2749,7 +2749,7 @@ public partial class JalviRo
                 if (errorDescription.ErrorCode == ErrorCodes.NoError)
                 {
                     int finished = Tools.GetPListInt(dict, "finished");
-                    arg = finished == 1;
+                    isFinished = finished == 1;
                 }
             }
             catch (Exception exception)
@@ -2759,7 +2759,7 @@ public partial class JalviRo
             FinishGuildPvPMatchCallback callback = this._onFinishGuildPvPMatchReceivedInvoker;
             if (callback != null)
             {
-                callback(errorDescription, arg);
+                callback(errorDescription, isFinished);
             }
         }
 
