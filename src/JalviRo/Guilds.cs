@@ -1172,8 +1172,8 @@ public partial class JalviRo
                 request.AddPostData("member_id", member_id.ToString(CultureInfo.InvariantCulture));
                 // The rank is sent as the enum's underlying integer. Renumbering PlayerGuildRank
                 // changes the value the server receives.
-                int num = (int) rank;
-                request.AddPostData("rank", num.ToString(CultureInfo.InvariantCulture));
+                int rankValue = (int) rank;
+                request.AddPostData("rank", rankValue.ToString(CultureInfo.InvariantCulture));
                 GSErrorDescription error = request.SendRequestAsync(new GSResponceDelegate(this.OnChangeMemberRankReceivedCallback));
                 if (error.ErrorCode != ErrorCodes.NoError)
                 {
@@ -1535,8 +1535,8 @@ public partial class JalviRo
                 }
                 request.AddPostData("match_id", match_id.ToString(CultureInfo.InvariantCulture));
                 request.AddPostData("guild_war_id", guild_war_id.ToString(CultureInfo.InvariantCulture));
-                int num = is_win ? 1 : 0;
-                request.AddPostData("is_win", num.ToString(CultureInfo.InvariantCulture));
+                int winFlag = is_win ? 1 : 0;
+                request.AddPostData("is_win", winFlag.ToString(CultureInfo.InvariantCulture));
                 GSErrorDescription error = request.SendRequestAsync(new GSResponceDelegate(this.OnFinishGuildPvPMatchRecievedCallback));
                 if (error.ErrorCode != ErrorCodes.NoError)
                 {
@@ -3531,12 +3531,12 @@ public partial class JalviRo
             try
             {
                 GSRequest request = GSRequest.CreateGSRequest(sendBuyUrl, string.Empty);
-                int num = (int) player_guild_rank;
+                int rankValue = (int) player_guild_rank;
                 // Current-culture ToString. For non-negative ints it yields plain digits, e.g. 42
                 // gives "42".
                 request.AddPostData("lot_id", id.ToString());
                 request.AddPostData("lot_type", type.ToString());
-                request.AddPostData("player_rank", num.ToString());
+                request.AddPostData("player_rank", rankValue.ToString());
                 GSErrorDescription error = request.SendRequestAsync(new GSResponceDelegate(this.OnSendBuyCallback));
                 if (error.ErrorCode != ErrorCodes.NoError)
                 {
