@@ -22,17 +22,17 @@ public class HeapedMonsterData
 			{
 				// Modifier ×100 rounded, so 0.254 and 0.249 both give 25 and land in the same
 				// group.
-				int num = Mathf.RoundToInt((current.HasInbornModifier ? current.inbornModificator.modifier : 0f) * 100f);
-				string text = (!current.HasInbornModifier) ? "no_modifier" : (string.Empty + current.inbornModificator.modifierType);
+				int modifierPercent = Mathf.RoundToInt((current.HasInbornModifier ? current.inbornModificator.modifier : 0f) * 100f);
+				string modifierType = (!current.HasInbornModifier) ? "no_modifier" : (string.Empty + current.inbornModificator.modifierType);
 				string key = string.Concat(new object[]
 				{
 					current.monster_id,
 					"-_-",
 					current.Exp,
 					"-_-",
-					text,
+					modifierType,
 					"-_-",
-					num
+					modifierPercent
 				});
 				HeapedMonsterData heapedMonsterData = null;
 				if (dictionary.ContainsKey(key))
@@ -58,10 +58,10 @@ public class HeapedMonsterData
 			}
 			else
 			{
-				HeapedMonsterData heapedMonsterData2 = new HeapedMonsterData();
-				heapedMonsterData2.data = current;
-				heapedMonsterData2.realIds.Add(current.real_id);
-				list.Add(heapedMonsterData2);
+				HeapedMonsterData ownEntry = new HeapedMonsterData();
+				ownEntry.data = current;
+				ownEntry.realIds.Add(current.real_id);
+				list.Add(ownEntry);
 			}
 		}
 		return list;

@@ -516,7 +516,7 @@ public partial class JalviRo
 			return false;
 		}
 
-		static Converter<GuildRequestState, int> ast = s => (int)s;
+		static Converter<GuildRequestState, int> stateToInt = s => (int)s;
 
 		public bool HasStatesParam()
 		{
@@ -525,9 +525,8 @@ public partial class JalviRo
 		
 		public string GetIntStatesString()
 		{
-			var converter = states.ConvertAll(ast);
-			var zz = MyUtil.IntListToString(converter);
-			return zz;
+			var stateInts = states.ConvertAll(stateToInt);
+			return MyUtil.IntListToString(stateInts);
 		}
 	}
 }
