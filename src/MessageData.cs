@@ -116,51 +116,51 @@ public class MessageData
 	public string GetOverparcedMessage()
 	{
 		string text = this.message;
-		string text2 = "[localize";
-		while (text.Contains(text2) && text.Contains("]"))
+		string tagStart = "[localize";
+		while (text.Contains(tagStart) && text.Contains("]"))
 		{
 			// Spans from the first tag start to the first "]" that follows it.
-			int num3 = text.IndexOf(text2);
-			int num4 = text.IndexOf("]", num3);
-			if (num4 == -1)
+			int tagBegin = text.IndexOf(tagStart);
+			int tagEnd = text.IndexOf("]", tagBegin);
+			if (tagEnd == -1)
 			{
 				break;
 			}
-			string text3 = text.Substring(num3, num4 - num3 + 1);
-			string empty = string.Empty;
-			int num = text3.IndexOf("=") + 1;
-			int num2 = text3.IndexOf(";");
+			string tag = text.Substring(tagBegin, tagEnd - tagBegin + 1);
+			string localized = string.Empty;
+			int keyBegin = tag.IndexOf("=") + 1;
+			int end = tag.IndexOf(";");
 			// Without ";" the key runs up to the closing "]".
-			num2 = ((num2 != -1) ? num2 : text3.IndexOf("]"));
-			string key = text3.Substring(num, num2 - num);
-			empty = Localization.instance.Get(key);
-			string text4 = "replace=";
-			if (text3.Contains(text4))
+			end = ((end != -1) ? end : tag.IndexOf("]"));
+			string key = tag.Substring(keyBegin, end - keyBegin);
+			localized = Localization.instance.Get(key);
+			string replacePrefix = "replace=";
+			if (tag.Contains(replacePrefix))
 			{
-				string text5 = text3.Substring(text3.IndexOf(text4));
-				text5 = text5.Replace(text4, string.Empty);
-				num2 = text5.IndexOf(";");
-				num2 = ((num2 != -1) ? num2 : text5.IndexOf("]"));
-				text5 = text5.Substring(0, num2);
-				string[] array = text5.Split(new char[]
+				string replacements = tag.Substring(tag.IndexOf(replacePrefix));
+				replacements = replacements.Replace(replacePrefix, string.Empty);
+				end = replacements.IndexOf(";");
+				end = ((end != -1) ? end : replacements.IndexOf("]"));
+				replacements = replacements.Substring(0, end);
+				string[] pairs = replacements.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < pairs.Length; i++)
 				{
-					string[] array2 = array[i].Split(new char[]
+					string[] pair = pairs[i].Split(new char[]
 					{
 						':'
 					});
 					// Pairs that lack a ":" or contain more than one are skipped.
-					if (array2.Length == 2)
+					if (pair.Length == 2)
 					{
-						empty = empty.Replace("%" + array2[0] + "%", array2[1]);
+						localized = localized.Replace("%" + pair[0] + "%", pair[1]);
 					}
 				}
 			}
 			// Replaces every copy of the tag, so repeated tags are resolved in one pass.
-			text = text.Replace(text3, empty);
+			text = text.Replace(tag, localized);
 		}
 		return text;
 	}
