@@ -712,12 +712,12 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
     private bool TileFilter(Tile tile, bool modificator)
     {
         ArmyMonster armyMonster = MoveMonstersController.curArmyController.GetUnitOnCoords(tile.Coords);
-        bool flag1 = _bakpackDrag && UserDataStorage.WarlordPlaces.Count > 0 && tile.Coords == (Vector2)UserDataStorage.WarlordPlaces[0];
-        bool flag2 = armyMonster != null && armyMonster.turns_before_unsummon > -1 && (!FieldController.inField || !(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel));
-        bool flag3 = MoveMonstersController.curArmyController is BackPackArmyController;
-        bool flag4 = armyMonster == null;
+        bool isWarlordFirstPlace = _bakpackDrag && UserDataStorage.WarlordPlaces.Count > 0 && tile.Coords == (Vector2)UserDataStorage.WarlordPlaces[0];
+        bool isUnsummoning = armyMonster != null && armyMonster.turns_before_unsummon > -1 && (!FieldController.inField || !(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel));
+        bool inBackpackView = MoveMonstersController.curArmyController is BackPackArmyController;
+        bool isEmptyTile = armyMonster == null;
         bool canMove = CanMoveMonster(armyMonster);
-        return modificator && !flag1 && !flag2 && canMove || flag3 && flag4;
+        return modificator && !isWarlordFirstPlace && !isUnsummoning && canMove || inBackpackView && isEmptyTile;
     }
 
     private bool CanSwapMonsters(Monster firstMonster, Monster secondMonster)
@@ -736,11 +736,11 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
     {
         if (monster == null)
             return true;
-        bool flag1 = monster is FieldMonster && (monster as FieldMonster).turns_before_unsummon > -1;
-        bool flag2 = FieldController.inField && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel && FirstLevelMoveBlock(monster.Data);
-        bool flag3 = _bakpackDrag && monster.Data.real_id == UserDataStorage.WarlordRealId;
-        bool flag4 = monster.Data.Owner != MonsterData.OwnerType.PLAYER;
-        return !flag2 && !flag1 && !flag3 && !flag4;
+        bool isTimedSummon = monster is FieldMonster && (monster as FieldMonster).turns_before_unsummon > -1;
+        bool isFirstLevelBlocked = FieldController.inField && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel && FirstLevelMoveBlock(monster.Data);
+        bool isDraggedWarlord = _bakpackDrag && monster.Data.real_id == UserDataStorage.WarlordRealId;
+        bool isNotOwned = monster.Data.Owner != MonsterData.OwnerType.PLAYER;
+        return !isFirstLevelBlocked && !isTimedSummon && !isDraggedWarlord && !isNotOwned;
     }
 
     private bool CanMoveBackpackMonster(BackpackMonster mon)
