@@ -218,7 +218,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
             {
                 ArmyMonster armyMonster = MoveMonstersController.GetArmyMonsterOnTile(_highlitedTile);
 
-                if (_highlitedTile is BackpackTile && (int)(_highlitedTile as BackpackTile).tileState == 0 && CanMoveMonster(armyMonster))
+                if (_highlitedTile is BackpackTile && (_highlitedTile as BackpackTile).tileState == BackpackTile.State.OPEN && CanMoveMonster(armyMonster))
                     (_highlitedTile as BackpackTile).SetIndicatorsEnabled(false, false, -1, 
                         false, false, ModifierType.GOLD, 999f);
             }
@@ -294,7 +294,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
 
             if (curTile != null && CanMoveMonster(unitOnTile))
             {
-                if (curTile is BackpackTile && (int)(curTile as BackpackTile).tileState == 0)
+                if (curTile is BackpackTile && (curTile as BackpackTile).tileState == BackpackTile.State.OPEN)
                     (curTile as BackpackTile).SetIndicatorsEnabled(false, false, -1,
                         false, false, ModifierType.GOLD, 999f);
 
