@@ -209,7 +209,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
         // The tile is probed with only the horizontal part of the grab offset, so the lookup
         // matches the tile drawn under the monster rather than the raw pointer.
         Tile curTile = MoveMonstersController.TileUnderMouse(new Vector3(_mouseSuitDelta.x, 0f, 0f));
-        Monster unitOnTile = (Monster)MoveMonstersController.curArmyController.GetUnitOnTile(curTile);
+        Monster unitOnTile = MoveMonstersController.curArmyController.GetUnitOnTile(curTile);
         // Swap and highlight work only runs when the hovered tile changes; the position update at
         // the end runs every frame.
         if (curTile != _highlitedTile)
@@ -311,7 +311,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
         if (draggingMonster != null)
         {
             // z is kept so the lift applied in PutMonsterUp stays in place.
-            draggingMonster.transform.position = new Vector3(position.x + _mouseSuitDelta.x, position.y + _mouseSuitDelta.y, (float)draggingMonster.transform.position.z);
+            draggingMonster.transform.position = new Vector3(position.x + _mouseSuitDelta.x, position.y + _mouseSuitDelta.y, draggingMonster.transform.position.z);
         }
     }
 
@@ -362,7 +362,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
             if (WindowScriptCore<BackPackWindow>.IsInstantiatedAndShown())
                 unitPlace = BackpackUnitsController.GetUnitPlaceUnderMouse();
 
-            Monster unitOnTile = (Monster)MoveMonstersController.curArmyController.GetUnitOnTile(tilePlace);
+            Monster unitOnTile = MoveMonstersController.curArmyController.GetUnitOnTile(tilePlace);
 
             bool onItsSlot = unitOnTile == draggingMonster;
 
