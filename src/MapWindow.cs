@@ -1408,7 +1408,7 @@ public class MapWindow : WindowScriptCore<MapWindow>
 			// RateGameWindowShowAfter is filled with the default level the first time through. The
 			// prompt appears once the player's last opened level reaches that level, and each
 			// showing adds one to the count checked above.
-			if (new MapLevelDataObscured((String)UserDataStorage.RateGameWindowShowAfter,"Sector") <= (UserDataStorage.GetLastOpenedLevel("Sector","Level")))
+			if (new MapLevelDataObscured(UserDataStorage.RateGameWindowShowAfter,"Sector") <= (UserDataStorage.GetLastOpenedLevel("Sector","Level")))
 			{
 				WindowScriptCore<RateGameWindow>.instance.tweenShow();
 				WindowManager.ShowWindow(RateGameWindow.NAME);
