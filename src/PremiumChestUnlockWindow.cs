@@ -217,7 +217,7 @@ public class PremiumChestUnlockWindow : WindowScriptCore<PremiumChestUnlockWindo
         _openButton.SetActive(true);
         Info_TF.enabled = _curChest.price > 0;
         // Shown only for chests that cost gems, telling the rank at which this chest opens free.
-        Info_TF.text = (string)Localization.instance.Get("#rank_for_premium_free").Replace("%lev%", _curChest.freeLevel.ToString());
+        Info_TF.text = Localization.instance.Get("#rank_for_premium_free").Replace("%lev%", _curChest.freeLevel.ToString());
         _itemsImages = new List<PremiumChestItem>();
 
         TopPanel.instance.show();
