@@ -456,13 +456,13 @@ public class MapSector : MonoBehaviourExt
         float scale = target_height / Location_Pic.localScale.y;
 
 
-        // Non-event sectors shift the picture to x 0 and 10 units down; s1 is the x offset undone
+        // Non-event sectors shift the picture to x 0 and 10 units down; xShift is the x offset undone
         // on every other child.
-        float XShift = -10.0f;
-        float s1 = 0f;
+        float yShift = -10.0f;
+        float xShift = 0f;
         if (Location_Pic.transform.localPosition.x != 0)
         {
-            s1 = -Location_Pic.transform.localPosition.x;
+            xShift = -Location_Pic.transform.localPosition.x;
         }
 
         float targetScreenWidth = Initializer.instance.GetWorldWidth();
@@ -477,12 +477,12 @@ public class MapSector : MonoBehaviourExt
             scale = targetScreenWidth / Location_Pic.localScale.x;
             Location_Pic.localScale = new Vector3(Location_Pic.localScale.x * scale, Location_Pic.localScale.y * scale2, Location_Pic.localScale.z);
 
-            s1 = 0f;
-            XShift = 0;
+            xShift = 0f;
+            yShift = 0;
         }
         else
         {
-            Location_Pic.localPosition += new Vector3(s1, XShift, 0);
+            Location_Pic.localPosition += new Vector3(xShift, yShift, 0);
             Location_Pic.localScale = new Vector3(Location_Pic.localScale.x * scale, Location_Pic.localScale.y * scale, Location_Pic.localScale.z);
         }
         
@@ -501,13 +501,13 @@ public class MapSector : MonoBehaviourExt
             if (currentSectorType == SectorTypeEnum.CastleSector)
             {
                 location.transform.localScale = new Vector3(location.transform.localScale.x * scale, location.transform.localScale.y * scale2, location.transform.localScale.z);
-                location.transform.localPosition = new Vector3((location.transform.localPosition.x + s1) * scale, (location.transform.localPosition.y) * (scale2), location.transform.localPosition.z);
+                location.transform.localPosition = new Vector3((location.transform.localPosition.x + xShift) * scale, (location.transform.localPosition.y) * (scale2), location.transform.localPosition.z);
             }
             else
             {
                 // Y is scaled about the picture's y as a pivot on the absolute value and then
                 // re-signed, e.g. y -100 with pivot -10 and scale 2 gives -(110*2 - 10) = -210.
-                location.transform.localPosition = new Vector3((location.transform.localPosition.x + s1) * scale, Mathf.Sign(location.transform.localPosition.y) * ((Mathf.Abs(location.transform.localPosition.y) - Location_Pic.localPosition.y) * scale2 + Location_Pic.localPosition.y), location.transform.localPosition.z);
+                location.transform.localPosition = new Vector3((location.transform.localPosition.x + xShift) * scale, Mathf.Sign(location.transform.localPosition.y) * ((Mathf.Abs(location.transform.localPosition.y) - Location_Pic.localPosition.y) * scale2 + Location_Pic.localPosition.y), location.transform.localPosition.z);
             }
             location.RescaleMarks(scale);
         }
@@ -516,7 +516,7 @@ public class MapSector : MonoBehaviourExt
         if (LevelRewards != null)
         {
             LevelRewards.localScale = new Vector3(LevelRewards.localScale.x * scale, LevelRewards.localScale.y * scale2, LevelRewards.localScale.z);
-            LevelRewards.localPosition = new Vector3((LevelRewards.localPosition.x) * scale + s1, LevelRewards.localPosition.y * scale2, LevelRewards.localPosition.z);
+            LevelRewards.localPosition = new Vector3((LevelRewards.localPosition.x) * scale + xShift, LevelRewards.localPosition.y * scale2, LevelRewards.localPosition.z);
         }
 
         // Remaining children use the inverse pairing: scale2 on x and scale on y, the reverse of
@@ -529,7 +529,7 @@ public class MapSector : MonoBehaviourExt
                 && !transform.GetChild(i).name.Contains("LevelRewards")
                 && !transform.GetChild(i).name.Contains("Castle")
                 && !transform.GetChild(i).name.Contains("GuildBuildings"))
-            transform.GetChild(i).localPosition = new Vector3(((transform.GetChild(i).localPosition.x +s1) * scale2), Mathf.Sign(transform.GetChild(i).localPosition.y) * ((Mathf.Abs(transform.GetChild(i).localPosition.y) - Location_Pic.localPosition.y) * scale + Location_Pic.localPosition.y), transform.GetChild(i).localPosition.z);
+            transform.GetChild(i).localPosition = new Vector3(((transform.GetChild(i).localPosition.x +xShift) * scale2), Mathf.Sign(transform.GetChild(i).localPosition.y) * ((Mathf.Abs(transform.GetChild(i).localPosition.y) - Location_Pic.localPosition.y) * scale + Location_Pic.localPosition.y), transform.GetChild(i).localPosition.z);
         }
 
         if (currentSectorType == SectorTypeEnum.GuildSector)
@@ -539,7 +539,7 @@ public class MapSector : MonoBehaviourExt
             Transform Buildings = transform.Find("GuildBuildings");
             for (int i = Buildings.childCount - 1; i > -1; i--)
             {
-                Buildings.GetChild(i).localPosition = new Vector3(((Buildings.GetChild(i).localPosition.x + s1) * scale2), Mathf.Sign(Buildings.GetChild(i).localPosition.y) * ((Mathf.Abs(Buildings.GetChild(i).localPosition.y) - Location_Pic.localPosition.y) * scale + Location_Pic.localPosition.y), Buildings.GetChild(i).localPosition.z);
+                Buildings.GetChild(i).localPosition = new Vector3(((Buildings.GetChild(i).localPosition.x + xShift) * scale2), Mathf.Sign(Buildings.GetChild(i).localPosition.y) * ((Mathf.Abs(Buildings.GetChild(i).localPosition.y) - Location_Pic.localPosition.y) * scale + Location_Pic.localPosition.y), Buildings.GetChild(i).localPosition.z);
             }
         }
     }
