@@ -1556,7 +1556,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 		Stat_TFs["Range"].text = (((int)monster.range != 0) ? (string.Empty + monster.range) : "-");
 		Stat_TFs["Regen"].text = (((int)monster.regen != 0) ? regenText : "-");
 		Stat_TFs["Speed"].text = (((int)monster.speed != 0) ? speedText : "-");
-		Common.VoidDelegate onShowed6 = delegate
+		Common.VoidDelegate showHpDiff = delegate
 		{
 			// Short form for large diffs. Integer division truncates, and the limits are strict:
 			// 10000 stays "10000", 15999 becomes "15k", and 12,000,000 becomes "12M".
@@ -1582,7 +1582,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 			// Zero counts as green. Its text is empty anyway.
 			_Plus_Stats_TFs["HP"].color = ((hp_buff >= 0) ? GREEN_COLOR : RED_COLOR);
 		};
-		Common.VoidDelegate onShowed2 = delegate
+		Common.VoidDelegate showAttackDiff = delegate
 		{
 			string diffText = ((Mathf.Abs(atk_diff) > 10000000) ? (atk_diff / 1000000 + "M") : ((Mathf.Abs(atk_diff) > 10000) ? (atk_diff / 1000 + "k") : (atk_diff+string.Empty)));
 			if (atk_diff > 0)
@@ -1599,7 +1599,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 			}
 			_Plus_Stats_TFs["Attack"].color = ((atk_diff >= 0) ? GREEN_COLOR : RED_COLOR);
 		};
-		Common.VoidDelegate onShowed3 = delegate
+		Common.VoidDelegate showDefenceDiff = delegate
 		{
 			string diffText = ((Mathf.Abs(def_buff) > 10000000) ? (def_buff / 1000000 + "M") : ((Mathf.Abs(def_buff) > 10000) ? (def_buff / 1000 + "k") : (def_buff+string.Empty)));
 			if (def_buff > 0)
@@ -1616,7 +1616,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 			}
 			_Plus_Stats_TFs["Defence"].color = ((def_buff >= 0) ? GREEN_COLOR : RED_COLOR);
 		};
-		Common.VoidDelegate onShowed4 = delegate
+		Common.VoidDelegate showSpeedDiff = delegate
 		{
 			string diffText = ((Mathf.Abs(sp_buff) > 10000000) ? (sp_buff / 1000000 + "M") : ((Mathf.Abs(sp_buff) > 10000) ? (sp_buff / 1000 + "k") : (sp_buff+string.Empty)));
 			if (sp_buff > 0)
@@ -1633,7 +1633,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 			}
 			_Plus_Stats_TFs["Speed"].color = ((sp_buff >= 0) ? GREEN_COLOR : RED_COLOR);
 		};
-		Common.VoidDelegate onShowed5 = delegate
+		Common.VoidDelegate showRegenDiff = delegate
 		{
 			string diffText = ((Mathf.Abs(reg_buff) > 10000000) ? (reg_buff / 1000000 + "M") : ((Mathf.Abs(reg_buff) > 10000) ? (reg_buff / 1000 + "k") : (reg_buff+string.Empty)));
 			if (reg_buff > 0)
@@ -1650,7 +1650,7 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 			}
 			_Plus_Stats_TFs["Regen"].color = ((reg_buff >= 0) ? GREEN_COLOR : RED_COLOR);
 		};
-		Common.VoidDelegate onShowed7 = delegate
+		Common.VoidDelegate showRangeDiff = delegate
 		{
 			if (range_buff > 0)
 			{
@@ -1670,19 +1670,19 @@ public class MonsterInfoWindow : WindowScriptCore<MonsterInfoWindow>
 		{
 			// With delays, the stats show in this order at 0.1 s steps: HP, attack, defence,
 			// speed, regen, range.
-			Common.VoidDelegate[] showers = new Common.VoidDelegate[6] { onShowed6, onShowed2, onShowed3, onShowed4, onShowed5, onShowed7 };
+			Common.VoidDelegate[] showers = new Common.VoidDelegate[6] { showHpDiff, showAttackDiff, showDefenceDiff, showSpeedDiff, showRegenDiff, showRangeDiff };
 			for (int i = 0; i < showers.Length; i++)
 			{
 				Initializer.WaitForProcedure((float)(i + 1) * BETWEEN_STATS_DELAY, showers[i]);
 			}
 			return;
 		}
-		onShowed6();
-		onShowed2();
-		onShowed3();
-		onShowed4();
-		onShowed5();
-		onShowed7();
+		showHpDiff();
+		showAttackDiff();
+		showDefenceDiff();
+		showSpeedDiff();
+		showRegenDiff();
+		showRangeDiff();
 	}
 
 	private void AnimateExpBarProgress(MonsterData before, MonsterData after, string back_button = "#back", List<float> addedOrbs = null, bool toElite = false)
