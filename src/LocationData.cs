@@ -126,8 +126,7 @@ public class LocationData{
 		// "#eventlevel_2_5_name".
 		string sectortype = sector_type.Replace("Sector", string.Empty).ToLower();
 		string key = "#" + sectortype + type.ToLower() + "_" + sector_id + "_" + location_id + "_name";
-		string what_to_change = Localization.instance.Get(key);
-		return what_to_change;
+		return Localization.instance.Get(key);
 	}
 	public override string ToString() {
 		string res = "LocationData{sector_id=" + sector_id + ",location_id=" + location_id + ",type='" + type + "',mapLevels={";
