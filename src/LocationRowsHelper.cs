@@ -127,8 +127,7 @@ public class LocationRowsHelper : XMLHandler
 		// Both columns are read as strings and the count is parsed with TryParse.
 		columnsList.Add(new ColumnItem(LOCATION_ROWS_COLUMN, typeof(string)));
 
-		MyDataTable map_levels= _readXml(columnsList, false, "", force_from_device_xml_path);
-		return map_levels;
+		return _readXml(columnsList, false, "", force_from_device_xml_path);
 	}
 
 	public static int GetLocationRows(string locationStr)
