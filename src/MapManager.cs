@@ -480,8 +480,7 @@ public class MapManager : MonoBehaviourExt {
         }
 
         SectorData secD = sec.Data;
-        LocationData loc = secD.GetLocationByIdAndType(map_level.location_id, map_level.type);
-        return loc;
+        return secD.GetLocationByIdAndType(map_level.location_id, map_level.type);
     }
 
     public void ChooseLatestLocation() {
