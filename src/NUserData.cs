@@ -1845,8 +1845,7 @@ public class NUserData
     #region NUserData methods
     public bool HasWarlordInArmy()
 	{
-		bool hasWarlord = user_data.HasWarlordInArmy();
-		return hasWarlord;
+		return user_data.HasWarlordInArmy();
 	}
     public bool HasBoughtBankItem()
     {
