@@ -1214,8 +1214,7 @@ public class NewLevelDataHelper : XMLHandler
     /// </summary>
     public static bool IsLocationXmlName(string location_name) {
         string[] substrings = location_name.Split(new char[] { '_' });
-        bool isLocationString = (substrings.Length == 4);
-        return isLocationString;
+        return (substrings.Length == 4);
     }
     /// <summary>
     /// The parts are sector type, sector id, type and location id. The level list comes from the
