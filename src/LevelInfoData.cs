@@ -192,8 +192,7 @@ public class LevelInfoData
 
 	public Dictionary<int, int> GetDoorsOnLevel()
 	{
-		Dictionary<int, int> retList = MyUtil.GetDictionaryFromPairsArray(this.doors);
-		return retList;
+		return MyUtil.GetDictionaryFromPairsArray(this.doors);
 	}
 
 	public List<int> GetGuaranteedDicOnLevel()
