@@ -2066,17 +2066,17 @@ public class NUserData
         if (mon_2.real_id == warlordRealId_2)
 			return 1;
         
-		MonsterData.Class fd_1 = mon_1.monster_class;
-		MonsterData.Class fd_2 = mon_2.monster_class;
+		MonsterData.Class class_1 = mon_1.monster_class;
+		MonsterData.Class class_2 = mon_2.monster_class;
         
-		if (fd_1 == MonsterData.Class.Orb && fd_2 != MonsterData.Class.Orb)		return 1;
-		if (fd_1 != MonsterData.Class.Orb && fd_2 == MonsterData.Class.Orb)		return -1;
+		if (class_1 == MonsterData.Class.Orb && class_2 != MonsterData.Class.Orb)		return 1;
+		if (class_1 != MonsterData.Class.Orb && class_2 == MonsterData.Class.Orb)		return -1;
         
-		if (fd_1 == MonsterData.Class.EVO && fd_2 != MonsterData.Class.EVO)		return 1;
-		if (fd_1 != MonsterData.Class.EVO && fd_2 == MonsterData.Class.EVO)		return -1;
+		if (class_1 == MonsterData.Class.EVO && class_2 != MonsterData.Class.EVO)		return 1;
+		if (class_1 != MonsterData.Class.EVO && class_2 == MonsterData.Class.EVO)		return -1;
         
-		if (fd_1 == MonsterData.Class.REWARD_MONSTER && fd_2 != MonsterData.Class.REWARD_MONSTER)		return 1;
-		if (fd_1 != MonsterData.Class.REWARD_MONSTER && fd_2 == MonsterData.Class.REWARD_MONSTER)		return -1;
+		if (class_1 == MonsterData.Class.REWARD_MONSTER && class_2 != MonsterData.Class.REWARD_MONSTER)		return 1;
+		if (class_1 != MonsterData.Class.REWARD_MONSTER && class_2 == MonsterData.Class.REWARD_MONSTER)		return -1;
         
 		int m_1 = (int)mon_1.grade;
 		int m_2 = (int)mon_2.grade;
