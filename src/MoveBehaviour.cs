@@ -209,7 +209,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
         // The tile is probed with only the horizontal part of the grab offset, so the lookup
         // matches the tile drawn under the monster rather than the raw pointer.
         Tile curTile = MoveMonstersController.TileUnderMouse(new Vector3(_mouseSuitDelta.x, 0f, 0f));
-        Monster unitOnTile = (Monster)MoveMonstersController.curArmyController.GetUnitOnTile(curTile);
+        Monster unitOnTile = MoveMonstersController.curArmyController.GetUnitOnTile(curTile);
         // Swap and highlight work only runs when the hovered tile changes; the position update at
         // the end runs every frame.
         if (curTile != _highlitedTile)
@@ -218,7 +218,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
             {
                 ArmyMonster armyMonster = MoveMonstersController.GetArmyMonsterOnTile(_highlitedTile);
 
-                if (_highlitedTile is BackpackTile && (int)(_highlitedTile as BackpackTile).tileState == 0 && CanMoveMonster(armyMonster))
+                if (_highlitedTile is BackpackTile && (_highlitedTile as BackpackTile).tileState == BackpackTile.State.OPEN && CanMoveMonster(armyMonster))
                     (_highlitedTile as BackpackTile).SetIndicatorsEnabled(false, false, -1, 
                         false, false, ModifierType.GOLD, 999f);
             }
@@ -294,7 +294,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
 
             if (curTile != null && CanMoveMonster(unitOnTile))
             {
-                if (curTile is BackpackTile && (int)(curTile as BackpackTile).tileState == 0)
+                if (curTile is BackpackTile && (curTile as BackpackTile).tileState == BackpackTile.State.OPEN)
                     (curTile as BackpackTile).SetIndicatorsEnabled(false, false, -1,
                         false, false, ModifierType.GOLD, 999f);
 
@@ -311,7 +311,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
         if (draggingMonster != null)
         {
             // z is kept so the lift applied in PutMonsterUp stays in place.
-            draggingMonster.transform.position = new Vector3(position.x + _mouseSuitDelta.x, position.y + _mouseSuitDelta.y, (float)draggingMonster.transform.position.z);
+            draggingMonster.transform.position = new Vector3(position.x + _mouseSuitDelta.x, position.y + _mouseSuitDelta.y, draggingMonster.transform.position.z);
         }
     }
 
@@ -362,7 +362,7 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
             if (WindowScriptCore<BackPackWindow>.IsInstantiatedAndShown())
                 unitPlace = BackpackUnitsController.GetUnitPlaceUnderMouse();
 
-            Monster unitOnTile = (Monster)MoveMonstersController.curArmyController.GetUnitOnTile(tilePlace);
+            Monster unitOnTile = MoveMonstersController.curArmyController.GetUnitOnTile(tilePlace);
 
             bool onItsSlot = unitOnTile == draggingMonster;
 
@@ -712,12 +712,12 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
     private bool TileFilter(Tile tile, bool modificator)
     {
         ArmyMonster armyMonster = MoveMonstersController.curArmyController.GetUnitOnCoords(tile.Coords);
-        bool flag1 = _bakpackDrag && UserDataStorage.WarlordPlaces.Count > 0 && tile.Coords == (Vector2)UserDataStorage.WarlordPlaces[0];
-        bool flag2 = armyMonster != null && armyMonster.turns_before_unsummon > -1 && (!FieldController.inField || !(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel));
-        bool flag3 = MoveMonstersController.curArmyController is BackPackArmyController;
-        bool flag4 = armyMonster == null;
+        bool isWarlordFirstPlace = _bakpackDrag && UserDataStorage.WarlordPlaces.Count > 0 && tile.Coords == (Vector2)UserDataStorage.WarlordPlaces[0];
+        bool isUnsummoning = armyMonster != null && armyMonster.turns_before_unsummon > -1 && (!FieldController.inField || !(UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel));
+        bool inBackpackView = MoveMonstersController.curArmyController is BackPackArmyController;
+        bool isEmptyTile = armyMonster == null;
         bool canMove = CanMoveMonster(armyMonster);
-        return modificator && !flag1 && !flag2 && canMove || flag3 && flag4;
+        return modificator && !isWarlordFirstPlace && !isUnsummoning && canMove || inBackpackView && isEmptyTile;
     }
 
     private bool CanSwapMonsters(Monster firstMonster, Monster secondMonster)
@@ -736,11 +736,11 @@ public class MoveBehaviour : MonsterActionBehaviour<MoveBehaviour>
     {
         if (monster == null)
             return true;
-        bool flag1 = monster is FieldMonster && (monster as FieldMonster).turns_before_unsummon > -1;
-        bool flag2 = FieldController.inField && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel && FirstLevelMoveBlock(monster.Data);
-        bool flag3 = _bakpackDrag && monster.Data.real_id == UserDataStorage.WarlordRealId;
-        bool flag4 = monster.Data.Owner != MonsterData.OwnerType.PLAYER;
-        return !flag2 && !flag1 && !flag3 && !flag4;
+        bool isTimedSummon = monster is FieldMonster && (monster as FieldMonster).turns_before_unsummon > -1;
+        bool isFirstLevelBlocked = FieldController.inField && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel && FirstLevelMoveBlock(monster.Data);
+        bool isDraggedWarlord = _bakpackDrag && monster.Data.real_id == UserDataStorage.WarlordRealId;
+        bool isNotOwned = monster.Data.Owner != MonsterData.OwnerType.PLAYER;
+        return !isFirstLevelBlocked && !isTimedSummon && !isDraggedWarlord && !isNotOwned;
     }
 
     private bool CanMoveBackpackMonster(BackpackMonster mon)
