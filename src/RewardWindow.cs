@@ -431,15 +431,9 @@ public class RewardWindow : WindowScriptCore<RewardWindow>
             List<LevelReward> rewardExp = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.EXP);
             List<LevelReward> otherRewards = RewardsToShow.FindAll(rew => rew.Type != LevelReward.RewardType.EXP && rew.Type != LevelReward.RewardType.GEMS);
             RewardsToShow.Clear();
-            if (rewardGem != null)
-            {
-                RewardsToShow.AddRange(rewardGem);
-            }
+            RewardsToShow.AddRange(rewardGem);
             RewardsToShow.AddRange(otherRewards);
-            if (rewardExp != null)
-            {
-                RewardsToShow.AddRange(rewardExp);
-            }
+            RewardsToShow.AddRange(rewardExp);
 
             rewardTitle = Localization.instance.Get("#level_reward");
             descrMask = string.Empty;
