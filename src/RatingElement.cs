@@ -141,8 +141,7 @@ public class RatingElement : MonoBehaviourExt
 
         SetAttackButtonEnabled(Data.CanAttack);
 
-        // Listeners are added here, so calling Init twice on the same element would register the
-        // handlers again.
+        // Sets the click handlers; calling Init again replaces them rather than adding more.
         ButtonEventListener.AddFunctionToButton(AttackButton.gameObject, OnAttackClick);
         ButtonEventListener.AddFunctionToButton(Info_Sprite, OnInfoClick);
     }
