@@ -840,38 +840,38 @@ public class DifficultyController
 	public static int GetLevelForMonster(int max_level)
 	{
 		float level_progress = FieldController.instance.level_progress;
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = (float)max_level * Constants.MIN_LOC_LEV_COEFF;
+		float level = 0f;
+		float levelCap = 0f;
+		float minLevelCap = (float)max_level * Constants.MIN_LOC_LEV_COEFF;
 		if (level_progress >= Constants.MAX_LOC_LEV_PROGRESS)
 		{
-			num2 = (float)max_level;
+			levelCap = (float)max_level;
 		}
 		else if (level_progress <= Constants.MIN_LOC_LEV_PROGRESS)
 		{
-			num2 = num3;
+			levelCap = minLevelCap;
 		}
 		else
 		{
 			// The cap rises linearly from max_level times MIN_LOC_LEV_COEFF at low progress up to
 			// the full max_level at high progress.
-			num2 = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LOC_LEV_PROGRESS, num3), new Vector2(Constants.MAX_LOC_LEV_PROGRESS, max_level), level_progress);
+			levelCap = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LOC_LEV_PROGRESS, minLevelCap), new Vector2(Constants.MAX_LOC_LEV_PROGRESS, max_level), level_progress);
 		}
 		if (Difficulty >= Constants.MAX_LEV_HP_PROC)
 		{
-			num = num2;
+			level = levelCap;
 		}
 		else if (Difficulty <= Constants.MIN_LEV_HP_PROC)
 		{
-			num = 1f;
+			level = 1f;
 		}
 		else
 		{
 			// A weak army drops the level toward 1 and a strong one reaches the progress cap; the
 			// cast to int below truncates, so 2.9 becomes 2.
-			num = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LEV_HP_PROC, 1f), new Vector2(Constants.MAX_LEV_HP_PROC, num2), Difficulty);
+			level = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LEV_HP_PROC, 1f), new Vector2(Constants.MAX_LEV_HP_PROC, levelCap), Difficulty);
 		}
-		return (int)num;
+		return (int)level;
 	}
 
 	public static float GetEnemyStatsMultiplier()
