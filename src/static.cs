@@ -209,13 +209,13 @@ public class BattleItemsController : MonoBehaviourExt
 	{
 		get
 		{
-			bool flag = FieldController.isMultiplayer || WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.MULTIPLAYER;
-			bool flag2 = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.FirstLevel;
-			bool flag3 = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.SecondLevel;
-			bool flag4 = UserDataStorage.LevelCompleted(MapLevelDataObscured.SecondLevel);
+			bool inMultiplayer = FieldController.isMultiplayer || WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.MULTIPLAYER;
+			bool onFirstLevel = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.FirstLevel;
+			bool onSecondLevel = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.SecondLevel;
+			bool secondLevelCompleted = UserDataStorage.LevelCompleted(MapLevelDataObscured.SecondLevel);
 			// Selection is refused in multiplayer or the multiplayer fight state, and on the first
 			// two map levels until the second level is completed.
-			return !flag && (((!flag2 && !flag3) || flag4) ? true : false);
+			return !inMultiplayer && (((!onFirstLevel && !onSecondLevel) || secondLevelCompleted) ? true : false);
 		}
 	}
 
@@ -478,15 +478,15 @@ public class BattleItemsController : MonoBehaviourExt
 
 	private void InitBattleItems(bool forceReset = false)
 	{
-		bool flag = false;
+		bool needsRebuild = false;
 		for (int i = 0; i < BattleItems.Count; i++)
 		{
 			// A rebuild is needed when any slot is empty, has an undefined type or holds a locked
 			// item; otherwise the current layout is kept.
-			flag = flag || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.NO_TYPE || !BattleItems[i].Data.isUnlocked;
+			needsRebuild = needsRebuild || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.NO_TYPE || !BattleItems[i].Data.isUnlocked;
 		}
-		flag = flag || forceReset;
-		if (!flag)
+		needsRebuild = needsRebuild || forceReset;
+		if (!needsRebuild)
 		{
 			return;
 		}
@@ -787,10 +787,10 @@ public class DifficultyController
 		{
 			return;
 		}
-		bool flag = UserDataStorage.currentLevel != null && UserDataStorage.LevelCompleted(UserDataStorage.currentLevel.mapLevel);
+		bool currentLevelCompleted = UserDataStorage.currentLevel != null && UserDataStorage.LevelCompleted(UserDataStorage.currentLevel.mapLevel);
 		// The completed flag checks currentLevel for null first, because LevelCompleted reads its
 		// mapLevel.
-		canAdjustEnemiesStats = (UserDataStorage.LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL) && !UserDataStorage.InDailySectorLevel() && !UserDataStorage.InGuildSectorLevel() && !flag);
+		canAdjustEnemiesStats = (UserDataStorage.LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL) && !UserDataStorage.InDailySectorLevel() && !UserDataStorage.InGuildSectorLevel() && !currentLevelCompleted);
 		float num = FieldController.instance.level_progress;
 		float armyHPProcent = UserDataStorage.GetArmyHPProcent();
 		// Difficulty is the army HP share, so every curve below reads the player's remaining
