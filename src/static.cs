@@ -791,7 +791,7 @@ public class DifficultyController
 		// The completed flag checks currentLevel for null first, because LevelCompleted reads its
 		// mapLevel.
 		canAdjustEnemiesStats = (UserDataStorage.LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL) && !UserDataStorage.InDailySectorLevel() && !UserDataStorage.InGuildSectorLevel() && !currentLevelCompleted);
-		float num = FieldController.instance.level_progress;
+		float levelProgress = FieldController.instance.level_progress;
 		float armyHPProcent = UserDataStorage.GetArmyHPProcent();
 		// Difficulty is the army HP share, so every curve below reads the player's remaining
 		// strength, not level progress.
@@ -801,7 +801,7 @@ public class DifficultyController
 		int todayWinsCount = UserDataStorage.GetTodayWinsCount();
 		// Worked example: progress 0.5, army HP share 0.8, 3 wins today at coefficient 0.1 gives
 		// -2.2 + 0.5 + 1.6 + 0.3 = 0.2, before clamping.
-		localDifficulty = -2.2f + num + Difficulty * 2f + (float)todayWinsCount * Constants.WINS_COUNT_DIFFICULTY_COEFF;
+		localDifficulty = -2.2f + levelProgress + Difficulty * 2f + (float)todayWinsCount * Constants.WINS_COUNT_DIFFICULTY_COEFF;
 		// Clamping keeps the enemy multiplier within the configured bounds however many wins pile
 		// up today.
 		localDifficulty = Mathf.Clamp(localDifficulty, Constants.MIN_ENEMY_STATS_COEFF, Constants.MAX_ENEMY_STATS_COEFF);
