@@ -502,17 +502,17 @@ public class SetWindow : WindowScriptCore<SetWindow> {
         selections.Add("male", false);
         selections.Add("female", false);
 
-        int i2 = 0;
+        int shownCount = 0;
         foreach(KeyValuePair<string, bool> pair in selections)
         {
             // The x position shifts right by half of the screen width beyond 800. For example, a
             // world width of 1000 gives 20 + 100 = 120.
-            SetCollectedElement el = CreateCollectedElement(setContainer, new Vector3(20f + (Initializer.instance.GetWorldWidth() - 800f)/2, (i2 + 1) * -COMPLETED_ELEMENTS_GAP, 0));
+            SetCollectedElement el = CreateCollectedElement(setContainer, new Vector3(20f + (Initializer.instance.GetWorldWidth() - 800f)/2, (shownCount + 1) * -COMPLETED_ELEMENTS_GAP, 0));
             // The slot index only advances when a selection is accepted, so rejected entries leave
             // no gaps and are destroyed right away.
             if(el.InitSelection(pair.Key, pair.Value))
             {
-                i2++;
+                shownCount++;
                 _shownCollected.Add(el);
             } else
             {
@@ -520,7 +520,7 @@ public class SetWindow : WindowScriptCore<SetWindow> {
             }
         }
 
-		dragCollider.size = new Vector3 (dragCollider.size.x, (i2+1)*COMPLETED_ELEMENTS_GAP, dragCollider.size.z);
+		dragCollider.size = new Vector3 (dragCollider.size.x, (shownCount+1)*COMPLETED_ELEMENTS_GAP, dragCollider.size.z);
 		dragCollider.center = new Vector3 (dragCollider.center.x, -dragCollider.size.y/2, dragCollider.center.z);
 
 		if (started) {
@@ -529,7 +529,7 @@ public class SetWindow : WindowScriptCore<SetWindow> {
 			this.dragPanel.Press (false);
 		}
 
-        dragCollider.enabled = i2 > 3;
+        dragCollider.enabled = shownCount > 3;
 	}
 
     private void ShowBestiary()
