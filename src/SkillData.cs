@@ -452,14 +452,14 @@ public class SkillData
             // These locals shadow the fields of the same names; the fields are still reached
             // through this.
             SkillType skill_type = parameter_type;
-            float val1 = FloatValues[0];
+            float grantedChance = FloatValues[0];
             List<string> Values = new List<string>();
             Values.AddRange(this.Values[1].Split(';'));
             string[] modifiers = this.Values[2].ToString().Split(';');
             ModifierType modifier = GetModifierType(modifiers[0]);
            
             string[] skill_strs = parameter.Split(';');
-            string val2 = string.Empty;
+            string grantedParameter = string.Empty;
 
             TriggerType trigger = TriggerType.NO;
             string target_c = string.Empty;
@@ -471,7 +471,7 @@ public class SkillData
             // trigger ATTACK and startActingTurns 2.
             if(skill_strs.Length > 1)
             {
-                val2 = skill_strs[1];
+                grantedParameter = skill_strs[1];
                 skill_type = GetSkillType(skill_strs[0]);
                 string[] trig = this.Values[3].Split(':');
                 trigger = GetTriggerType(trig[0]);
@@ -500,7 +500,7 @@ public class SkillData
             {
                 // One-part parameter: the granted type is parameter_type, Values[3] is its
                 // parameter, and the trigger is the default for that type.
-                val2 = this.Values[3].ToString();
+                grantedParameter = this.Values[3].ToString();
                 trigger = GetTriggerForAddSkill();
             }
 
@@ -510,7 +510,7 @@ public class SkillData
 
             // The granted skill carries the negated id, so it never compares equal to its source
             // unless the id is 0.
-            add_skill = new SkillData(-this.skill_id, skill_type, val2, trigger, modifier, val1, bossChance, Values, target_c,-1, string.Empty, -1, -1, as_turns, e_turns, m_turns);
+            add_skill = new SkillData(-this.skill_id, skill_type, grantedParameter, trigger, modifier, grantedChance, bossChance, Values, target_c,-1, string.Empty, -1, -1, as_turns, e_turns, m_turns);
             // Copied so the granted skill's difficulty scaling uses the same side as its source.
             add_skill.is_enemy = this.is_enemy;
         }
