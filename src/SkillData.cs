@@ -504,13 +504,9 @@ public class SkillData
                 trigger = GetTriggerForAddSkill();
             }
 
-            int as_turns = asTurns;
-            int e_turns = esTurns;
-            int m_turns = msTurns;
-
             // The granted skill carries the negated id, so it never compares equal to its source
             // unless the id is 0.
-            add_skill = new SkillData(-this.skill_id, skill_type, grantedParameter, trigger, modifier, grantedChance, bossChance, Values, target_c,-1, string.Empty, -1, -1, as_turns, e_turns, m_turns);
+            add_skill = new SkillData(-this.skill_id, skill_type, grantedParameter, trigger, modifier, grantedChance, bossChance, Values, target_c,-1, string.Empty, -1, -1, asTurns, esTurns, msTurns);
             // Copied so the granted skill's difficulty scaling uses the same side as its source.
             add_skill.is_enemy = this.is_enemy;
         }
