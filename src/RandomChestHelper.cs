@@ -116,7 +116,6 @@ public class RandomChestHelper : XMLHandler
 			rarity -= tmpChest.rarity;
 			return false;
 		});
-		SmallChestData data1 = new SmallChestData(id, chosenChest.qty, chosenChest.type);
-		return data1;
+		return new SmallChestData(id, chosenChest.qty, chosenChest.type);
 	}
 }
