@@ -63,8 +63,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.Locations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.Locations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	public void AddSpecialLocation(int locationId)
@@ -85,8 +84,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.SpecialLocations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.SpecialLocations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	public LocationData GetPVELocation(int loc_id)
@@ -95,8 +93,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.PVELocations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.PVELocations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	/// <summary>
