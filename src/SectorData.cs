@@ -103,13 +103,13 @@ public class SectorData
 	public LocationData GetLastLocation()
 	{
 		LocationData result = null;
-		int num = -1;
+		int maxId = -1;
 		foreach (LocationData current in this.Locations)
 		{
-			if (current.location_id > num)
+			if (current.location_id > maxId)
 			{
 				result = current;
-				num = current.location_id;
+				maxId = current.location_id;
 			}
 		}
 		return result;
@@ -121,13 +121,13 @@ public class SectorData
 	public LocationData GetLastNotSpecialLocation()
 	{
 		LocationData result = null;
-		int num = -1;
+		int maxId = -1;
 		foreach (LocationData current in this.Locations)
 		{
-			if (current.location_id > num && current.type == "Level")
+			if (current.location_id > maxId && current.type == "Level")
 			{
 				result = current;
-				num = current.location_id;
+				maxId = current.location_id;
 			}
 		}
 		return result;
