@@ -491,7 +491,7 @@ public class BattleItemsController : MonoBehaviourExt
 			return;
 		}
 		List<ItemData> list = UserDataStorage.AllUserItems.FindAll((ItemData obj) => obj.available_in_battle && obj.isUnlocked);
-		List<ItemData> list2 = new List<ItemData>();
+		List<ItemData> slotItems = new List<ItemData>();
 		for (int j = 0; j < BattleItems.Count; j++)
 		{
 			// On the first map level the first two slots get fixed item ids 12 and 1; every other
@@ -500,7 +500,7 @@ public class BattleItemsController : MonoBehaviourExt
 			bool secondItem = j == 1 && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel;
 			// Find returns null when nothing matches, and a null entry ends up as a locked slot
 			// below.
-			list2.Add(list.Find((ItemData obj) => (firstItem && obj.item_id == 12) || (secondItem && obj.item_id == 1) || (!firstItem && !secondItem && obj.start_battle_position == j + 1)));
+			slotItems.Add(list.Find((ItemData obj) => (firstItem && obj.item_id == 12) || (secondItem && obj.item_id == 1) || (!firstItem && !secondItem && obj.start_battle_position == j + 1)));
 		}
 		for (int k = 0; k < BattleItems.Count; k++)
 		{
@@ -520,26 +520,26 @@ public class BattleItemsController : MonoBehaviourExt
 			bool inGuildRaidBossLevel = UserDataStorage.InGuildRaidBossLevel;
 			// Before the unlock level is completed, a slot counts as usable only if its item has a
 			// positive count.
-			bool flag2 = !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel) && (list2[k] == null || !(list2[k].count > 0));
+			bool emptyBeforeUnlock = !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel) && (slotItems[k] == null || !(slotItems[k].count > 0));
 			// Lightning and resurrect are locked in multiplayer and guild raid boss levels, before
 			// any other rule applies.
-			if ((FieldController.isMultiplayer || inGuildRaidBossLevel) && list2[k] != null && (list2[k].Type == ItemData.ItemType.LIGHTNING || list2[k].Type == ItemData.ItemType.RESURRECT))
+			if ((FieldController.isMultiplayer || inGuildRaidBossLevel) && slotItems[k] != null && (slotItems[k].Type == ItemData.ItemType.LIGHTNING || slotItems[k].Type == ItemData.ItemType.RESURRECT))
 			{
 				state = BattleItem.BattleItemState.LOCKED;
 			}
-			else if (list2[k] != null && !flag2)
+			else if (slotItems[k] != null && !emptyBeforeUnlock)
 			{
-				UserDataStorage.SetItemBattlePlace(list2[k], k + 1);
-				data = list2[k];
+				UserDataStorage.SetItemBattlePlace(slotItems[k], k + 1);
+				data = slotItems[k];
 				state = BattleItem.BattleItemState.CAN_USE;
 			}
-			else if (list2[k] == null || !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel))
+			else if (slotItems[k] == null || !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel))
 			{
 				state = BattleItem.BattleItemState.LOCKED;
 			}
 			else
 			{
-				data = list2[k];
+				data = slotItems[k];
 				state = BattleItem.BattleItemState.EMPTY;
 			}
 			BattleItems[k].State = state;
