@@ -427,13 +427,13 @@ public class RewardWindow : WindowScriptCore<RewardWindow>
         {
             // Reorders the queue so gems come first, experience comes last, and everything else
             // keeps its order in between.
-            List<LevelReward> rewardGem = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.GEMS);
-            List<LevelReward> rewardExp = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.EXP);
+            List<LevelReward> gemRewards = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.GEMS);
+            List<LevelReward> expRewards = RewardsToShow.FindAll(rew => rew.Type == LevelReward.RewardType.EXP);
             List<LevelReward> otherRewards = RewardsToShow.FindAll(rew => rew.Type != LevelReward.RewardType.EXP && rew.Type != LevelReward.RewardType.GEMS);
             RewardsToShow.Clear();
-            RewardsToShow.AddRange(rewardGem);
+            RewardsToShow.AddRange(gemRewards);
             RewardsToShow.AddRange(otherRewards);
-            RewardsToShow.AddRange(rewardExp);
+            RewardsToShow.AddRange(expRewards);
 
             rewardTitle = Localization.instance.Get("#level_reward");
             descrMask = string.Empty;
