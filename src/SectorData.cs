@@ -63,8 +63,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.Locations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.Locations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	public void AddSpecialLocation(int locationId)
@@ -85,8 +84,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.SpecialLocations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.SpecialLocations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	public LocationData GetPVELocation(int loc_id)
@@ -95,8 +93,7 @@ public class SectorData
 		{
 			return null;
 		}
-		LocationData locationData = this.PVELocations.Find((LocationData item) => item.location_id == loc_id);
-		return locationData;
+		return this.PVELocations.Find((LocationData item) => item.location_id == loc_id);
 	}
 
 	/// <summary>
@@ -106,13 +103,13 @@ public class SectorData
 	public LocationData GetLastLocation()
 	{
 		LocationData result = null;
-		int num = -1;
+		int maxId = -1;
 		foreach (LocationData current in this.Locations)
 		{
-			if (current.location_id > num)
+			if (current.location_id > maxId)
 			{
 				result = current;
-				num = current.location_id;
+				maxId = current.location_id;
 			}
 		}
 		return result;
@@ -124,13 +121,13 @@ public class SectorData
 	public LocationData GetLastNotSpecialLocation()
 	{
 		LocationData result = null;
-		int num = -1;
+		int maxId = -1;
 		foreach (LocationData current in this.Locations)
 		{
-			if (current.location_id > num && current.type == "Level")
+			if (current.location_id > maxId && current.type == "Level")
 			{
 				result = current;
-				num = current.location_id;
+				maxId = current.location_id;
 			}
 		}
 		return result;

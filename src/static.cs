@@ -209,13 +209,13 @@ public class BattleItemsController : MonoBehaviourExt
 	{
 		get
 		{
-			bool flag = FieldController.isMultiplayer || WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.MULTIPLAYER;
-			bool flag2 = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.FirstLevel;
-			bool flag3 = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.SecondLevel;
-			bool flag4 = UserDataStorage.LevelCompleted(MapLevelDataObscured.SecondLevel);
+			bool inMultiplayer = FieldController.isMultiplayer || WindowScriptCore<TeamPanelWindow>.instance.currentFightState == TeamPanelWindow.FightState.MULTIPLAYER;
+			bool onFirstLevel = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.FirstLevel;
+			bool onSecondLevel = !FieldController.isMultiplayer && WindowScriptCore<BattlefieldWindow>.instance.map_level == MapLevelDataObscured.SecondLevel;
+			bool secondLevelCompleted = UserDataStorage.LevelCompleted(MapLevelDataObscured.SecondLevel);
 			// Selection is refused in multiplayer or the multiplayer fight state, and on the first
 			// two map levels until the second level is completed.
-			return !flag && (((!flag2 && !flag3) || flag4) ? true : false);
+			return !inMultiplayer && (((!onFirstLevel && !onSecondLevel) || secondLevelCompleted) ? true : false);
 		}
 	}
 
@@ -478,20 +478,20 @@ public class BattleItemsController : MonoBehaviourExt
 
 	private void InitBattleItems(bool forceReset = false)
 	{
-		bool flag = false;
+		bool needsRebuild = false;
 		for (int i = 0; i < BattleItems.Count; i++)
 		{
 			// A rebuild is needed when any slot is empty, has an undefined type or holds a locked
 			// item; otherwise the current layout is kept.
-			flag = flag || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.NO_TYPE || !BattleItems[i].Data.isUnlocked;
+			needsRebuild = needsRebuild || BattleItems[i].Data == null || BattleItems[i].Data.Type == ItemData.ItemType.NO_TYPE || !BattleItems[i].Data.isUnlocked;
 		}
-		flag = flag || forceReset;
-		if (!flag)
+		needsRebuild = needsRebuild || forceReset;
+		if (!needsRebuild)
 		{
 			return;
 		}
 		List<ItemData> list = UserDataStorage.AllUserItems.FindAll((ItemData obj) => obj.available_in_battle && obj.isUnlocked);
-		List<ItemData> list2 = new List<ItemData>();
+		List<ItemData> slotItems = new List<ItemData>();
 		for (int j = 0; j < BattleItems.Count; j++)
 		{
 			// On the first map level the first two slots get fixed item ids 12 and 1; every other
@@ -500,7 +500,7 @@ public class BattleItemsController : MonoBehaviourExt
 			bool secondItem = j == 1 && UserDataStorage.currentLevel.mapLevel == MapLevelDataObscured.FirstLevel;
 			// Find returns null when nothing matches, and a null entry ends up as a locked slot
 			// below.
-			list2.Add(list.Find((ItemData obj) => (firstItem && obj.item_id == 12) || (secondItem && obj.item_id == 1) || (!firstItem && !secondItem && obj.start_battle_position == j + 1)));
+			slotItems.Add(list.Find((ItemData obj) => (firstItem && obj.item_id == 12) || (secondItem && obj.item_id == 1) || (!firstItem && !secondItem && obj.start_battle_position == j + 1)));
 		}
 		for (int k = 0; k < BattleItems.Count; k++)
 		{
@@ -520,26 +520,26 @@ public class BattleItemsController : MonoBehaviourExt
 			bool inGuildRaidBossLevel = UserDataStorage.InGuildRaidBossLevel;
 			// Before the unlock level is completed, a slot counts as usable only if its item has a
 			// positive count.
-			bool flag2 = !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel) && (list2[k] == null || !(list2[k].count > 0));
+			bool emptyBeforeUnlock = !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel) && (slotItems[k] == null || !(slotItems[k].count > 0));
 			// Lightning and resurrect are locked in multiplayer and guild raid boss levels, before
 			// any other rule applies.
-			if ((FieldController.isMultiplayer || inGuildRaidBossLevel) && list2[k] != null && (list2[k].Type == ItemData.ItemType.LIGHTNING || list2[k].Type == ItemData.ItemType.RESURRECT))
+			if ((FieldController.isMultiplayer || inGuildRaidBossLevel) && slotItems[k] != null && (slotItems[k].Type == ItemData.ItemType.LIGHTNING || slotItems[k].Type == ItemData.ItemType.RESURRECT))
 			{
 				state = BattleItem.BattleItemState.LOCKED;
 			}
-			else if (list2[k] != null && !flag2)
+			else if (slotItems[k] != null && !emptyBeforeUnlock)
 			{
-				UserDataStorage.SetItemBattlePlace(list2[k], k + 1);
-				data = list2[k];
+				UserDataStorage.SetItemBattlePlace(slotItems[k], k + 1);
+				data = slotItems[k];
 				state = BattleItem.BattleItemState.CAN_USE;
 			}
-			else if (list2[k] == null || !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel))
+			else if (slotItems[k] == null || !UserDataStorage.LevelCompleted(MapLevelDataObscured.BattleItemsUnlockLevel))
 			{
 				state = BattleItem.BattleItemState.LOCKED;
 			}
 			else
 			{
-				data = list2[k];
+				data = slotItems[k];
 				state = BattleItem.BattleItemState.EMPTY;
 			}
 			BattleItems[k].State = state;
@@ -787,11 +787,11 @@ public class DifficultyController
 		{
 			return;
 		}
-		bool flag = UserDataStorage.currentLevel != null && UserDataStorage.LevelCompleted(UserDataStorage.currentLevel.mapLevel);
+		bool currentLevelCompleted = UserDataStorage.currentLevel != null && UserDataStorage.LevelCompleted(UserDataStorage.currentLevel.mapLevel);
 		// The completed flag checks currentLevel for null first, because LevelCompleted reads its
 		// mapLevel.
-		canAdjustEnemiesStats = (UserDataStorage.LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL) && !UserDataStorage.InDailySectorLevel() && !UserDataStorage.InGuildSectorLevel() && !flag);
-		float num = FieldController.instance.level_progress;
+		canAdjustEnemiesStats = (UserDataStorage.LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL) && !UserDataStorage.InDailySectorLevel() && !UserDataStorage.InGuildSectorLevel() && !currentLevelCompleted);
+		float levelProgress = FieldController.instance.level_progress;
 		float armyHPProcent = UserDataStorage.GetArmyHPProcent();
 		// Difficulty is the army HP share, so every curve below reads the player's remaining
 		// strength, not level progress.
@@ -801,7 +801,7 @@ public class DifficultyController
 		int todayWinsCount = UserDataStorage.GetTodayWinsCount();
 		// Worked example: progress 0.5, army HP share 0.8, 3 wins today at coefficient 0.1 gives
 		// -2.2 + 0.5 + 1.6 + 0.3 = 0.2, before clamping.
-		localDifficulty = -2.2f + num + Difficulty * 2f + (float)todayWinsCount * Constants.WINS_COUNT_DIFFICULTY_COEFF;
+		localDifficulty = -2.2f + levelProgress + Difficulty * 2f + (float)todayWinsCount * Constants.WINS_COUNT_DIFFICULTY_COEFF;
 		// Clamping keeps the enemy multiplier within the configured bounds however many wins pile
 		// up today.
 		localDifficulty = Mathf.Clamp(localDifficulty, Constants.MIN_ENEMY_STATS_COEFF, Constants.MAX_ENEMY_STATS_COEFF);
@@ -840,38 +840,38 @@ public class DifficultyController
 	public static int GetLevelForMonster(int max_level)
 	{
 		float level_progress = FieldController.instance.level_progress;
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = (float)max_level * Constants.MIN_LOC_LEV_COEFF;
+		float level = 0f;
+		float levelCap = 0f;
+		float minLevelCap = (float)max_level * Constants.MIN_LOC_LEV_COEFF;
 		if (level_progress >= Constants.MAX_LOC_LEV_PROGRESS)
 		{
-			num2 = (float)max_level;
+			levelCap = (float)max_level;
 		}
 		else if (level_progress <= Constants.MIN_LOC_LEV_PROGRESS)
 		{
-			num2 = num3;
+			levelCap = minLevelCap;
 		}
 		else
 		{
 			// The cap rises linearly from max_level times MIN_LOC_LEV_COEFF at low progress up to
 			// the full max_level at high progress.
-			num2 = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LOC_LEV_PROGRESS, num3), new Vector2(Constants.MAX_LOC_LEV_PROGRESS, max_level), level_progress);
+			levelCap = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LOC_LEV_PROGRESS, minLevelCap), new Vector2(Constants.MAX_LOC_LEV_PROGRESS, max_level), level_progress);
 		}
 		if (Difficulty >= Constants.MAX_LEV_HP_PROC)
 		{
-			num = num2;
+			level = levelCap;
 		}
 		else if (Difficulty <= Constants.MIN_LEV_HP_PROC)
 		{
-			num = 1f;
+			level = 1f;
 		}
 		else
 		{
 			// A weak army drops the level toward 1 and a strong one reaches the progress cap; the
 			// cast to int below truncates, so 2.9 becomes 2.
-			num = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LEV_HP_PROC, 1f), new Vector2(Constants.MAX_LEV_HP_PROC, num2), Difficulty);
+			level = MyUtil.GetYpointOnLine(new Vector2(Constants.MIN_LEV_HP_PROC, 1f), new Vector2(Constants.MAX_LEV_HP_PROC, levelCap), Difficulty);
 		}
-		return (int)num;
+		return (int)level;
 	}
 
 	public static float GetEnemyStatsMultiplier()
