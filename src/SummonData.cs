@@ -484,6 +484,14 @@ public class SummonData
 			var prevIncreaseInterval = saveData.increase_interval;
 			var prevEliteIncreaseInterval = saveData.elite_increase_interval;
 			var prevDateLastSummon = saveData.date_last_summon;
+			// A retried roll puts the pity state back as it was before this pass.
+			Action restorePity = () => {
+				saveData.weak_summoned_for_lot = prevWeakSummoned;
+				saveData.not_elite_summoned_for_lot = prevNotEliteSummoned;
+				saveData.increase_interval = prevIncreaseInterval;
+				saveData.elite_increase_interval = prevEliteIncreaseInterval;
+				saveData.date_last_summon = prevDateLastSummon;
+			};
 
 			// Time since the last summon lowers the pity intervals by one step per
 			// increase_time_modifier seconds, then the clamp keeps them inside the configured
@@ -648,11 +656,7 @@ public class SummonData
 					sum += RarityValues [rarityValuesList [j].Key];
 				}
 
-				saveData.weak_summoned_for_lot = prevWeakSummoned;
-				saveData.not_elite_summoned_for_lot = prevNotEliteSummoned;
-				saveData.increase_interval = prevIncreaseInterval;
-				saveData.elite_increase_interval = prevEliteIncreaseInterval;
-				saveData.date_last_summon = prevDateLastSummon;
+				restorePity();
 				i--;
 				continue;
 			}
@@ -713,11 +717,7 @@ public class SummonData
 							rarityValuesList [j] = new KeyValuePair<RarityPair, float> (rarityValuesList [j].Key, sum + RarityValues [rarityValuesList [j].Key]);
 							sum += RarityValues [rarityValuesList [j].Key];
 						}
-						saveData.weak_summoned_for_lot = prevWeakSummoned;
-						saveData.not_elite_summoned_for_lot = prevNotEliteSummoned;
-						saveData.increase_interval = prevIncreaseInterval;
-						saveData.elite_increase_interval = prevEliteIncreaseInterval;
-						saveData.date_last_summon = prevDateLastSummon;
+						restorePity();
 						i--;
 						continue;
 					}
