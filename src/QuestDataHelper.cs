@@ -82,7 +82,8 @@ public class QuestDataHelper : XMLHandler
         QuestData result = null;
         try
         {
-            // A missing id throws here and is turned into a null result.
+            // Reading quests loads the cache first. A missing id throws here and is turned into a
+            // null result.
             var loaded = quests;
             result = questCache[id];
         }
