@@ -210,7 +210,7 @@ public class BankItemData {
 
 			case "time":
 				if (value != string.Empty) {
-					time = float.Parse(value);
+					time = MyUtil.ParseStringToFloat(value);
 				}
 				break;
 			case "prev_id":

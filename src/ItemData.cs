@@ -337,7 +337,8 @@ public class ItemData
     }
 
     /// <summary>
-    /// "25%" gives 0.25 and "3" gives 3. Unparsable text gives 0.
+    /// "25%" gives 0.25 and "3" gives 3, read with a decimal point whatever the device's locale.
+    /// Unparsable text gives 0.
     /// </summary>
     private float ValueToFloat(string str_val)
     {
@@ -345,7 +346,7 @@ public class ItemData
         bool isProcent = (str_val.IndexOf('%') != -1);
         if (isProcent)
             str_val = str_val.Split('%')[0];
-        if (float.TryParse(str_val,out val))
+        if (float.TryParse(str_val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
         {
             if (isProcent) 
                 val = val / 100f;

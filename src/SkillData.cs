@@ -758,7 +758,7 @@ public class SkillData
 			str_val = str_val.Split ('%')[0];
 		}
 
-		if (float.TryParse(str_val, out val)) {
+		if (float.TryParse(str_val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) {
 			if (is_procent) {
 				val /= 100 ;
 			}

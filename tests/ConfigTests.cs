@@ -84,6 +84,21 @@ public class ConfigTests
 		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "PlayerData", Data = Ionic.Zlib.GZipStream.CompressString("remove_this_config") });
 		new PlayerDataHelper(true);
 		Assert.Equal(1, PlayerDataHelper.StartArmies[0].warlordId);
+
+		// a device writing 0,5 still reads the config's 12.5% as 0.125
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Items", Data = Ionic.Zlib.GZipStream.CompressString(
+			"<Table><Row><id>1</id><type>heal</type><target>friends</target><value>12.5%</value><parameter>health</parameter><price>10</price></Row></Table>") });
+		new ItemsDataHelper(true);
+		float skillValue = new SkillData().ValueToFloat("12.5%");
+		string bankRow = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Bank_Items.xml"))[1].Replace("<time>0<", "<time>90.5<");
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Bank_Items", Data = Ionic.Zlib.GZipStream.CompressString("<Table>" + bankRow + "</Table>") });
+		new BankDataHelper(true);
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		Assert.Equal(0.125f, ItemsDataHelper.GetItemDataById(1).getClearVal());
+		Assert.Equal(0.125f, skillValue);
+		Assert.Equal(90.5f, BankDataHelper.GetBankItemById(1).time);
 	}
 
 	[Fact]
