@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Loads the monsters given as invite rewards. Every row is kept, including blank ones.
+/// Loads the monsters given as invite rewards. Blank rows (empty id) are skipped.
 /// </summary>
 public class InviteRewardMonstersHelper : XMLHandler
 {
@@ -62,6 +62,8 @@ public class InviteRewardMonstersHelper : XMLHandler
 		for(int i = 0; i < myDataTable.Rows.Count; i++)
 		{
 			MyDataRow dataRow = myDataTable.Rows[i];
+			// A blank row (empty id) is skipped; its empty cells do not parse as numbers.
+			if (string.IsNullOrWhiteSpace(dataRow.ItemArray[0].ToString())) continue;
 
 			InviteRewardMonsterData data = new InviteRewardMonsterData(dataRow);
 			list.Add(data);

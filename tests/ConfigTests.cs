@@ -85,6 +85,12 @@ public class ConfigTests
 		new PlayerDataHelper(true);
 		Assert.Equal(1, PlayerDataHelper.StartArmies[0].warlordId);
 
+		// a blank row in the invite rewards is passed over, the first-invite monster still read
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "InviteRewardMonsters", Data = Ionic.Zlib.GZipStream.CompressString(
+			"<Table><Row><id>1</id><invite_num>-1</invite_num><reward_monster_id>3</reward_monster_id></Row><Row><id> </id></Row></Table>") });
+		new InviteRewardMonstersHelper(true);
+		Assert.Equal(3, InviteRewardMonstersHelper.RewardMonsters.Find(x => x.invite_num == -1).reward_monster_id);
+
 		// a device writing 0,5 still reads the config's 12.5% as 0.125
 		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
 		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
