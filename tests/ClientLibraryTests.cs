@@ -47,6 +47,7 @@ public class ClientLibraryTests : IDisposable
 	{
 		listener.Close();
 		JalviRo.Ratings.Reset();
+		JalviRo.ActionValidator.Reset();
 		EngineHost.Reset();
 	}
 
@@ -110,5 +111,18 @@ public class ClientLibraryTests : IDisposable
 		Assert.NotEqual(JalviRo.ErrorCodes.NoError, e.ErrorCode);
 		Assert.Contains("500", e.Message);
 		Assert.Equal(3, requests);
+	}
+
+	[Fact]
+	public void TwoValidationsOfOneActionEachAnswerTheirOwnCaller()
+	{
+		answer = "{\"result\":{}}";
+		JalviRo.ActionValidator.Init(url + "/gs_api/validate_action/");
+		int first = 0, second = 0;
+		JalviRo.ActionValidator.Instance.ValidateAction("Fuse", null, new Dictionary<string, object>(), (e, d, a) => first++);
+		JalviRo.ActionValidator.Instance.ValidateAction("Fuse", null, new Dictionary<string, object>(), (e, d, a) => second++);
+		TestGame.RunUntilAnswered(() => requests == 2 && first + second == 2);
+		Assert.Equal(1, first);
+		Assert.Equal(1, second);
 	}
 }

@@ -8,7 +8,7 @@ public partial class JalviRo
 {
     /// <summary>
     /// Singleton that posts player actions to the server and routes each reply to the callback
-    /// stored under its request url. Init must run before Instance is read.
+    /// stored under its request. Init must run before Instance is read.
     /// </summary>
     public class ActionValidator
     {
@@ -27,7 +27,7 @@ public partial class JalviRo
             return res;
         }
 
-        readonly Dictionary<string, ValidateActionCallback> _callbacks;
+        readonly Dictionary<GSRequest, ValidateActionCallback> _callbacks;
         static string urlMainPart { get; set; }
         public static ActionValidator Instance
         {
@@ -45,7 +45,7 @@ public partial class JalviRo
 
         private ActionValidator()
         {
-            _callbacks = new Dictionary<string, ValidateActionCallback>();
+            _callbacks = new Dictionary<GSRequest, ValidateActionCallback>();
         }        
 
         /// <summary>
@@ -83,7 +83,7 @@ public partial class JalviRo
                 throw new ArgumentNullException("resultCallback");
 
             // The lock covers the send and the callback registration, so OnResponse, which takes
-            // the same lock, cannot look up this url before its callback is stored.
+            // the same lock, cannot look up this request before its callback is stored.
             lock (_callbacks)
             {
                 try
@@ -127,7 +127,7 @@ public partial class JalviRo
                     }
 
 
-                    GSErrorDescription res = request.SendRequestAsync(OnResponse);
+                    GSErrorDescription res = request.SendRequestAsync((requesturl, errordescription, data) => OnResponse(request, requesturl, errordescription, data));
                     if (res.ErrorCode != ErrorCodes.NoError)
                     {
                         // On a failed send no callback is stored, so the caller is told at once
@@ -136,9 +136,9 @@ public partial class JalviRo
                     }
                     else
                     {
-                        // Keyed by url, so a second call with the same action before the reply
-                        // replaces the earlier callback, and only the latest caller is answered.
-                        _callbacks[url] = resultCallback;
+                        // Keyed by request, so a second call with the same action before the reply
+                        // keeps its own callback, and each caller gets only its own reply.
+                        _callbacks[request] = resultCallback;
 
 
                     }
@@ -156,7 +156,7 @@ public partial class JalviRo
         /// A parse failure replaces the network error, and the dictionary stays null unless parsing
         /// succeeded.
         /// </summary>
-        private void OnResponse(string requesturl, GSErrorDescription errordescription, byte[] data)
+        private void OnResponse(GSRequest request, string requesturl, GSErrorDescription errordescription, byte[] data)
         {
             Dictionary<string, object> dictionary = null;
 
@@ -180,9 +180,9 @@ public partial class JalviRo
             lock (_callbacks)
             {
                 ValidateActionCallback callback;
-                // The entry is never removed, so it stays until a later call with the same url
-                // overwrites it.
-                if (_callbacks.TryGetValue(requesturl, out callback)) {
+                // The entry is removed once its one reply is routed.
+                if (_callbacks.TryGetValue(request, out callback)) {
+                    _callbacks.Remove(request);
                     callback(errordescription, dictionary, actionType);
                 }
                 else
