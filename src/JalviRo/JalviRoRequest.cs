@@ -155,10 +155,10 @@ public partial class JalviRo
 		{
 			var form = new WWWForm();
 			AddPostData("post_test", "test");
-			var plain_data = new byte[0];
-			if (JalviRo.GetDataFormat() == DataFormat.Json)
-				plain_data = MyUtil.GetPlainFormData(formData, true);
-			else{
+			// The body is always the gzipped JSON of the fields, as the headers declare it and the
+			// server reads it, whatever the data format.
+			var plain_data = MyUtil.GetPlainFormData(formData, true);
+			if (JalviRo.GetDataFormat() != DataFormat.Json){
 				foreach(var curKey in formData.AllKeys)
 					form.AddField(curKey, formData[curKey]);
 			}
