@@ -630,6 +630,8 @@ public partial class JalviRo
 		Guilds.Instance.OnGetOtherGuildWarsReceived -= HandleOnGetOtherGuildWarsReceived;
 		if (hasError)
 		{			
+			recieved_enemy_guild_wars = null;
+			EnemyGuildWarsRecieved = true;
 			return;
 		}		
 		if (operationResult.ErrorCode == ErrorCodes.NoError)

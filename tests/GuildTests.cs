@@ -585,6 +585,14 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(9, JalviRo.AllGuildInfo.GetPlayerGuild(false).points);
 		Assert.Equal("Influence: 10", MemberRow(OpenGuildWindow(), "Alice").Influence_TF.text); // the win's influence, brought by her
 		TestGame.AssertNoExceptions();
+
+		// Bears' info is opened while the server is down for maintenance: its wars' answer is an error, the window stops waiting
+		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/get_guild_wars"] = c => throw new GameServer.GsError(503, "maintenance");
+		window = WindowScriptCore<GuildWindow>.instance;
+		Press(window.guildButtonsPanel.transform, "GuildsButton");
+		TestGame.RealFrames(30);
+		Press(Array.Find(Rows(window), r => r.Data.name == "Bears").InfoButton);
+		TestGame.RunUntilAnswered(() => WindowScriptCore<GuildInfoWindow>.IsInstantiatedAndShown() && !GuildInfoWindow.WaitingForGuildWars);
 	}
 
 	// The guild's boosters building is at level 1, the player's research at 0: research is offered,
