@@ -562,12 +562,12 @@ public partial class JalviRo
 				if (AllGuildInfo.MustBuyForOwnGems())
 				{
 					// The gem change is posted to the main thread, since this handler may run
-					// elsewhere; GuildShopWaitingPrice is read when the delegate runs, after it
-					// has already been set to 0 below, so the refund amount depends on when the
-					// dispatcher executes it.
+					// elsewhere; the price is read now, as GuildShopWaitingPrice is set to 0 below
+					// before the dispatcher runs the delegate.
+					float refund = GuildShopWaitingPrice;
 					VoidDelegate restoreGems = delegate
 					{
-						UserDataStorage.Gems += GuildShopWaitingPrice;
+						UserDataStorage.Gems += refund;
 					};
 					MainThreadDispatcher.Invoke(restoreGems);
                     Debug.LogWarning("HandleOnSendBuyReceived. Has Error. Restoring Gems: " + GuildShopWaitingPrice);

@@ -650,5 +650,12 @@ public class GuildTests : ServerPlayTest
 		RemoteRewardItem row = Assert.Single(RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>());
 		Assert.Equal("Guild shop purchase", row.transform.Find("Description/Title_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
+
+		// a second lot the server refuses: the gems it took are given back
+		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/buy_guild_shop_item"] = c => throw new GameServer.GsError(13381135, "no such lot");
+		PressBuyGoldLot();
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
+		TestGame.RealFrames(10);
+		Assert.Equal(gems - 10, (int)UserDataStorage.Gems);
 	}
 }
