@@ -585,6 +585,14 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(9, JalviRo.AllGuildInfo.GetPlayerGuild(false).points);
 		Assert.Equal("Influence: 10", MemberRow(OpenGuildWindow(), "Alice").Influence_TF.text); // the win's influence, brought by her
 		TestGame.AssertNoExceptions();
+
+		// Bears' info is opened while the server is down for maintenance: its wars' answer is an error, the window stops waiting
+		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/get_guild_wars"] = c => throw new GameServer.GsError(503, "maintenance");
+		window = WindowScriptCore<GuildWindow>.instance;
+		Press(window.guildButtonsPanel.transform, "GuildsButton");
+		TestGame.RealFrames(30);
+		Press(Array.Find(Rows(window), r => r.Data.name == "Bears").InfoButton);
+		TestGame.RunUntilAnswered(() => WindowScriptCore<GuildInfoWindow>.IsInstantiatedAndShown() && !GuildInfoWindow.WaitingForGuildWars);
 	}
 
 	// The guild's boosters building is at level 1, the player's research at 0: research is offered,
@@ -642,5 +650,12 @@ public class GuildTests : ServerPlayTest
 		RemoteRewardItem row = Assert.Single(RewardsWindow.instance.GetComponentsInChildren<RemoteRewardItem>());
 		Assert.Equal("Guild shop purchase", row.transform.Find("Description/Title_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
+
+		// a second lot the server refuses: the gems it took are given back
+		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/buy_guild_shop_item"] = c => throw new GameServer.GsError(13381135, "no such lot");
+		PressBuyGoldLot();
+		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
+		TestGame.RealFrames(10);
+		Assert.Equal(gems - 10, (int)UserDataStorage.Gems);
 	}
 }
