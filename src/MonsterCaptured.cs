@@ -243,7 +243,7 @@ public class MonsterCaptured : MonoBehaviourExt
 		{
 			SoundManager.Play("int_summon_fail");
 			state = State.Failed;
-			effectType = SkillEffect.EffectType.CAPTURE_SUCSESS;
+			effectType = SkillEffect.EffectType.CAPTURE_FAIL;
 		}
 
 		resultImage.enabled = true;

@@ -103,6 +103,15 @@ public class BattleTests : IDisposable
 			.Select(c => c.Data != null ? c.Data.Type + ":" + c.Data.quantity : c.Booster.currentType + ":" + c.Booster.boostCount));
 		Assert.Equal("+1", window.transform.Find("Victory/Rewards").GetComponentsInChildren<LevelCompletedReward>().Last().transform.Find("BoostLabel").GetComponent<UILabel>().text); // 20% of 5
 
+		// the capture window's capture-all button, on dice where the imp's roll (0.6) fails: its card shows the fail effect
+		TestGame.PressResultsUntil(CaptureInfoWindow.IsInstantiatedAndShown);
+		TestGame.Frames(30);
+		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
+		TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
+		TestGame.Frames(30);
+		MonsterCaptured card = WindowScriptCore<CaptureInfoWindow>.instance.GetComponentsInChildren<MonsterCaptured>().Single();
+		Assert.Equal(MonsterCaptured.State.Failed, card.state);
+		Assert.Equal(new[] { "CAPTURE_FAIL" }, card.transform.Cast<Transform>().Select(t => t.name).Where(n => n.StartsWith("CAPTURE")));
 		TestGame.PressBackToMap();
 		UserDataStorage.dataobj.level = 5; // the rank that unlocks the defence potion, one of which is in the bag
 		ItemData potion = UserDataStorage.GetUpdatedItem(9);
