@@ -309,7 +309,7 @@ public class SetData
 	public void ApplyBonus(MonsterData mon)
 	{
 		if (!MonsterFits(mon)) return;
-		if (hasSkill && !mon.Skills.Contains(addedSkill))
+		if (hasSkill && addedSkill != null && !mon.Skills.Contains(addedSkill))
 			mon.Skills.Add(addedSkill);
 		if (hasModifier)
 		{

@@ -352,5 +352,12 @@ public class MonsterTests : IDisposable
 		TestGame.Frames(60);
 		Assert.Equal("Critical hit", MonsterInfoWindow.instance.transform.Find("Right/MonserSkill/SkillName_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
+
+		// a server's Sets config whose set 1 lends the skill of a monster with none (99): after a restart the knight has no empty skill
+		string sets = System.IO.File.ReadAllText(System.IO.Path.Combine(TestGame.Repo, "Resources", "XML", "Sets.xml")).Replace("<skill_monster_id>1<", "<skill_monster_id>99<");
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Sets", Data = Ionic.Zlib.GZipStream.CompressString(sets) });
+		TestGame.StartOffline(30, Application.persistentDataPath);
+		Assert.DoesNotContain(null, UserDataStorage.GetCurrentArmy().Find(m => m.monster_id == 1).Skills);
+		TestGame.AssertNoExceptions();
 	}
 }
