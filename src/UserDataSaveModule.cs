@@ -55,14 +55,14 @@ public class UserDataSaveModule {
         ForgetRevertableChanges();
         UserDataStorage.Energy = current_energy;
 		dataobj.lastTimeEnergyRestored = last_restoration;
-        UserDataStorage.SaveCurrentUserData(null, false, false);
-		// A lost level is recorded only after the save, and the stats diff is applied with both
-		// flags false.
+		// A lost level is recorded before the save, so the flag and the stats diff (applied with
+		// both flags false) are kept.
 		if(UserDataStorage.LostThisLevel)
 		{
 			dataobj.lost_last_level = true;
 			UserDataStorage.AddEnemiesStatsDiff(-Constants.EASY_ENEMY_STATS_MINUS, false, false);
 		}
+        UserDataStorage.SaveCurrentUserData(null, false, false);
     }
 
 	public static void SaveWithRevertableChangesAndCommit()

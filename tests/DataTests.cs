@@ -50,6 +50,15 @@ public class DataTests : IDisposable
 		Assert.Equal(potions + 1, UserDataStorage.GetUpdatedItem(1).count);
 		Assert.Contains(MapLevelDataObscured.FirstLevel, UserDataStorage.dataobj.levels_completed);
 		Assert.Contains(MapLevelDataObscured.SecondLevel, UserDataStorage.dataobj.levels_completed);
+		// a level lost past the hard-enemy level, the profile rolled back to its start: the loss and the eased
+		// enemies are saved and survive a restart
+		UserDataStorage.dataobj.levels_completed.Add(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL);
+		UserDataStorage.SaveUserBeforeLevelStart();
+		UserDataStorage.LostThisLevel = true;
+		UserDataSaveModule.SaveBackuppedUserData();
+		TestGame.StartOffline(0, Application.persistentDataPath);
+		Assert.True(UserDataStorage.LostLastLevel);
+		Assert.Equal(-Constants.EASY_ENEMY_STATS_MINUS, UserDataStorage.EnemiesStatsCoeff, 4);
 		TestGame.AssertNoExceptions();
 	}
 }
