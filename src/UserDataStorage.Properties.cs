@@ -654,12 +654,11 @@ public partial class UserDataStorage {
 			return dataobj.warlordRealId; 
 		}
 		set { 
-			// The picture is refreshed before the id is stored, so the update does not see the new
-			// id.
+			// The id is stored before the picture is refreshed, so the update shows the new warlord.
+			dataobj.warlordRealId = value; 
 			if(MapManager.instance.gameObject.activeSelf) {
 				MapManager.instance.WarloardPictureUpdate();
 			}
-			dataobj.warlordRealId = value; 
 		}
 	}
 

@@ -71,6 +71,26 @@ public class MapTests : IDisposable
 		Assert.True(MapManager.instance.curent_level == Level_1_2_2);
 		Assert.Equal(1, UserDataStorage.currentSector.sector_id);
 		Assert.Single(MapManager.instance.EventSectors);
+		// the leader changed in the army window (its info's change tab, the next leader chosen) is the one the map shows
+		UISprite warlordOnMap = MapManager.instance.transform.Find("WarlordContainer/Warlord_Img").GetComponent<UISprite>();
+		Assert.Equal(UserDataStorage.GetWarlordMonsterData().image, warlordOnMap.spriteName);
+		WindowScriptCore<MapWindow>.instance.transform.Find("ButtonsPanel/ArmyButton").GetComponent<ButtonListener>().OnClick();
+		TestGame.Frames(60);
+		IntroAndBattleTests.Tap(BackPackArmyController.instance.ArmyUnits.Find(a => a.Data.real_id == UserDataStorage.WarlordRealId));
+		TestGame.Frames(30);
+		foreach (string button in new[] { "RightMenu/ButtonContainer/ChangeButton", "RightMenu/ChangeContainer/RandomButton" })
+		{
+			TestGame.Press(MonsterCompareWindow.instance, button);
+			TestGame.Frames(60);
+		}
+		int warlord = UserDataStorage.WarlordRealId;
+		UserDataStorage.Gems = 100; // the archer's price
+		TestGame.Press(ChooseHeroWindow.instance, "Container/ArrowRight");
+		TestGame.Frames(30);
+		TestGame.Press(ChooseHeroWindow.instance, "Container/ChooseButton");
+		TestGame.Frames(60);
+		Assert.NotEqual(warlord, UserDataStorage.WarlordRealId);
+		Assert.Equal(UserDataStorage.GetWarlordMonsterData().image, warlordOnMap.spriteName);
 		TestGame.AssertNoExceptions();
 	}
 
