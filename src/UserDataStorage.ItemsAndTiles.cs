@@ -978,10 +978,9 @@ public partial class UserDataStorage
 
 	public static void SetLastVictoryTime(bool multiplayer)
 	{
-		// Resets the count first if the last win was on an earlier day; this must run before
-		// lastVictoryTime is set to now.
-		if(!multiplayer)
-			CheckForTodayWinsCount();
+		// Resets the count first if the last win was on an earlier day, for multiplayer wins too;
+		// this must run before lastVictoryTime is set to now.
+		CheckForTodayWinsCount();
 		dataobj.lastVictoryTime = System.DateTime.Now;
 		// Only single-player wins count, and only after the hard-enemy level is completed.
 		if(!multiplayer && LevelCompleted(MapLevelDataObscured.HARD_ENEMY_STATS_LEVEL))

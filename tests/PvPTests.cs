@@ -66,6 +66,11 @@ public class PvPTests : IDisposable
 		Assert.Equal(rage - 1, UserDataStorage.Rage);
 		Assert.True(LevelCompletedWindow.IsInstantiatedAndShown());
 		Assert.Equal(gold + UserDataStorage.GetCoinsCountForPvPWin(), UserDataStorage.Gold);
+		// the last wins were yesterday's: this first win of the day, a PvP one, taken with OK starts today's count anew
+		UserDataStorage.dataobj.lastVictoryTime = DateTime.Now.AddDays(-1);
+		UserDataStorage.dataobj.today_wins_count = 3;
+		TestGame.PressBackToMap();
+		Assert.Equal(0, UserDataStorage.GetTodayWinsCount());
 		TestGame.AssertNoExceptions();
 	}
 
