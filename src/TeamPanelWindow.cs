@@ -563,8 +563,8 @@ public class TeamPanelWindow : WindowScriptCore<TeamPanelWindow>
 
     /// <summary>
     /// Entry point for opening or leaving the army view. FromWindowNeedToBackIn marks a caller that
-    /// expects to be returned to. The contract is only (re)read for callers that are neither such a
-    /// window nor trials; otherwise the previous contract is kept.
+    /// expects to be returned to. The contract is only (re)read for such a caller that is not
+    /// trials (trials set it before calling); otherwise the previous contract is kept.
     /// </summary>
     public void SwitchToArmy(bool FromWindowNeedToBackIn = false, ContractDescription curContract = null,
         CameFrom curWind = CameFrom.NONE)
@@ -572,7 +572,7 @@ public class TeamPanelWindow : WindowScriptCore<TeamPanelWindow>
         cameFromWindowNeedToBackIn = FromWindowNeedToBackIn;
         curState = curWind;
 
-        if (!FromWindowNeedToBackIn && curWind != CameFrom.TRIALS)
+        if (FromWindowNeedToBackIn && curWind != CameFrom.TRIALS)
         {
             // A contract shows only when its data, its description and its non-empty flag all
             // agree. Anything less clears the cached view so onBackClick does not touch it.

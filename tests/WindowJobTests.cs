@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The jobs of the fuse, summon and daily-reward windows, opened from their callers' entry points
+// The jobs of the fuse, summon, daily-reward and army windows, opened from their callers' entry points
 // in a game started offline.
 public class WindowJobTests
 {
@@ -128,6 +128,28 @@ public class WindowJobTests
 		bool common = rarity == MonsterData.Rarity.COMMON;
 		Assert.Equal(Localization.instance.Get("#hint_monster_plus_gold").Replace("%val%", common ? "20" : "30").Replace("%maxVal%", common ? "40" : "50"), tip);
 		Assert.Equal(0, UserDataStorage.Gold);
+		TestGame.AssertNoExceptions();
+	}
+
+	// The army opened with the army button of a level with a contract (Level_1_2_1, LevelsInfo_1.xml) shows the
+	// contract above it, as the level's window shows it.
+	[Fact]
+	public void ArmyOpenedFromALevelShowsItsContract()
+	{
+		TestGame.StartReturning(() =>
+		{
+			foreach (string level in new[] { "Level_1_1_1", "Level_1_1_2", "Level_1_1_3" })
+				UserDataStorage.SetLevelCompleted(NewLevelDataHelper.GetLevelData(new MapLevelDataObscured(level, "Sector")));
+		}, 60);
+		MapTests.Tap(MapManager.instance._Sectors[0].getLocationById(2));
+		string text = WindowScriptCore<ChooseLevelWindow>.instance.transform.Find("Middle/Contracts/Contract1/ContractDescr_TF").GetComponent<UILabel>().text;
+		TestGame.Press(WindowScriptCore<ChooseLevelWindow>.instance, "Bottom/ArmyButton");
+		TestGame.Frames(60);
+
+		Assert.True(BackPackWindow.IsInstantiatedAndShown());
+		Transform levelInfo = TeamPanelWindow.instance.transform.Find("LevelInfo");
+		Assert.True(levelInfo.gameObject.activeSelf);
+		Assert.Equal(text, levelInfo.Find("CurrentContract/ContractDescr_TF").GetComponent<UILabel>().text);
 		TestGame.AssertNoExceptions();
 	}
 
