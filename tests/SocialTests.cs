@@ -346,7 +346,7 @@ public class SocialTests : ServerPlayTest
 	{
 		FriendsWindow.ShowFriendsWindow();
 		TestGame.Frames(10);
-		Click(FriendsWindow.instance.transform.Find("LeftContainer/RedeemButton").gameObject);
+		TestGame.Press(FriendsWindow.instance, "LeftContainer/RedeemButton"); // only as the player sees it
 		TestGame.Frames(40);
 		Assert.True(RedeemWindow.instance.isShown);
 		return RedeemWindow.instance;
