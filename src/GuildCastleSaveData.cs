@@ -115,19 +115,20 @@ public class GuildCastleSaveData
 
     public static GuildCastleSaveData GetFakeGuildCastleSaveData()
     {
-        return new GuildCastleSaveData();
+        return new GuildCastleSaveData { update_building = -1, end_update_datetime = "None" };
     }
 
     /// <summary>
     /// The name, slogan, badge and auto_accept arguments are not stored. guild_id -1 marks a guild
-    /// with no id yet. update_building 0 reads back as BOOSTERS_ANIMALS, not NONE.
-    /// end_update_datetime is left null, so reading upgradedEnd on this result throws.
+    /// with no id yet. No upgrade is running: update_building -1 reads back as NONE and
+    /// end_update_datetime "None" as default(DateTime).
     /// </summary>
     public static GuildCastleSaveData CreatedGuildCastleSaveData(string name, string slogan, string badge, int auto_accept)
     {
         GuildCastleSaveData result = new GuildCastleSaveData();
         result.guild_id = -1;
-        result.update_building = 0;
+        result.update_building = -1;
+        result.end_update_datetime = "None";
         result.animals = 0;
         result.humans = 0;
         result.demons = 0;

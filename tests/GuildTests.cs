@@ -417,6 +417,12 @@ public class GuildTests : ServerPlayTest
 		Assert.Equal(1, JalviRo.AllGuildInfo.GuildCastle.all);
 		Assert.Equal(GuildCastleData.guildBuildingType.NONE, JalviRo.AllGuildInfo.GuildCastle.upgradedType);
 		TestGame.AssertNoExceptions();
+		// a newly created guild's castle, like the fake one, has no upgrade running
+		foreach (GuildCastleSaveData fresh in new[] { GuildCastleSaveData.CreatedGuildCastleSaveData("Wolves", "", "", 0), GuildCastleSaveData.GetFakeGuildCastleSaveData() })
+		{
+			Assert.Equal(GuildCastleData.guildBuildingType.NONE, fresh.upgradedType);
+			Assert.Equal(new DateTime(), fresh.upgradedEnd);
+		}
 	}
 
 	/// <summary>The OK of the window that shows a new raid (for the guild master it opens the boss's fight window).</summary>
