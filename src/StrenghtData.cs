@@ -28,7 +28,7 @@ public class StrenghtData
 					max_strenght = int.Parse(data);
 					break;
 				case "modif_coeficent": 
-					float.TryParse(data, out modif_coeficent); 
+					float.TryParse(data, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out modif_coeficent); 
 					break;
 			}
 			

@@ -136,7 +136,7 @@ public class SummonData
 				coverMonsters = MyUtil.StringToIntList (data);
 				break;
 			case "cover_multiplier" :
-				coverMultiplier = float.Parse (data);
+				coverMultiplier = MyUtil.ParseStringToFloat (data);
 				break;
 			case "help_type":
 				helpType = data;
@@ -158,14 +158,14 @@ public class SummonData
 				hasEssenceSale = hasEssenceSale && data != string.Empty;
 				if (hasEssenceSale)
 				{
-					essencePriceMultipl = float.Parse (data);
+					essencePriceMultipl = MyUtil.ParseStringToFloat (data);
 				}
 				break;
 			case "prev_price":
 				hasPrevPrice = data != string.Empty;
 				if (hasPrevPrice)
 				{
-					prevPrice = float.Parse (data);
+					prevPrice = MyUtil.ParseStringToFloat (data);
 				}
 				break;
 			case "lot_gold":
@@ -187,7 +187,7 @@ public class SummonData
 				first_time = data == "1";
 				break;
 			case "time":
-				time = float.Parse (data);
+				time = MyUtil.ParseStringToFloat (data);
 				break;
 			case "type":
 				modulateClassList = MonsterData.GetClassListByString (data);
@@ -198,10 +198,10 @@ public class SummonData
 				// An empty start_payment becomes -1 and an empty end_payment becomes
 				// float.MaxValue, so with neither set IsActual passes any payment total of zero or
 				// more.
-				start_payment = (data != string.Empty) ? float.Parse (data) : -1f;
+				start_payment = (data != string.Empty) ? MyUtil.ParseStringToFloat (data) : -1f;
 				break;
 			case "end_payment":
-				end_payment = (data != string.Empty) ? float.Parse (data) : float.MaxValue;
+				end_payment = (data != string.Empty) ? MyUtil.ParseStringToFloat (data) : float.MaxValue;
 				break;
 			case "invisible":
 				invisible = data == "1";

@@ -101,10 +101,19 @@ public class ConfigTests
 		string bankRow = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Bank_Items.xml"))[1].Replace("<time>0<", "<time>90.5<");
 		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Bank_Items", Data = Ionic.Zlib.GZipStream.CompressString("<Table>" + bankRow + "</Table>") });
 		new BankDataHelper(true);
+		string summonRow = File.ReadAllLines(Path.Combine(TestGame.Repo, "Resources", "XML", "Summon_Items.xml"))[1].Replace("<cover_multiplier>1<", "<cover_multiplier>1.5<");
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Summon_Items", Data = Ionic.Zlib.GZipStream.CompressString("<Table>" + summonRow + "</Table>") });
+		new SummonDataHelper(true);
+		XmlHelpersInitializer.SaveUpdatedConfig(new JalviRo.ConfigData { Name = "Strenght", Data = Ionic.Zlib.GZipStream.CompressString(
+			"<Table><Row><min_strenght>0</min_strenght><max_strenght>1000</max_strenght><modif_coeficent>1.5</modif_coeficent></Row></Table>") });
+		new StrenghtDataHelper(true);
+		float strengthCoef = StrenghtDataHelper.CurrentCoefByMaxStrenght(10);
 		System.Globalization.CultureInfo.CurrentCulture = culture;
 		Assert.Equal(0.125f, ItemsDataHelper.GetItemDataById(1).getClearVal());
 		Assert.Equal(0.125f, skillValue);
 		Assert.Equal(90.5f, BankDataHelper.GetBankItemById(1).time);
+		Assert.Equal(1.5f, SummonDataHelper.GetSummonDataByID(1).coverMultiplier);
+		Assert.Equal(1.5f, strengthCoef);
 	}
 
 	[Fact]
