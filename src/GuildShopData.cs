@@ -24,7 +24,7 @@ public class GuildShopData
 			// Failed parses give 0 instead of throwing, so bad numeric cells become 0.
 			int.TryParse(stringValue, out intValue);
 			float floatValue;
-			float.TryParse(stringValue, out floatValue);
+			float.TryParse(stringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatValue);
 			
 			switch (attribute)
 			{

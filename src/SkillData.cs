@@ -741,7 +741,7 @@ public class SkillData
 		float chance = 0;
 
 		chance_str = chance_str.Split('%')[0];
-		if (float.TryParse(chance_str, out chance)) {
+		if (float.TryParse(chance_str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out chance)) {
 			chance /= 100;	
 		} else {
 			chance = 1;

@@ -71,13 +71,13 @@ internal class SkinDataHelper : XMLHandler
 						_newData.image = value;
 						break;
 					case "image_x_shift":
-						_newData.image_x_shift = float.Parse(value);
+						_newData.image_x_shift = MyUtil.ParseStringToFloat(value);
 						break;
 					case "image_y_shift":
-						_newData.image_y_shift = float.Parse(value);
+						_newData.image_y_shift = MyUtil.ParseStringToFloat(value);
 						break;
 					case "image_scale":
-						_newData.imageScale = float.Parse(value);
+						_newData.imageScale = MyUtil.ParseStringToFloat(value);
 						break;
 					case "small_atlas_num":
 						_newData.small_atlas_num = int.Parse(value);
