@@ -2207,8 +2207,8 @@ public class FieldController : MonoBehaviourExt
         }
         if (eff.type == IncomingEffectData.IncomingEffectType.FROM_ALPHA)
         {
-            float time = float.Parse(eff.values[1]);
-            float delay = float.Parse(eff.values[0]);
+            float time = MyUtil.ParseStringToFloat(eff.values[1]);
+            float delay = MyUtil.ParseStringToFloat(eff.values[0]);
 
             foreach (ArmyMonster mon in FieldArmyController.instance.ArmyUnits)
             {
@@ -2218,9 +2218,9 @@ public class FieldController : MonoBehaviourExt
                 HOTween.To(panel, delay, new TweenParms().Prop("alpha", 1).Delay(time));
             }
 
-            float delayTime = float.Parse(eff.values[3]);
+            float delayTime = MyUtil.ParseStringToFloat(eff.values[3]);
             string effName = eff.values[2];
-            float cinemaFadeDelay = float.Parse(eff.values[4]);
+            float cinemaFadeDelay = MyUtil.ParseStringToFloat(eff.values[4]);
 
             Common.VoidDelegate instantiatDelegate = () => {
                 IncomingEffectData.LoadIncomeEffectPrefab(effName, EffectContainer);

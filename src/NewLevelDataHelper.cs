@@ -708,7 +708,7 @@ public class NewLevelDataHelper : XMLHandler
                         // A row with this name replaces any earlier incoming effect.
                         incomingEffect = new IncomingEffectData();
                         incomingEffect.type = IncomingEffectData.GetEffectTypeByString(value);
-                        incomingEffect.time = float.Parse(row.ItemArray[2].ToString());
+                        incomingEffect.time = MyUtil.ParseStringToFloat(row.ItemArray[2].ToString());
                         incomingEffect.values = new List<string>();
                         // The effect values are read from column 3 up to the first empty cell. The
                         // check runs on the previous cell, so the first empty cell is also added
@@ -769,17 +769,17 @@ public class NewLevelDataHelper : XMLHandler
 						effects.Add (eff);
 					}
                     else if (name == "catch_chance") {
-                        catch_chance = float.Parse(value);
+                        catch_chance = MyUtil.ParseStringToFloat(value);
                     }
                     else if (name == "replay_catch_chance") {
-                        replay_catch_chance = float.Parse(value);
+                        replay_catch_chance = MyUtil.ParseStringToFloat(value);
                     }
                     else if (name.Contains("catch_chance_monster_coef_"))
                     {
                         // The monster id follows the prefix. For example,
                         // "catch_chance_monster_coef_12" with 0.5 maps 12 to 0.5. A repeated id
                         // throws on Add.
-                        catchChanceCoeff.Add(int.Parse(name.Replace("catch_chance_monster_coef_", string.Empty)), float.Parse(value));
+                        catchChanceCoeff.Add(int.Parse(name.Replace("catch_chance_monster_coef_", string.Empty)), MyUtil.ParseStringToFloat(value));
                     }
 					else if (name == "pvp_before")
 					{
@@ -880,10 +880,10 @@ public class NewLevelDataHelper : XMLHandler
                     }
                     else if (name == "capture_chance")
                     {
-                        capture_chance = float.Parse(value);
+                        capture_chance = MyUtil.ParseStringToFloat(value);
                     }
                     else if (name == "elite_catch_chance") {
-                        elite_catch_chance = float.Parse(value);
+                        elite_catch_chance = MyUtil.ParseStringToFloat(value);
                     }
                     else if (name == "contract")
                     {
@@ -928,7 +928,7 @@ public class NewLevelDataHelper : XMLHandler
                     }
                     else if (name == "difficulty_coeff")
                     {
-                        difficulty = float.Parse(value);
+                        difficulty = MyUtil.ParseStringToFloat(value);
                     }
                     else if (difficulty_mark == "f")
                     {
