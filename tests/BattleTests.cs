@@ -106,7 +106,7 @@ public class BattleTests : IDisposable
 		// the capture window's capture-all button, on dice where the imp's roll (0.6) fails: its card shows the fail effect
 		TestGame.PressResultsUntil(CaptureInfoWindow.IsInstantiatedAndShown);
 		TestGame.Frames(30);
-		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(0));
+		TestGame.SeedDice(0);
 		TestGame.Press(WindowScriptCore<CaptureInfoWindow>.instance, "Bottom/SmallItemButton");
 		TestGame.Frames(30);
 		MonsterCaptured card = WindowScriptCore<CaptureInfoWindow>.instance.GetComponentsInChildren<MonsterCaptured>().Single();

@@ -100,6 +100,12 @@ public class GuildTests : ServerPlayTest
 		return typeof(GameServer.Server).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
 	}
 
+	/// <summary>The game-server stand-in's handlers by path; a test may replace one.</summary>
+	System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>> Handlers
+	{
+		get { return (System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"); }
+	}
+
 	[Fact]
 	public void PlayersBrowseSearchCreateJoinAndLeaveAGuild()
 	{
@@ -133,7 +139,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.RealFrames(10);
 		Assert.Equal(new[] { "Wolves" }, ListedGuilds(window));
 		// a busy server: it answers Bob's guild summary after the requests behind it, the rating's answer lands first
-		var handlers = (System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers");
+		var handlers = Handlers;
 		var summary = handlers["guilds/get_guild_summary"];
 		var rating = handlers["guilds/guilds_rating"];
 		bool rated = false;
@@ -593,7 +599,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 
 		// Bears' info is opened while the server is down for maintenance: its wars' answer is an error, the window stops waiting
-		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/get_guild_wars"] = c => throw new GameServer.GsError(503, "maintenance");
+		Handlers["guilds/get_guild_wars"] = c => throw new GameServer.GsError(503, "maintenance");
 		window = WindowScriptCore<GuildWindow>.instance;
 		Press(window.guildButtonsPanel.transform, "GuildsButton");
 		TestGame.RealFrames(30);
@@ -658,7 +664,7 @@ public class GuildTests : ServerPlayTest
 		TestGame.AssertNoExceptions();
 
 		// a second lot the server refuses: the gems it took are given back
-		((System.Collections.Generic.Dictionary<string, Func<GameServer.Ctx, Newtonsoft.Json.Linq.JToken>>)Stand("handlers"))["guilds/buy_guild_shop_item"] = c => throw new GameServer.GsError(13381135, "no such lot");
+		Handlers["guilds/buy_guild_shop_item"] = c => throw new GameServer.GsError(13381135, "no such lot");
 		PressBuyGoldLot();
 		TestGame.RunUntilAnswered(() => !JalviRo.WaitingForBuyInGuildShopAnswer && JalviRo.guildBuyCount == 0);
 		TestGame.RealFrames(10);

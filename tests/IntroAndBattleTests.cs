@@ -220,7 +220,7 @@ public class IntroAndBattleTests : IDisposable
 		int nets = UserDataStorage.GetUpdatedItem(4).count;
 		UserDataStorage.SaveUserBeforeLevelStart();
 		// the engine's dice from a seed where the battle catches one imp, rolled elite (10% at NORMAL), whose capture roll fails
-		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(149));
+		TestGame.SeedDice(149);
 		BattlefieldWindow.ShowBattleWindow(MapLevelDataObscured.SecondLevel);
 		BattleTests.Fight();
 		CaptureInfoWindow window = PressToCapture();

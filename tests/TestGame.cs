@@ -122,6 +122,12 @@ static class TestGame
 		for (int i = 0; i < n; i++) EngineHost.Step();
 	}
 
+	/// <summary>Seeds the engine stand-in's dice (UnityEngine.Random) anew, so the rolls that follow are known.</summary>
+	public static void SeedDice(int seed)
+	{
+		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(seed));
+	}
+
 	/// <summary>Starts the game offline from a clean engine, as host/ does, until the profile is in
 	/// (from the saved data of an earlier run when its folder is given; then runs the given frames more).</summary>
 	public static void StartOffline(int frames = 30, string data = null)
